@@ -1,0 +1,97 @@
+namespace IxdeLia.AzureDocumentIntelligence.Models
+{
+    /// <summary>
+    ///  Extraction models used by the Azure document intelligence service that can be supplied by user to the request.
+    /// </summary>
+    public enum ExtractModel
+    {
+        /// <summary>
+        /// None, Read, Layout and Document carry no StringValue, so GetStringValue cannot be called
+        /// on them. Read is the only model the JSON path accepts.
+        /// </summary>
+        None,
+
+        Read,
+
+        Layout,
+
+        Document,
+
+        /// <summary>
+        /// description: Extract key text from invoices.
+        /// </summary>
+        [System.ComponentModel.Description("Invoices")]
+        [StringValue("prebuilt-invoice")]
+        Invoice,
+
+        /// <summary>
+        /// description: Extract key text from sales receipts.
+        /// </summary>
+        [System.ComponentModel.Description("Receipts")]
+        [StringValue("prebuilt-receipt")]
+        Receipt,
+
+        /// <summary>
+        /// description: Extract text from business cards.
+        /// </summary>
+        [System.ComponentModel.Description("Business cards")]
+        [StringValue("prebuilt-businessCard")]
+        BusinessCard,
+
+        /// <summary>
+        /// description: Extract key information from passports and ID cards.
+        /// </summary>
+        [System.ComponentModel.Description("Identity documents")]
+        [StringValue("prebuilt-idDocument")]
+        IdentityDocument,
+
+        /// <summary>
+        /// description: Analyze US health insurance cards.
+        /// </summary>
+        [System.ComponentModel.Description("US Health insurance cards")]
+        [StringValue("prebuilt-healthInsuranceCard.us")]
+        HealthInsuranceCardUs,
+
+        /// <summary>
+        /// description: Analyze US tax forms.
+        /// </summary>
+        [System.ComponentModel.Description("US Tax W-2")]
+        [StringValue("prebuilt-tax.us.w2")]
+        UsTaxW2,
+
+        /// <summary>
+        /// description: Analyze US tax forms.
+        /// </summary>
+        [System.ComponentModel.Description("US Tax 1098")]
+        [StringValue("prebuilt-tax.us.1098")]
+        UsTax1098,
+
+        /// <summary>
+        /// description: Analyze US tax forms.
+        /// </summary>
+        [System.ComponentModel.Description("US Tax 1098-E")]
+        [StringValue("prebuilt-tax.us.1098E")]
+        UsTax1098E,
+
+        /// <summary>
+        /// description: Analyze US tax forms.
+        /// </summary>
+        [System.ComponentModel.Description("US Tax 1098-T")]
+        [StringValue("prebuilt-tax.us.1098T")]
+        UsTax1098T,
+
+        /// <summary>
+        /// description: Extract key information from contracts.
+        /// </summary>
+        [System.ComponentModel.Description("Contracts")]
+        [StringValue("prebuilt-contract")]
+        Contract,
+
+        /// <summary>
+        /// description: General documents model - Reads mostly plain documents with recognizable entities.
+        /// </summary>
+        [System.ComponentModel.Description("General documents")]
+        [StringValue("prebuilt-document")]
+        PrebuiltDocument,
+    }
+}

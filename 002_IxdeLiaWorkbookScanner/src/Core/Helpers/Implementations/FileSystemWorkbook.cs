@@ -1,0 +1,13 @@
+using System.Diagnostics;
+using IxdeLia.WorkbookScanner.Core.Helpers.Interfaces;
+
+namespace IxdeLia.WorkbookScanner.Core.Helpers.Implementations
+{
+    public class FileSystemWorkbook : IWorkbook
+    {
+        public void OpenInNewWindow(string filename)
+        {
+            Process.Start(filename);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace IxdeLia.Index.Processor.Interfaces
+{
+    public interface IAzureDIPage : IAzurePage
+    {
+        List<IAzureTable> TablesOnPage { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxdeLia.Index.Processor.Interfaces
+{
+    public interface IDocument
+    {
+        string FileName { get; }
+    }
+}

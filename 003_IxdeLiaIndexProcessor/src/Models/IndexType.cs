@@ -1,0 +1,13 @@
+namespace IxdeLia.Index.Processor.Models
+{
+    public enum IndexType
+    {
+        None,
+        String,
+        Date,
+        Decimal,
+        Iban,
+        FileName,
+        Percentage
+    }
+}

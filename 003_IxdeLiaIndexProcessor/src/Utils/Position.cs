@@ -1,0 +1,8 @@
+namespace IxdeLia.Index.Processor.Utils
+{
+    internal enum Position
+    {
+        LEFT,
+        RIGHT
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxdeLia.Index.Processor.Utils
+{
+    internal enum WordCanBeAddedToSentenceState
+    {
+        PREPEND,
+        APPEND,
+        NO
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using IxdeLia.Domain.Models.Documents;
+using IxdeLia.Domain.Models.Legacy.Documents;
+using IxdeLia.Domain.Models.Legacy.Snips;
+using Mapster;
+
+namespace IxdeLia.Domain.Mapping
+{
+    /// <summary>
+    /// Builds the legacy file entry from current metadata plus values that the metadata does not
+    /// hold.
+    /// </summary>
+    public static class LegacyDocumentMetadataMapster
+    {
+        /// <summary>
+        /// NewConfig replaces any earlier rule for this type pair, so the group name and lists from
+        /// the latest call apply to every later mapping.
+        /// </summary>
+        public static TypeAdapterConfig GetMappingConfig(string groupName, List<LegacyCommentSnipDao> commentSnips,
+            List<LegacyRangedSnipDao> rangeSnips)
+        {
+            return TypeAdapterConfig<DocumentMetadataDao, LegacyDocumentMetadataDao>.NewConfig()
+                .ConstructUsing(source => new LegacyDocumentMetadataDao(source.Id, source.Name,
+                    source.Path, source.RelativePath, groupName, source.ImportedBy, source.ImportedAt,
+                    source.Password, source.Compressed))
+                .Map(dest => dest.Type, src => "pdf")
+                .AfterMapping((d, e) => { e.CommentSnips = commentSnips; })
+                .AfterMapping((d, e) => { e.RangeSnips = rangeSnips; })
+                .MapToConstructor(true)
+                .Config;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace QualeZo.Metrics
+{
+    /// <summary>
+    /// Interface for the IxdeLia onboard metric aggregator
+    /// </summary>
+    public interface IMetricAggregator
+    {
+        /// <summary>
+        /// Implementations ignore counts below 1 and group null workbook ids under a default key.
+        /// </summary>
+        void Log(MetricType metric, int count, string workbookId, Dictionary<string, string> metadata = null);
+        Task FlushAsync();
+        void UnlockSending();
+        void StopCollectingMetrics();
+    }
+}

@@ -1,0 +1,12 @@
+namespace QualeZo.Models
+{
+    /// <summary>
+    /// Kind of change made to an item.
+    /// </summary>
+    public enum ItemChange
+    {
+        Create,
+        Remove,
+        Update
+    }
+}

@@ -1,0 +1,14 @@
+namespace QualeZo.Models
+{
+    /// <summary>
+    /// Kinds of markup snip; None is value 0.
+    /// </summary>
+    public enum MarkupSnipType
+    {
+        None,
+        Text,
+        Arrow,
+        Check,
+        Cross
+    }
+}

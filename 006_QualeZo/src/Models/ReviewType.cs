@@ -1,0 +1,19 @@
+using System.ComponentModel;
+
+namespace QualeZo.Models
+{
+    /// <summary>
+    /// All selects every type; None selects none.
+    /// </summary>
+    public enum ReviewType
+    {
+        None,
+        All,
+        [Description("Mathematical Accuracy")]
+        MathematicalAccuracy,
+        [Description("Internal Consistency")]
+        InternalConsistency,
+        [Description("Prior Year Consistency")]
+        PreviousYearConsistency
+    }
+}

@@ -1,0 +1,11 @@
+namespace QualeZo.Services.License.Enums {
+  /// <summary>
+  /// CompanyAndUserLicense is its own value, not a combination of flags.
+  /// </summary>
+  public enum LicenseMode {
+    CompanyLicense,
+    SelfServe,
+    Ums,
+    CompanyAndUserLicense
+  }
+}

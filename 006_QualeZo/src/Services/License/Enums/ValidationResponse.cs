@@ -1,0 +1,10 @@
+namespace QualeZo.Services.License.Enums {
+  /// <summary>
+  /// Ordered from no access to full access.
+  /// </summary>
+  public enum ValidationResponse {
+    NotFound,
+    ReadOnly,
+    Enabled
+  }
+}

@@ -1,0 +1,12 @@
+using QualeZo.Abstract;
+
+namespace ObreLix.Models.Settings
+{
+    public class SdkSettings
+    {
+        /// <summary>
+        /// Off unless configuration turns it on.
+        /// </summary>
+        public bool SdkEnabled { get; set; } = false;
+    }
+}

@@ -1,0 +1,83 @@
+using ObreLix.Properties;
+using Microsoft.Toolkit.Mvvm.ComponentModel;
+using Microsoft.Toolkit.Mvvm.Input;
+using System.Diagnostics;
+using System.Windows.Input;
+
+namespace ObreLix.ViewModels
+{
+    /// <summary>
+    /// Help menu commands that each open a link stored in the project resources.
+    /// </summary>
+    public class HelpPopupViewModel : ObservableObject
+    {
+        private ICommand documentationLink;
+        private ICommand keyboardShortcutsLink;
+        private ICommand legendLink;
+        private ICommand feedbackLink;
+
+        public ICommand DocumentationLink
+        {
+            get
+            {
+                // Built lazily and cached so every read of the property returns the same command.
+                if (documentationLink == null)
+                {
+                    documentationLink = new RelayCommand(() =>
+                    {
+                        // Process.Start hands the resource string to the shell, which opens it
+                        // with the default handler; an empty or invalid value makes the call throw
+                        // inside the command.
+                        Process.Start(Resources.Help_Documentation_Link);
+                    });
+                }
+                return documentationLink;
+            }
+        }
+
+        public ICommand KeyboardShortcutsLink
+        {
+            get
+            {
+                if (keyboardShortcutsLink == null)
+                {
+                    keyboardShortcutsLink = new RelayCommand(() =>
+                    {
+                        Process.Start(Resources.Help_Shortcuts_Link);
+                    });
+                }
+                return keyboardShortcutsLink;
+            }
+        }
+
+        public ICommand LegendLink
+        {
+            get
+            {
+                if (legendLink == null)
+                {
+                    legendLink = new RelayCommand(() =>
+                    {
+                        Process.Start(Resources.Help_Legend_Link);
+                    });
+                }
+                return legendLink;
+            }
+        }
+
+        public ICommand FeedbackLink
+        {
+            get
+            {
+                if (feedbackLink == null)
+                {
+                    feedbackLink = new RelayCommand(() =>
+                    {
+                        Process.Start(Resources.Help_Feedback_Link);
+                    });
+                }
+                return feedbackLink;
+            }
+        }
+    }
+}

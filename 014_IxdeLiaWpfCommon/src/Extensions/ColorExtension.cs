@@ -1,0 +1,22 @@
+using System.Windows.Media;
+
+namespace IxdeLia.Wpf.Common.Extensions
+{
+    public static class ColorExtension
+    {
+        /// <summary>
+        /// Alpha defaults to 0, which makes the result fully transparent unless a value is passed.
+        /// </summary>
+        public static System.Drawing.Color ToDrawingColor(this Color color, int alpha = 0)
+        {
+            return System.Drawing.Color.FromArgb(alpha, color.R, color.G, color.B);
+        }
+        /// <summary>
+        /// The source alpha is discarded; alpha defaults to 0, fully transparent.
+        /// </summary>
+        public static Color ToDrawingMediaColor(this System.Drawing.Color color, byte alpha = 0)
+        {
+            return Color.FromArgb(alpha, color.R, color.G, color.B);
+        }
+    }
+}

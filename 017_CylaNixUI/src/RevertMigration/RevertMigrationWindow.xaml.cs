@@ -1,0 +1,18 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Windows;
+
+namespace CylaNix.UI.RevertMigration
+{
+    [ExcludeFromCodeCoverage]
+    public partial class RevertMigrationWindow : Window
+    {
+        /// <summary>
+        /// The caller supplies the view model so it can read Accepted after the window closes.
+        /// </summary>
+        public RevertMigrationWindow(RevertMigrationWindowViewModel viewModel)
+        {
+            InitializeComponent();
+            this.DataContext = viewModel;
+        }
+    }
+}
