@@ -7,8 +7,7 @@ namespace IxdeLia.AzureDocumentIntelligence.Models
     internal static class EnumExtensions
     {
         /// <summary>
-        /// Needs a StringValue attribute on the member; without one attr is null and reading Value
-        /// throws NullReferenceException.
+        /// Needs a StringValue attribute on the member; without one it throws ArgumentException.
         /// </summary>
         public static string GetStringValue(this Enum value)
         {
@@ -17,7 +16,7 @@ namespace IxdeLia.AzureDocumentIntelligence.Models
                 .GetRuntimeField(value.ToString())
                 .GetCustomAttributes(typeof(StringValueAttribute), false)
                 .FirstOrDefault() as StringValueAttribute;
-            return attr.Value;
+            return attr?.Value ?? throw new ArgumentException($"{value} has no model id.", nameof(value));
         }
     }
 }

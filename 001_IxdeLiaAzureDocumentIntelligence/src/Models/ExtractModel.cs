@@ -6,15 +6,20 @@ namespace IxdeLia.AzureDocumentIntelligence.Models
     public enum ExtractModel
     {
         /// <summary>
-        /// None, Read, Layout and Document carry no StringValue, so GetStringValue cannot be called
-        /// on them. Read is the only model the JSON path accepts.
+        /// None carries no StringValue, so GetStringValue cannot be called on it.
         /// </summary>
         None,
 
+        [StringValue("prebuilt-read")]
         Read,
 
+        /// <summary>
+        /// Text with tables and selection marks.
+        /// </summary>
+        [StringValue("prebuilt-layout")]
         Layout,
 
+        [StringValue("prebuilt-document")]
         Document,
 
         /// <summary>
@@ -93,5 +98,33 @@ namespace IxdeLia.AzureDocumentIntelligence.Models
         [System.ComponentModel.Description("General documents")]
         [StringValue("prebuilt-document")]
         PrebuiltDocument,
+
+        /// <summary>
+        /// description: Extract key information from purchase orders.
+        /// </summary>
+        [System.ComponentModel.Description("Purchase orders")]
+        [StringValue("prebuilt-purchaseOrder")]
+        PurchaseOrder,
+
+        /// <summary>
+        /// description: Extract key information from US bank statements.
+        /// </summary>
+        [System.ComponentModel.Description("Bank statements")]
+        [StringValue("prebuilt-bankStatement.us")]
+        BankStatement,
+
+        /// <summary>
+        /// description: Extract key information from US pay stubs.
+        /// </summary>
+        [System.ComponentModel.Description("Pay stubs")]
+        [StringValue("prebuilt-payStub.us")]
+        PayStub,
+
+        /// <summary>
+        /// description: Extract key information from US bank checks.
+        /// </summary>
+        [System.ComponentModel.Description("Checks")]
+        [StringValue("prebuilt-check.us")]
+        Check,
     }
 }

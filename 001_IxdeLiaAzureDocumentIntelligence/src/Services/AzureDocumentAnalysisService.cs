@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Azure;
 using Azure.AI.FormRecognizer.DocumentAnalysis;
+using Azure.Core;
 using IxdeLia.AzureDocumentIntelligence.Models;
 
 namespace IxdeLia.AzureDocumentIntelligence.Services

@@ -26,8 +26,7 @@ namespace IxdeLia.AzureDocumentIntelligence.Services
 
         public async Task<AnalyzeResult> AnalyzeDocumentAsync(Stream stream, ExtractModel model, CancellationToken cancellationToken)
         {
-            // Throws if the enum member has no StringValue attribute, as with Read, Layout,
-            // Document or None.
+            // Throws if the enum member has no StringValue attribute, as with None.
             var modelType = model.GetStringValue();
             return (await client.AnalyzeDocumentAsync(WaitUntil.Completed, modelType, stream, cancellationToken: cancellationToken)).Value;
         }

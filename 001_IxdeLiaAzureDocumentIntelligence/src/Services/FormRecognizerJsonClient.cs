@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 namespace IxdeLia.AzureDocumentIntelligence.Services
 {    
     /// <summary>
-    /// Posts raw bytes to the read endpoint, then polls the returned operation URL until the
+    /// Posts raw bytes to the model's analyze endpoint, then polls the returned operation URL until the
     /// analysis leaves the running states.
     /// </summary>
     public class FormRecognizerJsonClient
@@ -42,15 +42,13 @@ namespace IxdeLia.AzureDocumentIntelligence.Services
 
             string resultURL = null;
 
-            // Only Read sends a request; any other model leaves resultURL null and reaches the
-            // exception below.
-            if (model == ExtractModel.Read)
+            // Every model with a model id sends a request; None leaves resultURL null and reaches
+            // the exception below.
+            if (model != ExtractModel.None)
             {
-                resultURL = await SendDocumentsForTextAnalyzed(byteData);
+                resultURL = await SendDocumentsForTextAnalyzed(byteData, model.GetStringValue());
             }
 
-            // Also reached when the POST was cancelled, because the cancellation is swallowed
-            // there and null comes back.
             if (string.IsNullOrEmpty(resultURL))
             {
                 throw new InvalidOperationException("Unhandlled Exception throw in SendDocumentsForTextAnalyzed. the resultURL is null.");
@@ -69,14 +67,13 @@ namespace IxdeLia.AzureDocumentIntelligence.Services
             }
         }
 
-        private async Task<string> SendDocumentsForTextAnalyzed(byte[] byteData)
+        private async Task<string> SendDocumentsForTextAnalyzed(byte[] byteData, string modelId)
         {
             using var content = new ByteArrayContent(byteData);
             content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
             try
             {
-                // The path is fixed to the prebuilt read model, whatever model the caller chose.
-                var response = await httpClient.PostAsync(Constants.AzureServiceURL, content, cancellationToken).ConfigureAwait(false);
+                var response = await httpClient.PostAsync(string.Format(Constants.AzureServiceURL, modelId), content, cancellationToken).ConfigureAwait(false);
                 // The service answers 202 Accepted and gives the result location in a header, not
                 // in the body.
                 if (response.StatusCode == HttpStatusCode.Accepted)
@@ -94,11 +91,11 @@ namespace IxdeLia.AzureDocumentIntelligence.Services
 
                 throw new HttpRequestException($"The request failed with: {response.StatusCode} status code in:{nameof(SendDocumentsForTextAnalyzed)}");
             }
-            catch (TaskCanceledException)
+            catch (TaskCanceledException e) when (!cancellationToken.IsCancellationRequested)
             {
+                // The HttpClient timeout ends here; a cancellation by the caller goes up as it is.
+                throw new TimeoutException($"The request timed out in:{nameof(SendDocumentsForTextAnalyzed)}", e);
             }
-
-            return null;
         }
 
         private async Task<string> GetOperationLocation(HttpResponseMessage response)

@@ -79,11 +79,11 @@ namespace IxdeLia.Domain.Enums
     }
 
     /// <summary>
-    /// Column is set to 0, the same value as Unknown, so the two compare equal. Row follows at 1.
+    /// Column is 0 and Row 1, as stored; Unknown has a value of its own.
     /// </summary>
     public enum TableSeparatorType
     {
-        Unknown,
+        Unknown = -1,
         Column = 0,
         Row,
     }

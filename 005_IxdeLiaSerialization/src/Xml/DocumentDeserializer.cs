@@ -42,21 +42,21 @@ namespace IxdeLia.Serialization.Xml
 
             return new DocumentMetadataDao(
                 id: id,
-                groupId: group?.Id ?? Guid.Empty,
+                documentGroupId: group?.Id ?? Guid.Empty,
                 name: document.Name,
                 path: document.Path,
                 relativePath: document.RelativePath,
-                type: isEmbedded.HasValue
-                        ? (isEmbedded.Value ? StorageType.Database : StorageType.Disk)
+                storageType: isEmbedded.HasValue
+                        ? (isEmbedded.Value ? StorageType.CustomXml : StorageType.FileSystem)
                         : StorageType.Unknown,
                 importedBy: document.ImportedBy,
                 importedAt: document.ImportedAt,
                 password: document.Password,
                 compressed: document.Compressed,
-                metadataFields: new Dictionary<string, List<string>>(),
-                externalData: string.Empty,
-                lastSavedSettingsBy: document.ImportedBy,
-                currentRetention: null);
+                storageLocations: new Dictionary<string, List<string>>(),
+                checksum: string.Empty,
+                modifiedBy: document.ImportedBy,
+                retention: null);
         }
     }
 }

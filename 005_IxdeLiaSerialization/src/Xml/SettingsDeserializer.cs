@@ -38,8 +38,8 @@ namespace IxdeLia.Serialization.Xml
 
             SettingType settingType;
 
-            // Type text is matched exactly and case-sensitively; any other value, even "Boolean",
-            // throws ArgumentException.
+            // Type text is the lower-case name LegacySettingDaoMapster writes, matched exactly and
+            // case-sensitively; any other value, even "Boolean", throws ArgumentException.
             switch (setting.Type)
             {
                 case "boolean":
@@ -50,6 +50,12 @@ namespace IxdeLia.Serialization.Xml
                     break;
                 case "decimal":
                     settingType = SettingType.Decimal;
+                    break;
+                case "int":
+                    settingType = SettingType.Int;
+                    break;
+                case "datetime":
+                    settingType = SettingType.DateTime;
                     break;
                 default:
                     throw new ArgumentException();

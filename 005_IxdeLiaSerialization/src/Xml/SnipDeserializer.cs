@@ -74,7 +74,7 @@ namespace IxdeLia.Serialization.Xml
 
                         // A non-negative X marks a vertical separator at that X; otherwise
                         // horizontal at Y, which may be negative.
-                        var type = separator.XPosition >= 0 ? TableSeparatorType.Vertical : TableSeparatorType.Horizontal;
+                        var type = separator.XPosition >= 0 ? TableSeparatorType.Column : TableSeparatorType.Row;
                         var position = separator.XPosition >= 0 ? separator.XPosition : separator.YPosition;
                         separators.Add(new TableSeparatorDao(type, position, separator.IsRemoved, separator.IsCustom));
                     }
@@ -90,7 +90,7 @@ namespace IxdeLia.Serialization.Xml
                         y1: tableSnip.Y1,
                         y2: tableSnip.Y2,
                         separators: separators,
-                        textHeight: null);
+                        headersSeparatorCoordinate: null);
                     break;
                 case SnipType.Comment:
                     LegacyCommentSnipDao commentSnip = XmlSerializerWrapper.DeserializeObject<LegacyCommentSnipDao>(snipElement.ToString());

@@ -21,6 +21,9 @@ namespace IxdeLia.SuralinkIntegration.SuraLinkApi;
 /// </summary>
 public class SuraLinkHttpClient : HttpClient, ISuraLinkHttpClient
 {
+    /// <summary>
+    /// The live service; used when the host's base-address setting is blank.
+    /// </summary>
     private static readonly string baseUri = "https://api.suralink.com";
     private static readonly string apiVersion = "v1";
 
@@ -33,8 +36,11 @@ public class SuraLinkHttpClient : HttpClient, ISuraLinkHttpClient
     /// </summary>
     private string token;
 
-    public SuraLinkHttpClient(ILog logger, ISuralinkApiKeyManager suralinkApiKeyManager)
+    private readonly string baseAddress;
+
+    public SuraLinkHttpClient(ILog logger, ISuralinkApiKeyManager suralinkApiKeyManager, string baseAddress = null)
     {
+        this.baseAddress = string.IsNullOrWhiteSpace(baseAddress) ? baseUri : baseAddress.TrimEnd('/');
         this.logger = logger;
         this.suralinkApiKeyManager = suralinkApiKeyManager;
 
@@ -60,7 +66,7 @@ public class SuraLinkHttpClient : HttpClient, ISuraLinkHttpClient
         }
 
         var request = new StringBuilder();
-        request.Append(baseUri);
+        request.Append(baseAddress);
 
         // NextPage links may already carry the version prefix; this avoids doubling it.
         if (!endpoint.StartsWith("/" + apiVersion + "/"))

@@ -19,7 +19,7 @@ namespace IxdeLia.Domain.Mapping.Snips
                 .NewConfig()
                 .Map(
                     destination => destination.XPosition,
-                    source => source.TableSeparatorType == TableSeparatorType.Unknown
+                    source => source.TableSeparatorType == TableSeparatorType.Column
                         ? source.Position
                         : -1d
                 )
