@@ -43,9 +43,9 @@ namespace IxdeLia.Pdf.Parser
                     drawingOrder[page.Letters[i]] = i;
                 }
                 List<Word> words = page.GetWords(NearestNeighbourWordExtractor.Instance)
-                    .OrderBy(word => word.Letters.Min(letter => drawingOrder[letter]))
+                    .Where(word => word.Letters.Any(IsDrawn))
+                    .OrderBy(word => word.Letters.Min(letter => drawingOrder.GetValueOrDefault(letter, int.MaxValue)))
                     .Select(word => ToWord(word, page.Rotation.Value, cropBox.Width, cropBox.Height))
-                    .Where(word => word.Characters.Count > 0)
                     .ToList();
 
                 yield return new PageWords(page.Number, words, page.Rotation.Value, cropBox.Width, cropBox.Height);
@@ -54,16 +54,11 @@ namespace IxdeLia.Pdf.Parser
 
         private static Word ToWord(UglyToad.PdfPig.Content.Word word, int rotate, double cropWidth, double cropHeight)
         {
-            List<Letter> letters = word.Letters.Where(letter => !string.IsNullOrWhiteSpace(letter.Value)).ToList();
+            List<Letter> letters = word.Letters.Where(IsDrawn).ToList();
             List<GlyphBox> boxes = letters.Select(letter => new GlyphBox(letter.GlyphRectangleLoose, rotate, cropWidth, cropHeight)).ToList();
             List<Character> characters = letters
                 .Select((letter, i) => new Character(DecomposeLigature(letter.Value), boxes[i].ToOrientedRectangle()))
                 .ToList();
-            if (characters.Count == 0)
-            {
-                return new Word(string.Empty, null, characters);
-            }
-
             // The word runs from the first glyph's start to the last glyph's end, along the first
             // glyph's direction.
             GlyphBox first = boxes[0];
@@ -73,6 +68,11 @@ namespace IxdeLia.Pdf.Parser
             var rectangle = new OrientedRectangle(first.TopLeft.X, first.TopLeft.Y, width, boxes.Max(box => box.Height), angle);
 
             return new Word(string.Concat(characters.Select(c => c.UnicodeData)), rectangle, characters);
+        }
+
+        private static bool IsDrawn(Letter letter)
+        {
+            return !string.IsNullOrWhiteSpace(letter.Value);
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using IxdeLia.Index.Processor;
 using IxdeLia.Index.Processor.PostProcessors;
 using IxdeLia.Pdf.Parser;
 using QualeZo.Indexes.PostProcessors;
-using QualeZo.IO;
 using QualeZo.Models;
 using QualeZo.Models.Documents;
 using QualeZo.Utils;

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using IxdeLia.Index.Processor.Models;
-using QualeZo.IO;
 using QualeZo.Models;
 using QualeZo.Models.Documents;
 using QualeZo.Utils;

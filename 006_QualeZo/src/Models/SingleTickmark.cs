@@ -10,9 +10,7 @@ using QualeZo.Indexes;
 using QualeZo.Models.Documents;
 using QualeZo.Models.FinancialStatements.Drawing;
 using QualeZo.Models.FinancialStatements.Enums;
-using QualeZo.Services.Index;
 using QualeZo.Utils;
-using QualeZo.Utils.Logging;
 
 namespace QualeZo.Models
 {

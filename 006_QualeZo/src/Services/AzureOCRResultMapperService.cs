@@ -5,7 +5,6 @@ using IxdeLia.Index.Processor.Models;
 using QualeZo.Models;
 using QualeZo.Models.Documents;
 using QualeZo.Models.OCR;
-using QualeZo.Models.OCR.DocumentAnalysis;
 using QualeZo.Utils;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json.Linq;

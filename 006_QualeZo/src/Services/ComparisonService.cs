@@ -1,16 +1,13 @@
 using IxdeLia.Index.Processor.Interfaces;
 using IxdeLia.Index.Processor.Models;
 using IxdeLia.Index.Processor.Utils;
-using QualeZo.Exceptions;
 using System.Collections.Generic;
 using System.Drawing;
 using QualeZo.Models.Documents;
 using System;
 using QualeZo.Utils;
 using BitMiracle.Docotic.Pdf;
-using QualeZo.Diffs;
 using QualeZo.Models;
-using IxdeLia.Index.Processor.Models.VersionComparison;
 
 namespace QualeZo.Services
 {

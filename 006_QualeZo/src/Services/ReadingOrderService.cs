@@ -3,7 +3,6 @@ using IxdeLia.Index.Processor.Models;
 using QualeZo.Indexes;
 using QualeZo.Models.Documents;
 using QualeZo.Models.Settings;
-using QualeZo.Services.Abstracts;
 using QualeZo.Utils;
 using System;
 using System.Collections.Generic;

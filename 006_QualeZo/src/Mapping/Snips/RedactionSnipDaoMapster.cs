@@ -2,7 +2,6 @@ using System;
 using IxdeLia.Domain.Models.Snips;
 using QualeZo.Models;
 using Mapster;
-using QualeZo.Enums;
 using System.Linq.Expressions;
 
 namespace QualeZo.Mapping.Snips

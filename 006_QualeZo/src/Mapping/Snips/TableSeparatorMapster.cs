@@ -2,7 +2,6 @@ using IxdeLia.Domain.Models.Snips;
 using IxdeLia.Index.Processor.Models;
 using QualeZo.Models;
 using Mapster;
-using QualeZo.Enums;
 using System.Linq.Expressions;
 
 namespace QualeZo.Mapping.Snips

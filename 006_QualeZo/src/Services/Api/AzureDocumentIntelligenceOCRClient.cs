@@ -3,7 +3,6 @@ using Azure.AI.FormRecognizer.DocumentAnalysis;
 using Azure.Core;
 using IxdeLia.AzureDocumentIntelligence.Models;
 using IxdeLia.AzureDocumentIntelligence.Services;
-using QualeZo.Models.ApiResponses;
 using QualeZo.Models.OCR;
 using QualeZo.Resources;
 using QualeZo.Utils;

@@ -1,6 +1,5 @@
 using Azure.AI.FormRecognizer.DocumentAnalysis;
 using IxdeLia.Index.Processor.Models;
-using QualeZo.Models.Results;
 using QualeZo.Models.Snips;
 using System;
 using System.Collections.Generic;

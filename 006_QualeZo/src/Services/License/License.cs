@@ -1,4 +1,3 @@
-using CoreProgress;
 using QualeZo.Services.License.Enums;
 using QualeZo.Services.License.Models;
 using QualeZo.Utils;

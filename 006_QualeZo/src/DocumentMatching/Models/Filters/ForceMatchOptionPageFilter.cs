@@ -1,6 +1,5 @@
 using IxdeLia.Index.Processor.Models;
 using QualeZo.Indexes;
-using QualeZo.Localization;
 using QualeZo.Models;
 using QualeZo.Models.Documents;
 using QualeZo.Utils;

@@ -1,5 +1,4 @@
 using QualeZo.FinancialStatements.Context.Detectors.Statements;
-using QualeZo.FinancialStatements.Context.Interfaces;
 using QualeZo.FinancialStatements.InternalConsistency;
 using QualeZo.FinancialStatements.MathematicalAccuracy;
 using QualeZo.Models;

@@ -3,8 +3,6 @@ using IxdeLia.Index.Processor.Models;
 using QualeZo.FinancialStatements.Context.Detectors.Notes;
 using QualeZo.FinancialStatements.InternalConsistency;
 using QualeZo.Models;
-using static QualeZo.Models.Internal;
-using QualeZo.FinancialStatements.Context.Analyzers.NotesInternalConsistency;
 
 namespace QualeZo.FinancialStatements.Context.Analyzers.InternalConsistency
 {

@@ -3,7 +3,6 @@ using IxdeLia.Index.Processor.Models;
 using QualeZo.FinancialStatements.InternalConsistency;
 using QualeZo.Indexes;
 using QualeZo.Models;
-using QualeZo.Utilities;
 using MessagePack;
 
 namespace QualeZo.FinancialStatements.Context.Detectors.Notes

@@ -5,21 +5,20 @@ namespace QualeZo.Services.Api.Models.DocuMine.Enums
     [JsonConverter(typeof(JsonStringEnumConverter))]
     public enum DocuMineInsightStatus
     {
-        [JsonPropertyName("InProgress")]
+        [JsonStringEnumMemberName("InProgress")]
         InProgress,
         /// <summary>
-        /// The member name Ready is what gets serialized, not "InterimReady", because the converter
-        /// ignores JsonPropertyName.
+        /// Serialized as "InterimReady" (JsonStringEnumMemberName is read by the converter).
         /// </summary>
-        [JsonPropertyName("InterimReady")]
+        [JsonStringEnumMemberName("InterimReady")]
         Ready,
-        [JsonPropertyName("FeatureReady")]
+        [JsonStringEnumMemberName("FeatureReady")]
         FeatureReady,
-        [JsonPropertyName("PermissionDenied")]
+        [JsonStringEnumMemberName("PermissionDenied")]
         PermissionDenied,
-        [JsonPropertyName("Failed")]
+        [JsonStringEnumMemberName("Failed")]
         Failed,
-        [JsonPropertyName("Aborted")]
+        [JsonStringEnumMemberName("Aborted")]
         Aborted
     }
 }

@@ -3,19 +3,18 @@ using System.Text.Json.Serialization;
 namespace QualeZo.Services.Api.Models.DocuMine.Enums
 {
     /// <summary>
-    /// Run states are serialized by name; JsonPropertyName on enum members is not used by
-    /// JsonStringEnumConverter.
+    /// Run states are serialized by the names given with JsonStringEnumMemberName.
     /// </summary>
     [JsonConverter(typeof(JsonStringEnumConverter))]
     public enum DocuMineResultStatus
     {
-        [JsonPropertyName("InProgress")]
+        [JsonStringEnumMemberName("InProgress")]
         InProgress,
-        [JsonPropertyName("Aborted")]
+        [JsonStringEnumMemberName("Aborted")]
         Aborted,
-        [JsonPropertyName("FeatureCompleted")]
+        [JsonStringEnumMemberName("FeatureCompleted")]
         FeatureCompleted,
-        [JsonPropertyName("FeatureFailed")]
+        [JsonStringEnumMemberName("FeatureFailed")]
         FeatureFailed
     }
 }
