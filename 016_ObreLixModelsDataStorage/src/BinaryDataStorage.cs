@@ -141,7 +141,7 @@ namespace ObreLix.Models.DataStorage
             }
 
             // Save the tables
-            using (FileStream myStream = new FileStream(path.Replace(".pdf", ".tables"), FileMode.Create, FileAccess.Write))
+            using (FileStream myStream = new FileStream(path.Replace(".pdf", ".table"), FileMode.Create, FileAccess.Write))
             {
                 Dictionary<int, List<Table>> tables = document.DocumentTables?.Tables;
 
@@ -426,8 +426,6 @@ namespace ObreLix.Models.DataStorage
             switch (ocrType)
             {
                 case OcrType.VisionApi:
-                    // Table files use ".table" while SaveCachedDocument writes ".tables", so files
-                    // written there are not found by these paths.
                     return Path.Combine(GetPathToProject(projectId), $"{documentId}.vision.index");
                 case OcrType.DocumentIntelligence:
                     return Path.Combine(GetPathToProject(projectId), $"{documentId}.di.index");

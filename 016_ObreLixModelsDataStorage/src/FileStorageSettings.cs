@@ -17,7 +17,7 @@ namespace ObreLix.Models.DataStorage
         private readonly bool useLocalTemporaryFolder = false;
         private readonly IIsolatedStorage isolatedStorage = null;
         //Default Path Location
-        private string defaultRootPath = $"{Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)}\\IxdeLia\\pribevio";
+        private string defaultRootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "IxdeLia", "pribevio");
         //Temp path
         private readonly string tempDataFolderPath = Path.Combine(Path.GetTempPath(), "dcb19a14f96d4ff48857c8ab3e4236a2");
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Threading.Tasks;
-using ITable = QualeZo.Interfaces.ITable;
 
 namespace ObreLix.Models.DataStorage
 {
@@ -51,7 +50,7 @@ namespace ObreLix.Models.DataStorage
         /// <param name="projectId">Project where document exists</param>
         /// <param name="id">Document id</param>
         /// <param name="ocrType">Ocr type selected for document</param>
-        Task<IPribevioDocument> ReadDocumentById(string projectId, string id, OcrType ocrType);
+        Task<IPribevioDocument> ReadDocumentById(string projectId, string id, OcrType ocrType = OcrType.None);
 
         /// <summary>
         /// Save project thumbnail in project directory as project id

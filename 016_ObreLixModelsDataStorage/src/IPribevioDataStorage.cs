@@ -123,8 +123,8 @@ namespace ObreLix.Models.DataStorage
         /// </summary>
         /// <param name="projectId">Project id</param>
         /// <param name="dateCreated">The date on which version is created</param>
-        /// <param name="toAdd">If change to be added or removed</param>
-        Task UpdateProjectMetadata(string projectId, string dateCreated, bool toAdd);
+        /// <param name="isVersionCreation">If change to be added or removed</param>
+        Task UpdateProjectMetadata(string projectId, string dateCreated, bool isVersionCreation);
 
         /// <summary>
         /// Get path to project directory from project id

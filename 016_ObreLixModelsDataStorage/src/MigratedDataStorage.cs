@@ -10,7 +10,6 @@ using QualeZo.Models;
 using QualeZo.Models.Documents;
 using QualeZo.Models.FinancialStatements;
 using QualeZo.Models.FinancialStatements.ReviewItems;
-using QualeZo.Models.Service.AutosaveService;
 using ObreLix.Models.DataStorage.Interfaces;
 
 namespace ObreLix.Models.DataStorage

@@ -226,14 +226,14 @@ namespace ObreLix.Models.DataStorage
         /// </summary>
         /// <param name="projectId">Project id</param>
         /// <param name="dateCreated">The date on which version is created</param>
-        /// <param name="toAdd">If change to be added or removed</param>
-        public async Task UpdateProjectMetadata(string projectId, string dateCreated, bool toAdd)
+        /// <param name="isVersionCreation">If change to be added or removed</param>
+        public async Task UpdateProjectMetadata(string projectId, string dateCreated, bool isVersionCreation)
         {
             // Must match the naming in SaveVersionAsync exactly for add and remove to find the
             // entry.
             string changeValue = $"Version_{dateCreated}.xml";
 
-            await pribevioXmlFileStorage.UpdateProjectMetadata(projectId, changeValue, toAdd);
+            await pribevioXmlFileStorage.UpdateProjectMetadata(projectId, changeValue, isVersionCreation);
         }
 
         /// <summary>

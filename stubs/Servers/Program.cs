@@ -25,6 +25,10 @@ namespace Servers
             string data = builder.Configuration["data"] ?? Directory.GetCurrentDirectory();
             string cert = builder.Configuration["cert"]
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".stub-servers", "localhost.pfx");
+            if (builder.Configuration["urls"] == null)
+            {
+                builder.WebHost.UseUrls("https://127.0.0.1:5443");
+            }
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https =>
             {

@@ -75,7 +75,7 @@ namespace Servers
             }
             return new JsonObject
             {
-                ["version"] = version.TrimStart('v') + ".0",
+                ["version"] = version.Contains('-') ? version[1..] : version[1..] + ".0",
                 ["modelVersion"] = "2022-04-30",
                 ["readResults"] = readResults,
             };

@@ -76,7 +76,7 @@ namespace IxdeLia.Index.Processor.Index
         /// </summary>
         private static Regex IbanRegex = new Regex(@"([A-Z]{2}[.-]?[0-9]{2}[.-]?(?:[A-Z0-9][.-]?){11,40})");
 
-        public static bool ValidateIban(string bankAccount, out string validatedBankAccount)
+        public static bool ValidateIban(string bankAccount, ref string validatedBankAccount)
         {
             try
             {
@@ -159,7 +159,8 @@ namespace IxdeLia.Index.Processor.Index
             {
                 var iban = match.Captures[0].ToString();
                 var x = match.Index;
-                if (ValidateIban(iban, out var extractedCleanIban))
+                string extractedCleanIban = null;
+                if (ValidateIban(iban, ref extractedCleanIban))
                 {
                     // The stored length includes separators, matching the character positions
                     // counted on the spaceless text.

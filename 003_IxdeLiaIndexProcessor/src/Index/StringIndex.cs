@@ -41,7 +41,7 @@ namespace IxdeLia.Index.Processor.Index
         {
             context.SetIndexType(IndexType.String);
             var runningIndex = 0;
-            foreach (var fragment in Regex.Split(joinedWithSpace, string.Empty))
+            foreach (var fragment in joinedWithSpace.Split(' '))
             {
                 context.SetStringRange(runningIndex, fragment.Length);
                 CheckWordAndInsert(context, fragment);

@@ -6,6 +6,7 @@ namespace IxdeLia.Index.Processor.Models
         String,
         Date,
         Decimal,
+        Amount = Decimal,
         Iban,
         FileName,
         Percentage

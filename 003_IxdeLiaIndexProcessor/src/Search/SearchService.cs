@@ -17,12 +17,12 @@ namespace IxdeLia.Index.Processor.Search
         private readonly PhraseSearchService phraseSearchService = new PhraseSearchService();
 
         public List<SearchResult> SearchForAllMatches(string query, IDocument currentDocument,
-            List<IDocument> allDocuments, Dictionary<IDocument, IndexCollection> indexes,
+            List<IDocument> indexedDocuments, Dictionary<IDocument, IndexCollection> indexes,
             IComparer<string> fileNameComparer, CultureInfo userCulture, CancellationToken? cancellationToken)
         {
             // Documents are ordered by trimmed file name with the caller's comparer so searches
             // visit files in display order.
-            var allDocumentsSorted = allDocuments
+            var allDocumentsSorted = indexedDocuments
                 .OrderBy(doc => Path.GetFileName(doc.FileName).Trim(), fileNameComparer).ToList();
             var searchQuery = new SearchQuery(query);
             var results = new List<SearchResult>();
@@ -145,8 +145,8 @@ namespace IxdeLia.Index.Processor.Search
                 // hit on the same document and page, is not added again, so overlapping index
                 // entries do not yield duplicate hits.
                 if (resultsByPage[pageNumber].Contains(location))
-                    return;
-                if (resultsByPage[pageNumber].Any(x => Contains(x, location))) return;
+                    continue;
+                if (resultsByPage[pageNumber].Any(x => Contains(x, location))) continue;
 
                 if (exactMatch)
                     exactMatchesByPage[pageNumber].Add(location);
@@ -206,7 +206,8 @@ namespace IxdeLia.Index.Processor.Search
                 // Spaces are stripped before validation so a grouped account number typed with
                 // spaces still matches; the summarized form is then compared exactly and as a
                 // substring of each index key.
-                if (IbanIndex.ValidateIban(query.OriginalText.Replace(" ", ""), out var summerizedIban))
+                string summerizedIban = null;
+                if (IbanIndex.ValidateIban(query.OriginalText.Replace(" ", ""), ref summerizedIban))
                 {
                     foreach (var kvp in index.IbanIndex.Index)
                     {

@@ -26,7 +26,7 @@ namespace IxdeLia.Index.Processor.Utils
                 { NumberFormat.EUROPEAN_UNCOMMON_SEPARATOR, NumberFormat.AMERICAN_UNCOMMON_SEPARATOR }
             };
 
-        internal static bool IsAmountAmbiguous(string value)
+        internal static bool IsAmountAmbiguous(this string value)
         {
             // A value with no separator at all cannot tell the number format apart, so it counts
             // as ambiguous too.
@@ -39,18 +39,18 @@ namespace IxdeLia.Index.Processor.Utils
         /// Unlike IsAmountAmbiguous, separator-free values are not reported here; only the
         /// three-digit-group shape needs a second parse.
         /// </summary>
-        internal static bool NeedsReparsingAmbiguous(string value)
+        internal static bool NeedsReparsingAmbiguous(this string value)
         {
             if (ambiguousRegex.Match(value).Success) return true;
             return false;
         }
 
-        internal static bool IsAmericanFormat(NumberFormat numberFormat)
+        internal static bool IsAmericanFormat(this NumberFormat numberFormat)
         {
             return numberFormat == NumberFormat.AMERICAN || numberFormat == NumberFormat.AMERICAN_UNCOMMON_SEPARATOR;
         }
 
-        internal static bool IsEuropeanFormat(NumberFormat numberFormat)
+        internal static bool IsEuropeanFormat(this NumberFormat numberFormat)
         {
             return numberFormat == NumberFormat.EUROPEAN ||
                    numberFormat == NumberFormat.EUROPEAN_UNCOMMON_SEPARATOR;
@@ -59,7 +59,7 @@ namespace IxdeLia.Index.Processor.Utils
         /// <summary>
         /// Any format without an entry in the map falls back to EUROPEAN.
         /// </summary>
-        internal static NumberFormat GetOppositeFormat(NumberFormat numberFormat)
+        internal static NumberFormat GetOppositeFormat(this NumberFormat numberFormat)
         {
             if (oppositeFormats.TryGetValue(numberFormat, out NumberFormat value))
             {

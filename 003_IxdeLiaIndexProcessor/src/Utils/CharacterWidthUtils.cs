@@ -128,7 +128,10 @@ namespace IxdeLia.Index.Processor.Utils
             .119876275604253F,
             .108635407053703F,
             .172474254834661F,
-            .0535236082262211F
+            .0535236082262211F,
+            // '}' and '~' (the last printable ASCII characters), as wide as '{' and '+'.
+            .172474254834661F,
+            .172474254834661F
         };
     }
 }

@@ -61,7 +61,7 @@ namespace IxdeLia.Index.Processor.Utils
             return IsDateAmbiguous(date);
         }
 
-        internal static bool IsDateAmbiguous(DateTime date)
+        internal static bool IsDateAmbiguous(this DateTime date)
         {
             // A day above 12 cannot be a month, and equal day and month read the same either way,
             // e.g. 3 Apr is ambiguous but 4 Apr is not.

@@ -34,13 +34,5 @@ namespace IxdeLia.Index.Processor.Utils
 
             dict[key].AddRange(values);
         }
-
-        /// <summary>
-        /// A null comparer makes HashSet use the default equality.
-        /// </summary>
-        public static HashSet<T> ToHashSet<T>(this IEnumerable<T> source, IEqualityComparer<T> comparer = null)
-        {
-            return new HashSet<T>(source, comparer);
-        }
     }
 }

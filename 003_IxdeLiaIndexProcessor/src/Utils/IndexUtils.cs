@@ -17,7 +17,7 @@ namespace IxdeLia.Index.Processor.Utils
         /// location, so both lists stay parallel and Count equals their length.
         /// </summary>
         internal static Dictionary<int, IndexForPage<T>> SortIndexByPage<T>(
-            IDictionary<T, List<IndexedLocation>> index, HashSet<IndexedLocation> notInMainOrientation,
+            this IDictionary<T, List<IndexedLocation>> index, HashSet<IndexedLocation> notInMainOrientation,
             bool filterPercentages = false)
         {
             Dictionary<int, IndexForPage<T>> indexOrderByPageNumber = new Dictionary<int, IndexForPage<T>>();
@@ -57,7 +57,7 @@ namespace IxdeLia.Index.Processor.Utils
         /// A page number of -1 means all pages.
         /// </summary>
         internal static IEnumerable<DecimalIndexedLocationTuple> GetAllDecimalIndexedLocationTuplesForIndex(
-            Dictionary<decimal, List<IndexedLocation>> amountIndex, int pageNumber = -1)
+            this Dictionary<decimal, List<IndexedLocation>> amountIndex, int pageNumber = -1)
         {
             if (pageNumber != -1)
             {
@@ -131,7 +131,7 @@ namespace IxdeLia.Index.Processor.Utils
                     var rightDistance = lamaBound.Left - candidateBounds.Right;
                     var angleDifference = Math.Abs(lamaAngle - candidateAngle);
                     var angleIsSimilar = angleDifference <= MAX_MERGE_WORD_ANGLE_DIFFERENCE;
-                    var vertOverlap = lamaBound.Top.CoordsOverlap(lamaBound.Bottom,
+                    var vertOverlap = NumberUtils.CoordsOverlap(lamaBound.Top, lamaBound.Bottom,
                         candidateBounds.Top, candidateBounds.Bottom, 0.99f);
                     if (vertOverlap
                         && angleIsSimilar

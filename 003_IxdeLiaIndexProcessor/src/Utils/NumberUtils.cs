@@ -4,7 +4,7 @@ namespace IxdeLia.Index.Processor.Utils
 {
     internal static class NumberUtils
     {
-        internal static bool CoordsOverlap(double aStart, double aEnd, double bStart, double bEnd,
+        internal static bool CoordsOverlap(this double aStart, double aEnd, double bStart, double bEnd,
             double overlapFraction = 0.001)
         {
             // Overlap is measured against each range's own length, so a short range lying inside a

@@ -7,19 +7,19 @@ namespace IxdeLia.Index.Processor.Utils
 {
     internal static class RectangleFUtils
     {
-        internal static bool RectanglesOverlap(RectangleF a, RectangleF b, double overlapFraction)
+        internal static bool RectanglesOverlap(this RectangleF a, RectangleF b, double overlapFraction)
         {
             var overlap = a.Intersection(b).Area();
             // A zero-area rectangle gives NaN or infinity here; NaN compares false, infinity true.
             return (overlap / b.Area() > overlapFraction || overlap / a.Area() > overlapFraction);
         }
 
-        internal static bool XOverlapMoreThan(RectangleF a, RectangleF b, double overlapFraction)
+        internal static bool XOverlapMoreThan(this RectangleF a, RectangleF b, double overlapFraction)
         {
             return CoordsOverlapMoreThan(a.Left, a.Right, b.Left, b.Right, overlapFraction);
         }
 
-        internal static bool YOverlapMoreThan(RectangleF a, RectangleF b, double overlapFraction)
+        internal static bool YOverlapMoreThan(this RectangleF a, RectangleF b, double overlapFraction)
         {
             return CoordsOverlapMoreThan(a.Top, a.Bottom, b.Top, b.Bottom, overlapFraction);
         }
@@ -27,7 +27,7 @@ namespace IxdeLia.Index.Processor.Utils
         /// <summary>
         /// Min and Max throw on an empty sequence, so at least one rectangle is needed.
         /// </summary>
-        internal static RectangleF Union(IEnumerable<RectangleF> rects)
+        internal static RectangleF Union(this IEnumerable<RectangleF> rects)
         {
             var top = rects.Min(r => r.Top);
             var left = rects.Min(r => r.Left);

@@ -18,7 +18,7 @@ namespace IxdeLia.Index.Processor.Utils
             return sentencesToProcess.OrderBy(s => s.Rect.Top).ToList();
         }
 
-        internal static bool GetSentenceAbove(List<Sentence> orderedSentences, int baseSentenceIndex,
+        internal static bool GetSentenceAbove(this List<Sentence> orderedSentences, int baseSentenceIndex,
             out Sentence sentenceAbove)
         {
             sentenceAbove = null;
@@ -76,7 +76,7 @@ namespace IxdeLia.Index.Processor.Utils
             return false;
         }
 
-        internal static int GetIndexOfFirstSentenceAbove(List<Sentence> orderedSentences, int baseSentenceIndex)
+        internal static int GetIndexOfFirstSentenceAbove(this List<Sentence> orderedSentences, int baseSentenceIndex)
         {
             var baseSentence = orderedSentences[baseSentenceIndex];
             // Index 0 is never checked, and 0 is also what the method returns when no sentence is

@@ -13,8 +13,9 @@ namespace IxdeLia.Index.Processor.Utils
     static class StringUtils
     {
         internal static readonly string[] AllDashes = new string[] { "-", "‐", "‑", "‒", "–", "—", "―", "−", "﹘", "﹣", "－", "­", "△", "-" };
+        private const string Hyphens = "-‐‑\u00AD﹣－";
         private static Regex isArabicRegex = new Regex(@"[\u0600-\u06FF]|[\u0750-\u077F]|[\uFB50-ﰿ]|[\uFE70-ﻼ]"); //The Unicode ranges for Arabic characters
-        private static Regex IsCJKRegex = new Regex(@"[\u3300-\u33FF]|[\uFE30-\uFE4F]|[\uF900-\uFAFF]|[\u0020-\u007E]|[\u1F300-\u1F5FF]|[\u1F900-\u1F9FF]|[\u2000-\u206F]|[\u2100-\u214F]|[\u2150-\u218F]|[\u2190-\u21FF]|[\u2200-\u22ff]|[\u2300-\u23ff]|[\u2460-\u24ff]|[\u2500-\u25FF]|[\u2590-\u25ff]|[\u2600-\u26FF]|[\u2700-\u27BF]|[\u27c0-\u27ef]|[\u2970-\u29ff]|[\u2b00-\u2bff]|[\u2c00-\u2c5f]|[\u2ff0-\u2fff]|[\u3000-\u303F]"); // Chinese|Japanese ranges refer https://stackoverflow.com/questions/21109335/regular-expression-detecting-chinese-character-in-java 
+        private static Regex IsCJKRegex = new Regex(@"[\u4E00-\u9FEE]|[\u3400-\u3600]|[\uAA00-\uFAFF]"); // Chinese|Japanese ranges refer https://stackoverflow.com/questions/21109335/regular-expression-detecting-chinese-character-in-java 
         private static Regex IsKoreanRegex = new Regex(@"[\uAC00-\uD7AF]|[\u1100-\u11FF]|[\u3130-\u318F]|[\uA960-\uA97F]|[\uD7B0-\uD7FF]"); //The Unicode ranges for Korean characters
         private static Regex IsJapaneseRegex = new Regex(@"[\u3000-\u303F]|[\u3040-\u309F]|[\u30A0-\u30FF]|[\uFF00-\uFFEF]"); //The Unicode ranges for Japanese characters
         /// <summary>
@@ -35,11 +36,15 @@ namespace IxdeLia.Index.Processor.Utils
         /// </summary>
         /// <param name="str"></param>
         /// <returns></returns>
-        internal static string RemoveSpecialCharactersAndLowerCase(string str, bool removePunctuations = true, bool removeSymbols = true)
+        /// <param name="filterDashes">Also drops the dash variants of AllDashes that are not hyphens.</param>
+        /// <param name="filterHyphens">Also drops the hyphen variants (see Hyphens), e.g. the soft hyphen, which is no punctuation.</param>
+        internal static string RemoveSpecialCharactersAndLowerCase(this string str, bool removePunctuations = true, bool removeSymbols = true, bool filterDashes = false, bool filterHyphens = false)
         {
             StringBuilder sb = new StringBuilder();
             foreach (char c in str)
             {
+                if (AllDashes.Contains(c.ToString()) && (Hyphens.Contains(c) ? filterHyphens : filterDashes))
+                    continue;
                 if ((!removePunctuations || !char.IsPunctuation(c)) && (!removeSymbols || !char.IsSymbol(c)))
                     sb.Append(c);
             }
@@ -241,18 +246,22 @@ namespace IxdeLia.Index.Processor.Utils
         /// <param name="text"></param>
         /// <param name="textWidth"></param>
         /// <param name="distance"></param>
-        /// <param name="isLeftEdge"></param>
+        /// <param name="onLeft"></param>
         /// <returns></returns>
-        internal static int GetCharAtRectangleEdge(string text, double textWidth, double distance, bool isLeftEdge)
+        internal static int GetCharAtRectangleEdge(string text, double textWidth, double distance, bool onLeft)
         {
             if (string.IsNullOrWhiteSpace(text) || textWidth <= 0d || distance < 0)
                 return 0;
             if (distance > textWidth)
                 return text.Length - 1;
 
+            // Outside printable ASCII every character is taken to have the same width.
+            if (text.Any(c => c > 126 || c < 32))
+                return (int)Math.Round(distance / (textWidth / text.Length));
+
             double sizeRatio = GetSizeRatio(text, textWidth);
 
-            if (isLeftEdge)
+            if (onLeft)
             {
                 double leftEdgePosition = 0;
                 for (int i = 0; i < text.Length; i++)

@@ -18,7 +18,7 @@ namespace IxdeLia.Serialization.Xml
         /// <summary>
         /// Null isEmbedded yields StorageType.Unknown; true means Database, false means Disk.
         /// </summary>
-        public static DocumentMetadataDao DeserializeDocument(XElement documentElement, IEnumerable<DocumentGroupDao> documentGroups, bool? isEmbedded)
+        public static DocumentMetadataDao DeserializeDocument(this XElement documentElement, IEnumerable<DocumentGroupDao> documentGroups, bool? isEmbedded = null)
         {
             if (documentElement is null)
             {

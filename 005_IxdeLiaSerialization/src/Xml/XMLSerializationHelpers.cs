@@ -24,7 +24,7 @@ namespace IxdeLia.Serialization.Xml
         /// Returns the unqualified set only when no namespaced children exist; the two are never
         /// merged.
         /// </summary>
-        public static System.Collections.Generic.IEnumerable<XElement> GetElementsByName(XElement element, string name, string ns = "http://ixdelia")
+        public static System.Collections.Generic.IEnumerable<XElement> GetElementsByName(this XElement element, string name, string ns = "http://ixdelia")
         {
             if (element is null)
             {

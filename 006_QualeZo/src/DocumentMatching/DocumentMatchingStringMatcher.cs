@@ -19,7 +19,7 @@ public static class DocumentMatchingStringMatcher
     /// Returns adjacency matches if any exist; otherwise returns the longest proximity runs, or
     /// every single string hit when no run longer than one is found.
     /// </summary>
-    public static List<PotentialMatch> Run(Models.Document doc, AutomationCollection stringLocations,
+    public static List<PotentialMatch> Run(QualeZo.Models.Document doc, AutomationCollection stringLocations,
         bool sizeRelativeMatching)
     {
         var filteredStringIndexes = new List<List<IndexedLocation>>(stringLocations.Count);
@@ -37,7 +37,7 @@ public static class DocumentMatchingStringMatcher
     /// so list position i always means input i.
     /// </summary>
     private static void FillWordBasedStringLookups(List<List<IndexedLocation>> filteredStringIndexes,
-        List<HashSet<IndexedLocation>> indexedLocationsInOrder, Models.Document doc, AutomationCollection stringLocations)
+        List<HashSet<IndexedLocation>> indexedLocationsInOrder, QualeZo.Models.Document doc, AutomationCollection stringLocations)
     {
         for (var i = 0; i < stringLocations.Count; i++)
         {

@@ -1,3 +1,4 @@
+using System;
 namespace QualeZo.Models;
 
 public class AzureResultSnip : Snip

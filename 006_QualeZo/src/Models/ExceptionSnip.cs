@@ -1,3 +1,4 @@
+using System;
 using QualeZo.Models.Snips;
 using System.Drawing;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using QualeZo.Utils;
+using QualeZo.Models.Extraction.Form;
 
 namespace QualeZo.Models
 {

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using QualeZo.Models.Serialization;
 using System.Collections;
 using System.Xml.Linq;

@@ -16,7 +16,7 @@ using QualeZo.Interfaces;
 using QualeZo.Models.Documents;
 using QualeZo.Models.Snips;
 using QualeZo.Utils;
-using Document = QualeZo.Models.Documents.Document;
+using Document = QualeZo.Models.Document;
 using DevExpress.Pdf;
 using IndexType = IxdeLia.Index.Processor.Models.IndexType;
 

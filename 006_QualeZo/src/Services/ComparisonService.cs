@@ -8,6 +8,7 @@ using System;
 using QualeZo.Utils;
 using BitMiracle.Docotic.Pdf;
 using QualeZo.Models;
+using IDocument = QualeZo.Models.Documents.IDocument;
 
 namespace QualeZo.Services
 {

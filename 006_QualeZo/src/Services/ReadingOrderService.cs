@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Extensions.Options;
+using IDocument = QualeZo.Models.Documents.IDocument;
 
 namespace QualeZo.Services
 {

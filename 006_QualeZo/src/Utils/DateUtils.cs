@@ -53,7 +53,7 @@ namespace QualeZo.Utils
         /// Takes a decimal so parsed amounts can be tested directly; 2023.5 passes when it lies
         /// within the range.
         /// </summary>
-        public static bool WithinValidYearRange(decimal year) => year >= MIN_YEAR && year <= MAX_YEAR;
+        public static bool WithinValidYearRange(this decimal year) => year >= MIN_YEAR && year <= MAX_YEAR;
 
         /// <summary>
         /// Text of eight digits in a row, or text with the year first, settles the day and month

@@ -12,7 +12,7 @@ namespace QualeZo.Utils
 {
     public static class IndexUtils
     {
-        public static IndexForPage<T>[] SortIndexByPage<T>(IDictionary<T, List<IndexedLocation>> index, HashSet<IndexedLocation> notInMainOrientation, IDocument processorDocument, bool filterPercentages = false)
+        public static IndexForPage<T>[] SortIndexByPage<T>(this IDictionary<T, List<IndexedLocation>> index, HashSet<IndexedLocation> notInMainOrientation, IDocument processorDocument, bool filterPercentages = false)
         {
             // The array holds one slot more than the page count so a location's PageNumber can
             // index it directly. Slot 0 is created like every other slot, and pages past
@@ -163,7 +163,7 @@ namespace QualeZo.Utils
             }
         }
 
-        public static List<IndexValue<T>> GetIndexesOnLine<T>(IndexForPage<T> indexForPage, RectangleF rectangleOnLine)
+        public static List<IndexValue<T>> GetIndexesOnLine<T>(this IndexForPage<T> indexForPage, RectangleF rectangleOnLine)
         {
             var list = new List<IndexValue<T>>();
             for (int i = 0; i < indexForPage.Count; i++)
@@ -184,7 +184,7 @@ namespace QualeZo.Utils
             return list;
         }
 
-        public static List<List<IndexValue<T>>> GroupLocationsByLine<T>(IEnumerable<IndexValue<T>> locations, bool rtl = false)
+        public static List<List<IndexValue<T>>> GroupLocationsByLine<T>(this IEnumerable<IndexValue<T>> locations, bool rtl = false)
         {
             var locationsPerLine = new List<List<IndexValue<T>>>();
 
@@ -216,7 +216,7 @@ namespace QualeZo.Utils
             return locationsPerLine.OrderBy(line => line.First().Rectangle.MiddleY()).ToList();
         }
 
-        public static List<List<ValueTuple<T, RectangleF>>> GroupLocationsByLine<T>(IEnumerable<ValueTuple<T, RectangleF>> locations, bool rtl = false)
+        public static List<List<ValueTuple<T, RectangleF>>> GroupLocationsByLine<T>(this IEnumerable<ValueTuple<T, RectangleF>> locations, bool rtl = false)
         {
             var locationsPerLine = new List<List<ValueTuple<T, RectangleF>>>();
 
@@ -244,7 +244,7 @@ namespace QualeZo.Utils
             return locationsPerLine.OrderBy(line => line.First().Item2.MiddleY()).ToList();
         }
 
-        public static Dictionary<int, List<IndexedLocation>> GroupIndexedLocationsByLinesWithOffset(IndexForPage<string> indexes, int offset, bool rotated = false)
+        public static Dictionary<int, List<IndexedLocation>> GroupIndexedLocationsByLinesWithOffset(this IndexForPage<string> indexes, int offset, bool rotated = false)
         {
             // Locations are bucketed by their centre rounded to a whole unit: centre X when
             // rotated, centre Y otherwise. Buckets are sorted by that key.
@@ -278,7 +278,7 @@ namespace QualeZo.Utils
         /// Reports a two-column layout if an empty vertical gap exists near the page's horizontal
         /// centre. The centre line is written to the out parameter.
         /// </summary>
-        public static bool PageHasTwoColumnLayout(IndexForPage<string> indexForPage, double pageWidth, double pageHeight, out float centerLine)
+        public static bool PageHasTwoColumnLayout(this IndexForPage<string> indexForPage, double pageWidth, double pageHeight, out float centerLine)
         {
             // Vertical probes are half the page height tall and start at 0, 1/8 and 2/8 of the
             // page height.
@@ -352,7 +352,7 @@ namespace QualeZo.Utils
             return false;
         }
 
-        public static List<IndexValue<T>> GetIndexesOnLineTwoColumnLayout<T>(IndexForPage<T> indexForPage, RectangleF rectangleOnLine, double centerLine)
+        public static List<IndexValue<T>> GetIndexesOnLineTwoColumnLayout<T>(this IndexForPage<T> indexForPage, RectangleF rectangleOnLine, double centerLine)
         {
             var list = GetIndexesOnLine(indexForPage, rectangleOnLine);
             // A value whose middle lies exactly on the centre line is left out on both sides.
@@ -375,7 +375,7 @@ namespace QualeZo.Utils
         /// line, then top edge. Equal tops count as before only if the first ends left of where the
         /// second starts. Identical positions return false.
         /// </summary>
-        public static bool LocationOnLineBeforeOtherLocation<T>(IndexValue<T> first, IndexValue<T> second, float centerLine)
+        public static bool LocationOnLineBeforeOtherLocation<T>(this IndexValue<T> first, IndexValue<T> second, float centerLine)
         {
             if (first.IndexedLocation.PageNumber < second.IndexedLocation.PageNumber)
                 return true;

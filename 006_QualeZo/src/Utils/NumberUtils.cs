@@ -13,7 +13,7 @@ namespace QualeZo.Utils
         /// </summary>
         static readonly decimal MAX_LONG_VALUE_AS_DEC = Convert.ToDecimal((long) 9223372036854775807);
 
-        public static bool CoordsOverlap(double aStart, double aEnd,
+        public static bool CoordsOverlap(this double aStart, double aEnd,
             double bStart, double bEnd, double overlapFraction = 0.001)
         {
             // Length of the shared interval, clamped to 0 when the two ranges are apart.
@@ -113,7 +113,7 @@ namespace QualeZo.Utils
             return true;
         }
 
-        public static int GetSignificantDecimalPlaces(decimal number)
+        public static int GetSignificantDecimalPlaces(this decimal number)
         {
             if (number % 1 == 0)
             {
@@ -139,7 +139,7 @@ namespace QualeZo.Utils
                        significantPlaces);
         }
 
-        public static int ExtractNumericPart(string text)
+        public static int ExtractNumericPart(this string text)
         {
             // RightToLeft takes the last run of digits: "page12v3" gives 3.
             var regExValue = Regex.Match(text, @"\d+", RegexOptions.RightToLeft).Value;

@@ -696,7 +696,7 @@ namespace QualeZo.Utils
 
 			List<string> tempAttachmentFiles = new List<string>();
 
-			using (Storage.Message msg = new Storage.Message(filePath, FileAccess.Read))
+			using (global::MsgReader.Outlook.Storage.Message msg = new global::MsgReader.Outlook.Storage.Message(filePath, FileAccess.Read))
 			{
 				string header = CreateMSGEmailHeader(msg);
 
@@ -727,9 +727,9 @@ namespace QualeZo.Utils
 				}
 				foreach (var part in msg.Attachments)
 				{
-					if (part is Storage.Attachment)
+					if (part is global::MsgReader.Outlook.Storage.Attachment)
 					{
-						Storage.Attachment attachment = (Storage.Attachment)part;
+						global::MsgReader.Outlook.Storage.Attachment attachment = (global::MsgReader.Outlook.Storage.Attachment)part;
 
 						string? attctmntPath = GetAttachmentPath(tempFileDir, attachment.FileName);
 						if (attctmntPath == null)
@@ -913,7 +913,7 @@ namespace QualeZo.Utils
 			Directory.Delete(tempFileDir, true);
 		}
 
-		private static string CreateMSGEmailHeader(Storage.Message msg)
+		private static string CreateMSGEmailHeader(global::MsgReader.Outlook.Storage.Message msg)
 		{
 			StringBuilder sb = new StringBuilder();
 
@@ -926,7 +926,7 @@ namespace QualeZo.Utils
 			{
 				sb.Append($"<tr><td style=\"font-weight: bold;\">Sent:</td><td>{msg.SentOn.Value.DateTime.ToString("U", System.Globalization.CultureInfo.InvariantCulture)}</td></tr>");
 			}
-			AddMultiItemLineToEmailHeader(sb, "Attachments", ((List<object>)msg.Attachments).Where(a => a is Storage.Attachment).Cast<Storage.Attachment>().Select(attachment => attachment.FileName));
+			AddMultiItemLineToEmailHeader(sb, "Attachments", ((List<object>)msg.Attachments).Where(a => a is global::MsgReader.Outlook.Storage.Attachment).Cast<global::MsgReader.Outlook.Storage.Attachment>().Select(attachment => attachment.FileName));
 			sb.Append("</table>");
 			sb.Append("<br />");
 			return sb.ToString();

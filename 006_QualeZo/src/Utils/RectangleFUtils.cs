@@ -8,17 +8,17 @@ namespace QualeZo.Utils
 {
     public static class RectangleFUtils
     {
-        public static bool RectanglesOverlap(RectangleF a, RectangleF b, double overlapFraction)
+        public static bool RectanglesOverlap(this RectangleF a, RectangleF b, double overlapFraction)
         {
             var intersectingArea = RectangleFExtensions.Area(RectangleFExtensions.Intersection(a, b));
             return intersectingArea / RectangleFExtensions.Area(b) > overlapFraction || intersectingArea / RectangleFExtensions.Area(a) > overlapFraction;
         }
 
-        public static bool XOverlapMoreThan(RectangleF a, RectangleF b, double overlapFraction)
+        public static bool XOverlapMoreThan(this RectangleF a, RectangleF b, double overlapFraction)
         {
             return NumberUtils.CoordsOverlap(a.Left, a.Right, b.Left, b.Right, overlapFraction);
         }
-        public static bool YOverlapMoreThan(RectangleF a, RectangleF b, double overlapFraction)
+        public static bool YOverlapMoreThan(this RectangleF a, RectangleF b, double overlapFraction)
         {
             return NumberUtils.CoordsOverlap(a.Top, a.Bottom, b.Top, b.Bottom, overlapFraction);
         }
@@ -36,7 +36,7 @@ namespace QualeZo.Utils
             return convertableToRectangleFs.Select(loc => loc.ToRectangleF()).Aggregate(RectangleF.Union);
         }
 
-        public static PointF GetCenter(RectangleF rect)
+        public static PointF GetCenter(this RectangleF rect)
         {
             return new PointF(rect.X + (rect.Width / 2), rect.Y + (rect.Height / 2));
         }
@@ -47,7 +47,7 @@ namespace QualeZo.Utils
             bool y = NumberUtils.CoordsOverlap(rect.Top, rect.Bottom, target.Top, target.Bottom, 0.5);
             return x && y;
         }
-        public static double GetTopLeftCornerDistance(RectangleF a, RectangleF b)
+        public static double GetTopLeftCornerDistance(this RectangleF a, RectangleF b)
         {
             double yDiff = a.Top - b.Top;
             double xDiff = a.Left - b.Left;

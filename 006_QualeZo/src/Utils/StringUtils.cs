@@ -146,7 +146,7 @@ namespace QualeZo.Utils
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         }
 
-        public static string RemoveSpecialCharactersAndLowerCase(string str, bool removePunctuations = true, bool removeSymbols = true)
+        public static string RemoveSpecialCharactersAndLowerCase(this string str, bool removePunctuations = true, bool removeSymbols = true)
         {
             var sbuilder = new StringBuilder();
 
@@ -262,7 +262,7 @@ namespace QualeZo.Utils
             return IsKoreanRegex.IsMatch(word);
         }
 
-        public static MatchCollection GetJapaneseChineseCharacterMatches(string text)
+        public static MatchCollection GetJapaneseChineseCharacterMatches(this string text)
         {
             return Regex.Matches(text, @"[\u4E00-\u9FFF]");
         }
@@ -423,7 +423,7 @@ namespace QualeZo.Utils
             return text.Take(charIndex).Sum(c => AsciiCharacterWidths[c - 32]) * charSizeMod;
         }
 
-        public static string FormatDecimalForUI(decimal val)
+        public static string FormatDecimalForUI(this decimal val)
         {
             return Regex.Replace(
                 String.Format("{0:n}", val),  // Turn 1234.50 into 1,234.50
@@ -442,7 +442,7 @@ namespace QualeZo.Utils
             return (StringUtils.IsArabic(word) || StringUtils.IsHebrew(word));
         }
 
-        public static string ConvertCamelCaseToSpaced(string input)
+        public static string ConvertCamelCaseToSpaced(this string input)
         {
             string spaced = Regex.Replace(input, @"([A-Z])([A-Z])([a-z])|([a-z])([A-Z])", "$1$4 $2$3$5");
             return spaced;
@@ -468,7 +468,7 @@ namespace QualeZo.Utils
             return false;
         }
 
-        public static int LevenshteinDistance(string string1, string string2)
+        public static int LevenshteinDistance(this string string1, string string2)
         {
 
             if (string1 == null || string2 == null) return -1;

@@ -84,7 +84,7 @@ namespace IxdeLia.Wpf.Common.Behaviors
             return (bool)frameworkElement.GetValue(BringIntoFocusProperty);
         }
 
-        public static void SetBringIntoFocus(FrameworkElement frameworkElement, string value)
+        public static void SetBringIntoFocus(FrameworkElement frameworkElement, bool value)
         {
             frameworkElement.SetValue(BringIntoFocusProperty, value);
         }

@@ -12,5 +12,6 @@ namespace IxdeLia.Wpf.Common.Extensions
         TextMarkup,
         CheckMarkup,
         CrossMarkup,
+        DragDropDragCursor,
     }
 }

@@ -155,6 +155,13 @@ namespace IxdeLia.Wpf.Common.Extensions
         [Description("\uE8E7")]
         FontDecrease,
         [Description("\uED67")]
-        InkingColorFill
+        InkingColorFill,
+        [Description("\uE947")]
+        CalculatorMultiply,
+        /// <summary>
+        /// Blank glyph, for controls that show no icon until one is set.
+        /// </summary>
+        [Description("")]
+        Empty
     }
 }

@@ -69,7 +69,7 @@ namespace IxdeLia.Wpf.Common.Extensions
                                 {
                                     // Opens the link in the shell's default handler; failures are
                                     // logged, not thrown.
-                                    Process.Start(new ProcessStartInfo(args.Uri.AbsoluteUri));
+                                    Process.Start(new ProcessStartInfo(args.Uri.AbsoluteUri) { UseShellExecute = true });
                                 }
                                 catch (Exception ex)
                                 {

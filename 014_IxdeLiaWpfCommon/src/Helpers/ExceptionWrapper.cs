@@ -18,7 +18,7 @@ namespace IxdeLia.Wpf.Common.Helpers
             catch (Exception ex)
             {
                 // Logging is skipped when the logger delegate returns null.
-                Services.GetLogger()?.Error(callerName, ex);
+                Services.GetLogger?.Invoke()?.Error(callerName, ex);
             }
         }
 
@@ -30,7 +30,7 @@ namespace IxdeLia.Wpf.Common.Helpers
             }
             catch (Exception ex)
             {
-                Services.GetLogger()?.Error(callerName, ex);
+                Services.GetLogger?.Invoke()?.Error(callerName, ex);
                 // Callers get default(T) on failure, for example null for reference types.
                 return default;
             }

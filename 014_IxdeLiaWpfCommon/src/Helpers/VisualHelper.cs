@@ -8,7 +8,7 @@ namespace IxdeLia.Wpf.Common.Helpers
         /// <summary>
         /// Walks up the visual tree and returns the nearest ancestor of type T, or null.
         /// </summary>
-        public static T FindAncestor<T>(DependencyObject current) where T : DependencyObject
+        public static T FindAncestor<T>(this DependencyObject current) where T : DependencyObject
         {
             //move to parent
             current = VisualTreeHelper.GetParent(current);

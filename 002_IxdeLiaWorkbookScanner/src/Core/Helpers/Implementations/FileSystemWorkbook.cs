@@ -7,7 +7,7 @@ namespace IxdeLia.WorkbookScanner.Core.Helpers.Implementations
     {
         public void OpenInNewWindow(string filename)
         {
-            Process.Start(filename);
+            Process.Start(new ProcessStartInfo(filename) { UseShellExecute = true });
         }
     }
 }

@@ -28,8 +28,8 @@ namespace IxdeLia.WorkbookScanner.Core.Helpers.Implementations
 
         public void ShowMessageBox(string header, string message)
         {
-            var okBtn = new MessageBoxButtonViewModel(MessageBoxButtonType.Ok, CommonControls.Properties.Resources.MessageBox_OkButton);
-            var window = new MessageBoxWindow(new MessageBoxWindowViewModel(new[] { okBtn }, header: header, message: message, icon: MessageBoxImage.None));
+            var okBtn = new MessageBoxButtonViewModel(MessageBoxButtonType.Ok, CommonControls.Properties.Resources.MessageBox_OkButton, isCancel: true, isDefault: true, isDelete: false);
+            var window = new MessageBoxWindow(new MessageBoxWindowViewModel(new[] { okBtn }, title: header, header: header, message: message, image: MessageBoxImage.None));
             window.Owner = Application.Current.MainWindow;
             window.ShowDialog();
         }

@@ -1,5 +1,5 @@
 using System.IO.Abstractions;
-using IxdeLia.OpenXml.Constants;
+using static IxdeLia.OpenXml.Constants;
 using IxdeLia.OpenXml.Interfaces;
 using IxdeLia.WorkbookScanner.Core.Logging.Interfaces;
 using IxdeLia.WorkbookScanner.Core.Search.Interfaces;

@@ -33,7 +33,7 @@ namespace IxdeLia.WorkbookScanner.Core.Search.Implementations
 
                     if (customXmlDocumentsMetadata.Any())
                     {
-                        ixdeLiaWorkbook = new IxdeLiaWorkbook(isIxdeLiaWorkbook: true, isCorruptOrProtected: false, customXmlDocumentsMetadata, path);
+                        ixdeLiaWorkbook = new IxdeLiaWorkbook(isIxdeLiaWorkbook: true, isWorkbookInaccessible: false, customXmlDocumentsMetadata, path);
                         return ixdeLiaWorkbook;
                     }
                 }
@@ -44,16 +44,16 @@ namespace IxdeLia.WorkbookScanner.Core.Search.Implementations
                 if (hiddenSheetData != null)
                 {
                     var hiddenSheetDocumentsMetadata = HiddenSheetDataTransformer.Transform(hiddenSheetData);
-                    ixdeLiaWorkbook = new IxdeLiaWorkbook(isIxdeLiaWorkbook: true, isCorruptOrProtected: false, hiddenSheetDocumentsMetadata, path);
+                    ixdeLiaWorkbook = new IxdeLiaWorkbook(isIxdeLiaWorkbook: true, isWorkbookInaccessible: false, hiddenSheetDocumentsMetadata, path);
                 }
             }
             catch (Exception)
             {
-                ixdeLiaWorkbook = new IxdeLiaWorkbook(isIxdeLiaWorkbook: false, isCorruptOrProtected: true, Enumerable.Empty<DocumentMetadataDao>(), path);
+                ixdeLiaWorkbook = new IxdeLiaWorkbook(isIxdeLiaWorkbook: false, isWorkbookInaccessible: true, Enumerable.Empty<DocumentMetadataDao>(), path);
             }
 
             // Return a workbook without data if no data was found.
-            return ixdeLiaWorkbook ?? new IxdeLiaWorkbook(isIxdeLiaWorkbook: false, isCorruptOrProtected: false, Enumerable.Empty<DocumentMetadataDao>(), path);
+            return ixdeLiaWorkbook ?? new IxdeLiaWorkbook(isIxdeLiaWorkbook: false, isWorkbookInaccessible: false, Enumerable.Empty<DocumentMetadataDao>(), path);
         }
     }
 }
