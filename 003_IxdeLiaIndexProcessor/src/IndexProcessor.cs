@@ -25,12 +25,16 @@ namespace IxdeLia.Index.Processor
             this.UserCulture = userCulture;
         }
 
+        private bool overrideDefaultPostProcessors;
+
         /// <summary>
         /// Each call replaces the earlier set for that position; it does not add to it. Returns
-        /// this so calls can be chained.
+        /// this so calls can be chained. With override_defaults the built-in processors do not
+        /// run, only the ones given here.
         /// </summary>
-        public IndexProcessor WithPostProcessors(IEnumerable<IIndexPostProcessor> postProcessors, bool beforeOtherProcessors)
+        public IndexProcessor WithPostProcessors(IEnumerable<IIndexPostProcessor> postProcessors, bool beforeOtherProcessors = false, bool override_defaults = false)
         {
+            overrideDefaultPostProcessors |= override_defaults;
             if (beforeOtherProcessors)
             {
                 extraPostProcessorsBefore = postProcessors;
@@ -60,7 +64,7 @@ namespace IxdeLia.Index.Processor
         {
             // The built-in cleanup runs in this order: overlaps between different indexes, then
             // duplicates, then ambiguous dates.
-            IEnumerable<IIndexPostProcessor> postProcessors = new List<IIndexPostProcessor>
+            IEnumerable<IIndexPostProcessor> postProcessors = overrideDefaultPostProcessors ? new List<IIndexPostProcessor>() : new List<IIndexPostProcessor>
             {
                 new CrossIndexOverlapRemovalPostProcessor(),
                 new DuplicateRemovalPostProcessor(),

@@ -371,9 +371,44 @@ namespace BitMiracle.Docotic.Pdf
         internal PdfPath(PdfPage page, PigPath path) : base(PdfPageObjectType.Path)
         {
             var subpaths = new List<PdfSubpath>();
-            foreach (PdfSubpath.Equals(null, null) ? null : path)
+            foreach (UglyToad.PdfPig.Core.PdfSubpath subpath in path)
             {
+                var segments = new List<PdfPathSegment>();
+                foreach (var command in subpath.Commands)
+                {
+                    switch (command)
+                    {
+                        case UglyToad.PdfPig.Core.PdfSubpath.Move move:
+                            segments.Add(new PdfPointSegment(page.ToTopLeft(move.Location)));
+                            break;
+                        case UglyToad.PdfPig.Core.PdfSubpath.Line line:
+                            segments.Add(new PdfLineSegment(page.ToTopLeft(line.From), page.ToTopLeft(line.To)));
+                            break;
+                        case UglyToad.PdfPig.Core.PdfSubpath.CubicBezierCurve cubic:
+                            segments.Add(new PdfBezierSegment(page.ToTopLeft(cubic.StartPoint), page.ToTopLeft(cubic.FirstControlPoint),
+                                page.ToTopLeft(cubic.SecondControlPoint), page.ToTopLeft(cubic.EndPoint)));
+                            break;
+                        case UglyToad.PdfPig.Core.PdfSubpath.QuadraticBezierCurve quad:
+                            PigPoint s = quad.StartPoint, c = quad.ControlPoint, e = quad.EndPoint;
+                            segments.Add(new PdfBezierSegment(page.ToTopLeft(s),
+                                page.ToTopLeft(new PigPoint(s.X + 2 * (c.X - s.X) / 3, s.Y + 2 * (c.Y - s.Y) / 3)),
+                                page.ToTopLeft(new PigPoint(e.X + 2 * (c.X - e.X) / 3, e.Y + 2 * (c.Y - e.Y) / 3)), page.ToTopLeft(e)));
+                            break;
+                        case UglyToad.PdfPig.Core.PdfSubpath.Close:
+                            segments.Add(new PdfPathSegment(PdfPathSegmentType.ClosePath));
+                            break;
+                    }
+                }
+                subpaths.Add(new PdfSubpath(segments));
             }
+            PaintMode = path.IsFilled && path.IsStroked ? PdfDrawMode.FillAndStroke : path.IsFilled ? PdfDrawMode.Fill : PdfDrawMode.Stroke;
+            FillMode = path.FillingRule == FillingRule.EvenOdd ? PdfFillMode.Alternate : PdfFillMode.Winding;
+            ClipMode = path.IsClipping ? FillMode : null;
+            Brush = new PdfBrushInfo(PdfPage.ColorOf(path.FillColor));
+            var dash = path.LineDashPattern;
+            Pen = new PdfPenInfo(PdfPage.ColorOf(path.StrokeColor), (double)path.LineWidth,
+                dash.HasValue && dash.Value.Array.Count > 0 ? new PdfDashPattern(dash.Value.Array.ToArray(), dash.Value.Phase) : new PdfDashPattern(),
+                (PdfLineCap)(int)path.LineCapStyle, (PdfLineJoin)(int)path.LineJoinStyle);
             Subpaths = subpaths;
         }
 

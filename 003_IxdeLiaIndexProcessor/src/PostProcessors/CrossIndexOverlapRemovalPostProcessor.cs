@@ -55,6 +55,7 @@ namespace IxdeLia.Index.Processor.PostProcessors
                     }
                     // The no-partials index is looked up by the same page key and has no value
                     // cap, so every overlapping hit is dropped.
+                    if (noPartialsIndex.ContainsKey(pageKey))
                     foreach (IndexValue<decimal> amountIndexValue in noPartialsIndex[pageKey].ToIndexValues())
                     {
                         if (dates.Any(dateIndexValue => OverlapsIndexedLocation(amountIndexValue.IndexedLocation, dateIndexValue.IndexedLocation, 0.5)))

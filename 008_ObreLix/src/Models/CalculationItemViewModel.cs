@@ -1,5 +1,5 @@
 using ObreLix.Models.Enum;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace ObreLix.Models
 {

@@ -1,6 +1,6 @@
 using IxdeLia.Index.Processor.Models;
 using QualeZo.Models;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace ObreLix.Models
 {

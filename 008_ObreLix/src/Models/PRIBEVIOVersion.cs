@@ -3,7 +3,6 @@ using QualeZo.Interfaces;
 using QualeZo.Models;
 using QualeZo.Models.Documents;
 using QualeZo.Models.FinancialStatements.ReviewItems;
-using QualeZo.Utils.Interfaces;
 using ObreLix.Models.DataStorage;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using ObreLix.Services.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Management.Instrumentation;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;

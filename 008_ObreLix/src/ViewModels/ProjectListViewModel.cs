@@ -1,7 +1,7 @@
 using ObreLix.ViewModels.Dialog;
 using ObreLix.Interfaces;
 using ObreLix.MainWindow.Services;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -12,8 +12,8 @@ using ObreLix.Models.DataStorage.Interfaces;
 using ObreLix.Properties;
 using ObreLix.Services.Logging;
 using ObreLix.Views.Dialog;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 
 namespace ObreLix.ViewModels;
 

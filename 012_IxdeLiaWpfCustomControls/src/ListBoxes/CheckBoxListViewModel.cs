@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IxdeLia.Wpf.CustomControls.ListBoxes.Models;
 using log4net;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace IxdeLia.Wpf.CustomControls.ListBoxes
 {

@@ -3,8 +3,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using IxdeLia.SuralinkIntegration.Resources;
 using IxdeLia.SuralinkIntegration.Services;
-using IxdeLia.SuralinkIntegration.SuraLinkApi.Models.Engagement;
+using IxdeLia.SuralinkIntegration.SuraLinkApi.Models.FileDownload;
 using IxdeLia.SuralinkIntegration.ViewModels;
+using log4net;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using AppContext = IxdeLia.SuralinkIntegration.Services.AppContext;
@@ -12,11 +13,12 @@ using AppContext = IxdeLia.SuralinkIntegration.Services.AppContext;
 namespace Program.Tests.Suralink
 {
     /// <summary>
-    /// The view models over SuraLinkApi and SuraLinkHttpClient as DependencyManager joins them, against
-    /// the stand-in endpoints.
+    /// The login view model and SuraLinkApi over SuraLinkHttpClient as DependencyManager joins them, against
+    /// the stand-in endpoints. The list view models build WPF commands, so they cannot be made off Windows.
     /// </summary>
     public class SuralinkIntegrationTests : IClassFixture<SuraLinkServerFixture>
     {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(SuralinkIntegrationTests));
         private readonly SuraLinkServerFixture server;
         private readonly RecordingNavigation navigation = new();
 
@@ -36,7 +38,7 @@ namespace Program.Tests.Suralink
             var host = new TestHost(server.BaseAddress, apiKey, email);
             var (api, appContext) = Join(apiKey, email);
             context = appContext;
-            return new LoginViewModel(navigation, api, navigation, appContext, host.Logger, host);
+            return new LoginViewModel(navigation, api, navigation, appContext, Log, host);
         }
 
         private static string[] VisibleButtons(LoginViewModel login) => login.Buttons.Where(b => b.IsVisible).Select(b => b.Content).ToArray();
@@ -81,56 +83,44 @@ namespace Program.Tests.Suralink
         }
 
         [Theory]
-        [InlineData(1, "Alpha:Globex,Beta:Acme,Gamma:Acme")]
+        [InlineData(1, "Gamma:Acme,Alpha:Globex,Beta:Acme")]
         [InlineData(2, "Gamma:Acme")]
         public async Task Engagements_AdminSeesAll_UserSeesThoseWithAccess(int userId, string expected)
         {
-            var (api, context) = Join();
-            context.User = await api.IsUserValid(userId);
-            var engagements = new EngagementsListViewModel(navigation, api, navigation, context, context.User == null ? null : new TestHost(null, null, null).Logger);
+            var (api, _) = Join();
 
-            await engagements.Display();
+            var engagements = await api.GetEngagements(await api.IsUserValid(userId));
 
-            Assert.Equal(expected, string.Join(",", engagements.Engagements.Select(e => $"{e.Name}:{e.ClientName}")));
+            Assert.Equal(expected, string.Join(",", engagements.Select(e => $"{e.Name}:{e.ClientName}")));
         }
 
         [Fact]
         public async Task Documents_AreReadOverTwoPages()
         {
-            var (api, context) = Join();
-            context.SelectedEngagement = new Engagement { Id = 10, Name = "Gamma" };
-            var documents = new DocumentsListViewModel(navigation, api, context, new TestHost(null, null, null).Logger);
+            var (api, _) = Join();
 
-            await documents.Display();
+            var files = await api.GetEngagementFiles(10);
 
-            Assert.Equal(30, documents.Documents.Count);
-            Assert.Equal("doc00", documents.Documents[0].Name);
-            Assert.Equal("doc29", documents.Documents[29].Name);
-            Assert.False(documents.ErrorDataContext.IsErrorMessageVisible);
+            Assert.Equal(Enumerable.Range(1000, 30), files.Select(f => f.Id));
         }
 
         [Fact]
-        public async Task Import_OfTwoFilesWhereOneFails_KeepsTheOtherAndOffersRetryOrSkip()
+        public async Task Download_OfTwoFilesWhereOneFails_WritesTheOtherAndMarksTheFailure()
         {
-            var (api, context) = Join();
-            context.SelectedEngagement = new Engagement { Id = 10, Name = "Gamma" };
-            var documents = new DocumentsListViewModel(navigation, api, context, new TestHost(null, null, null).Logger);
-            await documents.Display();
-            documents.Documents.Where(d => d.Id is 1000 or 1001).ToList().ForEach(d => d.IsSelected = true);
+            var (api, _) = Join();
+            var requests = new[] { 1000, 1001 }.Select(id => new FileDownloadRequest { AuditId = 10, RequestId = 7, FileId = id, FileName = $"doc{id - 1000:00}", FileType = "pdf" });
 
-            await documents.ImportCommand.ExecuteAsync(null);
+            var results = await api.GetFiles(requests.ToList());
 
-            var downloaded = Assert.Single(context.ResultEventArgs.DownloadedFiles);
             try
             {
-                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(downloaded.FilePath));
-                Assert.Equal(new[] { "doc01.pdf" }, context.ResultEventArgs.FailedFileDownloads);
-                Assert.True(documents.ErrorDataContext.IsErrorMessageVisible && documents.ErrorDataContext.CanSkip);
-                Assert.False(navigation.Closed);
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(results[0].FilePath));
+                Assert.Equal(("1000", "10"), (results[0].FileId, results[0].EngagementId));
+                Assert.Equal(("doc01.pdf", null), (results[1].FileName, results[1].FilePath));
             }
             finally
             {
-                File.Delete(downloaded.FilePath);
+                File.Delete(results[0].FilePath);
             }
         }
     }

@@ -1,7 +1,7 @@
 #region Using Directives
 
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using QualeZo.Models;
 using QualeZo.Services;
 using QualeZo.Utils;

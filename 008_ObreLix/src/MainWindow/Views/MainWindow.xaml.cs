@@ -10,7 +10,7 @@ namespace ObreLix.MainWindow.Views
     using ObreLix.ViewModels;
     using ObreLix.ViewModels.TestPages;
     using ObreLix.Views;
-    using Microsoft.Toolkit.Mvvm.ComponentModel;
+    using CommunityToolkit.Mvvm.ComponentModel;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml.

@@ -1,4 +1,3 @@
-using QualeZo.Abstract;
 
 namespace ObreLix.Models.Settings
 {

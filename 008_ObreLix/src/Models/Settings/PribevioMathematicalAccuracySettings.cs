@@ -1,4 +1,3 @@
-using QualeZo.Abstract;
 using QualeZo.Models;
 using System.ComponentModel.DataAnnotations;
 

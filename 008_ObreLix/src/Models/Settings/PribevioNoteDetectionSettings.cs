@@ -1,4 +1,3 @@
-using QualeZo.Abstract;
 using QualeZo.Models;
 using QualeZo.Resources;
 using System.ComponentModel.DataAnnotations;

@@ -1,6 +1,5 @@
 using ObreLix.Views.Controls;
 using ObreLix.Views.Controls.DocumentViewer;
-using ObreLix.Views.Controls.MultipleSnipping;
 using Microsoft.Xaml.Behaviors;
 using System.Windows;
 using System.Windows.Controls;

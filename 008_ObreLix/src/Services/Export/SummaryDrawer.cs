@@ -1,9 +1,7 @@
 using ObreLix.Interfaces;
 using ObreLix.Models;
 using ObreLix.Models.Settings;
-using ObreLix.Models.Settings.Configuration;
 using ObreLix.Services.Logging;
-using ObreLix.Utils.Enums.UI;
 using QualeZo;
 using QualeZo.Models;
 using QualeZo.Utils;

@@ -1,7 +1,5 @@
 using QualeZo.FinancialStatements.Context;
 using QualeZo.FinancialStatements.Context.Analyzers.InternalConsistency;
-using QualeZo.FinancialStatements.Context.Analyzers.NoteDetection;
-using QualeZo.FinancialStatements.Context.Analyzers.NoteDetection.Graph;
 using QualeZo.Models;
 using QualeZo.Models.Settings;
 using ObreLix.Interfaces;

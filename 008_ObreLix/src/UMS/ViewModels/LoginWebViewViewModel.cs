@@ -1,7 +1,7 @@
 using ObreLix.Models.Settings;
 using ObreLix.UMS.Storage;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Web;
 using QualeZo.Utils;

@@ -4,7 +4,7 @@ using ObreLix.Models.DataStorage.Interfaces;
 using ObreLix.Services.Logging;
 using ObreLix.UMS.License;
 using ObreLix.ViewModels;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using System.Threading.Tasks;
 
 namespace ObreLix.UMS.ViewModels

@@ -10,8 +10,8 @@ using ObreLix.Models.Enum;
 using ObreLix.Properties;
 using ObreLix.Services.Calculator;
 using ObreLix.Services.Logging;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 
 namespace ObreLix.ViewModels.Controls
 {

@@ -5,8 +5,8 @@ using ObreLix.Models;
 using ObreLix.Services.Logging;
 using QualeZo.Models;
 using QualeZo.Utils;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 
 namespace ObreLix.ViewModels.Controls
 {

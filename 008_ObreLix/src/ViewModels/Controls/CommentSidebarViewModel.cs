@@ -2,7 +2,7 @@ using QualeZo.Models;
 using ObreLix.Interfaces;
 using ObreLix.Models;
 using ObreLix.Services.Logging;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,7 @@
 using ObreLix.Models;
 using System.Collections.Generic;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using System.Windows.Input;
 
 namespace ObreLix.ViewModels.Controls

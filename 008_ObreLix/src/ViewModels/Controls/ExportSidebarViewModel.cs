@@ -4,12 +4,12 @@ using ObreLix.Properties;
 using ObreLix.Services.Logging;
 using ObreLix.ViewModels.Dialog;
 using ObreLix.Views.Dialog;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using System;
 using System.IO;
 using System.Linq;
-using IRelayCommand = Microsoft.Toolkit.Mvvm.Input.IRelayCommand;
+using IRelayCommand = CommunityToolkit.Mvvm.Input.IRelayCommand;
 using ResourcePRIBEVIO = QualeZo.Resources.PRIBEVIOResources;
 
 namespace ObreLix.ViewModels.Controls

@@ -5,9 +5,8 @@ using ObreLix.Interfaces;
 using ObreLix.Models;
 using ObreLix.Properties;
 using ObreLix.Services.Logging;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
-using ModernWpf.Controls;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 
 namespace ObreLix.ViewModels.Controls
 {

@@ -5,12 +5,10 @@ using System.Windows.Input;
 using IxdeLia.Index.Processor.Models;
 using QualeZo.Indexes;
 using QualeZo.Models;
-using ObreLix.Adorners;
 using ObreLix.Interfaces;
 using ObreLix.Models;
 using ObreLix.Properties;
-using Microsoft.Toolkit.Mvvm.Input;
-using ModernWpf.Controls;
+using CommunityToolkit.Mvvm.Input;
 
 namespace ObreLix.ViewModels.Controls
 {

@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using QualeZo.Models;
 using ObreLix.Events;
 using ObreLix.Interfaces;

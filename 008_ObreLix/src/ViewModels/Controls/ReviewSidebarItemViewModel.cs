@@ -4,8 +4,8 @@ using QualeZo.Models;
 using QualeZo.Utils;
 using ObreLix.Interfaces;
 using ObreLix.Models;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Resources = ObreLix.Properties.Resources;
 
 namespace ObreLix.ViewModels.Controls

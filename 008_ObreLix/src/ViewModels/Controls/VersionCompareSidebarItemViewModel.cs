@@ -1,5 +1,5 @@
 using QualeZo.Models;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using System.Drawing;
 
 namespace ObreLix.ViewModels.Controls

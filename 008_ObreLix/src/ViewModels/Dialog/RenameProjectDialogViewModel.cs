@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using ObreLix.Interfaces;
 using ObreLix.Services.Logging;
 using System.Threading.Tasks;
@@ -9,7 +9,7 @@ namespace ObreLix.ViewModels.Dialog
     /// Renames the project with the given id; a blank name is rejected inline through
     /// IsNewNameNotNull.
     /// </summary>
-    public class RenameProjectDialogViewModel : Microsoft.Toolkit.Mvvm.ComponentModel.ObservableObject
+    public class RenameProjectDialogViewModel : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         private readonly IWindowService windowService;
         private readonly IProjectService projectService;

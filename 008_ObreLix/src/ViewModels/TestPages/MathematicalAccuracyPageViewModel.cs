@@ -16,7 +16,7 @@ using System.Linq;
 using System.Windows.Input;
 
 using Microsoft.FeatureManagement;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 using LogEntry = ObreLix.Services.Logging.LogEntry;
 using ObreLix.Views.Controls;

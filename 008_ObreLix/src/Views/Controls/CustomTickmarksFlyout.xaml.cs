@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using IxdeLia.Styles.Common;
-using ObreLix.Resources.Common;
 using ObreLix.ViewModels;
 using ObreLix.Resources.CustomComponents;
 

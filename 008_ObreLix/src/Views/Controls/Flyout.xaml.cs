@@ -1,5 +1,4 @@
 using ObreLix.Resources.CustomComponents;
-using ObreLix.Helpers;
 using ObreLix.Models;
 using System.Windows.Controls;
 

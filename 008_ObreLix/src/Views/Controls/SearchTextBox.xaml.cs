@@ -1,4 +1,3 @@
-using IxdeLia.Wpf.Common.Renderers;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -10,7 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using IxdeLia.Index.Processor.Search;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace ObreLix.Views.Controls
 {

@@ -1,5 +1,3 @@
-using ObreLix.Models.SerializedModels;
-using ObreLix.Resources.Common;
 using ObreLix.Resources.CustomComponents;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using IxdeLia.Styles.Common;
-using ObreLix.Resources.Common;
 using ObreLix.Resources.CustomComponents;
 
 namespace ObreLix.Views.Dialog

@@ -1,4 +1,3 @@
-using ObreLix.Resources.Common;
 using ObreLix.Resources.CustomComponents;
 
 namespace ObreLix.Views.Dialog

@@ -15,8 +15,8 @@ using ObreLix.Models.Drawing.Shapes;
 using ObreLix.Models.Enum;
 using ObreLix.Services.Logging;
 using ObreLix.Views.Controls;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 
 #endregion
 namespace ObreLix.ViewModels.Controls.DocumentViewer

@@ -16,14 +16,10 @@ using ObreLix.Services.Logging;
 using ObreLix.ViewModels;
 using ObreLix.ViewModels.Controls.DocumentViewer;
 using ObreLix.Views.Controls;
-using ObreLix.Views.PRIBEVIO.Windows;
 using Microsoft.FeatureManagement;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
-using Microsoft.Toolkit.Mvvm.Messaging.Messages;
-using ObreLix.Application_Layers.Utility;
-using ObreLix.Models.UI;
-using ObreLix.Events.Tickmark;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging.Messages;
 using QualeZo.Models;
 
 namespace ObreLix.ViewModels.Controls.DocumentViewer

@@ -6,7 +6,6 @@ using ObreLix.Models.Drawing.Shapes;
 using ObreLix.Models.Enum;
 using ObreLix.Services;
 using ObreLix.Services.Logging;
-using ObreLix.Events.StatementArgs;
 using ObreLix.Views.Controls;
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,6 @@ using System.Runtime.CompilerServices;
 using ObreLix.Models.Drawing;
 using System.IO;
 using System.Windows.Controls;
-using ObreLix.ViewModels.Controls.AnnotationTools;
 using Debugger = System.Diagnostics.Debugger;
 using Microsoft.FeatureManagement;
 

@@ -1,6 +1,5 @@
 using IxdeLia.Index.Processor.Search;
 using ObreLix.Events;
-using ObreLix.Events.StatementArgs;
 using ObreLix.Interfaces;
 using ObreLix.Models.Drawing.Pages;
 using System;
@@ -11,7 +10,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using ObreLix.Services.Logging;
-using ObreLix.ViewModels.Controls.AnnotationTools;
 using Debugger = System.Diagnostics.Debugger;
 using Microsoft.FeatureManagement;
 

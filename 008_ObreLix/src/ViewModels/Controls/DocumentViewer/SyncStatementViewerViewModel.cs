@@ -1,4 +1,3 @@
-using ObreLix.Events.StatementArgs;
 using ObreLix.Interfaces;
 using ObreLix.Models.Drawing.Pages;
 using ObreLix.Models.Drawing.Shapes;

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using ObreLix.Interfaces;
 using ObreLix.Services.Calculator;
 using ObreLix.Services.Logging;

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using QualeZo.Common.Interface;
-using QualeZo.Common.Interface.Helper;
 using IxdeLia.Wpf.CustomControls;
 using DevExpress.Pdf;
 using DevExpress.XtraPdfViewer;

@@ -1,4 +1,3 @@
-using ObreLix.Utilities;
 using System.Windows.Controls;
 
 namespace ObreLix.Views.Controls.Navigation

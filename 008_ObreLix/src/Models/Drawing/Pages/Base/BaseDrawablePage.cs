@@ -1,7 +1,6 @@
 using IxdeLia.Index.Processor.Search;
 using QualeZo.Indexes;
 using QualeZo.Models;
-using QualeZo.Models.DataStorage;
 using ObreLix.Interfaces;
 using ObreLix.Models.Drawing.Shapes;
 using ObreLix.Views.Controls;

@@ -1,7 +1,6 @@
 using IxdeLia.Index.Processor.Index;
 using IxdeLia.Index.Processor.Models;
 using QualeZo.Models;
-using QualeZo.Models.DataStorage;
 using QualeZo.Models.Documents;
 using QualeZo.Models.FinancialStatements.ReviewItems;
 using QualeZo.Utils;

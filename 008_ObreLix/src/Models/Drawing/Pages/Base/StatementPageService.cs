@@ -7,7 +7,6 @@ using QualeZo.Indexes;
 using QualeZo.Models;
 using QualeZo.Models.Documents;
 using QualeZo.Models.FinancialStatements.ReviewItems;
-using QualeZo.Models.Serializables;
 using ObreLix.Interfaces;
 using ObreLix.Models.Drawing.Shapes;
 using ObreLix.Models.DataStorage;

@@ -7,7 +7,6 @@ using QualeZo.Indexes;
 using QualeZo.Models;
 using ObreLix.Interfaces;
 using ObreLix.Models.Drawing.Pages.Base;
-using ObreLix.Models.Drawing.Pages.Intersection;
 using ObreLix.Models.Drawing.Shapes;
 using ObreLix.Views.Controls;
 
