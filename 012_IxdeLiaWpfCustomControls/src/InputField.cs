@@ -31,12 +31,12 @@ public class InputField : TextBox
     /// <summary>
     /// Bottom border thickness.
     /// </summary>
-    public static readonly DependencyProperty BottomBorderThicknessProperty = DependencyProperty.Register("BottomBorderThickness", typeof(Thickness), typeof(InputField), new PropertyMetadata(null));
+    public static readonly DependencyProperty BottomBorderThicknessProperty = DependencyProperty.Register("BottomBorderThickness", typeof(Thickness), typeof(InputField), new PropertyMetadata(default(Thickness)));
 
     /// <summary>
     /// Corner radius.
     /// </summary>
-    public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(InputField), new PropertyMetadata(null));
+    public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(InputField), new PropertyMetadata(default(CornerRadius)));
 
     /// <summary>
     /// Icon button style.
@@ -57,7 +57,7 @@ public class InputField : TextBox
     /// <summary>
     /// No clear button.
     /// </summary>
-    public static readonly DependencyProperty NoClearButtonProperty = DependencyProperty.Register("NoClearButton", typeof(bool), typeof(InputField), new PropertyMetadata(null));
+    public static readonly DependencyProperty NoClearButtonProperty = DependencyProperty.Register("NoClearButton", typeof(bool), typeof(InputField), new PropertyMetadata(false));
 
     /// <summary>
     /// Initializes static members of the <see cref="InputField"/> class.

@@ -21,10 +21,10 @@ namespace IxdeLia.Wpf.CustomControls
 
         public static readonly DependencyProperty BottomBorderThicknessProperty =
             DependencyProperty.Register(nameof(BottomBorderThickness), typeof(Thickness), typeof(PasswordField),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(Thickness)));
 
         public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register(
-            nameof(CornerRadius), typeof(CornerRadius), typeof(PasswordField), new PropertyMetadata(null));
+            nameof(CornerRadius), typeof(CornerRadius), typeof(PasswordField), new PropertyMetadata(default(CornerRadius)));
 
         public static readonly DependencyProperty IconButtonStyleProperty = DependencyProperty.Register(
             nameof(IconButtonStyle), typeof(Style), typeof(PasswordField), new PropertyMetadata(null));
@@ -33,7 +33,7 @@ namespace IxdeLia.Wpf.CustomControls
         /// A null default on a bool property; the getter's cast depends on a value being set.
         /// </summary>
         public static readonly DependencyProperty NoClearButtonProperty = DependencyProperty.Register(
-            nameof(NoClearButton), typeof(bool), typeof(PasswordField), new PropertyMetadata(null));
+            nameof(NoClearButton), typeof(bool), typeof(PasswordField), new PropertyMetadata(false));
 
         public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register(
             nameof(Password), typeof(string), typeof(PasswordField), new PropertyMetadata(string.Empty));

@@ -12,9 +12,9 @@ namespace IxdeLia.Wpf.CustomControls
     public class TextWithIcon : Control
     {
         /// <summary>
-        /// Defaults to IconGlyph.Unknown, so an icon is always shown even when none is set.
+        /// Defaults to IconGlyph.None, so an icon is always shown even when none is set.
         /// </summary>
-        public static readonly DependencyProperty GlyphIconProperty = DependencyProperty.Register("GlyphIcon", typeof(IconGlyph), typeof(TextWithIcon), new PropertyMetadata(IconGlyph.Unknown));
+        public static readonly DependencyProperty GlyphIconProperty = DependencyProperty.Register("GlyphIcon", typeof(IconGlyph), typeof(TextWithIcon), new PropertyMetadata(IconGlyph.None));
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextWithIcon), new PropertyMetadata(string.Empty));
         /// <summary>
         /// Glyph brushes have no default and stay null until set or styled.

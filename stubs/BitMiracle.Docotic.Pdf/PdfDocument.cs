@@ -443,7 +443,8 @@ namespace BitMiracle.Docotic.Pdf
             byte[] bytes = Encoding.Latin1.GetBytes(ops);
             if (replace)
             {
-                page.Contents.ReplaceContent(bytes);
+                page.Contents.Elements.Clear();
+                page.Contents.AppendContent().CreateStream(bytes);
                 return;
             }
             page.Contents.PrependContent().CreateStream(Encoding.Latin1.GetBytes("q\n"));
@@ -569,7 +570,7 @@ namespace BitMiracle.Docotic.Pdf
             {
                 case PdfReference r:
                     PdfObject target = r.Value is PdfObject o && map.TryGetValue(o, out PdfObject kept) ? kept : r.Value;
-                    return "R" + target?.ObjectNumber + "." + target?.GenerationNumber;
+                    return "R" + target?.Reference?.ObjectID;
                 case PdfArray a:
                     return "[" + string.Join(" ", a.Elements.Select(e => KeyOf(e, map))) + "]";
                 case PdfDictionary d:

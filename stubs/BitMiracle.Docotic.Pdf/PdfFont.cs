@@ -154,6 +154,14 @@ namespace BitMiracle.Docotic.Pdf
             {
                 return owner.FontFor(dict);
             }
+            return Standard(owner);
+        }
+
+        /// <summary>
+        /// Helvetica (a standard font that needs no embedding) with WinAnsi encoding.
+        /// </summary>
+        internal static PdfFont Standard(PdfDocument owner)
+        {
             return standardFonts.GetValue(owner, doc =>
             {
                 var helvetica = new PdfDictionary(doc.Doc);
@@ -205,7 +213,7 @@ namespace BitMiracle.Docotic.Pdf
                 foreach (Letter letter in page.Letters)
                 {
                     var reference = letter.FontDetails?.FontDictionaryReference;
-                    if (reference.HasValue && reference.Value.ObjectNumber == Dict.ObjectNumber)
+                    if (reference.HasValue && reference.Value.ObjectNumber == Dict.Reference?.ObjectNumber)
                     {
                         byte[] bytes = Encode(letter);
                         int code = bytes.Aggregate(0, (acc, b) => (acc << 8) | b);

@@ -97,7 +97,7 @@ namespace BitMiracle.Docotic.Pdf
 
         internal PdfFont FontFor(Letter letter)
         {
-            return owner.FontFor(letter, Raw);
+            return PdfFont.Find(owner, letter);
         }
 
         internal void FlushCanvas()

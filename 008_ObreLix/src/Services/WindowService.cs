@@ -2,12 +2,9 @@ namespace ObreLix.Services
 {
     using ObreLix.Interfaces;
     using ObreLix.Models;
-    using ObreLix.Models.EventArguments;
     using ObreLix.Properties;
     using ObreLix.Resources.CustomComponents;
     using ObreLix.Resources.Extensions;
-    using ObreLix.Resources.Themes;
-    using ObreLix.Services.ReviewItems;
     using ObreLix.Services.Wrappers;
     using ObreLix.Utils;
     using ObreLix.Views;

@@ -14,6 +14,14 @@ namespace IxdeLia.Wpf.CustomControls.Alerts
         Error,
         Warning,
         Info,
+        /// <summary>
+        /// No alert is shown, for example once an alert has been closed.
+        /// </summary>
+        None,
+        /// <summary>
+        /// An alert that dismisses itself after a set time.
+        /// </summary>
+        AlertWithTimer,
     }
 
     /// <summary>

@@ -196,7 +196,7 @@ namespace IxdeLia.Wpf.CustomControls.ControlBehaviors
                 // the pointer leaves the list.
                 Mouse.Capture(ghostParent, CaptureMode.SubTree);
                 ghostItemGrid.Show(e, frameworkElement, ghostParent);
-                Mouse.OverrideCursor = CustomCursor.DragDropDragCursor.GetCursor();
+                Mouse.OverrideCursor = CustomCursorExtension.GetCursor(CustomCursor.DragDropDragCursor);
             }, nameof(ItemListOnMouseDown));
         }
 

@@ -17,7 +17,7 @@ namespace IxdeLia.Wpf.CustomControls.Infos
             DependencyProperty.Register(nameof(ToolTipMessage), typeof(string), typeof(InfoTooltip), new PropertyMetadata(string.Empty));
 
         /// <summary>
-        /// Defaults to IconGlyph.Empty, not Unknown as TextWithIcon does.
+        /// Defaults to IconGlyph.Empty, not None as TextWithIcon does.
         /// </summary>
         public static readonly DependencyProperty GlyphProperty = DependencyProperty.Register(
             nameof(Glyph), typeof(IconGlyph), typeof(InfoTooltip), new PropertyMetadata(IconGlyph.Empty));

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using CylaNix.UI.Alerts.Components;
 using CylaNix.UI.Alerts.Services;
 using CylaNix.UI.Infrastructure;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace CylaNix.UI.Alerts
 {

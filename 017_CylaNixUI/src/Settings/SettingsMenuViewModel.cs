@@ -2,14 +2,14 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using IxdeLia.Domain.Enums;
 using QualeZo.Services.License;
 using QualeZo.Services.License.Enums;
 using QualeZo.Services.Settings;
 using CylaNix.UI.Infrastructure;
 using CylaNix.UI.Settings.Components;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace CylaNix.UI.Settings
 {

@@ -32,7 +32,7 @@ namespace IxdeLia.SuralinkIntegration.Services
         /// </summary>
         public static IServiceCollection AddSuralinkServices(this IServiceCollection services, ISuralinkDependencyProvider provider)
         {
-            services.AddSingleton(provider.Logger);
+            services.AddSingleton(provider.Logger ?? LogManager.GetLogger(typeof(SuralinkIntegration)));
             services.AddSingleton(provider.ApiKeyManager);
             services.AddSingleton(provider.UserManager);
             services.AddSingleton<NavigationStorage>();

@@ -1,4 +1,3 @@
-using IxdeLia.Drawing;
 using IxdeLia.Styles.Common;
 using IxdeLia.Wpf.Common.Extensions;
 

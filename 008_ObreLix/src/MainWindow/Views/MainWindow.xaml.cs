@@ -1,9 +1,7 @@
 namespace ObreLix.MainWindow.Views
 {
     using System.Windows;
-    using QualeZo.Output.Helpers;
     using ObreLix.MainWindow.ViewModels;
-    using ObreLix.Monitoring;
     using ObreLix.Services.Logging;
     using ObreLix.UMS.ViewModels;
     using ObreLix.UMS.Views;

@@ -1,8 +1,8 @@
 using System;
 using System.Windows.Input;
 using IxdeLia.Wpf.CustomControls.Alerts;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 
 namespace CylaNix.UI.Alerts.Components
 {

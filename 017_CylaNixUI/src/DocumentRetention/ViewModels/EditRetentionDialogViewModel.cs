@@ -7,7 +7,7 @@ using IxdeLia.Domain.Enums;
 using QualeZo.Models;
 using CylaNix.UI.Infrastructure;
 using CylaNix.UI.Properties;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace CylaNix.UI.DocumentRetention.ViewModels
 {

@@ -8,7 +8,7 @@ using IxdeLia.Wpf.CustomControls.ListBoxes.Models;
 using QualeZo.Models;
 using CylaNix.UI.Infrastructure;
 using log4net;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace CylaNix.UI.DocumentRetention.ViewModels
 {
@@ -31,9 +31,8 @@ namespace CylaNix.UI.DocumentRetention.ViewModels
             this.documentStorage = documentStorage;
             ManageDocumentsCommand = new RelayCommand(ManageDocuments);
             ExtendCommand = new RelayCommand(Extend);
-            // Every base document is assumed to have a Retention, since it is dereferenced without
-            // a null check.
-            List<Document> documentsPastArchiveDate = documentStorage.GetAllBaseDocuments().Where(doc => doc.Retention.IsPastArchiveDate()).ToList();
+            // A document with no Retention set is not past any archive date.
+            List<Document> documentsPastArchiveDate = documentStorage.GetAllBaseDocuments().Where(doc => doc.Retention?.IsPastArchiveDate() == true).ToList();
             PopulateDocuments(documentsPastArchiveDate);
         }
 

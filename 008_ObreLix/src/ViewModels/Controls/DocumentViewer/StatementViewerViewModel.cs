@@ -10,6 +10,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using ObreLix.Services.Logging;
+using ObreLix.Views.Controls;
 using Debugger = System.Diagnostics.Debugger;
 using Microsoft.FeatureManagement;
 

@@ -1,11 +1,11 @@
-// Stand-in for BitMiracle.Docotic.Pdf.Gdi.SystemFontLoader of the BitMiracle.Docotic.Pdf package
+// Stand-in for BitMiracle.Docotic.Pdf.SystemFontLoader of the BitMiracle.Docotic.Pdf package
 // (not served): finds a font installed on this machine by its name and style.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace BitMiracle.Docotic.Pdf.Gdi
+namespace BitMiracle.Docotic.Pdf
 {
     public sealed class SystemFontLoader
     {

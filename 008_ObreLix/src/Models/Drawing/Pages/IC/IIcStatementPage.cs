@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using IxdeLia.Index.Processor.Models;
+using QualeZo.Models;
+using ObreLix.Interfaces;
+using ObreLix.Models.Drawing.Pages.Base;
+using ObreLix.Models.Drawing.Shapes;
+using ObreLix.Views.Controls;
+
+namespace ObreLix.Models.Drawing.Pages.IC
+{
+    /// <summary>
+    /// Contract of <see cref="IcStatementPage"/>.
+    /// </summary>
+    public interface IIcStatementPage : IStatementPage
+    {
+        List<ReviewContextItem> GetReferenceTickmarks();
+
+        IndexValue<decimal> GetIndexedValue(RectangleF coordinates);
+
+        ReviewContextItem GetContextItem(StatementPoint statementPoint);
+
+        ReviewContextItem GetContextItemFromTarget(StatementPoint statementPoint);
+
+        void AddReferenceTickmark(ReviewContextItem reviewContextItem);
+
+        void UpdateReferenceTickmark(ReviewContextItem reviewContextItem);
+
+        void RemoveReferenceTickmark(ReviewContextItem reviewContextItem);
+    }
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Linq;
+using IxdeLia.Index.Processor.Models;
+using ObreLix.Models.Drawing.Pages.Base;
+using ObreLix.Models.Drawing.Shapes;
+using ObreLix.Views.Controls;
+using QualeZo.Extensions;
+using QualeZo.Models;
+using QualeZo.Indexes;
+using ObreLix.Interfaces;
+
+namespace ObreLix.Models.Drawing.Pages.PY
+{
+    /// <summary>
+    /// Contract of <see cref="PyStatementPageService"/>.
+    /// </summary>
+    public interface IPyStatementPageService : IStatementPageService, IReviewItemChangeSubscriber
+    {
+        Dictionary<int, IBaseDrawablePage> GetReferencePages(PRIBEVIOVersion version);
+
+        IEnumerable<IndexedLocation> GetLinkedReferences(ReviewItem reviewItem);
+
+        bool TryGetReviewItemsUnderCursor(StatementPoint statementPoint, out IEnumerable<ReviewItem> reviewItems);
+    }
+}

@@ -1,0 +1,19 @@
+using System.IO;
+using System.Threading.Tasks;
+using QualeZo.BitMiracle;
+using BitMiracle.Docotic;
+
+namespace ObreLix.Services.DocumentProcessing
+{
+    /// <summary>
+    /// Contract of <see cref="PdfCompressor"/>.
+    /// </summary>
+    public interface IPdfCompressor
+    {
+        bool IsAvailable { get; }
+
+        Task CompressPdfToStream(string inputPath, MemoryStream outputStream, string password);
+
+        Task CompressPdfStream(MemoryStream inputStream, string password);
+    }
+}

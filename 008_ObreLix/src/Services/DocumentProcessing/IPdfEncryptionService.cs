@@ -1,0 +1,14 @@
+using BitMiracle.Docotic.Pdf;
+
+namespace ObreLix.Services.DocumentProcessing
+{
+    /// <summary>
+    /// Contract of <see cref="PdfEncryptionService"/>.
+    /// </summary>
+    public interface IPdfEncryptionService
+    {
+        bool IsPdfEncrypted(string inputPath);
+
+        bool IsPasswordCorrect(string documentPath, string password);
+    }
+}

@@ -1,0 +1,21 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Windows;
+using CommunityToolkit.Mvvm.Input;
+using CylaNix.UI.DocumentRetention.ViewModels;
+
+namespace CylaNix.UI.DocumentRetention.Views
+{
+    [ExcludeFromCodeCoverage]
+    public partial class SpecifyRetentionDialog : Window
+    {
+        /// <summary>
+        /// The dialog is the owner that closes itself through the view model's CloseCommand.
+        /// </summary>
+        public SpecifyRetentionDialog(SpecifyRetentionDialogViewModel viewModel)
+        {
+            InitializeComponent();
+            viewModel.CloseCommand = new RelayCommand(Close);
+            DataContext = viewModel;
+        }
+    }
+}
