@@ -57,6 +57,7 @@ using FinancialStatementsContextGraphBuilder = QualeZo.FinancialStatements.Conte
 using IContextGraphBuilder = QualeZo.FinancialStatements.Context.IContextGraphBuilder;
 using LoggingEventType = ObreLix.Services.Logging.LoggingEventType;
 using LogEntry = ObreLix.Services.Logging.LogEntry;
+using ITimer = ObreLix.Utils.ITimer;
 
 namespace ObreLix
 {

@@ -138,8 +138,12 @@ namespace BitMiracle.Docotic.Pdf
             get => currentPosition;
             set
             {
+                // Moving to the point the open path already ends at continues that path.
+                if (path.Length == 0 || Math.Abs(value.X - currentPosition.X) > 1e-6 || Math.Abs(value.Y - currentPosition.Y) > 1e-6)
+                {
+                    path.Append(F(value.X)).Append(' ').Append(F(value.Y)).Append(" m\n");
+                }
                 currentPosition = value;
-                path.Append(F(value.X)).Append(' ').Append(F(value.Y)).Append(" m\n");
             }
         }
 

@@ -1,8 +1,8 @@
 // Stand-in for BitMiracle.Docotic.Pdf.PdfDocument and its open/save option types of the
 // BitMiracle.Docotic.Pdf package (not served). Opening (with a password), editing and writing go
-// through PDFsharp 6.2.4; reading page content goes through PdfPig 0.1.16. PDFsharp writes a classic
-// cross-reference table and always drops unreachable objects, so UseObjectStreams and
-// OptimizeIndirectObjects have nothing more to do here.
+// through PDFsharp 6.2.4; reading page content goes through PdfPig 0.1.16. PDFsharp always drops
+// unreachable objects and writes numbers and names inline, so RemoveUnusedObjects and
+// OptimizeIndirectObjects need nothing more; UseObjectStreams is done by ObjectStreams.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -324,8 +324,7 @@ namespace BitMiracle.Docotic.Pdf
                 {
                     used[resources] = names = new HashSet<string>();
                 }
-                var contents = page.Elements.GetValue("/Contents");
-                names.UnionWith(NamesIn(StreamsOf(contents)));
+                names.UnionWith(NamesIn(StreamsOf(page.Contents)));
                 // Forms without resources of their own use the page's.
                 PdfDictionary xobjects = resources.Elements.GetDictionary("/XObject");
                 foreach (string key in xobjects?.Elements.Keys ?? Array.Empty<string>())
@@ -481,7 +480,7 @@ namespace BitMiracle.Docotic.Pdf
             using (var output = new MemoryStream())
             {
                 Doc.Save(output, false);
-                return output.ToArray();
+                return options.UseObjectStreams ? ObjectStreams.Pack(output.ToArray()) : output.ToArray();
             }
         }
 

@@ -27,6 +27,7 @@ namespace BitMiracle.Docotic.Pdf
     public sealed class PdfFont
     {
         private static readonly ConditionalWeakTable<PdfDocument, PdfFont> standardFonts = new ConditionalWeakTable<PdfDocument, PdfFont>();
+        private static readonly ConditionalWeakTable<PdfDocument, Dictionary<string, PdfDictionary>> fontsByName = new ConditionalWeakTable<PdfDocument, Dictionary<string, PdfDictionary>>();
         private static readonly string[] fontFileKeys = { "/FontFile", "/FontFile2", "/FontFile3" };
         private readonly PdfDocument owner;
         private readonly bool latin1;
@@ -145,16 +146,22 @@ namespace BitMiracle.Docotic.Pdf
         }
 
         /// <summary>
-        /// The font of a letter PdfPig read: the dictionary it came from, or Helvetica when there is none.
+        /// The font of a letter PdfPig read: the font of that name among the page's fonts, else
+        /// among the document's, else Helvetica.
         /// </summary>
-        internal static PdfFont Find(PdfDocument owner, Letter letter)
+        internal static PdfFont Find(PdfDocument owner, Letter letter, PdfSharp.Pdf.PdfPage page)
         {
-            var reference = letter.FontDetails?.FontDictionaryReference;
-            if (reference.HasValue && owner.Doc.Internals.GetObject(new PdfObjectID((int)reference.Value.ObjectNumber, reference.Value.Generation)) is PdfDictionary dict)
+            string name = "/" + letter.FontName;
+            PdfDictionary pageFonts = page.Resources.Elements.GetDictionary("/Font");
+            PdfDictionary dict = pageFonts?.Elements.Keys.Select(k => pageFonts.Elements.GetDictionary(k)).FirstOrDefault(d => d?.Elements.GetName("/BaseFont") == name);
+            if (dict == null)
             {
-                return owner.FontFor(dict);
+                Dictionary<string, PdfDictionary> byName = fontsByName.GetValue(owner, doc => doc.Doc.Internals.GetAllObjects().OfType<PdfDictionary>()
+                    .Where(d => d.Elements.GetName("/Type") == "/Font" && d.Elements.ContainsKey("/BaseFont"))
+                    .GroupBy(d => d.Elements.GetName("/BaseFont")).ToDictionary(g => g.Key, g => g.First()));
+                byName.TryGetValue(name, out dict);
             }
-            return Standard(owner);
+            return dict != null ? owner.FontFor(dict) : Standard(owner);
         }
 
         /// <summary>
@@ -212,8 +219,7 @@ namespace BitMiracle.Docotic.Pdf
             {
                 foreach (Letter letter in page.Letters)
                 {
-                    var reference = letter.FontDetails?.FontDictionaryReference;
-                    if (reference.HasValue && reference.Value.ObjectNumber == Dict.Reference?.ObjectNumber)
+                    if (ReferenceEquals(Find(owner, letter, owner.Doc.Pages[page.Number - 1]), this))
                     {
                         byte[] bytes = Encode(letter);
                         int code = bytes.Aggregate(0, (acc, b) => (acc << 8) | b);

@@ -97,7 +97,7 @@ namespace BitMiracle.Docotic.Pdf
 
         internal PdfFont FontFor(Letter letter)
         {
-            return PdfFont.Find(owner, letter);
+            return PdfFont.Find(owner, letter, Raw);
         }
 
         internal void FlushCanvas()

@@ -25,7 +25,9 @@ namespace BitMiracle.Docotic.Pdf
             {
                 return null;
             }
-            var candidates = FontFiles().Where(f => Normalize(Path.GetFileNameWithoutExtension(f)).StartsWith(family, StringComparison.Ordinal)).ToList();
+            // The closest names (fewest letters after the family name) come first.
+            var candidates = FontFiles().Where(f => Normalize(Path.GetFileNameWithoutExtension(f)).StartsWith(family, StringComparison.Ordinal))
+                .OrderBy(f => Normalize(Path.GetFileNameWithoutExtension(f)).Length).ToList();
             string match = candidates.FirstOrDefault(f => StyleOf(f, family) == (bold, italic));
             return match == null ? null : File.ReadAllBytes(match);
         }

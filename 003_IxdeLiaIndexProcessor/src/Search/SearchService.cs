@@ -254,12 +254,12 @@ namespace IxdeLia.Index.Processor.Search
                             AddToResultsByPage(resultsByPage, exactMatchesByPage, itemsToAdd, false);
                         }
 
-                        // File name hits are gathered from every document on each pass of the
-                        // outer loop, so they are recomputed per document and rely on the per-page
-                        // sets to merge them.
+                        // Only this pass's document is checked: the per-page sets are made anew
+                        // for each document, so checking every document on every pass would list
+                        // each file name hit once per document searched.
                         var locationsWhereQueryMatchesFilename =
-                            CreateFilenameIndexedLocationsForDocuments(documents
-                                .Where(doc => MatchFilename(doc, singleWord)));
+                            CreateFilenameIndexedLocationsForDocuments(new[] { doc }
+                                .Where(d => MatchFilename(d, singleWord)));
 
 
                         AddToResultsByPage(resultsByPage, exactMatchesByPage, locationsWhereQueryMatchesFilename,

@@ -63,7 +63,7 @@ namespace IxdeLia.CommonControls.Converters
         /// </summary>
         private static readonly Dictionary<Enum, string> EnumResourcePairs = new Dictionary<Enum, string>
         {
-            { RetentionType.NotRetained, Resources.Enum_RetentionType_NotSet },
+            { RetentionType.NotSet, Resources.Enum_RetentionType_NotSet },
             { RetentionType.Unknown, Resources.Enum_RetentionType_Unknown },
             { RetentionType.Permanent, Resources.Enum_RetentionType_Permanent },
             { RetentionType.Temporary, Resources.Enum_RetentionType_Temporary },

@@ -10,6 +10,7 @@ using QualeZo.Utils;
 using Microsoft.FeatureManagement;
 using System.Collections.Generic;
 using System.Linq;
+using IDocument = QualeZo.Models.Documents.IDocument;
 
 namespace ObreLix.Builders.PostProcessor
 {

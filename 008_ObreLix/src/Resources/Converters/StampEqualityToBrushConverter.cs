@@ -1,4 +1,5 @@
 using ObreLix.Models;
+using QualeZo.Models;
 using System;
 using System.Globalization;
 using System.Windows;

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Threading.Tasks;
 using QualeZo.BitMiracle;
-using BitMiracle.Docotic;
 
 namespace ObreLix.Services.DocumentProcessing
 {

@@ -1,4 +1,3 @@
-using BitMiracle.Docotic.Pdf;
 
 namespace ObreLix.Services.DocumentProcessing
 {

@@ -16,6 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ITimer = ObreLix.Utils.ITimer;
 
 namespace ObreLix.Services.Projects
 {

@@ -9,6 +9,7 @@ using QualeZo.Services.License.Enums;
 using System;
 using System.Threading.Tasks;
 using ObreLix.Properties;
+using Action = System.Action;
 
 namespace ObreLix.UMS.ViewModels
 {

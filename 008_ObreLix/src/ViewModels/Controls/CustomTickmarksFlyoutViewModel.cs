@@ -1,4 +1,5 @@
 using ObreLix.Models;
+using QualeZo.Models;
 using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

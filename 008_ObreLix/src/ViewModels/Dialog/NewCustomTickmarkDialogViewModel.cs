@@ -234,7 +234,7 @@ namespace ObreLix.ViewModels.Dialog
 
         private void Save()
         {
-            var newStampInfo = new Models.TickmarkStampInfo();
+            var newStampInfo = new TickmarkStampInfo();
             newStampInfo.Text = Text;
             newStampInfo.Name = this.Name;
             newStampInfo.Status = this.Status;

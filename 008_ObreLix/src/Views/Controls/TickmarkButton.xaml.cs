@@ -1,4 +1,5 @@
 using ObreLix.Models;
+using QualeZo.Models;
 using CommunityToolkit.Mvvm.Input;
 using System.Windows;
 using System.Windows.Controls;

@@ -287,13 +287,31 @@ namespace DevExpress.Pdf
             {
                 // PDFsharp refuses to write a document without pages.
                 new TextPdfWriter().Save(stream, Document.Producer, false);
-            }
-            else
-            {
-                pdf.Save(stream, false);
+                loadedBytes = stream.ToArray();
+                return loadedBytes;
             }
 
-            loadedBytes = stream.ToArray();
+            // PDFsharp allows no change after saving, so the saved file is opened again and the page objects handed
+            // out so far are pointed at their pages in it.
+            List<SharpPage> before = pdf.Pages.Cast<SharpPage>().ToList();
+            pdf.Save(stream, false);
+            byte[] bytes = stream.ToArray();
+            SharpDocument reopened = PdfReader.Open(new MemoryStream(bytes), PdfDocumentOpenMode.Modify);
+            List<PdfPage> wrappers = pages.Values.ToList();
+            pages.Clear();
+            foreach (PdfPage wrapper in wrappers)
+            {
+                int index = before.FindIndex(page => ReferenceEquals(page, wrapper.Page));
+                if (index >= 0)
+                {
+                    wrapper.Page = reopened.Pages[index];
+                    pages[wrapper.Page] = wrapper;
+                }
+            }
+
+            pdf.Dispose();
+            pdf = reopened;
+            loadedBytes = bytes;
             return loadedBytes;
         }
 
@@ -307,7 +325,23 @@ namespace DevExpress.Pdf
             wordSource?.Dispose();
             words.Clear();
             wordCursor = -1;
-            wordSource = ReadWords(GetBytes()).GetEnumerator();
+            byte[] bytes = GetBytes();
+            if (pdf.Pages.Cast<SharpPage>().Any(page => page.Rotate % 360 != 0))
+            {
+                // PdfPig turns the coordinates of rotated pages; the words are read from a copy without rotation so
+                // that their rectangles stay in the coordinates of the unrotated page.
+                using SharpDocument copy = PdfReader.Open(new MemoryStream(bytes), PdfDocumentOpenMode.Modify);
+                foreach (SharpPage page in copy.Pages)
+                {
+                    page.Rotate = 0;
+                }
+
+                using MemoryStream stream = new();
+                copy.Save(stream, false);
+                bytes = stream.ToArray();
+            }
+
+            wordSource = ReadWords(bytes).GetEnumerator();
             wordsVersion = version;
         }
 
@@ -316,11 +350,13 @@ namespace DevExpress.Pdf
             using UglyToad.PdfPig.PdfDocument document = UglyToad.PdfPig.PdfDocument.Open(bytes);
             foreach (UglyToad.PdfPig.Content.Page page in document.GetPages())
             {
+                // PdfPig measures from the crop box corner; the words are given in page coordinates.
+                UglyToad.PdfPig.Core.PdfRectangle crop = page.CropBox.Bounds;
                 foreach (UglyToad.PdfPig.Content.Word word in page.GetWords())
                 {
                     UglyToad.PdfPig.Core.PdfRectangle box = word.BoundingBox;
                     double angle = (box.Rotation * Math.PI / 180 + 2 * Math.PI) % (2 * Math.PI);
-                    PdfOrientedRectangle rectangle = new(box.TopLeft.X, box.TopLeft.Y, box.Width, box.Height, angle);
+                    PdfOrientedRectangle rectangle = new(box.TopLeft.X + crop.Left, box.TopLeft.Y + crop.Bottom, box.Width, box.Height, angle);
                     yield return new PdfPageWord(page.Number, word.Text, new List<PdfOrientedRectangle> { rectangle });
                 }
             }
@@ -380,7 +416,7 @@ namespace DevExpress.Pdf
 
         internal PdfDocumentProcessor Owner { get; }
 
-        internal SharpPage Page { get; }
+        internal SharpPage Page { get; set; }
 
         /// <summary>
         /// The crop box, or the media box when the page has none.
@@ -442,10 +478,8 @@ namespace DevExpress.Pdf
             get => processor.Wrap(Sharp[index]);
             set
             {
-                SharpPage page = processor.Importable(value);
-                Sharp.RemoveAt(index);
-                Sharp.Insert(index, page);
-                processor.Changed();
+                RemoveAt(index);
+                Insert(index, value);
             }
         }
 
@@ -456,7 +490,14 @@ namespace DevExpress.Pdf
 
         public void Insert(int index, PdfPage item)
         {
-            Sharp.Insert(index, processor.Importable(item));
+            SharpPage page = processor.Importable(item);
+            if (ReferenceEquals(page, item.Page) && !Contains(item))
+            {
+                // A page removed from this document is still in its object table, where PDFsharp adds it anew.
+                processor.RequirePdf().Internals.RemoveObject(page);
+            }
+
+            Sharp.Insert(index, page);
             processor.Changed();
         }
 

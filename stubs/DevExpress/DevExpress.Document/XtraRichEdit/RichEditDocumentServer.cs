@@ -205,10 +205,11 @@ namespace DevExpress.XtraRichEdit
         {
             html = Regex.Replace(html, @"\s+", " ");
             html = Regex.Replace(html, @"<(script|style|head)\b.*?</\1\s*>", string.Empty, RegexOptions.IgnoreCase);
-            html = Regex.Replace(html, @"<br\s*/?>|</(p|div|tr|li|table|h[1-6])\s*>", "\n", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, @"<br\s*/?>|</?(p|div|tr|li|table|h[1-6])\b[^>]*>", "\n", RegexOptions.IgnoreCase);
             html = Regex.Replace(html, @"</t[dh]\s*>", "\t", RegexOptions.IgnoreCase);
             html = Regex.Replace(html, @"<[^>]*>", string.Empty);
-            return string.Join("\n", WebUtility.HtmlDecode(html).Split('\n').Select(line => line.Trim(' '))).Trim('\n');
+            html = string.Join("\n", WebUtility.HtmlDecode(html).Split('\n').Select(line => line.Trim(' ')));
+            return Regex.Replace(html, @"\n{3,}", "\n\n").Trim('\n');
         }
 
         /// <summary>
