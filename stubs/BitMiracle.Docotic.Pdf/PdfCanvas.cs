@@ -39,9 +39,9 @@ namespace BitMiracle.Docotic.Pdf
             B = Math.Clamp(b, 0, 255);
         }
 
-        public int R { get; }
-        public int G { get; }
-        public int B { get; }
+        internal int R { get; }
+        internal int G { get; }
+        internal int B { get; }
     }
 
     /// <summary>
@@ -59,19 +59,19 @@ namespace BitMiracle.Docotic.Pdf
 
     public sealed class PdfDashPattern
     {
-        public PdfDashPattern()
+        internal PdfDashPattern()
         {
             Dashes = Array.Empty<double>();
         }
 
-        public PdfDashPattern(double[] dashes, double phase)
+        internal PdfDashPattern(double[] dashes, double phase)
         {
             Dashes = dashes ?? Array.Empty<double>();
             Phase = phase;
         }
 
-        public double[] Dashes { get; }
-        public double Phase { get; }
+        internal double[] Dashes { get; }
+        internal double Phase { get; }
     }
 
     public sealed class PdfBrush

@@ -18,7 +18,7 @@ namespace BitMiracle.Docotic.Pdf
 {
     public class PdfException : Exception
     {
-        public PdfException(string message, Exception innerException) : base(message, innerException)
+        internal PdfException(string message, Exception innerException) : base(message, innerException)
         {
         }
     }
@@ -71,7 +71,6 @@ namespace BitMiracle.Docotic.Pdf
 
     public enum PdfCompression
     {
-        None,
         Flate,
     }
 
@@ -463,18 +462,13 @@ namespace BitMiracle.Docotic.Pdf
             FlushCanvases();
             options ??= new PdfSaveOptions();
             Doc.Options.Layout = options.WriteWithoutFormatting ? PdfWriterLayout.Compact : PdfWriterLayout.Standard;
-            Doc.Options.NoCompression = options.Compression == PdfCompression.None;
-            Doc.Options.CompressContentStreams = options.Compression == PdfCompression.Flate;
-            Doc.Options.FlateEncodeMode = PdfFlateEncodeMode.BestCompression;
-            foreach (PdfDictionary dict in Doc.Internals.GetAllObjects().OfType<PdfDictionary>().Where(d => d.Stream != null))
+            if (options.Compression == PdfCompression.Flate)
             {
-                if (options.Compression == PdfCompression.Flate && !dict.Elements.ContainsKey("/Filter"))
+                Doc.Options.CompressContentStreams = true;
+                Doc.Options.FlateEncodeMode = PdfFlateEncodeMode.BestCompression;
+                foreach (PdfDictionary dict in Doc.Internals.GetAllObjects().OfType<PdfDictionary>().Where(d => d.Stream != null && !d.Elements.ContainsKey("/Filter")))
                 {
                     dict.Stream.Zip();
-                }
-                else if (options.Compression == PdfCompression.None && dict.Elements.GetName("/Subtype") != "/Image")
-                {
-                    dict.Stream.TryUncompress();
                 }
             }
             using (var output = new MemoryStream())

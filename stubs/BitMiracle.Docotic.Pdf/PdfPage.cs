@@ -157,8 +157,8 @@ namespace BitMiracle.Docotic.Pdf
             Y = y;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
+        public double X { get; }
+        public double Y { get; }
     }
 
     /// <summary>
@@ -166,7 +166,7 @@ namespace BitMiracle.Docotic.Pdf
     /// </summary>
     public sealed class PdfMatrix
     {
-        public PdfMatrix(double m11, double m12, double m21, double m22, double offsetX, double offsetY)
+        internal PdfMatrix(double m11, double m12, double m21, double m22, double offsetX, double offsetY)
         {
             M11 = m11;
             M12 = m12;
@@ -176,12 +176,12 @@ namespace BitMiracle.Docotic.Pdf
             OffsetY = offsetY;
         }
 
-        public double M11 { get; }
-        public double M12 { get; }
-        public double M21 { get; }
-        public double M22 { get; }
-        public double OffsetX { get; }
-        public double OffsetY { get; }
+        internal double M11 { get; }
+        internal double M12 { get; }
+        internal double M21 { get; }
+        internal double M22 { get; }
+        internal double OffsetX { get; }
+        internal double OffsetY { get; }
 
         internal static PdfMatrix Identity => new PdfMatrix(1, 0, 0, 1, 0, 0);
 

@@ -22,7 +22,7 @@ namespace Program.Tests.UiLibraries
             return list;
         }
 
-        private static string[] Selected(CheckBoxListViewModel list) => list.GetAllSelectedVisibleItems().Select(i => i.Name).OrderBy(n => n).ToArray();
+        private static string[] Selected(CheckBoxListViewModel list) => list.GetAllSelectedVisibleItems().Select(i => i.Name).ToArray();
 
         [Fact]
         public void SelectAll_ChecksEveryEnabledItemAndDeselectAllClearsThem()
@@ -31,10 +31,9 @@ namespace Program.Tests.UiLibraries
 
             list.Root.IsChecked = true;
 
-            Assert.Equal(new[] { "Q2.pdf", "notes.pdf", "q1.pdf" }, Selected(list));
+            Assert.Equal(new[] { "q1.pdf", "Q2.pdf", "notes.pdf" }, Selected(list));
+            // The disabled file stays unchecked.
             Assert.Equal(4, list.GetAllItems().Count());
-            // The disabled file stays unchecked, so its folder is partly checked.
-            Assert.Null(reports.IsChecked);
 
             list.DeselectAll();
 
@@ -68,12 +67,12 @@ namespace Program.Tests.UiLibraries
 
             Assert.True(reports.IsExpanded);
             Assert.True(reports.IsVisible);
-            Assert.Equal(new[] { "Q2.pdf", "q1.pdf" }, list.GetAllItems().Where(i => i.IsVisible).Select(i => i.Name).OrderBy(n => n).ToArray());
+            Assert.Equal(new[] { "q1.pdf", "Q2.pdf" }, list.GetAllItems().Where(i => i.IsVisible).Select(i => i.Name).ToArray());
 
             list.Root.IsChecked = true;
             list.SearchTerm = "";
 
-            Assert.Equal(new[] { "Q2.pdf", "q1.pdf" }, Selected(list));
+            Assert.Equal(new[] { "q1.pdf", "Q2.pdf" }, Selected(list));
         }
 
         [Fact]

@@ -11,7 +11,7 @@ namespace QualeZo.Services.License {
     /// <summary>
     /// Fetches the licence again; the cancellation token lets a caller abandon a slow refresh.
     /// </summary>
-    Task<ILicense> RefreshLicenseAsync(CancellationToken cancellationToken);
+    Task<ILicense> RefreshLicenseAsync(CancellationToken cancellationToken = default);
     bool IsLicenseVersionValid(string expectedLicenseVersion);
     bool IsLicenseExpired();
     bool IsLicenseReadWrite();
