@@ -12,6 +12,10 @@ namespace QualeZo
         public static ILog Logger { get; private set; } = null;
         public static IMetricAggregator MetricsAggregator { get; private set; } = null;
         public static bool DebugMode { get; private set; } = false;
+        /// <summary>
+        /// Version of this library, as stamped in its assembly.
+        /// </summary>
+        public static string Version { get; } = typeof(CoreGlobals).Assembly.GetName().Version?.ToString();
 
         public static void SetDebugMode(bool debugMode)
         {

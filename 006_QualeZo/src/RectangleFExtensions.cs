@@ -30,6 +30,14 @@ namespace QualeZo
             return new RectangleF(minL, minT, maxR - minL, maxB - minT);
         }
 
+        /// <summary>
+        /// Smallest box holding all the rectangles; RectangleF.Empty when there are none.
+        /// </summary>
+        public static RectangleF Union(this IEnumerable<RectangleF> rects)
+        {
+            return rects.DefaultIfEmpty(RectangleF.Empty).Aggregate((union, next) => union.Union(next));
+        }
+
         public static float Area(this RectangleF rect)
         {
             return rect.Width * rect.Height;

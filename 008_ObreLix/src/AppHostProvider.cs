@@ -287,7 +287,7 @@ namespace ObreLix
             }
 
             services.AddSingleton<IMetricAggregator, MetricAggregator>();
-            services.AddSingleton<IFSSMetricLogger, PRIBEVIOMetricLogger>();
+            services.AddSingleton<IFSSMetricLogger, ObreLix.Metrics.PRIBEVIOMetricLogger>();
             services.AddSingleton<ILicenseValidationService, LicenseValidationService>();
             services.AddSingleton<IOcrProvider, OcrProvider>();
 

@@ -1,3 +1,4 @@
+using IxdeLia.Serialization.Xml;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -254,9 +255,9 @@ namespace QualeZo.DocumentMatching
             MatchParameter deserializedParameter = null;
             try
             {
-                XElement settingsElement = XMLUtils.GetElementByName(element, "settings", "http://ixdelia");
-                XElement inputElement = XMLUtils.GetElementByName(element, InputColumn.XMLName, "http://ixdelia");
-                XElement outputsElement = XMLUtils.GetElementByName(element, OutputColumn.GroupXMLName, "http://ixdelia");
+                XElement settingsElement = XmlSerializationHelpers.GetElementByName(element, "settings", "http://ixdelia");
+                XElement inputElement = XmlSerializationHelpers.GetElementByName(element, InputColumn.XMLName, "http://ixdelia");
+                XElement outputsElement = XmlSerializationHelpers.GetElementByName(element, OutputColumn.GroupXMLName, "http://ixdelia");
 
                 // A parameter without an input column is skipped, and the callers drop null
                 // results.
@@ -307,7 +308,7 @@ namespace QualeZo.DocumentMatching
                     node.Guid = new System.Guid(guid);
                 }
 
-                foreach (XElement parameterElement in XMLUtils.GetElementsByName(parametersElement, XMLName, "http://ixdelia"))
+                foreach (XElement parameterElement in XmlSerializationHelpers.GetElementsByName(parametersElement, XMLName, "http://ixdelia"))
                 {
                     // Each parameter is parented to the group node, not to the outer parent, so it
                     // attaches under the group.

@@ -6,7 +6,7 @@ using IxdeLia.Serialization.Xml.Attributes;
 using QualeZo.Interfaces;
 using QualeZo.Models;
 using QualeZo.Utils;
-using static QualeZo.Utils.XMLUtils;
+using IxdeLia.Serialization.Xml;
 
 namespace QualeZo.DocumentMatching
 {

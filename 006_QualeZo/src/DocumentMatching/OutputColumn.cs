@@ -1,3 +1,4 @@
+using IxdeLia.Serialization.Xml;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -298,7 +299,7 @@ namespace QualeZo.DocumentMatching
                 {
                     if (range == CellLocationNoOutput)
                     {
-                        output.FirstCell = new CellLocation(CellLocationNoOutput);
+                        output.FirstCell = new CellLocation(CellLocationNoOutput, 1);
                     }
                     else
                     {
@@ -310,7 +311,7 @@ namespace QualeZo.DocumentMatching
                 }
 
                 // deserialize settings
-                var settingsElem = XMLUtils.GetElementByName(outputElement, "settings");
+                var settingsElem = XmlSerializationHelpers.GetElementByName(outputElement, "settings");
                 output.Settings = Setting.FromXMLGroup(output, settingsElem);
             }
             catch (Exception e)

@@ -48,7 +48,7 @@ public static class SettingExtensions
     {
         Models.Setting setting;
 
-        if (settingDao.Type == SettingType.Bool)
+        if (settingDao.Type == SettingType.Boolean)
         {
             setting = settingDao.Adapt<Models.Setting<bool>>(SettingDaoMapster.GetBooleanSettingReverseMappingConfig());
         }

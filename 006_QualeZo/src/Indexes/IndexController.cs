@@ -463,10 +463,10 @@ namespace QualeZo.Indexes
                             await Task.Delay(5000, cancellationToken);
                             cancellationToken.ThrowIfCancellationRequested();
 
-                            SystemUtils.RunGC(immediate: true);
+                            SystemUtils.RunGC(compactLargeObjectHeap: true);
                         }
 
-                        SystemUtils.RunGC(immediate: true);
+                        SystemUtils.RunGC(compactLargeObjectHeap: true);
                     }
                     catch (Exception e)
                     {
@@ -504,7 +504,7 @@ namespace QualeZo.Indexes
             }
             finally
             {
-                SystemUtils.RunGC(immediate: true);
+                SystemUtils.RunGC(compactLargeObjectHeap: true);
 
                 // Decrements without a matching increment in this method, so each call lowers
                 // IsIndexing by one below the per-document counts.

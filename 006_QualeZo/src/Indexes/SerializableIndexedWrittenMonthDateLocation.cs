@@ -19,13 +19,13 @@ namespace QualeZo.Indexes
         /// <param name="left"></param>
         /// <param name="width"></param>
         /// <param name="height"></param>
-        public SerializableIndexedWrittenMonthDateLocation(IDocument document, int pageNumber, float left, float top, float width, float height) : base(document, pageNumber, left, top, width, height, IndexType.DATE) { }
+        public SerializableIndexedWrittenMonthDateLocation(IDocument document, int pageNumber, float left, float top, float width, float height) : base(document, pageNumber, left, top, width, height, IndexType.Date) { }
 
         /// <summary>
         /// Copy an indexed location into an indexed date
         /// </summary>
         /// <param name="loc">Loc to copy</param>
-        public SerializableIndexedWrittenMonthDateLocation(SerializableIndexedLocation loc) : base(loc.Document, loc.PageNumber, loc.Left, loc.Top, loc.Width, loc.Height, IndexType.DATE)
+        public SerializableIndexedWrittenMonthDateLocation(SerializableIndexedLocation loc) : base(loc.Document, loc.PageNumber, loc.Left, loc.Top, loc.Width, loc.Height, IndexType.Date)
         {
             // The copy does not take loc.Angle, so the new date location starts at Angle 0.
             // IndexType is always DATE.

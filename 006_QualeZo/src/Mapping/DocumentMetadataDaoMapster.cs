@@ -30,12 +30,12 @@ public static class DocumentMetadataDaoMapster
         .MapToConstructor(true);
 
     /// <summary>
-    /// Returns null both when no retention is set and when its type is NoRetention. A stored record
-    /// therefore never holds NoRetention.
+    /// Returns null both when no retention is set and when its type is NotSet. A stored record
+    /// therefore never holds NotSet.
     /// </summary>
     private static Retention? GetRetention(Document d)
     {
-        if (d.Retention == null || d.Retention.Type == RetentionType.NoRetention)
+        if (d.Retention == null || d.Retention.Type == RetentionType.NotSet)
         {
             return null;
         }

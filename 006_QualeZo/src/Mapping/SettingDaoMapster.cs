@@ -67,7 +67,7 @@ public static class SettingDaoMapster
         return TypeAdapterConfig<Setting<int?>, SettingDao>
             .NewConfig()
             .Map(destination => destination.Id, source => source.Guid)
-            .Map(destination => destination.Type, source => SettingType.Integer)
+            .Map(destination => destination.Type, source => SettingType.Int)
             .Map(destination => destination.Name, source => source.Name)
             .Map(destination => destination.Value, source => source.Value)
             .MapToConstructor(true)

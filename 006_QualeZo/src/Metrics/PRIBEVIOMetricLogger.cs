@@ -184,9 +184,9 @@ namespace QualeZo.Metrics
         /// <returns></returns>
         private bool ReviewItemIsValid(ReviewItem item)
         {
-            // Also rejects a null item as the caller's guard, since it throws on null; Default and
-            // All types and Default or Comment statuses never map to a tickmark counter.
-            if (item.Status == ReviewStatus.Default || item.Status == ReviewStatus.Comment || item.Type == ReviewType.Default || item.Type == ReviewType.All)
+            // Also rejects a null item as the caller's guard, since it throws on null; None and
+            // All types and None or Comment statuses never map to a tickmark counter.
+            if (item.Status == ReviewStatus.None || item.Status == ReviewStatus.Comment || item.Type == ReviewType.None || item.Type == ReviewType.All)
             {
                 return false;
             }

@@ -415,7 +415,7 @@ namespace QualeZo.Models
             return PageRotations.TryGetValue(pageNumber, out var page) ? page : null;
         }
 
-        public Dictionary<int, (double, double)> GetWidthHeightByPage()
+        public Dictionary<int, (double width, double height)> GetWidthHeightByPage()
         {
             if (WidthHeightByPage == null || !WidthHeightByPage.Any())
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using QualeZo.Models.Serialization;
 using System.Collections;
 using System.Xml.Linq;

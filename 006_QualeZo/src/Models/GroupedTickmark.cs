@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using QualeZo.Models;
+using QualeZo.Utils;
 using QualeZo.Models.Documents;
 using QualeZo.Models.FinancialStatements.Drawing;
 using QualeZo.Models.FinancialStatements.Enums;
@@ -64,7 +65,7 @@ public class GroupedTickmark : ITickmark, IDrawableShape
                     {
                         i.Status = value;
                         return new[] { nameof(Status) };
-                    }, RaiseParentChangeEvents: false);
+                    }, fireEventAfterUpdating: false);
                 }
 
                 if (fireEvents)

@@ -20,6 +20,8 @@ public class ReviewContextItem : SingleTickmark
 
     public static readonly string XMLName = "review-context-item";
     public static readonly string GroupXMLName = "review-context";
+    public static readonly string XMLElementName = "snip";
+    public static readonly string XMLGuid = "guid";
 
     [XMLAttr]
     public static readonly string XMLNavigationOnly = "navigation-only";  

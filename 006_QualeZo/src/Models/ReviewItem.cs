@@ -96,7 +96,7 @@ namespace QualeZo.Models
                     // without raising changes.
                     if (fireEvents)
                     {
-                        OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, "Comment"));
+                        OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, new[] { "Comment" }));
                     }
                 }
             }
@@ -229,7 +229,7 @@ namespace QualeZo.Models
                 // batch.
                 AddContextItem(contextItem, false);
             }
-            OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, "ContextItems"));
+            OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, new[] { "ContextItems" }));
         }
 
         public void AddContextItem(ReviewContextItem contextItem, bool fireChangedEvent = true)
@@ -244,7 +244,7 @@ namespace QualeZo.Models
 
             if (fireChangedEvent)
             {
-                OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, "ContextItems"));
+                OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, new[] { "ContextItems" }));
             }
         }
 
@@ -257,7 +257,7 @@ namespace QualeZo.Models
         public void RemoveAllContextItems()
         {
             ContextItems.Clear();
-            OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, "ContextItems"));
+            OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, new[] { "ContextItems" }));
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace QualeZo.Models
 
                 status = value;
                 if (fireEvents)
-                    OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, nameof(Status)));
+                    OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, new[] { nameof(Status) }));
             }
         }
 
@@ -69,7 +69,7 @@ namespace QualeZo.Models
 
                 orientation = value;
                 if (fireEvents)
-                    OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, nameof(Orientation)));
+                    OnTickmarkChanged(new TickmarkChangedArgs(this, ItemChange.Update, new[] { nameof(Orientation) }));
             }
         }
 

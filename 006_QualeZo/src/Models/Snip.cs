@@ -55,7 +55,7 @@ namespace QualeZo.Models
             { typeof(ValidationSnip), SnipType.Validation },
             { typeof(SearchSnip), SnipType.Search },
             { typeof(MarkupSnip), SnipType.Markup },
-            { typeof(AnswerSnip), SnipType.AnswerSnip }
+            { typeof(AnswerSnip), SnipType.Answer }
         };
 
         public readonly Guid Guid;
@@ -449,7 +449,7 @@ namespace QualeZo.Models
         /// Unless coordinatesOnly is set, snips on another file or page never overlap. A null other
         /// never overlaps.
         /// </summary>
-        public bool OverlapsSnip(Snip other, double overlapFraction, bool coordinatesOnly = false)
+        public bool OverlapsSnip(Snip other, double overlapFraction = 0.9, bool coordinatesOnly = false)
         {
             if (other == null
                 || !coordinatesOnly

@@ -277,10 +277,10 @@ namespace QualeZo.Services
                 doc.FileName,
                 string.Empty,
                 fieldPage,
-                coordinates.X,
-                coordinates.Y,
-                coordinates.Width,
-                coordinates.Height,
+                coordinates.startX,
+                coordinates.startY,
+                coordinates.endX,
+                coordinates.endY,
                 label,
                 field.Confidence
             )

@@ -122,7 +122,7 @@ namespace QualeZo.Services
             {
                 foreach (var line in page.Lines)
                 {
-                    // Every word becomes an IndexType.Any location carrying its recognised text
+                    // Every word becomes an IndexType.String location carrying its recognised text
                     // and its rectangle on the page.
                     indexedLocations.AddRange(line.Select(word =>
                        new IndexedLocation(
@@ -132,7 +132,7 @@ namespace QualeZo.Services
                            word.Rectangle.Top,
                            word.Rectangle.Width,
                            word.Rectangle.Height,
-                           IndexType.Any
+                           IndexType.String
                        )
                        {
                            Text = word.Text

@@ -158,19 +158,19 @@ namespace QualeZo.Storage
 				var currentDocumentCount = this.documents.Count;
 
 				var documentsAdded = e.ProcessedOperations
-					.Where(x => x.Type == OperationType.ADD)
+					.Where(x => x.Type == OperationType.Create)
 					.Select(x => CreateDocumentFromDao(x.DataRecord))
 					.ToList();
 
 				// Records of UPDATE operations; they are matched to existing documents by Guid
 				// further down.
 				var addedDaos = e.ProcessedOperations
-					.Where(x => x.Type == OperationType.UPDATE)
+					.Where(x => x.Type == OperationType.Update)
 					.Select(x => x.DataRecord)
 					.ToList();
 
 				var deletedDaoIds = e.ProcessedOperations
-					.Where(x => x.Type == OperationType.DELETE)
+					.Where(x => x.Type == OperationType.Delete)
 					.Select(x => x.DataRecord.Id)
 					.ToList();
 
@@ -270,7 +270,7 @@ namespace QualeZo.Storage
 
 				// Embedded data is stored under the file name, so it is saved again under the new
 				// name.
-				if (doc.StorageType == StorageType.EMBEDDED)
+				if (doc.StorageType == StorageType.CustomXml)
 				{
 					fileSerializer.SaveDocumentStream(doc, doc.GetCachedStream(), false);
 				}

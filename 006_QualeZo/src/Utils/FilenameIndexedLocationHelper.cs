@@ -16,7 +16,7 @@ namespace QualeZo.Utils
             return new IndexedLocation(doc, 1, // page number
                 CoreConstants.PixelsPerCM, CoreConstants.PixelsPerCM, // left and top
                 CoreConstants.PixelsPerCM, CoreConstants.PixelsPerCM, // right and bottom
-                IndexType.Filename); // type
+                IndexType.FileName); // type
         }
     }
 }

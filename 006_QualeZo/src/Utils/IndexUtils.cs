@@ -244,7 +244,7 @@ namespace QualeZo.Utils
             return locationsPerLine.OrderBy(line => line.First().Item2.MiddleY()).ToList();
         }
 
-        public static Dictionary<int, List<IndexedLocation>> GroupIndexedLocationsByLinesWithOffset(this IndexForPage<string> indexes, int offset, bool rotated = false)
+        public static Dictionary<int, List<IndexedLocation>> GroupIndexedLocationsByLinesWithOffset(this IndexForPage<string> indexes, int offset = 3, bool rotated = false)
         {
             // Locations are bucketed by their centre rounded to a whole unit: centre X when
             // rotated, centre Y otherwise. Buckets are sorted by that key.
@@ -560,7 +560,7 @@ namespace QualeZo.Utils
             {
                 if (ibanArea >= stringAreaSum || Math.Abs(stringAreaSum - ibanArea) < percentage * stringAreaSum)
                 {
-                    return IndexType.IBAN;
+                    return IndexType.Iban;
                 }
             }
 
@@ -576,7 +576,7 @@ namespace QualeZo.Utils
             {
                 if (amountArea >= stringAreaSum || Math.Abs(stringAreaSum - amountArea) < percentage * stringAreaSum)
                 {
-                    return IndexType.AmountOrIBAN;
+                    return IndexType.Amount;
                 }
             }
 

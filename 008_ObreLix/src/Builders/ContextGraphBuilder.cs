@@ -80,7 +80,7 @@ namespace ObreLix.Builders
             // are filled without concurrent writes.
             foreach (var table in tables)
             {
-                _ = contextGraph.TablesByPage.UpsertElement(table.PageNumber, table);
+                contextGraph.TablesByPage.UpsertElement(table.PageNumber, table);
                 foreach (var cell in table.Cells)
                 {
                     // Every table cell must be an AmountCell. Any other type throws and aborts the

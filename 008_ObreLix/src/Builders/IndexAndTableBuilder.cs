@@ -62,7 +62,7 @@ namespace ObreLix.Builders
                     {
                         List<IxdeLia.Index.Processor.Interfaces.IPdfWord> pdfWords = parsedPdfPage.Words.Select(PdfUtils.ConvertPdfWordToIndexableWord).ToList<IxdeLia.Index.Processor.Interfaces.IPdfWord>();
 
-                        pages.Add(new IndexablePage(parsedPdfPage.PageNumber, (IEnumerable<IxdeLia.Index.Processor.Interfaces.IPdfWord>)pdfWords, parsedPdfPage.Rotate, parsedPdfPage.Width, parsedPdfPage.Height));
+                        pages.Add(new IndexablePage(parsedPdfPage.PageNumber, pdfWords, parsedPdfPage.Rotate, parsedPdfPage.Width, parsedPdfPage.Height));
                     }
                 }
 

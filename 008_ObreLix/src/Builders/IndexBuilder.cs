@@ -218,14 +218,14 @@ namespace ObreLix.Builders
                         indexInCache = cache.RetrieveIndex(document, checksum, out cacheState);
                         // An unreadable cache only sets the flag; the search goes on to the next
                         // cache.
-                        if (cacheState == IndexCacheState.Unreadable)
+                        if (cacheState == IndexCacheState.UNREADABLE)
                         {
                             document.HasUnreadableIndexCache = true;
                         }
                         else if (indexInCache != null && indexInCache.IsNotEmpty())
                         {
                             document.HasUnreadableIndexCache = false;
-                            document.OCRState = cacheState == IndexCacheState.Azure ? QualeZo.Models.DocumentOCRState.AzureOCR : QualeZo.Models.DocumentOCRState.OCRed;
+                            document.OCRState = cacheState == IndexCacheState.FROM_OCR ? QualeZo.Models.DocumentOCRState.AzureOCR : QualeZo.Models.DocumentOCRState.OCRed;
                             providerForFoundCache = cache;
                             break;
                         }

@@ -30,9 +30,9 @@ namespace ObreLix.Events
             if (!observers.Contains(observer))
             {
                 observers.Add(observer);
-                logger?.Log(new LogEntry(logEventType: LoggingEventType.Information,
-                    description: "Executed $Subscribe command.",
-                    exception: null));
+                logger?.Log(new LogEntry(severity: LoggingEventType.Information,
+                    msg: "Executed $Subscribe command.",
+                    ex: null));
             }
 
             // Every call returns a new unsubscriber, even for an observer that was already
@@ -44,9 +44,9 @@ namespace ObreLix.Events
             if (observers.Contains(observer))
             {
                 observers.Remove(observer);
-                logger?.Log(new LogEntry(logEventType: LoggingEventType.Information,
-                    description: "Executed $Unsubscribe command.",
-                    exception: null));
+                logger?.Log(new LogEntry(severity: LoggingEventType.Information,
+                    msg: "Executed $Unsubscribe command.",
+                    ex: null));
             }
         }
 
@@ -56,7 +56,7 @@ namespace ObreLix.Events
             // OnCompleted changes the set during the loop and makes it throw.
             foreach (IObserver<EventType> observer in observers)
             {
-                if (sequence == EventSequence.Update)
+                if (sequence == EventSequence.OnNext)
                 {
                     observer.OnNext(type);
                 }
@@ -65,9 +65,9 @@ namespace ObreLix.Events
                     observer.OnCompleted();
                 }
             }
-            logger?.Log(new LogEntry(logEventType: LoggingEventType.Information,
-                description: "Executed $Notify command.",
-                exception: null));
+            logger?.Log(new LogEntry(severity: LoggingEventType.Information,
+                msg: "Executed $Notify command.",
+                ex: null));
         }
 
         public int Count()

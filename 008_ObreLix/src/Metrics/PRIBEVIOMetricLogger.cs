@@ -205,7 +205,7 @@ namespace ObreLix.Metrics
         /// </summary>
         internal void Log(MetricType metric, int count)
         {
-            metricAggregator?.Log(metric, count);
+            metricAggregator?.Log(metric, count, null);
         }
 
         private bool ReviewItemIsValid(ReviewItem item)

@@ -9,7 +9,7 @@ namespace ObreLix.Models
         /// <summary>
         /// Starts as the Plus glyph text while arithmeticOperator holds its default value.
         /// </summary>
-        private string operationString = IxdeLia.Wpf.Common.Extensions.IconGlyph.Plus.ToString();
+        private string operationString = IxdeLia.Wpf.Common.Extensions.IconGlyph.CalculatorAddition.ToString();
         private ArithmeticOperator arithmeticOperator;
         private bool readOnly;
         private bool operationResult;

@@ -498,7 +498,7 @@ namespace ObreLix.Models
             // as an extra reference.
             if (CurrentYearDocument.Indexes.AmountIndex.NoPartialsIndex.ContainsKey(amount) &&
                 CurrentYearDocument.Indexes.AmountIndex.NoPartialsIndex[amount].Any(i =>
-                    i.OverlapsIndexedLocation(indexedLocation))) return;
+                    i.OverlapsIndexedLocation(indexedLocation, 0.001))) return;
 
             if (InternalConsistencyReviewItemsReferences.ContainsKey(amount))
             {

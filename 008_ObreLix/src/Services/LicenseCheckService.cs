@@ -87,7 +87,7 @@ namespace ObreLix.Services
                     LicenseValid = false;
                     System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                        {
-                           windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Resources.ErrorGettingLicenseMessage, true), false);
+                           windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.ErrorGettingLicenseMessage, true), false);
                        });
                     logger?.Log(new LogEntry(LoggingEventType.Error, ex.Message));
                     return;
@@ -100,7 +100,7 @@ namespace ObreLix.Services
                     LicenseValid = false;
                     System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                    {
-                        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Resources.ErrorGettingLicenseMessage, true), true);
+                        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.ErrorGettingLicenseMessage, true), true);
                    });
                     return;
                 }
@@ -109,7 +109,7 @@ namespace ObreLix.Services
                 {
                     System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                     {
-                        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Resources.PRIBEVIONotEnabledMessage, true), true);
+                        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.PRIBEVIONotEnabledMessage, true), true);
                     });
                     // Without the PRIBEVIO feature the licence counts as invalid and none of the
                     // feature flags are changed.
@@ -119,13 +119,13 @@ namespace ObreLix.Services
 
                 // Disable flags are inverted: automation and metrics are on unless the licence
                 // disables them, while file-location configuration is on only when granted.
-                AutomationEnabled = !licenseValidationService.IsEnabled(Customization.DisableAutomation);
-                MetricsEnabled = !licenseValidationService.IsEnabled(Customization.DisableIndexMetrics);
-                ConfigureFileLocationEnabled = licenseValidationService.IsEnabled(Customization.ConfigureFileLocation);
+                AutomationEnabled = !licenseValidationService.IsEnabled(Customization.NoPRIBEVIODocumentLevelAutomation);
+                MetricsEnabled = !licenseValidationService.IsEnabled(Customization.NoMetrics);
+                ConfigureFileLocationEnabled = licenseValidationService.IsEnabled(Customization.ConfigurePRIBEVIOFileLocation);
                 LicenseValid = true;
 
                 //override azure log
-                if (!licenseValidationService.IsEnabled(Customization.DisableAzureCloudLog))
+                if (!licenseValidationService.IsEnabled(Customization.NoCentralizedLogging))
                 {
                     Log4NetConfiguratorPRIBEVIO.EnableAzureLogging(licenseService.GetCompany());
                 }

@@ -164,7 +164,7 @@ namespace ObreLix.Services
             {
                 Name = stamp.Name,
                 Text = stamp.Text,
-                Status = stamp.Status == ReviewStatus.Correct ? Resources.ReviewStatus_Correct : Resources.ReviewStatus_Incorrect
+                Status = stamp.Status == ReviewStatus.Correct ? Properties.Resources.ReviewStatus_Correct : Properties.Resources.ReviewStatus_Incorrect
             };
 
             // The CSV is written before the in-memory list, so if saving throws the list stays
@@ -188,7 +188,7 @@ namespace ObreLix.Services
             {
                 Name = stamp.Name,
                 Text = stamp.Text,
-                Status = stamp.Status == ReviewStatus.Correct ? Resources.ReviewStatus_Correct : Resources.ReviewStatus_Incorrect
+                Status = stamp.Status == ReviewStatus.Correct ? Properties.Resources.ReviewStatus_Correct : Properties.Resources.ReviewStatus_Incorrect
             };
 
             this.resourceService.DeleteCustomTickmarkStamp(customStampCsv);
@@ -326,7 +326,7 @@ namespace ObreLix.Services
                     {
                         Color = defaultTickmark.Item2,
                         Status = defaultTickmark.Item1,
-                        Text = Resources.IC_Text.ToUpper()
+                        Text = Properties.Resources.IC_Text.ToUpper()
                     };
 
                     this.tickmarkInfo.Add((ReviewType.Tickmark, defaultTickmark.Item1), info);
@@ -338,7 +338,7 @@ namespace ObreLix.Services
                     {
                         Color = defaultTickmark.Item2,
                         Status = defaultTickmark.Item1,
-                        Text = Resources.PY_Text.ToUpper()
+                        Text = Properties.Resources.PY_Text.ToUpper()
                     };
 
                     this.tickmarkInfo.Add((ReviewType.Cell, defaultTickmark.Item1), info);
@@ -364,7 +364,7 @@ namespace ObreLix.Services
             {
                 // Any status other than the Correct resource text, compared ignoring case, becomes
                 // Incorrect.
-                var status = stamp.Status.ToLower() == Resources.ReviewStatus_Correct.ToLower() ? ReviewStatus.Correct : ReviewStatus.Incorrect;
+                var status = stamp.Status.ToLower() == Properties.Resources.ReviewStatus_Correct.ToLower() ? ReviewStatus.Correct : ReviewStatus.Incorrect;
                 this.customTickmarks.Add(new TickmarkStampInfo
                 {
                     Name = stamp.Name,
@@ -499,16 +499,16 @@ namespace ObreLix.Services
             switch (orientation)
             {
                 case ReviewOrientation.Up:
-                    text = Resources.MA_OrientationUp;
+                    text = Properties.Resources.MA_OrientationUp;
                     break;
                 case ReviewOrientation.Right:
-                    text = Resources.MA_OrientationRight;
+                    text = Properties.Resources.MA_OrientationRight;
                     break;
                 case ReviewOrientation.Down:
-                    text = Resources.MA_OrientationDown;
+                    text = Properties.Resources.MA_OrientationDown;
                     break;
                 case ReviewOrientation.Left:
-                    text = Resources.MA_OrientationLeft;
+                    text = Properties.Resources.MA_OrientationLeft;
                     break;
             }
 

@@ -28,7 +28,7 @@ namespace ObreLix.ViewModels
                         // Process.Start hands the resource string to the shell, which opens it
                         // with the default handler; an empty or invalid value makes the call throw
                         // inside the command.
-                        Process.Start(Resources.Help_Documentation_Link);
+                        Process.Start(Properties.Resources.Help_Documentation_Link);
                     });
                 }
                 return documentationLink;
@@ -43,7 +43,7 @@ namespace ObreLix.ViewModels
                 {
                     keyboardShortcutsLink = new RelayCommand(() =>
                     {
-                        Process.Start(Resources.Help_Shortcuts_Link);
+                        Process.Start(Properties.Resources.Help_Shortcuts_Link);
                     });
                 }
                 return keyboardShortcutsLink;
@@ -58,7 +58,7 @@ namespace ObreLix.ViewModels
                 {
                     legendLink = new RelayCommand(() =>
                     {
-                        Process.Start(Resources.Help_Legend_Link);
+                        Process.Start(Properties.Resources.Help_Legend_Link);
                     });
                 }
                 return legendLink;
@@ -73,7 +73,7 @@ namespace ObreLix.ViewModels
                 {
                     feedbackLink = new RelayCommand(() =>
                     {
-                        Process.Start(Resources.Help_Feedback_Link);
+                        Process.Start(Properties.Resources.Help_Feedback_Link);
                     });
                 }
                 return feedbackLink;

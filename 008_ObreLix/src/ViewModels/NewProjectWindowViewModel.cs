@@ -209,7 +209,7 @@ namespace ObreLix.ViewModels
                 // the message to clear.
                 ProjectLocationValidationMessage = projectLocation != string.Empty && ProjectLocationSetByUser
                     ? string.Empty
-                    : Resources.NewProjectWindow_ProjectLocationNotSet;
+                    : Properties.Resources.NewProjectWindow_ProjectLocationNotSet;
             }
         }
 
@@ -222,8 +222,8 @@ namespace ObreLix.ViewModels
             {
                 SetProperty(ref projectLocationSetByUser, value);
                 SetProjectLocationButtonLabel = value
-                    ? Resources.NewProjectWindow_ChangeProjectLocation_ButtonText
-                    : Resources.NewProjectWindow_SetProjectLocation_ButtonText;
+                    ? Properties.Resources.NewProjectWindow_ChangeProjectLocation_ButtonText
+                    : Properties.Resources.NewProjectWindow_SetProjectLocation_ButtonText;
             }
         }
 
@@ -243,12 +243,12 @@ namespace ObreLix.ViewModels
             {
                 // The selector label is updated before the value, so the button reads "change"
                 // whenever a document name is present and "select" when it is null or empty.
-                CurrentYearSelector = string.IsNullOrEmpty(value) ? Resources.NewProjectWindow_SelectDocument : Resources.NewProjectWindow_ChangeDocument;
+                CurrentYearSelector = string.IsNullOrEmpty(value) ? Properties.Resources.NewProjectWindow_SelectDocument : Properties.Resources.NewProjectWindow_ChangeDocument;
                 SetProperty(ref currentYear, value);
             }
         }
 
-        private string currentYearSelector = Resources.NewProjectWindow_SelectDocument;
+        private string currentYearSelector = Properties.Resources.NewProjectWindow_SelectDocument;
 
         public string CurrentYearSelector
         {
@@ -263,12 +263,12 @@ namespace ObreLix.ViewModels
         {
             get => previousYear;
             set { 
-                PreviousYearSelector = string.IsNullOrEmpty(value) ? Resources.NewProjectWindow_SelectDocument : Resources.NewProjectWindow_ChangeDocument;
+                PreviousYearSelector = string.IsNullOrEmpty(value) ? Properties.Resources.NewProjectWindow_SelectDocument : Properties.Resources.NewProjectWindow_ChangeDocument;
                 SetProperty(ref previousYear, value);
             }
         }
 
-        private string previousYearSelector = Resources.NewProjectWindow_SelectDocument;
+        private string previousYearSelector = Properties.Resources.NewProjectWindow_SelectDocument;
 
         public string PreviousYearSelector
         {
@@ -276,7 +276,7 @@ namespace ObreLix.ViewModels
             set => SetProperty(ref previousYearSelector, value);
         }
 
-        private string windowOKButtonLabel = Resources.NewProjectWindow_StartTickAndTie;
+        private string windowOKButtonLabel = Properties.Resources.NewProjectWindow_StartTickAndTie;
 
         public string WindowOKButtonLabel
         {
@@ -336,14 +336,14 @@ namespace ObreLix.ViewModels
                             if (FilePathHelper.InvalidFileExtension(CurrentYearPath))
                             {
                                 ShowCurrentYearValidationMessage = true;
-                                CurrentYearValidationMessage = Resources.NewProjectWindow_Error_InvalidFormat;
+                                CurrentYearValidationMessage = Properties.Resources.NewProjectWindow_Error_InvalidFormat;
                             }
                             SetProjectName();
                         }
                         else
                         {
                             ShowCurrentYearValidationMessage = true;
-                            CurrentYearValidationMessage = Resources.NewProjectWindow_Error_NoCurrentYearAdded;
+                            CurrentYearValidationMessage = Properties.Resources.NewProjectWindow_Error_NoCurrentYearAdded;
                         }
                         logger?.Log(new LogEntry(LoggingEventType.Information, "Executed $SelectCurrentYear command."));
                     },
@@ -381,7 +381,7 @@ namespace ObreLix.ViewModels
                                 || ((!string.IsNullOrEmpty(PreviousYear) && FilePathHelper.InvalidFileExtension(PreviousYearPath))))
                         {
                             ShowPreviousYearValidationMessage = true;
-                            PreviousYearValidationMessage = Resources.NewProjectWindow_Error_InvalidFormat;
+                            PreviousYearValidationMessage = Properties.Resources.NewProjectWindow_Error_InvalidFormat;
                         }
                         logger?.Log(new LogEntry(LoggingEventType.Information, "Executed $SelectPreviousYear command."));
                     },
@@ -399,7 +399,7 @@ namespace ObreLix.ViewModels
                     {
                         // Any parameter other than the current-year label clears the prior-year
                         // document.
-                        if (Resources.Label_CurrentYear == value)
+                        if (Properties.Resources.Label_CurrentYear == value)
                         {
                             CurrentYear = string.Empty;
                             CurrentYearPath = string.Empty;
@@ -436,7 +436,7 @@ namespace ObreLix.ViewModels
                         (IClosable window) => WindowCancelButtonEnabled));
         }
 
-        string setProjectLocationButtonLabel = Resources.NewProjectWindow_SetProjectLocation_ButtonText;
+        string setProjectLocationButtonLabel = Properties.Resources.NewProjectWindow_SetProjectLocation_ButtonText;
         public string SetProjectLocationButtonLabel
         {
             get => setProjectLocationButtonLabel;
@@ -543,7 +543,7 @@ namespace ObreLix.ViewModels
             // A location counts as unset unless the user picked it in this dialog, even when a
             // path was read from the storage settings.
             ProjectLocationValidationMessage = !ProjectLocationSetByUser || string.IsNullOrEmpty(ProjectLocation)
-                ? Resources.NewProjectWindow_ProjectLocationNotSet
+                ? Properties.Resources.NewProjectWindow_ProjectLocationNotSet
                 : string.Empty;
             if (ProjectLocationValidationMessage != string.Empty)
                 return;
@@ -569,7 +569,7 @@ namespace ObreLix.ViewModels
                 ProjectNameInputEnabled = false;
                 OCRCheckboxEnabled = false;
                 ChangeProjectLocationEnabled = false;
-                WindowOKButtonLabel = Resources.NewProjectWindow_StartLoading;
+                WindowOKButtonLabel = Properties.Resources.NewProjectWindow_StartLoading;
             }
             else
             {
@@ -580,7 +580,7 @@ namespace ObreLix.ViewModels
                 ProjectNameInputEnabled = true;
                 OCRCheckboxEnabled = true;
                 ChangeProjectLocationEnabled = true;
-                WindowOKButtonLabel = Resources.NewProjectWindow_StartTickAndTie;
+                WindowOKButtonLabel = Properties.Resources.NewProjectWindow_StartTickAndTie;
             }
         }
 
@@ -634,7 +634,7 @@ namespace ObreLix.ViewModels
                 // off the UI thread; with no current Application nothing is shown.
                 Application.Current?.Dispatcher.Invoke(() =>
                 {
-                    windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Resources.Error_InvalidPDF, true), false);
+                    windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.Error_InvalidPDF, true), false);
                 });
                 projectService.ClearCurrentProject();
             }
@@ -690,7 +690,7 @@ namespace ObreLix.ViewModels
             {
                 windowService.ShowDialogWindow<MessageBoxWindow>(
                     new MessageBoxWindowViewModel(
-                        (ocrSettingsProvider.Settings.Enabled && !ForceOCR) ? Resources.Error_TryOCR : Resources.Error_NoOCRText,
+                        (ocrSettingsProvider.Settings.Enabled && !ForceOCR) ? Properties.Resources.Error_TryOCR : Properties.Resources.Error_NoOCRText,
                         true), false);
             });
         }

@@ -86,7 +86,7 @@ namespace ObreLix.ViewModels
         private bool ocrCheckboxVisible;
 
         private bool forceOCR;
-        private string windowOKButtonLabel = Resources.NewVersionWindow_OkButtonText;
+        private string windowOKButtonLabel = Properties.Resources.NewVersionWindow_OkButtonText;
 
         private bool progressBarVisible;
 
@@ -508,7 +508,7 @@ namespace ObreLix.ViewModels
                 CurrentYearInputEnabled = true;
                 PreviousYearInputEnabled = true;
                 IsOcrEnabled = ocrSettingsProvider.Settings.Enabled;
-                WindowOKButtonLabel = Resources.NewVersionWindow_OkButtonText;
+                WindowOKButtonLabel = Properties.Resources.NewVersionWindow_OkButtonText;
             }
             else
             {
@@ -517,7 +517,7 @@ namespace ObreLix.ViewModels
                 CurrentYearInputEnabled = false;
                 PreviousYearInputEnabled = false;
                 IsOcrEnabled = false;
-                WindowOKButtonLabel = Resources.NewProjectWindow_StartLoading;
+                WindowOKButtonLabel = Properties.Resources.NewProjectWindow_StartLoading;
             }
 
         }
@@ -587,7 +587,7 @@ namespace ObreLix.ViewModels
                 {
                     Application.Current?.Dispatcher.Invoke(() =>
                     {
-                        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Resources.Error_InvalidPDF, true));
+                        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.Error_InvalidPDF, true));
                     });
                 }
                 catch (Exception e)
@@ -596,7 +596,7 @@ namespace ObreLix.ViewModels
                     {
                         // When OCR is available but was not forced, the message suggests retrying
                         // with OCR; otherwise it reports that no text could be read.
-                        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(ocrSettingsProvider.Settings.Enabled && !ForceOCR ? Resources.Error_TryOCR : Resources.Error_NoOCRText, true));
+                        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(ocrSettingsProvider.Settings.Enabled && !ForceOCR ? Properties.Resources.Error_TryOCR : Properties.Resources.Error_NoOCRText, true));
                     });
 
                     logger?.Log(new LogEntry(LoggingEventType.Error, $"Error occurred during execution of $CreateNewVersion", e));

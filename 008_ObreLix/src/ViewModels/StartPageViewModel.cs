@@ -50,10 +50,10 @@ public class StartPageViewModel : ObservableObject
             // into the default store.
             if (!storageSettings.UseDefaultRootPath)
             {
-                return Resources.StartPage_OpenProjectButton;
+                return Properties.Resources.StartPage_OpenProjectButton;
             }
 
-            return Resources.StartPage_ImportButton;
+            return Properties.Resources.StartPage_ImportButton;
         }
     }
 
@@ -79,7 +79,7 @@ public class StartPageViewModel : ObservableObject
                 {
                     try
                     {
-                        Process.Start(Resources.StartPage_KnowledgeBaseLink);
+                        Process.Start(Properties.Resources.StartPage_KnowledgeBaseLink);
                     }
                     catch (Exception ex)
                     {
@@ -322,6 +322,6 @@ public class StartPageViewModel : ObservableObject
 
     private void OnImportError()
     {
-        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Resources.ImportProject_Error_NotPribevioProjectFolder, true));
+        windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.ImportProject_Error_NotPribevioProjectFolder, true));
     }
 }

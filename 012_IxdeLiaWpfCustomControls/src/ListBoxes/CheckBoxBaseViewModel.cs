@@ -88,7 +88,7 @@ namespace IxdeLia.Wpf.CustomControls.ListBoxes
                 }
                 catch (Exception ex)
                 {
-                    this.logger.Error(nameof(this.IsChecked), ex);
+                    this.logger?.Error(nameof(this.IsChecked), ex);
                 }
 
                 this.OnPropertyChanged(nameof(this.IsChecked));
@@ -147,7 +147,7 @@ namespace IxdeLia.Wpf.CustomControls.ListBoxes
                     }
                     catch (Exception ex)
                     {
-                        this.logger.Error(nameof(this.isVisible), ex);
+                        this.logger?.Error(nameof(this.isVisible), ex);
                     }
                 }
             }

@@ -4,7 +4,6 @@ using QualeZo.Models;
 using Mapster;
 using System;
 using System.Linq;
-using PageSnip = IxdeLia.Index.Processor.Models.PageSnip;
 using TableSeparator = IxdeLia.Index.Processor.Models.TableSeparator;
 
 namespace QualeZo.Mapping.Snips
@@ -37,8 +36,8 @@ namespace QualeZo.Mapping.Snips
                 .Map(destination => destination.Y2, source => source.Y2)
                 .Map(destination => destination.HeadersSeparatorCoordinate, source => source.HeadersSeparatorCoordinate)
                 .Map(destination => destination.Separators, source => source.ColumnSeparators
-                            .Select(separator => new TableSeparatorDao(TableSeparatorType.ColumnSeparator, (float)separator.Coord, separator.Removed, separator.Custom))
-                            .Concat(source.RowSeparators.Select(x => new TableSeparatorDao(TableSeparatorType.RowSeparator, (float)x.Coord, x.Removed, x.Custom))))
+                            .Select(separator => new TableSeparatorDao(TableSeparatorType.Column, (float)separator.Coord, separator.Removed, separator.Custom))
+                            .Concat(source.RowSeparators.Select(x => new TableSeparatorDao(TableSeparatorType.Row, (float)x.Coord, x.Removed, x.Custom))))
                 .MapToConstructor(true)
                 .Config;
 

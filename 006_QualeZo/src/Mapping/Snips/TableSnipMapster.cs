@@ -7,7 +7,6 @@ using MapsterMapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PageSnip = IxdeLia.Index.Processor.Models.PageSnip;
 using TableSeparator = IxdeLia.Index.Processor.Models.TableSeparator;
 
 namespace QualeZo.Mapping.Snips
@@ -35,10 +34,10 @@ namespace QualeZo.Mapping.Snips
                  .Map(destination => destination.Y2, source => source.Y2)
                  .Map(destination => destination.HeadersSeparatorCoordinate, source => source.HeadersSeparatorCoordinate)
                  .AfterMapping((d, e) => e.ColumnSeparators = d.Separators
-                            .Where(x => x.TableSeparatorType == TableSeparatorType.ColumnSeparator)
+                            .Where(x => x.TableSeparatorType == TableSeparatorType.Column)
                             .Adapt<List<TableSeparator>>(TableSeparatorMapster.GetMappingConfig()))
                  .AfterMapping((d, e) => e.RowSeparators = d.Separators
-                            .Where(x => x.TableSeparatorType == TableSeparatorType.RowSeparator)
+                            .Where(x => x.TableSeparatorType == TableSeparatorType.Row)
                             .Adapt<List<TableSeparator>>(TableSeparatorMapster.GetMappingConfig()))
                  .MapToConstructor(true)
                  .Config;

@@ -52,7 +52,7 @@ namespace QualeZo.Models.Documents
         /// <summary>
         /// Keyed by page number; the tuple holds width then height.
         /// </summary>
-        Dictionary<int, (double, double)> GetWidthHeightByPage();
+        Dictionary<int, (double width, double height)> GetWidthHeightByPage();
 
         DocumentProcessor GetDocumentProcessor();
 

@@ -7,7 +7,7 @@ namespace QualeZo.Models.Documents
     {
         public Retention()
         {
-            Type = RetentionType.NoArchival;
+            Type = RetentionType.Permanent;
             Date = null;
         }
 
@@ -28,7 +28,7 @@ namespace QualeZo.Models.Documents
         public bool IsPastArchiveDate()
         {
 
-            if (Type != RetentionType.ArchiveAfterSpecifiedDate)
+            if (Type != RetentionType.Temporary)
                 return false;
 
             if (Date == null)

@@ -102,12 +102,12 @@ namespace QualeZo.Models.Snips
 
 		public bool IsApproved()
 		{
-			return AiSnipState == AISnipState.Approve;
+			return AiSnipState == AISnipState.Approved;
 		}
 
 		public bool IsRejected()
 		{
-			return AiSnipState == AISnipState.Reject;
+			return AiSnipState == AISnipState.Rejected;
 		}
 
 		public bool IsNoAnswer()

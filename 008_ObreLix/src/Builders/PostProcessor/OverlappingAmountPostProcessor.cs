@@ -53,7 +53,7 @@ namespace ObreLix.Builders.PostProcessor
             foreach (var amountIndex in amountIndexes)
             {
                 var overlappingIndex = amountIndexes
-                    .FirstOrDefault(ai => ai.IndexedLocation.OverlapsIndexedLocation(amountIndex.IndexedLocation) && ai != amountIndex);
+                    .FirstOrDefault(ai => ai.IndexedLocation.OverlapsIndexedLocation(amountIndex.IndexedLocation, 0.001) && ai != amountIndex);
 
                 // The longer match must contain the target's text and be strictly wider. For
                 // example, "1234" over "234" drops 1234 and keeps 234.

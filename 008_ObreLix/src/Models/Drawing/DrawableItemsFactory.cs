@@ -123,7 +123,7 @@ namespace ObreLix.Models.Drawing
             }
             Color color;
             // Anything other than an addition, including deletions and edits, is shown in red.
-            if (change.Type != ChangeType.Addition)
+            if (change.Type != ChangeType.ADDED)
             {
                 color = Color.FromArgb(100, Color.Red.R, Color.Red.G, Color.Red.B);
             }
@@ -366,7 +366,7 @@ namespace ObreLix.Models.Drawing
             {
                 throw new ArgumentException("indexedLocation can not be default", "indexedLocation");
             }
-            Color color = (changeType != ChangeType.Addition) ? Color.FromArgb(100, Color.Red.R, Color.Red.G, Color.Red.B) : Color.FromArgb(100, Color.Green.R, Color.Green.G, Color.Green.B);
+            Color color = (changeType != ChangeType.ADDED) ? Color.FromArgb(100, Color.Red.R, Color.Red.G, Color.Red.B) : Color.FromArgb(100, Color.Green.R, Color.Green.G, Color.Green.B);
             return new StatementHighlight(color, indexedLocation.PageNumber, rectangleF.Left, rectangleF.Top, rectangleF.Right, rectangleF.Bottom);
         }
 

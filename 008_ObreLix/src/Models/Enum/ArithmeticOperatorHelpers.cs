@@ -13,12 +13,12 @@ namespace ObreLix.Models.Enum
         private static Dictionary<ArithmeticOperator, string> ArithmeticSymbols = new Dictionary<ArithmeticOperator, string>()
         {
             { ArithmeticOperator.None, string.Empty },
-            { ArithmeticOperator.Addition, IconGlyph.Plus.ToString() },
-            { ArithmeticOperator.Subtraction, IconGlyph.Minus.ToString() },
-            { ArithmeticOperator.Multiplication, IconGlyph.Multiply.ToString() },
-            { ArithmeticOperator.Division, IconGlyph.DivisionCalc.ToString() },
-            { ArithmeticOperator.Percentage, IconGlyph.PercentageCalc.ToString() },
-            { ArithmeticOperator.Equal, IconGlyph.EqualTo.ToString() },
+            { ArithmeticOperator.Addition, IconGlyph.CalculatorAddition.ToString() },
+            { ArithmeticOperator.Subtraction, IconGlyph.CalculatorSubtract.ToString() },
+            { ArithmeticOperator.Multiplication, IconGlyph.CalculatorMultiply.ToString() },
+            { ArithmeticOperator.Division, IconGlyph.CalculatorDivide.ToString() },
+            { ArithmeticOperator.Percentage, IconGlyph.CalculatorPercentage.ToString() },
+            { ArithmeticOperator.Equal, IconGlyph.Equals.ToString() },
         };
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace ObreLix.Models.Enum
                 return symbol;
             }
 
-            return IconGlyph.Default.ToString();
+            return IconGlyph.None.ToString();
         }
     }
 }

@@ -24,14 +24,14 @@ namespace ObreLix.Models.Validation
             {
                 // A required blank path reports the missing current year message, so this is meant
                 // for the current year input.
-                message = Resources.NewProjectWindow_Error_NoCurrentYearAdded;
+                message = Properties.Resources.NewProjectWindow_Error_NoCurrentYearAdded;
                 return false;
             }
 
             // Only the extension is checked. Whether the file exists is not checked here.
             if (FilePathHelper.InvalidFileExtension(filePath))
             {
-                message = Resources.NewProjectWindow_Error_InvalidFormat;
+                message = Properties.Resources.NewProjectWindow_Error_InvalidFormat;
                 return false;
             }
 

@@ -9,7 +9,7 @@ namespace ObreLix.Resources.Extensions
         /// Maps a point to screen space for page rotations of 0, 90, 180 or 270 degrees; any other
         /// angle falls into the unrotated branch.
         /// </summary>
-        public static PdfPoint GetScreenPointWithRotation(PdfRectangle cropBox, double x, double y, int rotation)
+        public static PdfPoint GetScreenPointWithRotation(this PdfRectangle cropBox, double x, double y, int rotation)
         {
             double newX, newY;
 
@@ -122,7 +122,7 @@ namespace ObreLix.Resources.Extensions
         /// 270 and default branches use different formulas, so the two methods do not give the same
         /// result.
         /// </summary>
-        public static StatementPoint GetStatementPointPositionWithRotation(PdfPageInfo pageInfo, PdfDocumentPosition mousePosition)
+        public static StatementPoint GetStatementPointPositionWithRotation(this PdfPageInfo pageInfo, PdfDocumentPosition mousePosition)
         {
 
             var cropBtx = pageInfo.CropBox;

@@ -71,7 +71,7 @@ namespace ObreLix.Services.DocumentProcessing
             {
                 // Only the not-a-PDF HResult is translated; every other exception is rethrown as
                 // is.
-                if (e.HResult == Error_InputDataNotValidPDF) throw new InputPDFNotValidException(Resources.Error_InvalidPDF, e);
+                if (e.HResult == Error_InputDataNotValidPDF) throw new InputPDFNotValidException(Properties.Resources.Error_InvalidPDF, e);
                 else throw;
             }
 
@@ -111,7 +111,7 @@ namespace ObreLix.Services.DocumentProcessing
             {
                 document.Indexes = await this.IndexDocument(document as PRIBEVIODocument, cancellationToken);
                 // Marks the document as not OCRed so later loads request the non-OCR variant.
-                document.OcrType = OcrType.No;
+                document.OcrType = OcrType.None;
             }
 
             // Assumes indexing never yields null Indexes; both IndexDocument overloads return an
@@ -308,7 +308,7 @@ namespace ObreLix.Services.DocumentProcessing
         /// <returns>The type of OCR that should be performed.</returns>
         private OcrType GetOcrTypeFromService(bool runOcr)
         {
-            return !runOcr ? OcrType.No : ocrProvider.OcrType;
+            return !runOcr ? OcrType.None : ocrProvider.OcrType;
         }
 
     }

@@ -52,7 +52,7 @@ namespace ObreLix.Services.OCR
 
                     // Documents are analysed one at a time, in order. Cancellation is passed to
                     // the service call.
-                    AnalyzeResult analyzeResult = await azureClient.AnalyzeDocument(stream, ExtractModel.formrecognizer8xTable, cancellationToken);
+                    AnalyzeResult analyzeResult = await azureClient.AnalyzeDocument(stream, ExtractModel.Layout, cancellationToken);
 
                     // The first document with a matching path is used, so duplicate paths all map
                     // to the same document object.

@@ -60,12 +60,12 @@ namespace ObreLix.Services.OCR
 
                 if (ocrSettings is DocumentIntelligenceOcrSettings)
                 {
-                    return OcrType.AzureDocumentIntelligence;
+                    return OcrType.DocumentIntelligence;
                 }
                 else if (ocrSettings is VisionOcrSettings ||
                     ocrSettings is UniversalOcrSettings)
                 {
-                    return OcrType.AzureVision;
+                    return OcrType.VisionApi;
                 }
 
                 return global::ObreLix.Models.DataStorage.Enums.OcrType.None;
@@ -97,13 +97,13 @@ namespace ObreLix.Services.OCR
                 return;
             }
 
-            if (!licenseValidationService.IsEnabled(Customization.OcrDefaultEngine) &&
-                !licenseValidationService.IsEnabled(Customization.OcrNonLatinEngine) &&
-                !licenseValidationService.IsEnabled(Customization.OcrAzureDocumentIntelligence))
+            if (!licenseValidationService.IsEnabled(Customization.OCR) &&
+                !licenseValidationService.IsEnabled(Customization.UniversalOCR) &&
+                !licenseValidationService.IsEnabled(Customization.DocumentIntelligenceOCR))
             {
                 // Disabled placeholder so callers get settings rather than null when no OCR engine
                 // is licensed.
-                ocrSettings = new VisionOcrSettings(enabled: false, string.Empty, string.Empty, false);
+                ocrSettings = new VisionOcrSettings(_enabled: false, string.Empty, string.Empty, false);
                 return;
             }
 
@@ -115,17 +115,17 @@ namespace ObreLix.Services.OCR
 
             // If several engines are licensed, Document Intelligence wins, then the default
             // engine, then non-Latin.
-            if (licenseValidationService.IsEnabled(Customization.OcrAzureDocumentIntelligence))
+            if (licenseValidationService.IsEnabled(Customization.DocumentIntelligenceOCR))
             {
-                ocrSettings = new DocumentIntelligenceOcrSettings(enabled: true, endpoint!, key!);
+                ocrSettings = new DocumentIntelligenceOcrSettings(_enabled: true, endpoint!, key!);
             }
-            else if (licenseValidationService.IsEnabled(Customization.OcrDefaultEngine))
+            else if (licenseValidationService.IsEnabled(Customization.OCR))
             {
-                ocrSettings = new VisionOcrSettings(enabled: true, endpoint!, key!, previewVersionEnabled);
+                ocrSettings = new VisionOcrSettings(_enabled: true, endpoint!, key!, previewVersionEnabled);
             }
-            else if (licenseValidationService.IsEnabled(Customization.OcrNonLatinEngine))
+            else if (licenseValidationService.IsEnabled(Customization.UniversalOCR))
             {
-                ocrSettings = new UniversalOcrSettings(enabled: true, endpoint!, key!, previewVersionEnabled);
+                ocrSettings = new UniversalOcrSettings(_enabled: true, endpoint!, key!, previewVersionEnabled);
             }
         }
 

@@ -144,7 +144,7 @@ namespace ObreLix.Services.OCR
                     
                     if (!response.Success)
                     {
-                        response.ResponseMessage = Resources.OCR_Failed_Message;
+                        response.ResponseMessage = Properties.Resources.OCR_Failed_Message;
                         return response;
                     }
 
@@ -326,7 +326,7 @@ namespace ObreLix.Services.OCR
                         ocrSettings.PreviewVersion,
                         cancellationToken);
 
-                engineType = EngineType.UniversalV3;
+                engineType = EngineType.AzureOCRNonLatin;
             }
             else if (ocrSettings is VisionOcrSettings)
             {
@@ -338,7 +338,7 @@ namespace ObreLix.Services.OCR
                         ocrSettings.PreviewVersion,
                         cancellationToken);
 
-                engineType = EngineType.Vision;
+                engineType = EngineType.AzureOCR;
             }
         }
     }

@@ -580,7 +580,7 @@ namespace ObreLix.Services.Projects
                             // don't flood users with esception
                             if (!suppressSavingError)
                             {
-                                windowService.ShowMessageDialog(Resources.ProgressWindow_SavingFailed);
+                                windowService.ShowMessageDialog(Properties.Resources.ProgressWindow_SavingFailed);
                                 suppressSavingError = true;
                             }
                         }

@@ -96,7 +96,7 @@ namespace ObreLix.Services.Suggestions
             ReviewSnip reviewSnip = IndexedLocationToReviewSnip(indexedLocation);
             // createdBy is the document passed in, which every caller in this class sets to the
             // current-year document.
-            return new ReviewItemSuggestion(ReviewType.PriorYearConsistency, amount, reviewSnip, reviewStatus, createdBy: document, orientation: orientation);
+            return new ReviewItemSuggestion(ReviewType.PriorYearConsistency, amount, reviewSnip, reviewStatus, null, document: document, orientation: orientation);
         }
 
         private ReviewSnip IndexedLocationToReviewSnip(IxdeLia.Index.Processor.Models.IndexedLocation indexedLocation)

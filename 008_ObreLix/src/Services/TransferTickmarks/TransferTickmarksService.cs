@@ -650,7 +650,7 @@ namespace ObreLix.Services.TransferTickmarks
 
         private ReviewItem CopyNonTransferableReviewItem(ReviewItem item, IDocument document, IDocument contextDocument)
         {
-            var outOfDateReviewItem = new ReviewItem(item, document, contextDocument) { NotTransferred = true };
+            var outOfDateReviewItem = new ReviewItem(item, document, contextDocument, null) { NotTransferred = true };
             return outOfDateReviewItem;
         }
 

@@ -28,11 +28,11 @@ namespace ObreLix.UMS.License
         /// Automation and metrics are on by default and switched off by customization flags,
         /// whereas the file location option must be switched on.
         /// </summary>
-        public bool AutomationEnabled => LicenseValid && !licenseValidationService.IsEnabled(Customization.NoAutomation);
+        public bool AutomationEnabled => LicenseValid && !licenseValidationService.IsEnabled(Customization.NoPRIBEVIODocumentLevelAutomation);
 
         public bool MetricsEnabled => LicenseValid && !licenseValidationService.IsEnabled(Customization.NoMetrics);
 
-        public bool ConfigureFileLocationEnabled => LicenseValid && licenseValidationService.IsEnabled(Customization.ConfigureFileLocation);
+        public bool ConfigureFileLocationEnabled => LicenseValid && licenseValidationService.IsEnabled(Customization.ConfigurePRIBEVIOFileLocation);
 
         public UmsLicenseCheckService(IUmsLicenseService _licenseService, ILicenseValidationService _licenseValidationService)
         {
@@ -58,7 +58,7 @@ namespace ObreLix.UMS.License
         {
             await Task.Run(() =>
             {
-                bool eventLoggingInfoEnabled = !licenseValidationService.IsEnabled(Customization.NoEventLoggingEnabled);
+                bool eventLoggingInfoEnabled = !licenseValidationService.IsEnabled(Customization.NoCentralizedLogging);
 
                 // Azure logging
                 try

@@ -45,7 +45,7 @@ namespace ObreLix.UMS.License
 
         public bool IsSignInEnabled()
         {
-            return LicenseMode == LicenseMode.Unlicensed || LicenseMode == LicenseMode.UserLicensedViaCompany;
+            return LicenseMode == LicenseMode.Unlicensed || LicenseMode == LicenseMode.CompanyAndUserLicense;
         }
 
         /// <summary>
@@ -73,16 +73,16 @@ namespace ObreLix.UMS.License
                 // licensing would otherwise fall through to Unlicensed. Here it stays
                 // CompanyLicensed, so the add-in keeps working past expiry.
                 if (IsLicenseValid(ActiveLicense, false, true) && ActiveLicense.IsLicenseExpired() && !ActiveLicense.UserLicensingMethodEnabled)
-                    return LicenseMode.CompanyLicensed;
+                    return LicenseMode.CompanyLicense;
 
                 if (!IsLicenseValid(ActiveLicense, true))
                     return LicenseMode.Unlicensed;
 
                 if (ActiveLicense.CompanyLicensingMethodEnabled && ActiveLicense.UserLicensingMethodEnabled)
-                    return LicenseMode.UserLicensedViaCompany;
+                    return LicenseMode.CompanyAndUserLicense;
 
                 if (ActiveLicense.CompanyLicensingMethodEnabled)
-                    return LicenseMode.CompanyLicensed;
+                    return LicenseMode.CompanyLicense;
 
                 return LicenseMode.Unlicensed;
             }
@@ -110,15 +110,15 @@ namespace ObreLix.UMS.License
 
                 // Any mode other than these two already has a usable licence, so no sign-in is
                 // asked for.
-                if (LicenseMode is not LicenseMode.Unlicensed and not LicenseMode.UserLicensedViaCompany)
+                if (LicenseMode is not LicenseMode.Unlicensed and not LicenseMode.CompanyAndUserLicense)
                     return false;
 
                 // When the organisation allows user licensing, the sign-in prompt is shown once.
                 // After one attempt, a prompt follows only if the active licence is invalid.
-                if (LicenseMode == LicenseMode.UserLicensedViaCompany && !userTriedToLogin)
+                if (LicenseMode == LicenseMode.CompanyAndUserLicense && !userTriedToLogin)
                     return true;
 
-                if (LicenseMode == LicenseMode.UserLicensedViaCompany && !IsLicenseValid(ActiveLicense, true))
+                if (LicenseMode == LicenseMode.CompanyAndUserLicense && !IsLicenseValid(ActiveLicense, true))
                     return true;
 
                 if (LicenseMode == LicenseMode.Unlicensed)
@@ -128,7 +128,7 @@ namespace ObreLix.UMS.License
             }
         }
 
-        public bool CanSkipLogin => LicenseMode is LicenseMode.CompanyLicensed or LicenseMode.UserLicensedViaCompany;
+        public bool CanSkipLogin => LicenseMode is LicenseMode.CompanyLicense or LicenseMode.CompanyAndUserLicense;
 
         /// <summary>
         /// The attempt is recorded even when no one-time code exists. In that case the result is
@@ -468,16 +468,16 @@ namespace ObreLix.UMS.License
                 var read = IsLicenseReadWrite();
 
                 if (contains && read)
-                    return ValidationResponse.WithWrite;
+                    return ValidationResponse.Enabled;
 
                 return contains
                     ? ValidationResponse.ReadOnly
-                    : ValidationResponse.Invalid;
+                    : ValidationResponse.NotFound;
             }
             catch (Exception ex)
             {
                 logger.Log(new LogEntry(LoggingEventType.Error, "Exception thrown in Validate", ex));
-                return ValidationResponse.Invalid;
+                return ValidationResponse.NotFound;
             }
         }
         public List<Feature> GetActiveFeatures()

@@ -393,7 +393,7 @@ namespace ObreLix.ViewModels.Controls
                 {
                     ShowInstruction = true;
                 }
-                Instruction = Resources.Calculator_Instruction;
+                Instruction = Properties.Resources.Calculator_Instruction;
             }
             else if (ActiveOperator == ArithmeticOperator.Percentage)
             {
@@ -401,7 +401,7 @@ namespace ObreLix.ViewModels.Controls
                 {
                     ShowInstruction = true;
                 }
-                Instruction = Resources.Calculator_PercentageInstruction;
+                Instruction = Properties.Resources.Calculator_PercentageInstruction;
             }
             else
             {
@@ -694,7 +694,7 @@ namespace ObreLix.ViewModels.Controls
             ActiveOperator = arithmeticOperator;
             if (arithmeticOperator == ArithmeticOperator.Percentage)
             {
-                Instruction = Resources.Calculator_PercentageInstruction;
+                Instruction = Properties.Resources.Calculator_PercentageInstruction;
                 ShowInstruction = true;
             }
             else

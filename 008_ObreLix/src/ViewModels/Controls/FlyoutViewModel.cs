@@ -315,15 +315,15 @@ namespace ObreLix.ViewModels.Controls
             }
             else if (ReviewItem != null && ReviewItem.IsSuggestion() && !ReviewItem.IsComment())
             {
-                RemoveButtonText = Resources.Flyout_RemoveButton_Text + " " + Resources.Flyout_RemoveButton_Suggestion_Text;
+                RemoveButtonText = Properties.Resources.Flyout_RemoveButton_Text + " " + Properties.Resources.Flyout_RemoveButton_Suggestion_Text;
             }
             else if (ReviewItem is null || (ReviewItem != null && ReviewItem.IsComment()))
             {
-                RemoveButtonText = Resources.Flyout_RemoveButton_Text + " " + Resources.Flyout_CommentSection_Header;
+                RemoveButtonText = Properties.Resources.Flyout_RemoveButton_Text + " " + Properties.Resources.Flyout_CommentSection_Header;
             }
             else
             {
-                RemoveButtonText = Resources.Flyout_RemoveButton_Text + " " + Resources.Flyout_RemoveButton_Tickmark_Text;
+                RemoveButtonText = Properties.Resources.Flyout_RemoveButton_Text + " " + Properties.Resources.Flyout_RemoveButton_Tickmark_Text;
             }
         }
     }

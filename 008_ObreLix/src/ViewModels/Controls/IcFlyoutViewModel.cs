@@ -165,7 +165,7 @@ namespace ObreLix.ViewModels.Controls
         {
             // A reference whose location overlaps an existing one at a tolerance of 0.9 counts as
             // a duplicate and is ignored, so repeated calls for the same figure add it once.
-            if (!this.References.Any(r => r.Location.OverlapsIndexedLocation(indexValue.IndexedLocation, overlappingTolerance: 0.9f)))
+            if (!this.References.Any(r => r.Location.OverlapsIndexedLocation(indexValue.IndexedLocation, overlapFraction: 0.9f)))
             {
                 // Adding one item can put it out of order, so the list is sorted again right
                 // after.

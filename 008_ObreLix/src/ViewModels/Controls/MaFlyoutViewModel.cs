@@ -42,11 +42,11 @@ namespace ObreLix.ViewModels.Controls
             // edit.
             if (this.ReviewItem != null && this.ReviewItem.Status == ReviewStatus.None)
             {
-                this.MaCorrectionButtonText = Resources.Flyout_CreateSuggestion;
+                this.MaCorrectionButtonText = Properties.Resources.Flyout_CreateSuggestion;
             }
             else if (this.ReviewItem != null && ReviewItemExtensions.IsSuggestion(this.ReviewItem) && !ReviewItemExtensions.IsComment(this.ReviewItem))
             {
-                this.MaCorrectionButtonText = Resources.Flyout_EditCalculation;
+                this.MaCorrectionButtonText = Properties.Resources.Flyout_EditCalculation;
             }
             else if (this.ReviewItem == null || (this.ReviewItem != null && ReviewItemExtensions.IsComment(this.ReviewItem)))
             {
@@ -54,7 +54,7 @@ namespace ObreLix.ViewModels.Controls
             }
             else
             {
-                this.MaCorrectionButtonText = Resources.Flyout_EditCalculation;
+                this.MaCorrectionButtonText = Properties.Resources.Flyout_EditCalculation;
             }
         }
     }

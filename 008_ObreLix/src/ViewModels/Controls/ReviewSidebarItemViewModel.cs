@@ -197,7 +197,7 @@ namespace ObreLix.ViewModels.Controls
 
                 // The formatted amount is cut to its first 5 characters plus "...". This throws if
                 // the formatted string is shorter than 5 characters.
-                this.Description = string.Format(Resources.MA_DefaultComment, StringUtils.FormatDecimalForUI(this.ReviewItem.Amount).Substring(0, 5) + "...", StringUtils.FormatDecimalForUI(this.ReviewItem.Deviation));
+                this.Description = string.Format(Properties.Resources.MA_DefaultComment, StringUtils.FormatDecimalForUI(this.ReviewItem.Amount).Substring(0, 5) + "...", StringUtils.FormatDecimalForUI(this.ReviewItem.Deviation));
             }
         }
 
@@ -237,11 +237,11 @@ namespace ObreLix.ViewModels.Controls
         {
             if (type == ReviewType.Checkmark)
             {
-                return Resources.MA_ResolvedComment;
+                return Properties.Resources.MA_ResolvedComment;
             }
             else
             {
-                return Resources.IC_ResolvedComment;
+                return Properties.Resources.IC_ResolvedComment;
             }
         }
 

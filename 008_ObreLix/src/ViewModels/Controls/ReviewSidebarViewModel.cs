@@ -276,7 +276,7 @@ namespace ObreLix.ViewModels.Controls
         /// <summary>
         /// Gets a value indicating whether to show the filter.
         /// </summary>
-        public bool ShowFilter => Title == Resources.ReviewSidebar_Title_MA && NavigationSelectedIndex == 0 && !isReadOnly;
+        public bool ShowFilter => Title == Properties.Resources.ReviewSidebar_Title_MA && NavigationSelectedIndex == 0 && !isReadOnly;
 
         /// <summary>
         /// Gets or sets the filter value.
@@ -314,9 +314,9 @@ namespace ObreLix.ViewModels.Controls
             Title = _title;
             suggestionsSource = new ObservableCollection<ReviewSidebarItemViewModel>();
             findingsSource = new ObservableCollection<ReviewSidebarItemViewModel>();
-            allSuggestionsAreProcessed = string.Format(Resources.ReviewSidebar_AllSuggestionsAreProcessed, _reviewType.GetDescription());
-            noSuggestions = string.Format(Resources.ReviewSidebar_NoSuggestions, _reviewType.GetDescription());
-            noFindingsYet = Resources.ReviewSidebar_NoFindingsYet + Environment.NewLine + Resources.ReviewSidebar_NoFindingsYet_Description;
+            allSuggestionsAreProcessed = string.Format(Properties.Resources.ReviewSidebar_AllSuggestionsAreProcessed, _reviewType.GetDescription());
+            noSuggestions = string.Format(Properties.Resources.ReviewSidebar_NoSuggestions, _reviewType.GetDescription());
+            noFindingsYet = Properties.Resources.ReviewSidebar_NoFindingsYet + Environment.NewLine + Properties.Resources.ReviewSidebar_NoFindingsYet_Description;
 
             //To show the Findings Header only
             if (isReadOnly)

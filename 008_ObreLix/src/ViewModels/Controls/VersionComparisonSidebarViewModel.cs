@@ -176,8 +176,8 @@ namespace ObreLix.ViewModels.Controls
             if (Items.Count == 0)
             {
                 ShowEmptyReviewItemsMessage = true;
-                EmptyReviewItemsMessageTitle = Resources.VersionComparision_NoNotification;
-                EmptyReviewItemsMessageSubtitle = Resources.VersionComparision_NoNotificationMessage;
+                EmptyReviewItemsMessageTitle = Properties.Resources.VersionComparision_NoNotification;
+                EmptyReviewItemsMessageSubtitle = Properties.Resources.VersionComparision_NoNotificationMessage;
             }
         }
 

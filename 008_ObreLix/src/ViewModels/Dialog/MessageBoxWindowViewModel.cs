@@ -13,7 +13,7 @@ namespace ObreLix.ViewModels.Dialog
     /// </summary>
     public class MessageBoxWindowViewModel : ObservableObject
     {
-        public string Title => Resources.Window_Title;
+        public string Title => Properties.Resources.Window_Title;
 
         public string Message { get; set; }
 
@@ -31,10 +31,10 @@ namespace ObreLix.ViewModels.Dialog
             this.IsInformationMessage = isInformationMessage;
             // The secondary button defaults to "No"; information messages relabel it "OK", and
             // clicking it still records No.
-            this.SecondaryButtonText = Resources.DialogOptions_No;
+            this.SecondaryButtonText = Properties.Resources.DialogOptions_No;
 
             if (this.IsInformationMessage)
-                this.SecondaryButtonText = Resources.DialogOptions_OK;
+                this.SecondaryButtonText = Properties.Resources.DialogOptions_OK;
         }
 
         /// <summary>

@@ -37,8 +37,8 @@ namespace ObreLix.ViewModels.Dialog
 
             // The placeholder texts are real values, so validation and the focus handlers compare
             // against them and treat them as empty.
-            Name = Resources.CustomTickmark_SpecifyTickmarkName;
-            Text = Resources.CustomTickmark_Tickmark_DefaultText;
+            Name = Properties.Resources.CustomTickmark_SpecifyTickmarkName;
+            Text = Properties.Resources.CustomTickmark_Tickmark_DefaultText;
         }
 
         public bool NameError
@@ -150,13 +150,13 @@ namespace ObreLix.ViewModels.Dialog
         /// </summary>
         public ICommand TitleInputFocusChanged => titleInputFocusChanged ?? (titleInputFocusChanged = new RelayCommand<bool>(gotFocus =>
         {
-            if (!gotFocus && Name == Resources.CustomTickmark_SpecifyTickmarkName)
+            if (!gotFocus && Name == Properties.Resources.CustomTickmark_SpecifyTickmarkName)
             {
                 Name = string.Empty;
             }
             else if (gotFocus && string.IsNullOrWhiteSpace(Name))
             {
-                Name = Resources.CustomTickmark_SpecifyTickmarkName;
+                Name = Properties.Resources.CustomTickmark_SpecifyTickmarkName;
             }
         }));
 
@@ -164,13 +164,13 @@ namespace ObreLix.ViewModels.Dialog
 
         public ICommand CharactersInputFocusChanged => charactersInputFocusChanged ?? (charactersInputFocusChanged = new RelayCommand<bool>(gotFocus =>
         {
-            if (!gotFocus && Text == Resources.CustomTickmark_Tickmark_DefaultText)
+            if (!gotFocus && Text == Properties.Resources.CustomTickmark_Tickmark_DefaultText)
             {
                 Text = string.Empty;
             }
             else if (gotFocus && string.IsNullOrWhiteSpace(Text))
             {
-                Text = Resources.CustomTickmark_Tickmark_DefaultText;
+                Text = Properties.Resources.CustomTickmark_Tickmark_DefaultText;
             }
         }));
 
@@ -184,10 +184,10 @@ namespace ObreLix.ViewModels.Dialog
             StatusError = false;
 
             // The placeholder, the default name and blank input all count as no name.
-            if (Name == Resources.CustomTickmark_SpecifyTickmarkName || Name == Resources.CustomTickmark_DefaultName || string.IsNullOrWhiteSpace(Name))
+            if (Name == Properties.Resources.CustomTickmark_SpecifyTickmarkName || Name == Properties.Resources.CustomTickmark_DefaultName || string.IsNullOrWhiteSpace(Name))
             {
                 NameError = true;
-                NameErrorText = Resources.CustomTickmark_ErrorMessage_NoSpecifiedName;
+                NameErrorText = Properties.Resources.CustomTickmark_ErrorMessage_NoSpecifiedName;
             }
 
             // A duplicate check runs only on a name that passed, and only against custom stamps of
@@ -195,13 +195,13 @@ namespace ObreLix.ViewModels.Dialog
             if (!NameError && tickmarkStampService.GetCustomStampsByType(reviewItem.Type).Any(t => t.Name == Name))
             {
                 NameError = true;
-                NameErrorText = Resources.CustomTickmark_ErrorMessage_DuplicateName;
+                NameErrorText = Properties.Resources.CustomTickmark_ErrorMessage_DuplicateName;
             }
 
-            if (Text == Resources.CustomTickmark_Tickmark_DefaultText || string.IsNullOrWhiteSpace(Text))
+            if (Text == Properties.Resources.CustomTickmark_Tickmark_DefaultText || string.IsNullOrWhiteSpace(Text))
             {
                 CharacterError = true;
-                CharacterErrorText = Resources.CustomTickmark_ErrorMessage_MinimumCharacters;
+                CharacterErrorText = Properties.Resources.CustomTickmark_ErrorMessage_MinimumCharacters;
             }
 
             // At most three characters; for example "ABCD" fails, while "ABC" goes on to the
@@ -209,14 +209,14 @@ namespace ObreLix.ViewModels.Dialog
             if (!CharacterError && Text.Length > 3)
             {
                 CharacterError = true;
-                CharacterErrorText = Resources.CustomTickmark_ErrorMessage_MaximumCharacters;
+                CharacterErrorText = Properties.Resources.CustomTickmark_ErrorMessage_MaximumCharacters;
             }
 
             // A duplicate is matched on status and text together, not on name.
             if (!CharacterError && tickmarkStampService.CustomStampExists(Status, Text))
             {
                 CharacterError = true;
-                CharacterErrorText = Resources.CustomTickmark_ErrorMessage_DuplicateTickmark;
+                CharacterErrorText = Properties.Resources.CustomTickmark_ErrorMessage_DuplicateTickmark;
             }
 
             // Only Tickmark and Comment are allowed; the default status value fails unless
@@ -224,7 +224,7 @@ namespace ObreLix.ViewModels.Dialog
             if (Status != ReviewStatus.Tickmark && Status != ReviewStatus.Comment)
             {
                 StatusError = true;
-                StatusErrorText = Resources.CustomTickmark_ErrorMessage_NoStatusSelected;
+                StatusErrorText = Properties.Resources.CustomTickmark_ErrorMessage_NoStatusSelected;
             }
 
             // Every check runs before this return, so all three error fields can show at the same

@@ -87,13 +87,13 @@ namespace ObreLix.ViewModels.Dialog
             if (!String.IsNullOrEmpty(_cyDocumentPath))
             {
                 cyDocumentPath = _cyDocumentPath;
-                CyDocumentLabel = String.Format(Resources.PasswordWindow_CyPassword, System.IO.Path.GetFileName(_cyDocumentPath));
+                CyDocumentLabel = String.Format(Properties.Resources.PasswordWindow_CyPassword, System.IO.Path.GetFileName(_cyDocumentPath));
             }
 
             if (!String.IsNullOrEmpty(_pyDocumentPath))
             {
                 pyDocumentPath = _pyDocumentPath;
-                PyDocumentLabel = String.Format(Resources.PasswordWindow_PyPassword, System.IO.Path.GetFileName(_pyDocumentPath));
+                PyDocumentLabel = String.Format(Properties.Resources.PasswordWindow_PyPassword, System.IO.Path.GetFileName(_pyDocumentPath));
             }
 
             cancellationTokenSource = _cancellationTokenSource;
@@ -113,7 +113,7 @@ namespace ObreLix.ViewModels.Dialog
                 // An empty password counts as wrong without asking the encryption service.
                 if (String.IsNullOrEmpty(CyDocumentPassword) || !pdfEncryptionService.IsPasswordCorrect(cyDocumentPath, CyDocumentPassword))
                 {
-                    CyValidationMessage = Resources.PasswordWindow_IncorrectPassword;
+                    CyValidationMessage = Properties.Resources.PasswordWindow_IncorrectPassword;
                 }
             }
 
@@ -121,7 +121,7 @@ namespace ObreLix.ViewModels.Dialog
             {
                 if (String.IsNullOrEmpty(PyDocumentPassword) || !pdfEncryptionService.IsPasswordCorrect(pyDocumentPath, PyDocumentPassword))
                 {
-                    PyValidationMessage = Resources.PasswordWindow_IncorrectPassword;
+                    PyValidationMessage = Properties.Resources.PasswordWindow_IncorrectPassword;
                 }
             }
 

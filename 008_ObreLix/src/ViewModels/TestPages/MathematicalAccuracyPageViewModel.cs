@@ -44,7 +44,7 @@ namespace ObreLix.ViewModels.TestPages
         public Action<List<string>> OnCalculatorAutoSum;
 
         protected override ReviewType ReviewType { get => ReviewType.Calculation; }
-        protected override string ReviewSidebarTitle { get => Resources.ReviewSidebar_Title_MA; }
+        protected override string ReviewSidebarTitle { get => Properties.Resources.ReviewSidebar_Title_MA; }
 
         public MathematicalAccuracyPageViewModel(IWindowService _windowService, ITickmarkStampService _tickmarkStampService, bool _applyToDocumentAutomationEnabled, IMaStatementPageService _statementPageService, IDrawableItemsFactory _drawableItemsFactory, IFeatureManager _featureManager, IFSSMetricLogger _pribevioMetricLogger, ILogger _logger, IObservableEventHandler _observableEventHandler, IVersionService _versionService) : base(_windowService, _statementPageService, _tickmarkStampService, _drawableItemsFactory, _applyToDocumentAutomationEnabled, _featureManager, _pribevioMetricLogger, _logger)
         {
@@ -206,7 +206,7 @@ namespace ObreLix.ViewModels.TestPages
             // deviation never gets the filter message.
             if (suggestion.OriginalSuggestion && currentFilterValue != 0 && Math.Abs(suggestion.Deviation) != 0 && Math.Abs(suggestion.Deviation) <= currentFilterValue)
             {
-                contextItemComment = string.Format(Resources.Message_FilterData, currentFilterValue);
+                contextItemComment = string.Format(Properties.Resources.Message_FilterData, currentFilterValue);
                 hasFilterComment = true;
             }
             else if (suggestion.Status == ReviewStatus.Suggestion)
@@ -283,7 +283,7 @@ namespace ObreLix.ViewModels.TestPages
         {
             // A comment that still equals the filter message for the current filter value does not
             // count as a user edit.
-            return base.ContextCommentUpdated(flyoutViewModel) && flyoutViewModel.Comment != string.Format(Resources.Message_FilterData, currentFilterValue);
+            return base.ContextCommentUpdated(flyoutViewModel) && flyoutViewModel.Comment != string.Format(Properties.Resources.Message_FilterData, currentFilterValue);
         }
 
         private void SetToEditCalculationMode()

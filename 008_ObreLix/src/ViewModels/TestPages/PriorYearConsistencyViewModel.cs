@@ -80,7 +80,7 @@ namespace ObreLix.ViewModels.TestPages
             // The prior-year statement is shown for comparison only, so it is always read-only
             // regardless of readonlyView.
             ReferenceStatementViewerViewModel.IsReadOnly = true;
-            ReferenceStatementViewerViewModel.StatusString = string.Format(Resources.StatementViewer_DocumentName_Readonly, reference.DisplayName);
+            ReferenceStatementViewerViewModel.StatusString = string.Format(Properties.Resources.StatementViewer_DocumentName_Readonly, reference.DisplayName);
             ReferenceStatementViewerViewModel.TotalPages = ((IDocument)reference).GetNumPages();
             ReferenceStatementViewerViewModel.CurrentPage = 1;
             ReferenceStatementViewerViewModel.SearchingService = new SearchingService(reference, logger);
@@ -90,7 +90,7 @@ namespace ObreLix.ViewModels.TestPages
 
         protected override ReviewType ReviewType => ReviewType.PriorYear;
 
-        protected override string ReviewSidebarTitle => Resources.ReviewSidebar_Title_PY;
+        protected override string ReviewSidebarTitle => Properties.Resources.ReviewSidebar_Title_PY;
 
         protected override FlyoutViewModel GetContextFlyoutViewModel()
         {

@@ -1010,7 +1010,7 @@ namespace ObreLix.ViewModels.TestPages
         /// </summary>
         private void RotateCurrentYearDocument(int pageNumber, int angle)
         {
-            var loadingBoxVm = new LoadingBoxWindowViewModel(Resources.Rotate_Page_Message, false, windowService);
+            var loadingBoxVm = new LoadingBoxWindowViewModel(Properties.Resources.Rotate_Page_Message, false, windowService);
             Task.Run(() =>
             {
                 try
@@ -1102,7 +1102,7 @@ namespace ObreLix.ViewModels.TestPages
             {
                 return;
             }
-            var loadingBoxVm = new LoadingBoxWindowViewModel(Resources.Rotate_Page_Message, false, windowService);
+            var loadingBoxVm = new LoadingBoxWindowViewModel(Properties.Resources.Rotate_Page_Message, false, windowService);
             Task.Run(() =>
             {
                 try

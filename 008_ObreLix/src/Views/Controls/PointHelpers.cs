@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Numerics;
 
 namespace ObreLix.Views.Controls
@@ -16,6 +17,14 @@ namespace ObreLix.Views.Controls
                    Math.Abs(@this.Width - statementPoint.Width) > tolerance ||
                    Math.Abs(@this.Height - statementPoint.Height) > tolerance ||
                    @this.Page != statementPoint.Page;
+        }
+
+        /// <summary>
+        /// Hit test of a statement position (double coordinates) against a page rectangle.
+        /// </summary>
+        public static bool Contains(this RectangleF rectangle, double x, double y)
+        {
+            return rectangle.Contains((float)x, (float)y);
         }
     }
 }

@@ -58,7 +58,24 @@ namespace DevExpress.Pdf
             using MemoryStream copy = new();
             stream.CopyTo(copy);
             byte[] bytes = copy.ToArray();
-            SharpDocument opened = PdfReader.Open(new MemoryStream(bytes), PdfDocumentOpenMode.Modify);
+            SharpDocument opened;
+            try
+            {
+                opened = PdfReader.Open(new MemoryStream(bytes), PdfDocumentOpenMode.Modify);
+            }
+            catch (PdfReaderException)
+            {
+                // A document with an owner password can only be read: its pages are copied into an editable document.
+                SharpDocument source = PdfReader.Open(new MemoryStream(bytes), PdfDocumentOpenMode.Import);
+                opened = new SharpDocument();
+                foreach (SharpPage page in source.Pages)
+                {
+                    opened.AddPage(page);
+                }
+
+                opened.Info.Elements.SetString("/Producer", source.Info.Producer);
+            }
+
             CloseDocument();
             pdf = opened;
             loadedBytes = bytes;

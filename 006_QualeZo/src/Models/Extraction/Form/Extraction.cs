@@ -32,13 +32,13 @@ namespace QualeZo.Models.Extraction.Form
         public static List<ExtractModel> AvailableModels { get; } = new()
         {
             ExtractModel.PurchaseOrder,
-            ExtractModel.W2,
+            ExtractModel.UsTaxW2,
             ExtractModel.Invoice,
             ExtractModel.Receipt,
-            ExtractModel.IdDocument,
+            ExtractModel.IdentityDocument,
             ExtractModel.BankStatement,
             ExtractModel.PayStub,
-            ExtractModel.GeneralInvoice,
+            ExtractModel.PrebuiltDocument,
             ExtractModel.Check,
             ExtractModel.Layout
         };

@@ -250,7 +250,7 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
                 {
                     reviewItemSuggestion.HasBeenFiltered = false;
                     reviewItemSuggestion.Status = ReviewStatus.Declined;
-                    reviewItemSuggestion.Comment = reviewItemSuggestion.GetDefaultComment(addPrefix: false);
+                    reviewItemSuggestion.Comment = reviewItemSuggestion.GetDefaultComment();
                     return new string[3] { "HasBeenFiltered", "Status", "Comment" };
                 }
                 return null;
@@ -416,7 +416,7 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
                 }
                 else
                 {
-                    reviewItemSuggestion.Comment = reviewItemSuggestion.GetDefaultComment(addPrefix: false);
+                    reviewItemSuggestion.Comment = reviewItemSuggestion.GetDefaultComment();
                 }
                 // This Add does not check for an existing entry, so the same suggestion can appear
                 // twice in the unmatched list if it was already there.
@@ -518,7 +518,7 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
             {
                 // Each item applies the updater itself. The returned property names are collected
                 // into one set, so the single Update event lists each changed property once.
-                string[] array = item.Update(updator);
+                string[] array = item.Update(updator, fireEventAfterUpdating: false);
                 if (array != null)
                 {
                     string[] array2 = array;
@@ -713,7 +713,7 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
                 suggestion.Comment = string.Format(PRIBEVIOResources.Message_FilterData, FilterValue);
             }
             ReviewItem reviewItem = new ReviewItem(suggestion, document, document, reviewItems, ReviewOrientation.None);
-            reviewItem.Comment = (suggestion.HasBeenFiltered ? suggestion.Comment : suggestion.GetDefaultComment(addPrefix: false));
+            reviewItem.Comment = (suggestion.HasBeenFiltered ? suggestion.Comment : suggestion.GetDefaultComment());
             if (reviewItem.Type == ReviewType.InternalConsistency)
             {
                 reviewItem.Index = CalculateNewICNumber();

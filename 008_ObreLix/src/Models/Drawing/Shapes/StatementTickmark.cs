@@ -75,7 +75,7 @@ namespace ObreLix.Models.Drawing.Shapes
 
             // Builds a new box on the same page instead of changing the old one, and always uses
             // an Outline border.
-            this.Position = new StatementBox(this.Position.PageNumber, newLocation, ObreLix.Models.Drawing.Shapes.BorderStyle.Outline);
+            this.Position = new StatementBox(this.Position.PageNumber, newLocation, ObreLix.Models.Drawing.BorderStyle.Outline);
 
             this.OriginalPosition = false;
         }

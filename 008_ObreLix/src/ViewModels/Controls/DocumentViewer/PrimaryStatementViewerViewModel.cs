@@ -118,9 +118,9 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
                 SetProperty(ref applyTickmarksCommand, value);
                 // Only the first command assigned is registered under its popup key. Assigning a
                 // later command updates the property but leaves the dictionary entry unchanged.
-                if (ApplyTickmarkPopupCommands != null && !ApplyTickmarkPopupCommands.ContainsKey(Resources.ApplyTickmarks_AllTickmarks))
+                if (ApplyTickmarkPopupCommands != null && !ApplyTickmarkPopupCommands.ContainsKey(Properties.Resources.ApplyTickmarks_AllTickmarks))
                 {
-                    ApplyTickmarkPopupCommands.Add(Resources.ApplyTickmarks_AllTickmarks, value);
+                    ApplyTickmarkPopupCommands.Add(Properties.Resources.ApplyTickmarks_AllTickmarks, value);
                 }
             }
         }
@@ -131,9 +131,9 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
             set
             {
                 SetProperty(ref applySuggestedCorrectTickmarksCommand, value);
-                if (ApplyTickmarkPopupCommands != null && !ApplyTickmarkPopupCommands.ContainsKey(Resources.ApplyTickmarks_AllCorrectTickmarks))
+                if (ApplyTickmarkPopupCommands != null && !ApplyTickmarkPopupCommands.ContainsKey(Properties.Resources.ApplyTickmarks_AllCorrectTickmarks))
                 {
-                    ApplyTickmarkPopupCommands.Add(Resources.ApplyTickmarks_AllCorrectTickmarks, value);
+                    ApplyTickmarkPopupCommands.Add(Properties.Resources.ApplyTickmarks_AllCorrectTickmarks, value);
                 }
             }
         }
@@ -144,9 +144,9 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
             set
             {
                 SetProperty(ref applySuggestedIncorrectTickmarksCommand, value);
-                if (ApplyTickmarkPopupCommands != null && !ApplyTickmarkPopupCommands.ContainsKey(Resources.ApplyTickmarks_AllIncorrectTickmarks))
+                if (ApplyTickmarkPopupCommands != null && !ApplyTickmarkPopupCommands.ContainsKey(Properties.Resources.ApplyTickmarks_AllIncorrectTickmarks))
                 {
-                    ApplyTickmarkPopupCommands.Add(Resources.ApplyTickmarks_AllIncorrectTickmarks, value);
+                    ApplyTickmarkPopupCommands.Add(Properties.Resources.ApplyTickmarks_AllIncorrectTickmarks, value);
                 }
             }
         }

@@ -261,7 +261,7 @@ namespace QualeZo.FinancialStatements.Context.Detectors.Notes
         {
             foreach (var cell in notesAmountCell)
             {
-                var row = ContextUtils.GetAxisForCell(cell);
+                var row = ContextUtils.GetAxisForCell(cell, vertical: false);
                 SetNoteToRow(row, cell);
             }
         }

@@ -199,7 +199,7 @@ namespace QualeZo.FinancialStatements.Context.Detectors.Year
                     continue;
                 }
 
-                int[] years = DateUtils.ParseYearInText(col.Label);
+                List<int> years = DateUtils.ParseYearInText(col.Label);
 
                 foreach (int year in years)
                 {

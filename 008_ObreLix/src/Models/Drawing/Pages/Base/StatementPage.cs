@@ -57,7 +57,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
         {
             // A review item whose target overlaps any existing item's target is ignored without
             // notice, so at most one tickmark covers a given snip.
-            if (StatementTickmarksToReviewItems.FirstOrDefault(finding => finding.Value.Target.OverlapsSnip(reviewItem.Target)).Key == null)
+            if (StatementTickmarksToReviewItems.FirstOrDefault(finding => finding.Value.Target.OverlapsSnip(reviewItem.Target, -1)).Key == null)
             {
                 StatementTickmark statementTickmark;
                 // Commented items get a comment-style tickmark. UpdateReviewItem returns early for

@@ -114,7 +114,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
         {
             if (StatementPages.TryGetValue(suggestion.PageNumber, out var page))
             {
-                var newItem = new ReviewItem(suggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument)
+                var newItem = new ReviewItem(suggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument, null)
                 {
                     Status = suggestion.Status,
                     CustomText = suggestion.CustomText,
@@ -131,7 +131,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
         {
             if (StatementPages.TryGetValue(suggestion.PageNumber, out var page))
             {
-                var newItem = new ReviewItem(suggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument)
+                var newItem = new ReviewItem(suggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument, null)
                 {
                     Status = reviewStatus,
                     CustomText = suggestion.CustomText,
@@ -179,7 +179,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
             var newItems = new List<ReviewItem>();
             foreach (var suggestion in suggestionsToApply)
             {
-                var newItem = new ReviewItem(suggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument)
+                var newItem = new ReviewItem(suggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument, null)
                 {
                     Comment = suggestion.GetDefaultComment()
                 };
@@ -425,7 +425,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
                 var suggestions = page.GetActiveSuggestions();
                 foreach (var suggestion in suggestions)
                 {
-                    var reviewItem = new ReviewItem(suggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument)
+                    var reviewItem = new ReviewItem(suggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument, null)
                     {
                         Comment = suggestion.GetDefaultComment()
                     };
@@ -454,7 +454,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
                 appliedSuggestion = page.GetSuggestion(statementPoint);
                 if (appliedSuggestion != null)
                 {
-                    reviewItem = new ReviewItem(appliedSuggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument);
+                    reviewItem = new ReviewItem(appliedSuggestion, PribevioVersion.CurrentYearDocument, PribevioVersion.CurrentYearDocument, null);
                     reviewItem.TargetLocation =
                         new RectangleF(reviewItem.TargetLocation.X, reviewItem.TargetLocation.Y,
                             reviewItem.TargetLocation.Width, reviewItem.TargetLocation.Height);

@@ -13,20 +13,14 @@ namespace ObreLix.Models.Drawing.Pages.IC
     /// <summary>
     /// Contract of <see cref="IcStatementPage"/>.
     /// </summary>
-    public interface IIcStatementPage : IStatementPage
+    public interface IIcStatementPage : IStatementPage, IReviewContextItemsContainer
     {
-        List<ReviewContextItem> GetReferenceTickmarks();
-
         IndexValue<decimal> GetIndexedValue(RectangleF coordinates);
 
         ReviewContextItem GetContextItem(StatementPoint statementPoint);
 
         ReviewContextItem GetContextItemFromTarget(StatementPoint statementPoint);
 
-        void AddReferenceTickmark(ReviewContextItem reviewContextItem);
-
         void UpdateReferenceTickmark(ReviewContextItem reviewContextItem);
-
-        void RemoveReferenceTickmark(ReviewContextItem reviewContextItem);
     }
 }

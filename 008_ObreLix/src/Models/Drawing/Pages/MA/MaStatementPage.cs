@@ -189,7 +189,7 @@ namespace ObreLix.Models.Drawing.Pages.MA
         public override void RemoveReviewItem(ReviewItem reviewItem)
         {
             var ris = StatementTickmarksToReviewItems.FirstOrDefault(ris =>
-                reviewItem != null && ris.Value.Target.OverlapsSnip(reviewItem.Target));
+                reviewItem != null && ris.Value.Target.OverlapsSnip(reviewItem.Target, -1));
             // FirstOrDefault on a dictionary yields a default pair when nothing matches, so a null
             // Value means no match.
             if (ris.Value != null && contextItemsCache.ContainsKey(ris.Key.Target.LocationBox))
@@ -202,7 +202,7 @@ namespace ObreLix.Models.Drawing.Pages.MA
 
         private void RemoveFromCache(ReviewItem reviewItem)
         {
-            var ris = HighlightsToReviewItemsSuggestions.FirstOrDefault(ris => reviewItem != null && ris.Value.Target.OverlapsSnip(reviewItem.Target));
+            var ris = HighlightsToReviewItemsSuggestions.FirstOrDefault(ris => reviewItem != null && ris.Value.Target.OverlapsSnip(reviewItem.Target, -1));
             if (ris.Value != null && contextItemsCache.ContainsKey(ris.Key.LocationBox))
             {
                 contextItemsCache.Remove(ris.Key.LocationBox);

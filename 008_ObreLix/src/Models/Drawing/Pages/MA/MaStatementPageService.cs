@@ -64,7 +64,7 @@ namespace ObreLix.Models.Drawing.Pages.MA
             {
                 newReviewItem.Status = ReviewStatus.Immaterial;
                 // The comment records the filter value that caused the status change.
-                newReviewItem.Comment = string.Format(Resources.Message_FilterData, currentFilterValue);
+                newReviewItem.Comment = string.Format(Properties.Resources.Message_FilterData, currentFilterValue);
             }
             base.BeforeAddingNewItem(newReviewItem);
         }

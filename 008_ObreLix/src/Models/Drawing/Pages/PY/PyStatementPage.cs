@@ -411,7 +411,7 @@ namespace ObreLix.Models.Drawing.Pages.PY
                                            .Concat(selectedGroupedTickmarks.Where(gt => gt.Position!=null).Select(gt => gt.Position))
                                            .Concat(selectedSingleTickmarks.Select(st => st.Target))
                                            .Concat(selectedSingleTickmarks.Where(st => st.Position != null).Select(st => st.Position))
-                                           .ToList();
+                                           .ToList<IDrawableShape>();
         }
 
         public override void ClearSelectedTickmarks()

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using ObreLix.Models;
+using ObreLix.Models.DataStorage;
+using ObreLix.Models.DataStorage.Enums;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
+using QualeZo.Indexes;
+using QualeZo.Models;
+using Xunit;
+
+namespace Program.Tests.DataStorage
+{
+    public class DocumentStorageTests
+    {
+        private static readonly CultureInfo Culture = CultureInfo.GetCultureInfo("en-US");
+
+        /// <summary>A one-page statement: a year header over three rows of two amount columns.</summary>
+        private static void WriteStatementPdf(string path)
+        {
+            var lines = new[] { ("", "2024", "2023"), ("Revenue", "1,234.56", "1,100.00"), ("Costs", "789.00", "700.00"), ("Profit", "445.56", "400.00") };
+            var content = new StringBuilder();
+            for (int i = 0; i < lines.Length; i++)
+            {
+                int y = 700 - i * 20;
+                content.Append($"BT /F1 10 Tf 1 0 0 1 72 {y} Tm ({lines[i].Item1}) Tj ET BT /F1 10 Tf 1 0 0 1 300 {y} Tm ({lines[i].Item2}) Tj ET BT /F1 10 Tf 1 0 0 1 400 {y} Tm ({lines[i].Item3}) Tj ET ");
+            }
+
+            var pdf = new PdfDocument();
+            PdfPage page = pdf.AddPage();
+            page.MediaBox = new PdfRectangle(new XPoint(0, 0), new XPoint(595, 842));
+            var font = new PdfDictionary(pdf);
+            font.Elements["/Type"] = new PdfName("/Font");
+            font.Elements["/Subtype"] = new PdfName("/Type1");
+            font.Elements["/BaseFont"] = new PdfName("/Helvetica");
+            font.Elements["/Encoding"] = new PdfName("/WinAnsiEncoding");
+            var fonts = new PdfDictionary(pdf);
+            fonts.Elements["/F1"] = font;
+            page.Resources.Elements["/Font"] = fonts;
+            page.Contents.AppendContent().CreateStream(Encoding.ASCII.GetBytes(content.ToString()));
+            pdf.Save(path);
+        }
+
+        private static List<(int Page, int Row, int Column, decimal Value)> AmountCells(Dictionary<int, List<Table>> tables)
+        {
+            return tables.SelectMany(page => page.Value.SelectMany(t => t.Cells.OfType<AmountCell>()).Select(c => (page.Key, c.Row, c.Column, c.Value)))
+                .OrderBy(c => c.Key).ThenBy(c => c.Row).ThenBy(c => c.Column).ToList();
+        }
+
+        [Fact]
+        public async Task Document_IsSavedWithIndexAndTablesAndReadBackById()
+        {
+            using var root = new StorageRoot();
+            ProjectMetadata project = await root.CreateProjectAsync("Documents");
+            string original = Path.Combine(root.Root, "statement.pdf");
+            WriteStatementPdf(original);
+
+            // As 008's DocumentStorage.CreateDocument, DocumentProcessingService and SaveIndexedDocument do.
+            DocumentMetadata metadata = root.Storage.CreateDocumentMetadata(project.Id, original, "hash");
+            File.Copy(original, metadata.DocumentPath);
+            var document = new PRIBEVIODocument { Id = metadata.Id, FilePath = metadata.DocumentPath, FileName = Path.GetFileName(metadata.DocumentPath), DisplayName = metadata.DisplayName };
+            await root.Storage.SaveDocumentMetadata(project.Id, metadata);
+            var indexer = new IndexController(Culture, Culture, false, false, false, false);
+            indexer.IndexDocument(document, CancellationToken.None);
+            document.Indexes = indexer.GetIndexCollection(document, false);
+            await root.Storage.SaveDocumentAsync(project.Id, document);
+
+            IPribevioDocument loaded = await root.Storage.GetDocumentByIdAsync(project.Id, metadata.Id, OcrType.None);
+
+            Assert.Equal(("statement.pdf", true, metadata.Id), (loaded.DisplayName, loaded.IsIndexed, loaded.Id));
+            Assert.Contains(1234.56m, loaded.Indexes.AmountIndex.Index.Keys);
+            Assert.Equal(document.Indexes.AmountIndex.Index.Keys.OrderBy(k => k), loaded.Indexes.AmountIndex.Index.Keys.OrderBy(k => k));
+            Assert.Equal(document.Indexes.StringIndex.Index.Keys.OrderBy(k => k), loaded.Indexes.StringIndex.Index.Keys.OrderBy(k => k));
+            Assert.Equal(loaded.Indexes.AmountIndex.Index.Count, loaded.IndexController.GetAmounts((PRIBEVIODocument)loaded).Count);
+            var savedCells = AmountCells(document.DocumentTables.Tables);
+            Assert.Contains(savedCells, c => c.Value == 445.56m);
+            Assert.Equal(savedCells, AmountCells(loaded.DocumentTables.Tables));
+        }
+
+        [Fact]
+        public async Task Document_ReadForAnotherOcrTypeOrAfterRemoval()
+        {
+            using var root = new StorageRoot();
+            ProjectMetadata project = await root.CreateProjectAsync("Documents");
+            string original = Path.Combine(root.Root, "statement.pdf");
+            WriteStatementPdf(original);
+            DocumentMetadata metadata = root.Storage.CreateDocumentMetadata(project.Id, original, "hash");
+            File.Copy(original, metadata.DocumentPath);
+            await root.Storage.SaveDocumentMetadata(project.Id, metadata);
+
+            // Nothing was indexed for the Vision OCR: the PDF loads without indexes or tables.
+            IPribevioDocument vision = await root.Storage.GetDocumentByIdAsync(project.Id, metadata.Id, OcrType.VisionApi);
+            Assert.Equal((false, 0), (vision.IsIndexed, vision.DocumentTables.Tables.Count));
+
+            Assert.Equal(metadata.Id, await root.Storage.RemoveDocumentFromDocumentMetadata(project.Id, original));
+            Assert.Equal(string.Empty, await root.Storage.RemoveDocumentFromDocumentMetadata(project.Id, original));
+            root.Storage.RemoveDocument(project.Id, metadata.Id);
+            Assert.False(File.Exists(metadata.DocumentPath));
+            var error = await Assert.ThrowsAsync<Exception>(() => root.Storage.GetDocumentByIdAsync(project.Id, metadata.Id, OcrType.None));
+            Assert.Contains("File does not exist", error.Message);
+        }
+    }
+}
