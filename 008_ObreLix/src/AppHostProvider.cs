@@ -216,7 +216,7 @@ namespace ObreLix
 
         private bool IsPdfCompressionEnabled(IConfigurationRoot configuration)
         {
-            return configuration.GetValue<bool>("StorageSettings:PdfCompression");
+            return configuration.GetValue<bool>("StorageSettings:UseCompression");
         }
 
         private bool IsNewIndexBuilderEnabled(IConfigurationRoot configuration)

@@ -44,6 +44,7 @@ namespace Servers
             app.MapDocumentIntelligence(key);
             app.MapAdminApi(data);
             app.MapSignIn();
+            app.MapSuraLink(Path.Combine(data, "suralink"), key);
             app.Run();
         }
     }

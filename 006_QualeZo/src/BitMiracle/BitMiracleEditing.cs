@@ -1,5 +1,4 @@
 using BitMiracle.Docotic.Pdf;
-using BitMiracle.Docotic.Pdf.Gdi;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;

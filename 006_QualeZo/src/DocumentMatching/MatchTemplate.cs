@@ -507,10 +507,10 @@ namespace QualeZo.DocumentMatching
             IEnumerable<DocumentGroup> documentGroups)
         {
             XElement matchParameterElement =
-                templateElement.GetElementByName(MatchParameter.GroupXMLName, "http://ixdelia");
-            XElement settingGroup = templateElement.GetElementByName("settings", "http://ixdelia");
+                XmlSerializationHelpers.GetElementByName(templateElement, MatchParameter.GroupXMLName, "http://ixdelia");
+            XElement settingGroup = XmlSerializationHelpers.GetElementByName(templateElement, "settings", "http://ixdelia");
             XElement templateSheetElement =
-                templateElement.GetElementByName(TemplateSheet.XMLName, "http://ixdelia");
+                XmlSerializationHelpers.GetElementByName(templateElement, TemplateSheet.XMLName, "http://ixdelia");
             string guid = templateElement?.Attribute("guid")?.Value;
             MatchTemplate documentMatchTemplate = new MatchTemplate(parent, guid)
             {

@@ -103,7 +103,7 @@ public class ReviewContextItem : SingleTickmark
                     ReviewContextItem reviewContextItem = new ReviewContextItem(null, 0, null, null, groupNode, childGuid);
                     if (DeserializeBaseProperties(reviewContextElementChild, reviewContextItem))
                     {
-                        var snipElement = reviewContextElementChild.GetElementByName(XMLElementName);
+                        var snipElement = XmlSerializationHelpers.GetElementByName(reviewContextElementChild, XMLElementName);
                         if (snipElement != null)
                         {
                             // Previous-year consistency snips resolve against the prior-year

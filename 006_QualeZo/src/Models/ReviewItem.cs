@@ -517,10 +517,10 @@ namespace QualeZo.Models
                                     reviewItem.OriginalStatus = (ReviewStatus)Enum.Parse(typeof(ReviewStatus), originalStatus);
                                 }
 
-                                ReviewSnip snip = PribevioMigrationHelper.DeserializeReviewSnip(review.GetElementByName("snip", "http://ixdelia"), document);
+                                ReviewSnip snip = PribevioMigrationHelper.DeserializeReviewSnip(XmlSerializationHelpers.GetElementByName(review, "snip", "http://ixdelia"), document);
                                 reviewItem.SetTarget(snip, document);
 
-                                XElement contextItemElement = review.GetElementByName(ReviewContextItem.GroupXMLName, "http://ixdelia");
+                                XElement contextItemElement = XmlSerializationHelpers.GetElementByName(review, ReviewContextItem.GroupXMLName, "http://ixdelia");
 
                                 // Previous year context items also need the previous year document
                                 // to resolve their targets.

@@ -353,14 +353,14 @@ namespace QualeZo.Services
                     // The first change on each line absorbs the text and the union rectangle of
                     // the whole line. The locations of the other changes are dropped from the
                     // dictionary because those changes disappear.
-                    line[0].c.Text = string.Join(" ", line.Select(tuple => tuple.c.Text));
-                    line[0].c.Location.Left = line.Min(tuple => tuple.c.Location.Left);
-                    line[0].c.Location.Top = line.Min(tuple => tuple.c.Location.Top);
-                    line[0].c.Location.Width = line.Max(tuple => tuple.c.Location.Right) - line[0].c.Location.Left;
-                    line[0].c.Location.Height = line.Max(tuple => tuple.c.Location.Bottom) - line[0].c.Location.Top;
+                    line[0].Item1.Text = string.Join(" ", line.Select(tuple => tuple.Item1.Text));
+                    line[0].Item1.Location.Left = line.Min(tuple => tuple.Item1.Location.Left);
+                    line[0].Item1.Location.Top = line.Min(tuple => tuple.Item1.Location.Top);
+                    line[0].Item1.Location.Width = line.Max(tuple => tuple.Item1.Location.Right) - line[0].Item1.Location.Left;
+                    line[0].Item1.Location.Height = line.Max(tuple => tuple.Item1.Location.Bottom) - line[0].Item1.Location.Top;
                     foreach (var tuple in line.Skip(1))
                     {
-                        nearestLcsLocation.Remove(tuple.c.Location);
+                        nearestLcsLocation.Remove(tuple.Item1.Location);
                     }
                     return line[0];
                 })
@@ -370,16 +370,16 @@ namespace QualeZo.Services
             // Merge all lines to one change object
             foreach (var line in sortedLines.Skip(1))
             {
-                sortedLines[0].c.Text += " " + line.c.Text;
+                sortedLines[0].Item1.Text += " " + line.Item1.Text;
                 // The first line's location keeps its own box, and every further line adds its box
                 // as a sub-change. For example, a change spanning three lines ends with two
                 // SubChanges.
-                sortedLines[0].c.SubChanges.Add(line.c.Location);
-                nearestLcsLocation.Remove(line.c.Location);
+                sortedLines[0].Item1.SubChanges.Add(line.Item1.Location);
+                nearestLcsLocation.Remove(line.Item1.Location);
 
             }
 
-            return sortedLines[0].c;
+            return sortedLines[0].Item1;
         }
 
         private static List<Change> RemoveOverlapsFromChanges(List<Change> changes)

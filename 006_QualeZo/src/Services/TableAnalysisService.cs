@@ -548,7 +548,7 @@ public class TableAnalysisService : ITableAnalysisService
         IndexedLocation targetAmountLocation)
     {
         var overlapping = stringIndexByPage.IndexedLocations.FirstOrDefault(location =>
-            location.OverlapsIndexedLocation(targetAmountLocation, 0.99, addMissingHeightToOverlap: false));
+            location.OverlapsIndexedLocation(targetAmountLocation, 0.99));
         return overlapping != null && (overlapping.Text == targetAmountLocation.Text ||
                                        overlapping.Text.Contains(targetAmountLocation.Text));
     }

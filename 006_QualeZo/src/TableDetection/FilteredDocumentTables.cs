@@ -181,11 +181,11 @@ namespace QualeZo.TableDetection
 
                 foreach (var cell in table.Cells)
                 {
-                    if (cell is AmountCell amountCell)
+                    if (cell is AmountCell existingAmountCell)
                     {
-                        if (!cells.Contains(amountCell))
+                        if (!cells.Contains(existingAmountCell))
                         {
-                            cells.Add(amountCell);
+                            cells.Add(existingAmountCell);
                         }
                         continue;
                     }

@@ -100,7 +100,7 @@ namespace QualeZo.TableDetection
 
             // After choosing decimal or non-decimal tables in each band, regrouping merges bands
             // that now overlap. Only the first table of each band is returned.
-            List<(bool, Table)> allTables = SelectWithinGroups(tableGroups)
+            List<Table> allTables = SelectWithinGroups(tableGroups)
                 .SelectMany(currentGroup => currentGroup)
                 .GroupIntoLists(YOverlapAnyTableInGroup)
                 .Select(tuple => tuple.First().Item2)

@@ -258,6 +258,19 @@ namespace QualeZo.Utils
         }
 
         /// <summary>
+        /// Renders the first page as a bitmap for OCR, at the same resolution as AddPageAsBitmap.
+        /// The scale is StandardDPI times page units per pixel, as the OCR coordinate converter
+        /// expects.
+        /// </summary>
+        public (Bitmap bitmap, float scale) ConvertPageToBitmap()
+        {
+            PdfPage page = GetPage(1);
+            double largestEdge = Math.Max(PdfUtils.PageWidth(page), PdfUtils.PageHeight(page));
+            int resolution = Math.Min(1684, (int)Math.Round(largestEdge * 2));
+            return (CreateBitmap(1, resolution), (float)(CoreConstants.StandardDPI * largestEdge / resolution));
+        }
+
+        /// <summary>
         /// Rasterizes a given pdf page by rendering it as a bitmap
         /// This can be quite expensive. Only use it if absolutely necessary
         /// </summary>

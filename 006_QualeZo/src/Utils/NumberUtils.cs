@@ -13,6 +13,12 @@ namespace QualeZo.Utils
         /// </summary>
         static readonly decimal MAX_LONG_VALUE_AS_DEC = Convert.ToDecimal((long) 9223372036854775807);
 
+        /// <summary>
+        /// The same test for a float start (RectangleF edges), called as an extension.
+        /// </summary>
+        public static bool CoordsOverlap(this float aStart, double aEnd, double bStart, double bEnd, double overlapFraction = 0.001)
+            => CoordsOverlap((double)aStart, aEnd, bStart, bEnd, overlapFraction);
+
         public static bool CoordsOverlap(this double aStart, double aEnd,
             double bStart, double bEnd, double overlapFraction = 0.001)
         {

@@ -24,6 +24,16 @@ namespace QualeZo.Utils
 {
 	public static class PdfUtils
 	{
+		/// <summary>
+		/// The bitmap encoded as JPEG.
+		/// </summary>
+		public static byte[] ConvertBitmapToJpeg(this Bitmap bitmap)
+		{
+			using var stream = new MemoryStream();
+			bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
+			return stream.ToArray();
+		}
+
 		public static IndexableWord ConvertPdfWordToIndexableWord(Word word)
 		{
 			var characters = word.Characters.Select(c =>
@@ -507,7 +517,7 @@ namespace QualeZo.Utils
 								using HtmlConverter htmlCon =
 									await HtmlConverter.CreateAsync();
 
-								using BitMiracle.Docotic.Pdf.PdfDocument pdf = await htmlCon.CreatePdfAsync(filePath);
+								using global::BitMiracle.Docotic.Pdf.PdfDocument pdf = await htmlCon.CreatePdfAsync(filePath);
 								pdf.Save(filestream);
 							}
 							catch (Exception e)
@@ -655,7 +665,7 @@ namespace QualeZo.Utils
 								using HtmlConverter htmlCon =
 									await HtmlConverter.CreateAsync();
 
-								using BitMiracle.Docotic.Pdf.PdfDocument pdf = await htmlCon.CreatePdfAsync(filePath);
+								using global::BitMiracle.Docotic.Pdf.PdfDocument pdf = await htmlCon.CreatePdfAsync(filePath);
 								pdf.Save(outputStream);
 							}
 							catch (Exception e)

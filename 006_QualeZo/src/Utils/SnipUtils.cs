@@ -57,7 +57,7 @@ namespace QualeZo.Utils
             return (Math.Sqrt(Math.Pow(Math.Abs(xDiff), 2) + Math.Pow(Math.Abs(yDiff), 2)), xDiff, yDiff);
         }
 
-        public static (float, float, float, float) RectangleFToCoordinates(RectangleF r)
+        public static (float, float, float, float) RectangleFToCoordinates(this RectangleF r)
         {
             float xOne = r.Left;
             float yOne = r.Top;

@@ -250,7 +250,7 @@ namespace ObreLix.Models
 
                     InternalConsistencyReviewItems.Add(reviewItem);
                     break;
-                case ReviewType.PriorYearConsistency:
+                case ReviewType.PreviousYearConsistency:
                     // if we already contain the item dont add it
                     if (PriorYearConsistencyReviewItems.Contains(reviewItem))
                         return;
@@ -292,7 +292,7 @@ namespace ObreLix.Models
                 case ReviewType.InternalConsistency:
                     InternalConsistencyReviewItems.Remove(reviewItem);
                     break;
-                case ReviewType.PriorYearConsistency:
+                case ReviewType.PreviousYearConsistency:
                     PriorYearConsistencyReviewItems.Remove(reviewItem);
                     break;
                 default:
@@ -322,7 +322,7 @@ namespace ObreLix.Models
                 case ReviewType.InternalConsistency:
                     InternalConsistencyReviewItemSuggestions.Add(suggestion);
                     break;
-                case ReviewType.PriorYearConsistency:
+                case ReviewType.PreviousYearConsistency:
                     PriorYearConsistencyReviewItemSuggestions.Add(suggestion);
                     break;
             }
@@ -342,7 +342,7 @@ namespace ObreLix.Models
                 case ReviewType.InternalConsistency:
                     InternalConsistencyReviewItemSuggestions.Remove(reviewItemSuggestion);
                     break;
-                case ReviewType.PriorYearConsistency:
+                case ReviewType.PreviousYearConsistency:
                     PriorYearConsistencyReviewItemSuggestions.Remove(reviewItemSuggestion);
                     break;
                 default:
@@ -413,7 +413,7 @@ namespace ObreLix.Models
                     case ReviewType.InternalConsistency:
                         InternalConsistencyReviewItems.Add(tm);
                         break;
-                    case ReviewType.PriorYearConsistency:
+                    case ReviewType.PreviousYearConsistency:
                         PriorYearConsistencyReviewItems.Add(tm);
                         break;
                 }

@@ -28,7 +28,7 @@ namespace ObreLix.ViewModels
                         // Process.Start hands the resource string to the shell, which opens it
                         // with the default handler; an empty or invalid value makes the call throw
                         // inside the command.
-                        Process.Start(Properties.Resources.Help_Documentation_Link);
+                        Process.Start(new ProcessStartInfo(Properties.Resources.Help_Documentation_Link) { UseShellExecute = true });
                     });
                 }
                 return documentationLink;
@@ -43,7 +43,7 @@ namespace ObreLix.ViewModels
                 {
                     keyboardShortcutsLink = new RelayCommand(() =>
                     {
-                        Process.Start(Properties.Resources.Help_Shortcuts_Link);
+                        Process.Start(new ProcessStartInfo(Properties.Resources.Help_Shortcuts_Link) { UseShellExecute = true });
                     });
                 }
                 return keyboardShortcutsLink;
@@ -58,7 +58,7 @@ namespace ObreLix.ViewModels
                 {
                     legendLink = new RelayCommand(() =>
                     {
-                        Process.Start(Properties.Resources.Help_Legend_Link);
+                        Process.Start(new ProcessStartInfo(Properties.Resources.Help_Legend_Link) { UseShellExecute = true });
                     });
                 }
                 return legendLink;
@@ -73,7 +73,7 @@ namespace ObreLix.ViewModels
                 {
                     feedbackLink = new RelayCommand(() =>
                     {
-                        Process.Start(Properties.Resources.Help_Feedback_Link);
+                        Process.Start(new ProcessStartInfo(Properties.Resources.Help_Feedback_Link) { UseShellExecute = true });
                     });
                 }
                 return feedbackLink;

@@ -509,11 +509,11 @@ namespace ObreLix.ViewModels
         private bool Validate()
         { 
             ShowCurrentYearValidationMessage = !documentInputValidator.ValidateDocumentInput(
-                CurrentYearPath, isCurrentYear: true, out string validationMessage);
+                CurrentYearPath, required: true, out string validationMessage);
             CurrentYearValidationMessage = validationMessage;
 
             ShowPreviousYearValidationMessage = !documentInputValidator.ValidateDocumentInput(
-                PreviousYearPath, isCurrentYear: false, out validationMessage);
+                PreviousYearPath, required: false, out validationMessage);
             PreviousYearValidationMessage = validationMessage;
 
             if (!storageSettings.UseDefaultRootPath)

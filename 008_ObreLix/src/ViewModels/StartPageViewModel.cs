@@ -79,7 +79,7 @@ public class StartPageViewModel : ObservableObject
                 {
                     try
                     {
-                        Process.Start(Properties.Resources.StartPage_KnowledgeBaseLink);
+                        Process.Start(new ProcessStartInfo(Properties.Resources.StartPage_KnowledgeBaseLink) { UseShellExecute = true });
                     }
                     catch (Exception ex)
                     {
@@ -163,7 +163,7 @@ public class StartPageViewModel : ObservableObject
     protected void OpenExistingProject(string projectId)
     {
         DisableInteractions();
-        windowNavigation.OpenExistingProject(projectId);
+        windowNavigation.OpenExistingProject(projectId, false);
     }
 
     /// <summary>
@@ -292,7 +292,7 @@ public class StartPageViewModel : ObservableObject
         {
             // Clears the existing project data before unpacking, so a failed extraction can leave
             // nothing loaded.
-            projectService.ClearProjectDataFiles();
+            projectService.ClearProjectDataFiles(null);
             // The package name, trimmed and without its extension, names the extraction folder.
             var fileName = Path.GetFileNameWithoutExtension(sourcePath).Trim();
             destinationPath = zipService.ImportFromZip(sourcePath, fileName);

@@ -53,27 +53,35 @@ namespace Program.Tests.DataStorage
                 .OrderBy(c => c.Key).ThenBy(c => c.Row).ThenBy(c => c.Column).ToList();
         }
 
+        /// <summary>
+        /// Adds the statement to the project as 008's DocumentStorage.CreateDocument does, then indexes and
+        /// saves it as DocumentProcessingService and DocumentStorage.SaveIndexedDocument do.
+        /// </summary>
+        private static async Task<(PRIBEVIODocument Document, string Original)> AddIndexedDocumentAsync(StorageRoot root, string projectId)
+        {
+            string original = Path.Combine(root.Root, "statement.pdf");
+            WriteStatementPdf(original);
+            DocumentMetadata metadata = root.Storage.CreateDocumentMetadata(projectId, original, "hash");
+            File.Copy(original, metadata.DocumentPath);
+            var document = new PRIBEVIODocument { Id = metadata.Id, FilePath = metadata.DocumentPath, FileName = Path.GetFileName(metadata.DocumentPath), DisplayName = metadata.DisplayName };
+            await root.Storage.SaveDocumentMetadata(projectId, metadata);
+            var indexer = new IndexController(Culture, Culture, false, false, false, false);
+            indexer.IndexDocument(document, CancellationToken.None);
+            document.Indexes = indexer.GetIndexCollection(document, false);
+            await root.Storage.SaveDocumentAsync(projectId, document);
+            return (document, original);
+        }
+
         [Fact]
         public async Task Document_IsSavedWithIndexAndTablesAndReadBackById()
         {
             using var root = new StorageRoot();
             ProjectMetadata project = await root.CreateProjectAsync("Documents");
-            string original = Path.Combine(root.Root, "statement.pdf");
-            WriteStatementPdf(original);
+            (PRIBEVIODocument document, _) = await AddIndexedDocumentAsync(root, project.Id);
 
-            // As 008's DocumentStorage.CreateDocument, DocumentProcessingService and SaveIndexedDocument do.
-            DocumentMetadata metadata = root.Storage.CreateDocumentMetadata(project.Id, original, "hash");
-            File.Copy(original, metadata.DocumentPath);
-            var document = new PRIBEVIODocument { Id = metadata.Id, FilePath = metadata.DocumentPath, FileName = Path.GetFileName(metadata.DocumentPath), DisplayName = metadata.DisplayName };
-            await root.Storage.SaveDocumentMetadata(project.Id, metadata);
-            var indexer = new IndexController(Culture, Culture, false, false, false, false);
-            indexer.IndexDocument(document, CancellationToken.None);
-            document.Indexes = indexer.GetIndexCollection(document, false);
-            await root.Storage.SaveDocumentAsync(project.Id, document);
+            IPribevioDocument loaded = await root.Storage.GetDocumentByIdAsync(project.Id, document.Id, OcrType.None);
 
-            IPribevioDocument loaded = await root.Storage.GetDocumentByIdAsync(project.Id, metadata.Id, OcrType.None);
-
-            Assert.Equal(("statement.pdf", true, metadata.Id), (loaded.DisplayName, loaded.IsIndexed, loaded.Id));
+            Assert.Equal(("statement.pdf", true, document.Id), (loaded.DisplayName, loaded.IsIndexed, loaded.Id));
             Assert.Contains(1234.56m, loaded.Indexes.AmountIndex.Index.Keys);
             Assert.Equal(document.Indexes.AmountIndex.Index.Keys.OrderBy(k => k), loaded.Indexes.AmountIndex.Index.Keys.OrderBy(k => k));
             Assert.Equal(document.Indexes.StringIndex.Index.Keys.OrderBy(k => k), loaded.Indexes.StringIndex.Index.Keys.OrderBy(k => k));
@@ -84,25 +92,38 @@ namespace Program.Tests.DataStorage
         }
 
         [Fact]
+        public async Task IndexedDocument_CopiedIntoAnotherProject_KeepsIndexAndTables()
+        {
+            using var root = new StorageRoot();
+            ProjectMetadata project = await root.CreateProjectAsync("Documents");
+            ProjectMetadata copy = await root.CreateProjectAsync("Saved as");
+            (PRIBEVIODocument document, _) = await AddIndexedDocumentAsync(root, project.Id);
+
+            // As ProjectService.SaveProjectFilesToDiskAsync writes each document of the open project.
+            await root.Storage.SaveIndexedDocumentToPathAsync(document, Path.Combine(root.Storage.GetPathToProject(copy.Id), document.FileName), copy.Id);
+            IPribevioDocument loaded = await root.Storage.GetDocumentByIdAsync(copy.Id, document.Id, OcrType.None);
+
+            Assert.Equal(document.Indexes.AmountIndex.Index.Keys.OrderBy(k => k), loaded.Indexes.AmountIndex.Index.Keys.OrderBy(k => k));
+            Assert.Equal(AmountCells(document.DocumentTables.Tables), AmountCells(loaded.DocumentTables.Tables));
+            Assert.Single((await root.Storage.GetDocumentMetadataAsync(copy.Id)).DocumentsMetadata);
+        }
+
+        [Fact]
         public async Task Document_ReadForAnotherOcrTypeOrAfterRemoval()
         {
             using var root = new StorageRoot();
             ProjectMetadata project = await root.CreateProjectAsync("Documents");
-            string original = Path.Combine(root.Root, "statement.pdf");
-            WriteStatementPdf(original);
-            DocumentMetadata metadata = root.Storage.CreateDocumentMetadata(project.Id, original, "hash");
-            File.Copy(original, metadata.DocumentPath);
-            await root.Storage.SaveDocumentMetadata(project.Id, metadata);
+            (PRIBEVIODocument document, string original) = await AddIndexedDocumentAsync(root, project.Id);
 
             // Nothing was indexed for the Vision OCR: the PDF loads without indexes or tables.
-            IPribevioDocument vision = await root.Storage.GetDocumentByIdAsync(project.Id, metadata.Id, OcrType.VisionApi);
+            IPribevioDocument vision = await root.Storage.GetDocumentByIdAsync(project.Id, document.Id, OcrType.VisionApi);
             Assert.Equal((false, 0), (vision.IsIndexed, vision.DocumentTables.Tables.Count));
 
-            Assert.Equal(metadata.Id, await root.Storage.RemoveDocumentFromDocumentMetadata(project.Id, original));
+            Assert.Equal(document.Id, await root.Storage.RemoveDocumentFromDocumentMetadata(project.Id, original));
             Assert.Equal(string.Empty, await root.Storage.RemoveDocumentFromDocumentMetadata(project.Id, original));
-            root.Storage.RemoveDocument(project.Id, metadata.Id);
-            Assert.False(File.Exists(metadata.DocumentPath));
-            var error = await Assert.ThrowsAsync<Exception>(() => root.Storage.GetDocumentByIdAsync(project.Id, metadata.Id, OcrType.None));
+            root.Storage.RemoveDocument(project.Id, document.Id);
+            Assert.Empty(Directory.GetFiles(root.Storage.GetPathToProject(project.Id), document.Id + "*"));
+            var error = await Assert.ThrowsAsync<Exception>(() => root.Storage.GetDocumentByIdAsync(project.Id, document.Id, OcrType.None));
             Assert.Contains("File does not exist", error.Message);
         }
     }

@@ -459,7 +459,7 @@ namespace ObreLix.MainWindow.ViewModels
 
             foreach (var reviewItem in reviewItems)
             {
-                bool isPriorYear = reviewItem.Type == ReviewType.PriorYearConsistency;
+                bool isPriorYear = reviewItem.Type == ReviewType.PreviousYearConsistency;
                 // The item's own location is always placed in the current-year document, even for
                 // prior-year items; only the context items switch year.
                 var indexedLocation = new IxdeLia.Index.Processor.Models.IndexedLocation(

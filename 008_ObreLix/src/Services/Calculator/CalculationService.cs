@@ -89,17 +89,9 @@ namespace ObreLix.Services.Calculator
                 calcItem = calculations[index];
                 retVal.Add(calcItem);
 
-                if (calcItem.Operator == ArithmeticOperator.Addition)
-                {
-                    // An addition item restarts the chain: it becomes the running value rather
-                    // than being summed into it.
-                    calcResult = calcItem;
-                    continue;
-                }
-
+                // An addition item is summed into the running value like any other operator.
                 calcResult = ExecuteOperation(calcResult, calcItem, calcItem.Operator);
-                // A result is emitted at requested positions and always after the last item unless
-                // that item is an addition.
+                // A result is emitted at requested positions and always after the last item.
                 if (resultIndexes.Contains(index) || index == calculations.Count-1)
                 {
                     retVal.Add(calcResult);

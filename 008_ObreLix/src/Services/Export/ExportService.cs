@@ -36,7 +36,7 @@ public class ExportService : IExportService
 
         pdfStatementExport.ExportToPdf(version.CurrentYearDocument, itemsToExport, comments, path, addComments);
         // Opens the saved file with the shell's default handler for its extension.
-        Process.Start(path);
+        Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
     }
 
 

@@ -128,7 +128,7 @@ public class PdfStatementExport
 
             // Prior-year items also mark their context items, which may sit on other pages and add
             // entries to those pages.
-            if (item.Type == ReviewType.PriorYearConsistency)
+            if (item.Type == ReviewType.PreviousYearConsistency)
             {
                 foreach (var context in item.ContextItems)
                 {

@@ -36,7 +36,7 @@ namespace ObreLix.Services.Export
         private readonly Dictionary<ReviewType, string> pageHeaders = new Dictionary<ReviewType, string>() {
             {ReviewType.MathematicalAccuracy, Properties.Resources.SummaryPage_MA_Title},
             {ReviewType.InternalConsistency, Properties.Resources.SummaryPage_IC_Title},
-            {ReviewType.PriorYearComparison, Properties.Resources.SummaryPage_PY_Title},
+            {ReviewType.PreviousYearConsistency, Properties.Resources.SummaryPage_PY_Title},
             {ReviewType.Comment, Properties.Resources.SummaryPage_Comments_title}
         };
 
@@ -142,7 +142,7 @@ namespace ObreLix.Services.Export
             MeasureDate();
             MeasureSummary(ReviewType.MathematicalAccuracy, reviewItems.Where(r => r.Type == ReviewType.MathematicalAccuracy), largestStamp);
             MeasureSummary(ReviewType.InternalConsistency, reviewItems.Where(r => r.Type == ReviewType.InternalConsistency), largestStamp);
-            MeasureSummary(ReviewType.PriorYearComparison, reviewItems.Where(r => r.Type == ReviewType.PriorYearComparison), largestStamp);
+            MeasureSummary(ReviewType.PreviousYearConsistency, reviewItems.Where(r => r.Type == ReviewType.PreviousYearConsistency), largestStamp);
             MeasureSummary(ReviewType.Comment, reviewItems.Where(r => r.Type == ReviewType.Comment), largestStamp);
         }
 
@@ -396,7 +396,7 @@ namespace ObreLix.Services.Export
             var legends = new List<TickmarkLegendItem>();
             var maReviewItems = reviewItems.Where(r => r.Type == ReviewType.MathematicalAccuracy && string.IsNullOrEmpty(r.CustomText));
             var icReviewItems = reviewItems.Where(r => r.Type == ReviewType.InternalConsistency && string.IsNullOrEmpty(r.CustomText));
-            var pyReviewItems = reviewItems.Where(r => r.Type == ReviewType.PriorYearComparison && string.IsNullOrEmpty(r.CustomText));
+            var pyReviewItems = reviewItems.Where(r => r.Type == ReviewType.PreviousYearConsistency && string.IsNullOrEmpty(r.CustomText));
 
             if (maReviewItems.Any(r => r.Status == ReviewStatus.Checked))
             {
@@ -430,16 +430,16 @@ namespace ObreLix.Services.Export
 
             if (pyReviewItems.Any(r => r.Status == ReviewStatus.Checked))
             {
-                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.PriorYearComparison, ReviewStatus.Checked, "");
+                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.PreviousYearConsistency, ReviewStatus.Checked, "");
                 var text = string.IsNullOrEmpty(stampInfo.Text) ? "PY" : stampInfo.Text;
-                legends.Add(new TickmarkLegendItem(text, "Prior Year consistent", ReviewStatus.Checked, ReviewType.PriorYearComparison));
+                legends.Add(new TickmarkLegendItem(text, "Prior Year consistent", ReviewStatus.Checked, ReviewType.PreviousYearConsistency));
             }
 
             if (pyReviewItems.Any(r => r.Status == ReviewStatus.Unchecked))
             {
-                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.PriorYearComparison, ReviewStatus.Unchecked, "");
+                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.PreviousYearConsistency, ReviewStatus.Unchecked, "");
                 var text = string.IsNullOrEmpty(stampInfo.Text) ? "PY" : stampInfo.Text;
-                legends.Add(new TickmarkLegendItem(text, "Prior Year inconsistent", ReviewStatus.Unchecked, ReviewType.PriorYearComparison));
+                legends.Add(new TickmarkLegendItem(text, "Prior Year inconsistent", ReviewStatus.Unchecked, ReviewType.PreviousYearConsistency));
             }
 
             // For Custom Tickmarks that were used and are not in the legend yet

@@ -107,7 +107,7 @@ namespace ObreLix.Services.OCR
                 return;
             }
 
-            var legacyModelEnabled = licenseValidationService.IsEnabled(Feature.OcrTableLegacyEnabled);
+            var legacyModelEnabled = licenseValidationService.IsEnabled(Feature.PreviewOCR);
 
             var endpoint = licenseService.GetOCREndpoint();
             var key = licenseService.GetOCRKey();

@@ -70,7 +70,7 @@ namespace ObreLix.Services.OCR
                     new OCRDocumentsMapping(
                         s => windowService.ShowMessageDialog(s), ocrSettings.
                             MaxPagesPerRequest,
-                            ocrSettings.MaxSizeMBPerRequest, ocrSettings.MaxPageDimensionInch, test: false
+                            ocrSettings.MaxSizeMBPerRequest, ocrSettings.MaxPageDimensionInch
                         );
 
                 // Ingesting must be signalled as done after enqueueing, or the mapping may never
@@ -281,7 +281,7 @@ namespace ObreLix.Services.OCR
             try
             {
                 byte[] request = documentsBinary[index];
-                List<OCRDocumentsMapping.OCRDocumentMap> ocrDocumentMaps = documentMapping.GetOCRDocumentMapsForRequest(index);
+                var ocrDocumentMaps = documentMapping.GetOCRDocumentMapsForRequest(index);
                 OCRRequestResult ocrRequestResult =
                     await
                         azureOcrClient.

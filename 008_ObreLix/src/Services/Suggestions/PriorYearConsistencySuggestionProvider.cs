@@ -49,7 +49,7 @@ namespace ObreLix.Services.Suggestions
             {
                 //snip for the prior-year amount/number
                 ReviewSnip curSnip = (ReviewSnip)correct.PreviousYearLocation.ConvertToSnip(typeof(ReviewSnip));
-                curSnip.ReviewType = ReviewType.PriorYearConsistency;
+                curSnip.ReviewType = ReviewType.PreviousYearConsistency;
                 curSnip.Angle = correct.PreviousYearLocation.Angle;
 
                 //suggestion for the current-year amount/number
@@ -69,7 +69,7 @@ namespace ObreLix.Services.Suggestions
                 if (incorrect.Correct && incorrect.PreviousYearLocation != null)
                 {
                     ReviewSnip curSnip = (ReviewSnip)incorrect.PreviousYearLocation.ConvertToSnip(typeof(ReviewSnip));
-                    curSnip.ReviewType = ReviewType.PriorYearConsistency;
+                    curSnip.ReviewType = ReviewType.PreviousYearConsistency;
                     curSnip.Angle = incorrect.PreviousYearLocation.Angle;
 
                     suggestion.AddContextItem(new ReviewContextItem(curSnip, incorrect.PyAmount, curSnip.FileName, priorYearDocument), true);
@@ -96,7 +96,7 @@ namespace ObreLix.Services.Suggestions
             ReviewSnip reviewSnip = IndexedLocationToReviewSnip(indexedLocation);
             // createdBy is the document passed in, which every caller in this class sets to the
             // current-year document.
-            return new ReviewItemSuggestion(ReviewType.PriorYearConsistency, amount, reviewSnip, reviewStatus, null, document: document, orientation: orientation);
+            return new ReviewItemSuggestion(ReviewType.PreviousYearConsistency, amount, reviewSnip, reviewStatus, null, document: document, orientation: orientation);
         }
 
         private ReviewSnip IndexedLocationToReviewSnip(IxdeLia.Index.Processor.Models.IndexedLocation indexedLocation)

@@ -263,7 +263,7 @@ namespace ObreLix.Services.TransferTickmarks
 
                 // The context document follows the item type. The main document is always the new
                 // current-year document, even for previous-year items.
-                var document = reviewItem.Type == ReviewType.PreviousYear ? toVersion.PreviousYearDocument : toVersion.CurrentYearDocument;
+                var document = reviewItem.Type == ReviewType.PreviousYearConsistency ? toVersion.PreviousYearDocument : toVersion.CurrentYearDocument;
                 var nonTransferableReviewItem = CopyNonTransferableReviewItem(reviewItem, toVersion.CurrentYearDocument, document);
                 fromVersion.NonTransferredTickmarks.Add(nonTransferableReviewItem);
             }
@@ -354,7 +354,7 @@ namespace ObreLix.Services.TransferTickmarks
 
             // A previous-year item has nowhere to map its context items when the new version has
             // no previous-year document. In that case the context items are left unmapped.
-            if (reviewItem.Type == ReviewType.PreviousYear && toVersion.PreviousYearDocument == null)
+            if (reviewItem.Type == ReviewType.PreviousYearConsistency && toVersion.PreviousYearDocument == null)
             {
                 return indexedLocation;
             }
@@ -362,14 +362,14 @@ namespace ObreLix.Services.TransferTickmarks
             foreach (ReviewContextItem contextItem in reviewItem.ContextItems)
             {
                 IndexedLocation il = new IndexedLocation(
-                    contextItem.Type == ReviewType.PreviousYear ? fromVersion.PreviousYearDocument : fromVersion.CurrentYearDocument, contextItem.PageNumber,
+                    contextItem.Type == ReviewType.PreviousYearConsistency ? fromVersion.PreviousYearDocument : fromVersion.CurrentYearDocument, contextItem.PageNumber,
                     (float)contextItem.TargetLocation.Left, (float)contextItem.TargetLocation.Top,
                     (float)contextItem.TargetLocation.Width, (float)contextItem.TargetLocation.Height, IndexType.Amount);
 
                 IndexedLocation matchingIL = GetMatchingIndexedLocation(
                     contextItem.Amount,
                     il,
-                    contextItem.Type == ReviewType.PreviousYear ? toVersionPyAmountIndex : toVersionCyAmountIndex);
+                    contextItem.Type == ReviewType.PreviousYearConsistency ? toVersionPyAmountIndex : toVersionCyAmountIndex);
 
                 // A context item with no match is skipped here and not treated as a failure. The
                 // caller rejects the whole item afterwards, when TryRecreateContextItem cannot map
@@ -379,9 +379,9 @@ namespace ObreLix.Services.TransferTickmarks
                     continue;
                 }
 
-                IndexUtils.AddIndexToIndexes(contextItem.Amount, il, contextItem.Type == ReviewType.PreviousYear ? fromVersionPyAmountIndex : fromVersionCyAmountIndex);
+                IndexUtils.AddIndexToIndexes(contextItem.Amount, il, contextItem.Type == ReviewType.PreviousYearConsistency ? fromVersionPyAmountIndex : fromVersionCyAmountIndex);
 
-                if (contextItem.Type == ReviewType.PreviousYear)
+                if (contextItem.Type == ReviewType.PreviousYearConsistency)
                 {
                     pyAmountMap.Add(il, matchingIL);
                 }
@@ -458,12 +458,12 @@ namespace ObreLix.Services.TransferTickmarks
 
         private Dictionary<IndexedLocation, IndexedLocation> ChooseAmountMapForItem(SingleTickmark item)
         {
-            return item.Type == ReviewType.PreviousYear ? pyAmountMap : cyAmountMap;
+            return item.Type == ReviewType.PreviousYearConsistency ? pyAmountMap : cyAmountMap;
         }
 
         private IDictionary<decimal, List<IndexedLocation>> ChooseAmountIndexForItem(SingleTickmark item)
         {
-            return item.Type == ReviewType.PreviousYear ? fromVersion.PreviousYearDocument.Indexes.AmountIndex.NoPartialsIndex : fromVersion.CurrentYearDocument.Indexes.AmountIndex.NoPartialsIndex;
+            return item.Type == ReviewType.PreviousYearConsistency ? fromVersion.PreviousYearDocument.Indexes.AmountIndex.NoPartialsIndex : fromVersion.CurrentYearDocument.Indexes.AmountIndex.NoPartialsIndex;
         }
 
         private void InitializeIndexedLocationMappings()

@@ -98,12 +98,12 @@ namespace ObreLix.ViewModels.Controls
             catch (IOException ioException)
             {
                 logger?.Log(new LogEntry(LoggingEventType.Warning, $"Error occurred during execution of ${nameof(ExportToPdf)}", ioException));
-                _ = windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.Export_IO_Error_Message), false);
+                _ = windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.Export_IO_Error_Message, true), false);
             }
             catch (Exception exception)
             {
                 logger?.Log(new LogEntry(LoggingEventType.Error, $"Error occurred during execution of ${nameof(ExportToPdf)}", exception));
-                _ = windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.ErrorGlobalException), false);
+                _ = windowService.ShowDialogWindow<MessageBoxWindow>(new MessageBoxWindowViewModel(Properties.Resources.ErrorGlobalException, true), false);
             }
 
         }

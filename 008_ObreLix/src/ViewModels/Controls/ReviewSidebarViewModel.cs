@@ -328,7 +328,7 @@ namespace ObreLix.ViewModels.Controls
             // set below applies wherever suggestionsSource is shown.
             Suggestions = CollectionViewSource.GetDefaultView(suggestionsSource);
             // Only the MA sidebar filters by deviation; other review types show all suggestions.
-            if (_reviewType == ReviewType.MA)
+            if (_reviewType == ReviewType.MathematicalAccuracy)
             {
                 Suggestions.Filter = Filter;
             }
@@ -356,7 +356,7 @@ namespace ObreLix.ViewModels.Controls
                 // Acceptable suggestions are always kept. MA suggestions are kept only while
                 // unprocessed and with a nonzero deviation; everything else is skipped silently.
                 if (suggestion.Status == ReviewStatus.Acceptable ||
-                  (suggestion.Type == ReviewType.MA && suggestion.Status == ReviewStatus.Unprocessed && suggestion.Deviation != decimal.Zero))
+                  (suggestion.Type == ReviewType.MathematicalAccuracy && suggestion.Status == ReviewStatus.Unprocessed && suggestion.Deviation != decimal.Zero))
                 {
                     AddSuggestionItem(suggestion);
                 }
@@ -700,7 +700,7 @@ namespace ObreLix.ViewModels.Controls
                 }
 
                 // Only MA items are filtered; any other type always passes.
-                if (reviewSidebarItemViewModel.ReviewItem.Type != ReviewType.MA)
+                if (reviewSidebarItemViewModel.ReviewItem.Type != ReviewType.MathematicalAccuracy)
                 {
                     return true;
                 }

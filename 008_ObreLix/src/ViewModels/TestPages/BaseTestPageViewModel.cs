@@ -666,7 +666,7 @@ namespace ObreLix.ViewModels.TestPages
             // suggestions move from the sidebar's suggestions to its findings.
             if (statementPageService.TryApplySuggestion(statementPoint, out var oldSuggestion, out var newSuggestion))
             {
-                pribevioMetricLogger.LogReviewItemCreated();
+                pribevioMetricLogger.LogReviewItemCreated(1);
                 if (oldSuggestion.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.RemoveSuggestion(oldSuggestion);
 
                 if (newSuggestion.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.AddFinding(newSuggestion);
@@ -973,7 +973,7 @@ namespace ObreLix.ViewModels.TestPages
                 }),
                 DeleteCustomTickmark = new RelayCommand<TickmarkStampInfo>(stamp =>
                 {
-                    var viewModel = new MessageBoxWindowViewModel(string.Format(Properties.Resources.CustomTickmarks_DeleteTickmarks_Message, stamp.Name));
+                    var viewModel = new MessageBoxWindowViewModel(string.Format(Properties.Resources.CustomTickmarks_DeleteTickmarks_Message, stamp.Name), false);
                     if (windowService.ShowDialogWindow<MessageBoxWindow>(viewModel))
                     {
                         tickmarkStampService.DeleteCustomStamp(stamp);
@@ -1187,7 +1187,7 @@ namespace ObreLix.ViewModels.TestPages
                 if (reviewItem.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.AddFinding(reviewItem);
 
                 // Log metric! Only log when a valid tickmark is selected, not when a suggestion with comment is applied.
-                pribevioMetricLogger?.LogReviewItemCreated();
+                pribevioMetricLogger?.LogReviewItemCreated(1);
                 pribevioMetricLogger?.LogAutoTickmarkChangedMetric(reviewItem);
                 if (!reviewItem.OriginalSuggestion)
                     pribevioMetricLogger?.LogNewTickmarkMetric(reviewItem);
@@ -1700,7 +1700,7 @@ namespace ObreLix.ViewModels.TestPages
 
         public MessageBoxWindowViewModel CreateMessageBoxWindowViewModel(int count, ReviewType type)
         {
-            var viewModel = new MessageBoxWindowViewModel(string.Format(Properties.Resources.ApplyTickmarkPopup_BulkApplySuggestionConfirmationMessage, count, type.GetDescription(), GetTickmarkWord(count)));
+            var viewModel = new MessageBoxWindowViewModel(string.Format(Properties.Resources.ApplyTickmarkPopup_BulkApplySuggestionConfirmationMessage, count, type.GetDescription(), GetTickmarkWord(count)), false);
             return viewModel;
         }
 

@@ -43,7 +43,7 @@ namespace ObreLix.ViewModels.TestPages
         public FlyoutViewModel ContextFlyoutViewModel { get; set; }
         public Action<List<string>> OnCalculatorAutoSum;
 
-        protected override ReviewType ReviewType { get => ReviewType.Calculation; }
+        protected override ReviewType ReviewType { get => ReviewType.MathematicalAccuracy; }
         protected override string ReviewSidebarTitle { get => Properties.Resources.ReviewSidebar_Title_MA; }
 
         public MathematicalAccuracyPageViewModel(IWindowService _windowService, ITickmarkStampService _tickmarkStampService, bool _applyToDocumentAutomationEnabled, IMaStatementPageService _statementPageService, IDrawableItemsFactory _drawableItemsFactory, IFeatureManager _featureManager, IFSSMetricLogger _pribevioMetricLogger, ILogger _logger, IObservableEventHandler _observableEventHandler, IVersionService _versionService) : base(_windowService, _statementPageService, _tickmarkStampService, _drawableItemsFactory, _applyToDocumentAutomationEnabled, _featureManager, _pribevioMetricLogger, _logger)
@@ -117,7 +117,7 @@ namespace ObreLix.ViewModels.TestPages
                 ToggleCalculator.Execute(null);
             }
 
-            if (item.Type == ReviewType.Calculation)
+            if (item.Type == ReviewType.MathematicalAccuracy)
             {
                 // The item's own amount always comes first, ahead of every context amount.
                 var values = new List<string> { item.Amount.ToString() };

@@ -88,7 +88,7 @@ namespace ObreLix.ViewModels.TestPages
             ReferenceStatementViewerViewModel.Refresh();
         }
 
-        protected override ReviewType ReviewType => ReviewType.PriorYear;
+        protected override ReviewType ReviewType => ReviewType.PreviousYearConsistency;
 
         protected override string ReviewSidebarTitle => Properties.Resources.ReviewSidebar_Title_PY;
 

@@ -546,7 +546,7 @@ namespace ObreLix.ViewModels.TestPages
                 case ReviewType.InternalConsistency:
                     InternalConsistencyPageViewModel.RefreshTickmark(reviewItem);
                     break;
-                case ReviewType.PriorYearConsistency:
+                case ReviewType.PreviousYearConsistency:
                     PriorYearConsistencyViewModel.RefreshTickmark(reviewItem);
                     break;
                 case ReviewType.VersionCompare:
@@ -571,7 +571,7 @@ namespace ObreLix.ViewModels.TestPages
                 case ReviewType.InternalConsistency:
                     InternalConsistencyPageViewModel.RemoveTickmark(reviewItem);
                     break;
-                case ReviewType.PriorYearConsistency:
+                case ReviewType.PreviousYearConsistency:
                     PriorYearConsistencyViewModel.RemoveTickmark(reviewItem);
                     break;
                 case ReviewType.VersionCompare:
@@ -679,7 +679,7 @@ namespace ObreLix.ViewModels.TestPages
         {
             if (((CurrentTestPageViewModel is MathematicalAccuracyPageViewModel) && (type == ReviewType.MathematicalAccuracy)) ||
                 ((CurrentTestPageViewModel is InternalConsistencyPageViewModel) && (type == ReviewType.InternalConsistency)) ||
-                ((CurrentTestPageViewModel is PriorYearConsistencyViewModel) && (type == ReviewType.PriorYearConsistency)))
+                ((CurrentTestPageViewModel is PriorYearConsistencyViewModel) && (type == ReviewType.PreviousYearConsistency)))
             {
                 return true;
             }
@@ -711,7 +711,7 @@ namespace ObreLix.ViewModels.TestPages
                     InternalConsistencyPageViewModel.ReferenceStatementViewerViewModel.Refresh();
                     break;
 
-                case ReviewType.PriorYearConsistency:
+                case ReviewType.PreviousYearConsistency:
                     NavigationViewModel.SwitchToPyCommand.Execute(null);
                     PriorYearConsistencyViewModel.PrimaryStatementViewerViewModel.Refresh();
                     break;
@@ -755,7 +755,7 @@ namespace ObreLix.ViewModels.TestPages
                     InternalConsistencyPageViewModel.PrimaryStatementViewerViewModel.OnOpenFlyoutNextToReviewItem?.Invoke(reviewItem);
                     break;
 
-                case ReviewType.PriorYearConsistency:
+                case ReviewType.PreviousYearConsistency:
                     PriorYearConsistencyViewModel.ScrollToReviewItem(reviewItem);
                     PriorYearConsistencyViewModel.PrimaryStatementViewerViewModel.OnOpenFlyoutNextToReviewItem?.Invoke(reviewItem);
                     break;

@@ -837,7 +837,7 @@ namespace ObreLix.ViewModels.TestPages
         /// </summary>
         private void CreateContextFlyout(StatementPoint position, ReviewItem reviewItem)
         {
-            if (reviewItem != null && reviewItem.Type == ReviewType.IC)
+            if (reviewItem != null && reviewItem.Type == ReviewType.InternalConsistency)
             {
                 ContextFlyoutViewModel = new IcFlyoutViewModel(reviewItem, tickmarkStampService, new FlyoutLocation(position.Page, new PointF((float)position.X, (float)position.Y)), logger, isReadOnly, true);
             }

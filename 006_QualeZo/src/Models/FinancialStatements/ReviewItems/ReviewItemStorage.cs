@@ -78,11 +78,11 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
 
         public void DeserializeFromXML(IDocument document, IDocument pyDocument, Serializable parent, XElement parentElement)
         {
-            GroupNode<ReviewItem> reviewItems = ReviewItem.FromXMLGroup(document, pyDocument, parent, parentElement.GetElementByName(ReviewItem.GroupXMLName), ReviewItem.GroupXMLName);
-            GroupNode<ReviewItem> removedReviewItems = ReviewItem.FromXMLGroup(document, pyDocument, parent, parentElement.GetElementByName(ReviewItem.GroupXMLNameRemoved), ReviewItem.GroupXMLNameRemoved);
-            GroupNode<ReviewItem> nonTransferableReviewItems = ReviewItem.FromXMLGroup(document, pyDocument, parent, parentElement.GetElementByName(ReviewItem.GroupXMLNameNonTransferable), ReviewItem.GroupXMLNameNonTransferable);
-            GroupNode<ReviewItemSuggestion> reviewItemSuggestions = ReviewItemSuggestion.FromXMLGroup(document, pyDocument, parent, parentElement.GetElementByName(ReviewItemSuggestion.GroupXMLName), ReviewItemSuggestion.GroupXMLName);
-            GroupNode<ReviewItemSuggestion> removedReveiewItemSuggestions = ReviewItemSuggestion.FromXMLGroup(document, pyDocument, parent, parentElement.GetElementByName(ReviewItemSuggestion.GroupXMLNameRemoved), ReviewItemSuggestion.GroupXMLNameRemoved);
+            GroupNode<ReviewItem> reviewItems = ReviewItem.FromXMLGroup(document, pyDocument, parent, XmlSerializationHelpers.GetElementByName(parentElement, ReviewItem.GroupXMLName), ReviewItem.GroupXMLName);
+            GroupNode<ReviewItem> removedReviewItems = ReviewItem.FromXMLGroup(document, pyDocument, parent, XmlSerializationHelpers.GetElementByName(parentElement, ReviewItem.GroupXMLNameRemoved), ReviewItem.GroupXMLNameRemoved);
+            GroupNode<ReviewItem> nonTransferableReviewItems = ReviewItem.FromXMLGroup(document, pyDocument, parent, XmlSerializationHelpers.GetElementByName(parentElement, ReviewItem.GroupXMLNameNonTransferable), ReviewItem.GroupXMLNameNonTransferable);
+            GroupNode<ReviewItemSuggestion> reviewItemSuggestions = ReviewItemSuggestion.FromXMLGroup(document, pyDocument, parent, XmlSerializationHelpers.GetElementByName(parentElement, ReviewItemSuggestion.GroupXMLName), ReviewItemSuggestion.GroupXMLName);
+            GroupNode<ReviewItemSuggestion> removedReveiewItemSuggestions = ReviewItemSuggestion.FromXMLGroup(document, pyDocument, parent, XmlSerializationHelpers.GetElementByName(parentElement, ReviewItemSuggestion.GroupXMLNameRemoved), ReviewItemSuggestion.GroupXMLNameRemoved);
             if (ReviewItems != null)
             {
                 // The old group is dropped from serialization before being replaced, so the

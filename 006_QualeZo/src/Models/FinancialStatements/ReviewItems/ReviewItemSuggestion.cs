@@ -145,7 +145,7 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
                                 re.OriginalStatus = (ReviewStatus)Enum.Parse(typeof(ReviewStatus), originalStatus);
                             }
 
-                            XElement targetSnipElement = suggestionElement.GetElementByName("snip", "http://ixdelia");
+                            XElement targetSnipElement = XmlSerializationHelpers.GetElementByName(suggestionElement, "snip", "http://ixdelia");
                             if (targetSnipElement != null)
                             {
                                 ReviewSnip targetSnip = PribevioMigrationHelper.DeserializeReviewSnip(targetSnipElement, document);
@@ -157,7 +157,7 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
                                 re.HasBeenFiltered = tmpHasBeenFiltered;
                             }
 
-                            XElement contextItemsElement = suggestionElement.GetElementByName(ReviewContextItem.GroupXMLName, "http://ixdelia");
+                            XElement contextItemsElement = XmlSerializationHelpers.GetElementByName(suggestionElement, ReviewContextItem.GroupXMLName, "http://ixdelia");
 
                             // Only previous-year consistency items resolve their context against
                             // the previous-year document; all others receive null for it.

@@ -126,9 +126,9 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
 
                 var searchResponse = await SearchingService.StartSearch(text);
 
-                ResultCount = searchResponse.ResultCount;
+                ResultCount = searchResponse.resultCount;
 
-                ShowMoreSearchResults = searchResponse.ShowMoreSearchresult;
+                ShowMoreSearchResults = searchResponse.showMore;
 
                 SearchResults = new ObservableCollection<SearchResult>(SearchingService.SearchResults);
 

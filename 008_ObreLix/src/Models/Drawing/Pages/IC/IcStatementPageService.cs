@@ -246,7 +246,7 @@ public class IcStatementPageService : StatementPageService<IIcStatementPage>, II
     public void AddReference(ReviewItem reviewItem, IndexedLocation indexedLocation, decimal amount = 0)
     {
         var snip = (ReviewSnip)indexedLocation.ConvertToSnip(typeof(ReviewSnip));
-        snip.ReviewType = ReviewType.InternalConsistencyReview;
+        snip.ReviewType = ReviewType.InternalConsistency;
         snip.Angle = indexedLocation.Angle;
         var contextItem = new ReviewContextItem(
             snip,
@@ -284,7 +284,7 @@ public class IcStatementPageService : StatementPageService<IIcStatementPage>, II
         base.RemoveReviewItem(reviewItem);
         this.referencePages.FirstOrDefault(rp => rp.Key == reviewItem.PageNumber).Value?.RemoveReviewItem(reviewItem);
 
-        if (reviewItem.Type == ReviewType.InternalConsistencyReview)
+        if (reviewItem.Type == ReviewType.InternalConsistency)
         {
             // Only the top index is given back. Removing item 3 of 1..5 leaves a gap, and the next
             // new item still gets 6.

@@ -246,7 +246,7 @@ namespace ObreLix.Models.Drawing.Pages.MA
                 // Each index location becomes a prior-year snip that keeps the index's angle.
                 var reviewSnip = (ReviewSnip) ((IndexedLocation)idx.IndexedLocation).ConvertToSnip(typeof(ReviewSnip));
 
-                reviewSnip.ReviewType = ReviewType.PriorYear;
+                reviewSnip.ReviewType = ReviewType.PreviousYearConsistency;
                 reviewSnip.Angle = idx.IndexedLocation.Angle;
                 reviewItem.AddContextItem(
                     new ReviewContextItem(reviewSnip, idx.Value, ((Snip) reviewSnip).FileName, (IDocument) currentYearDocument, (Serializable) null, (string) null), false);
