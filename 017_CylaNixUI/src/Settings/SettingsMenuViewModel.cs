@@ -153,7 +153,7 @@ namespace CylaNix.UI.Settings
         {
             // A missing toggle object or license service counts as disabled instead of throwing.
             var isDocumentRetentionToggleEnabled = codeToggles?.DocumentRetention ?? false;
-            var isFeatureAvailable = licenseValidationService?.IsReadOnlyOrEnabled(Feature.DocumentRetentionSettings) ?? false;
+            var isFeatureAvailable = licenseValidationService?.IsReadOnlyOrEnabled(Feature.DocumentDeletion) ?? false;
             return isDocumentRetentionToggleEnabled && isFeatureAvailable;
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Abstractions;
 using System.Linq;
@@ -12,8 +13,11 @@ using IxdeLia.OpenXml.Implementations;
 using IxdeLia.Serialization.Json;
 using IxdeLia.WorkbookScanner.Core;
 using IxdeLia.WorkbookScanner.Core.Helpers.Implementations;
+using IxdeLia.WorkbookScanner.Core.Helpers.Interfaces;
 using IxdeLia.WorkbookScanner.Core.Logging.Interfaces;
 using IxdeLia.WorkbookScanner.Core.Search.Implementations;
+using IxdeLia.WorkbookScanner.Properties;
+using IxdeLia.WorkbookScanner.ViewModels;
 using Xunit;
 
 namespace Program.Tests.WorkbookScanner
@@ -62,10 +66,50 @@ namespace Program.Tests.WorkbookScanner
         private static string[] Operation(long time, Guid id, string name) => new[] { time.ToString(), "Create", id.ToString(),
             JsonSerializerWrapper.SerializeObject(new DocumentMetadataDao(id, Guid.Empty, name, name, name, StorageType.CustomXml, "u", DateTime.Now, null, false, null, null, "u", null)) };
 
+        /// <summary>Records what the view model asks the windows to show.</summary>
+        private sealed class Windows : IWindowService
+        {
+            public readonly List<string> Shown = new();
+
+            public WindowHandler CreateModalProgressWindow(string title, string message, Action afterCancelAction)
+            {
+                Shown.Add(title);
+                return null;
+            }
+
+            public void ShowMessageBox(string title, string message) => Shown.Add(title);
+
+            public void ShowAccessRestrictedPopUp(string restrictedFolders) => Shown.Add(restrictedFolders);
+        }
+
+        private sealed class OpenedWorkbooks : IWorkbook
+        {
+            public readonly List<string> Opened = new();
+
+            public void OpenInNewWindow(string filename)
+            {
+                Opened.Add(filename);
+                if (!File.Exists(filename))
+                {
+                    throw new FileNotFoundException(filename);
+                }
+            }
+        }
+
+        private static MainWindowViewModel ScanWith(string folder, Windows windows, IWorkbook workbook = null)
+        {
+            var viewModel = new MainWindowViewModel(Scanner(), windows, workbook ?? new OpenedWorkbooks());
+            Assert.False(viewModel.ScanFolderCommand.CanExecute(null));
+            viewModel.SelectedFolder = folder;
+            Assert.True(viewModel.ScanFolderCommand.CanExecute(null));
+            viewModel.ScanFolderCommand.ExecuteAsync(null).GetAwaiter().GetResult();
+            return viewModel;
+        }
+
         public void Dispose() => Directory.Delete(root, true);
 
         [Fact]
-        public void Scan_ListsWorkbooksThatHoldDocuments_FromCustomXmlOrHiddenSheet_AndUnreadableOnesAsInaccessible()
+        public void Scan_ListsWorkbooksThatHoldDocuments_PermanentFromCustomXmlOrHiddenSheet_UnknownWhenUnreadable()
         {
             Workbook(Path.Combine(root, "custom.xlsx"), CustomXml("a.pdf"));
             Workbook(Path.Combine(root, "hidden.xlsx"), null,
@@ -74,32 +118,56 @@ namespace Program.Tests.WorkbookScanner
             Workbook(Path.Combine(root, "plain.xlsx"));
             File.WriteAllText(Path.Combine(root, "notes.txt"), "not a workbook");
             File.WriteAllText(Path.Combine(root, "corrupt.xlsx"), "not a zip");
-            Workbook(Path.Combine(Directory.CreateDirectory(Path.Combine(root, "sub")).FullName, "inner.xlsm"), CustomXml("d.pdf"));
+            string sub = Directory.CreateDirectory(Path.Combine(root, "sub")).FullName;
+            Workbook(Path.Combine(sub, "inner.xlsm"), CustomXml("d.pdf"));
+            var windows = new Windows();
 
-            var result = Scanner().Scan(root, CancellationToken.None);
+            var viewModel = ScanWith(root, windows);
 
-            var listed = result.IxdeLiaWorkbooks.Where(w => w.HasDocuments || w.IsWorkbookInaccessible)
-                .ToDictionary(w => Path.GetFileName(w.Path), w => (w.IsWorkbookInaccessible, string.Join(",", w.DocumentsMetadata.Select(d => d.Name).OrderBy(n => n))));
-            Assert.Equal(4, listed.Count);
-            Assert.Equal((false, "a.pdf"), listed["custom.xlsx"]);
-            Assert.Equal((false, "b.pdf,c.pdf"), listed["hidden.xlsx"]);
-            Assert.Equal((false, "d.pdf"), listed["inner.xlsm"]);
-            Assert.True(listed["corrupt.xlsx"].IsWorkbookInaccessible);
-            Assert.False(result.MaxDirectoryCountReached);
+            Assert.True(viewModel.ShowGrid);
+            Assert.Equal(root, viewModel.ScannedFolder);
+            Assert.Equal(new[] { Resources.ScanningProgressPopupTitle }, windows.Shown);
+            Assert.Equal(new[] { ("corrupt.xlsx", root, RetentionType.Unknown), ("custom.xlsx", root, RetentionType.Permanent),
+                    ("hidden.xlsx", root, RetentionType.Permanent), ("inner.xlsm", sub, RetentionType.Permanent) },
+                viewModel.Workbooks.Select(w => (w.Name, w.Path, w.RetentionType)).OrderBy(w => w.Name));
+            var documents = Scanner().Scan(root, CancellationToken.None).IxdeLiaWorkbooks
+                .ToDictionary(w => Path.GetFileName(w.Path), w => string.Join(",", w.DocumentsMetadata.Select(d => d.Name).OrderBy(n => n)));
+            Assert.Equal(("a.pdf", "b.pdf,c.pdf", "d.pdf", ""), (documents["custom.xlsx"], documents["hidden.xlsx"], documents["inner.xlsm"], documents["plain.xlsx"]));
         }
 
         [Fact]
-        public void Scan_StopsAtTheFolderLimit_AndReportsAMissingFolderAsInaccessible()
+        public void Scan_StopsAtTheFolderLimit_AndReportsAMissingFolderAsRestricted()
         {
             for (int i = 0; i < 300; i++)
             {
                 Directory.CreateDirectory(Path.Combine(root, "d" + i));
             }
 
-            Assert.True(Scanner().Scan(root, CancellationToken.None).MaxDirectoryCountReached);
+            var windows = new Windows();
+            ScanWith(root, windows);
+            Assert.Equal(Resources.FolderNumberExceededLimitTitle, windows.Shown.Last());
 
             string missing = Path.Combine(root, "missing");
-            Assert.Equal(new[] { missing }, Scanner().Scan(missing, CancellationToken.None).InaccessibleDirectories);
+            windows.Shown.Clear();
+            Assert.Empty(ScanWith(missing, windows).Workbooks);
+            Assert.Equal(missing, windows.Shown.Last());
+        }
+
+        [Fact]
+        public void Open_OpensTheRowsFile_AndShowsTheCannotOpenBoxWhenItFails()
+        {
+            Workbook(Path.Combine(root, "custom.xlsx"), CustomXml("a.pdf"));
+            var windows = new Windows();
+            var opened = new OpenedWorkbooks();
+            var row = ScanWith(root, windows, opened).Workbooks.Single();
+
+            row.OpenCommand.Execute(null);
+            File.Delete(Path.Combine(root, "custom.xlsx"));
+            row.OpenCommand.Execute(null);
+
+            Assert.Equal(new[] { Path.Combine(root, "custom.xlsx"), Path.Combine(root, "custom.xlsx") }, opened.Opened);
+            Assert.Equal(Resources.CannotOpenWorkbookTitle, windows.Shown.Last());
+            Assert.Equal(2, windows.Shown.Count);
         }
     }
 }
