@@ -571,7 +571,7 @@ namespace ObreLix.Models.DataStorage
         /// </summary>
         private static IPribevioDocument GetContextDocument(ReviewType reviewType, IPribevioDocument cyDocument, IPribevioDocument pyDocument = null)
         {
-            if (reviewType == ReviewType.PriorYearComparison && pyDocument != null)
+            if (reviewType == ReviewType.PreviousYearConsistency && pyDocument != null)
             {
                 return pyDocument;
             }

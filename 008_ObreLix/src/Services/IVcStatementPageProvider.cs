@@ -1,16 +1,8 @@
-using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
-using IxdeLia.Index.Processor.Models;
 using ObreLix.Models;
-using ObreLix.Models.DataStorage;
-using ObreLix.Models.Drawing;
 using ObreLix.Models.Drawing.Pages;
-using ObreLix.Models.Drawing.Pages.Base;
-using ObreLix.Models.Drawing.Pages.VC;
 using ObreLix.Models.Drawing.Shapes;
-using ObreLix.Services.Logging;
 using ObreLix.Services.StatementPageProviders;
 using ObreLix.Views.Controls;
 using QualeZo.Models;

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
+using CommunityToolkit.Mvvm.Input;
 
 namespace CylaNix.UI.RevertMigration
 {
@@ -12,6 +13,7 @@ namespace CylaNix.UI.RevertMigration
         public RevertMigrationWindow(RevertMigrationWindowViewModel viewModel)
         {
             InitializeComponent();
+            viewModel.CloseCommand = new RelayCommand(Close);
             this.DataContext = viewModel;
         }
     }

@@ -87,6 +87,7 @@ namespace Program.Tests.DataStorage
             Assert.Equal(document.Indexes.StringIndex.Index.Keys.OrderBy(k => k), loaded.Indexes.StringIndex.Index.Keys.OrderBy(k => k));
             Assert.Equal(loaded.Indexes.AmountIndex.Index.Count, loaded.IndexController.GetAmounts((PRIBEVIODocument)loaded).Count);
             var savedCells = AmountCells(document.DocumentTables.Tables);
+            Console.WriteLine("DBG " + document.DocumentTables.GetType() + " " + document.DocumentTables.Tables.Count + " " + string.Join(";", document.DocumentTables.Tables.SelectMany(p => p.Value).Select(t => t.Cells.Count + ":" + string.Join(",", t.Cells.Select(c => c.GetType().Name)))) + " amounts " + string.Join(",", document.Indexes.AmountIndex.Index.Keys));
             Assert.Contains(savedCells, c => c.Value == 445.56m);
             Assert.Equal(savedCells, AmountCells(loaded.DocumentTables.Tables));
         }

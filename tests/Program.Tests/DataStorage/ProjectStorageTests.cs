@@ -18,7 +18,8 @@ namespace Program.Tests.DataStorage
             ProjectMetadata project = await root.CreateProjectAsync("Audit 2024");
 
             ProjectMetadata listed = Assert.Single(await root.Storage.GetProjectsMetadataAsync());
-            Assert.Equal(("Audit 2024", new List<string> { "Version_20240305T140709.xml" }), (listed.Name, listed.VersionFileNames));
+            Assert.Equal("Audit 2024", listed.Name);
+            Assert.Equal(new[] { "Version_20240305T140709.xml" }, listed.VersionFileNames);
 
             var version = Assert.Single(await root.Storage.GetVersionsAsync(project.Id, listed.VersionFileNames));
             Assert.Equal(OcrType.DocumentIntelligence, version.DocumentOcrType);

@@ -1,13 +1,8 @@
 using QualeZo.Services;
 using ObreLix.Models.DataStorage;
-using ObreLix.Services.Logging;
 using ObreLix.Views.Controls;
 using System;
-using System.Collections.Generic;
-using System.Drawing;
-using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace ObreLix.Services.DocumentComparison
 {

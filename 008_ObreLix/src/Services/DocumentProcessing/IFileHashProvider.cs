@@ -1,7 +1,3 @@
-using System;
-using System.IO;
-using System.Security.Cryptography;
-
 namespace ObreLix.Services.DocumentProcessing
 {
     /// <summary>

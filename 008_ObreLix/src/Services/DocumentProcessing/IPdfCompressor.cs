@@ -1,6 +1,5 @@
 using System.IO;
 using System.Threading.Tasks;
-using QualeZo.BitMiracle;
 
 namespace ObreLix.Services.DocumentProcessing
 {

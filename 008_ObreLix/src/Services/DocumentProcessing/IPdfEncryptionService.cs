@@ -1,4 +1,3 @@
-
 namespace ObreLix.Services.DocumentProcessing
 {
     /// <summary>

@@ -1,11 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
-using ObreLix.Resources.Extensions;
-using ObreLix.ViewModels.Dialog;
-using System;
-using System.Windows;
-using ObreLix.Interfaces;
 
 namespace ObreLix.Services.DocumentProcessing
 {

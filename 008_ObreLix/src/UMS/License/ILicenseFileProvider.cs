@@ -1,9 +1,3 @@
-using QualeZo.Services;
-using QualeZo.Utils;
-using ObreLix.Services.Logging;
-using System;
-using System.IO;
-
 namespace ObreLix.UMS.License
 {
     /// <summary>

@@ -1,6 +1,3 @@
-using QualeZo.Services.License;
-using ObreLix.Services.Logging;
-using System;
 using ObreLix.UMS.License;
 
 namespace ObreLix.UMS

@@ -1,9 +1,4 @@
-using QualeZo.Services.License;
-using QualeZo.Services.License.Enums;
 using ObreLix.Interfaces;
-using System;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace ObreLix.UMS.License
 {

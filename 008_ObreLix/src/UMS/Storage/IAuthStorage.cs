@@ -1,6 +1,3 @@
-using QualeZo.Services.IsolatedStorage;
-using System;
-
 namespace ObreLix.UMS.Storage
 {
     /// <summary>

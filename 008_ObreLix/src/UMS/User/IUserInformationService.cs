@@ -1,8 +1,3 @@
-using QualeZo.Models.SignIn;
-using ObreLix.Services.Logging;
-using ObreLix.UMS.ApiClient.UserInformationClient;
-using ObreLix.UMS.Storage;
-using System;
 using System.Threading.Tasks;
 
 namespace ObreLix.UMS.User

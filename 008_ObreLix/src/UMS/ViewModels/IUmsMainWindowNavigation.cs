@@ -1,7 +1,4 @@
-using ObreLix.Interfaces;
 using ObreLix.MainWindow.Services;
-using ObreLix.UMS.Views;
-using ObreLix.ViewModels;
 
 namespace ObreLix.UMS.ViewModels
 {

@@ -1,13 +1,5 @@
 using QualeZo.Models.SignIn;
-using QualeZo.Services.Api;
-using QualeZo.Services.Api.Models;
-using ObreLix.Models.Settings;
-using ObreLix.Services.Logging;
 using ObreLix.UMS.ApiClient.Models;
-using ObreLix.UMS.Storage;
-using Newtonsoft.Json;
-using System;
-using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace ObreLix.UMS.ApiClient.UserInformationClient

@@ -1,15 +1,9 @@
-using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using IxdeLia.Index.Processor.Models;
-using QualeZo.Indexes;
 using QualeZo.Models;
-using QualeZo.Models.Documents;
 using QualeZo.Models.FinancialStatements.ReviewItems;
-using ObreLix.Interfaces;
 using ObreLix.Models.Drawing.Shapes;
-using ObreLix.Models.DataStorage;
 using ObreLix.Views.Controls;
 
 namespace ObreLix.Models.Drawing.Pages.Base

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using IxdeLia.Index.Processor.Models;
-using QualeZo.Indexes;
 using QualeZo.Models;
-using ObreLix.Models.Drawing.Pages.Base;
 using ObreLix.Models.Drawing.Shapes;
 
 namespace ObreLix.Models.Drawing.Pages.IC

@@ -1,11 +1,7 @@
-using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using IxdeLia.Index.Processor.Models;
 using QualeZo.Models;
-using ObreLix.Interfaces;
 using ObreLix.Models.Drawing.Pages.Base;
-using ObreLix.Models.Drawing.Shapes;
 using ObreLix.Views.Controls;
 
 namespace ObreLix.Models.Drawing.Pages.IC

@@ -1,10 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using IxdeLia.Index.Processor.Models;
-using QualeZo.Models;
-using ObreLix.Models.DataStorage;
-using ObreLix.Models.Drawing.Pages.Base;
 using ObreLix.Models.Drawing.Shapes;
 
 namespace ObreLix.Models.Drawing.Pages.IC

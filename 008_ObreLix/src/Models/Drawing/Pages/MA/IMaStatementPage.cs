@@ -1,17 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Linq;
 using IxdeLia.Index.Processor.Models;
-using QualeZo.Indexes;
 using QualeZo.Models;
-using QualeZo.Models.Documents;
-using QualeZo.Models.FinancialStatements.ReviewItems;
-using ObreLix.Interfaces;
 using ObreLix.Models.Drawing.Pages.Base;
-using ObreLix.Models.Drawing.Shapes;
 using ObreLix.Models.DataStorage;
-using DevExpress.Utils.Extensions;
 
 namespace ObreLix.Models.Drawing.Pages.MA
 {

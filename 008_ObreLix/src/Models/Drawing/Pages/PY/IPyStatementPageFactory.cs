@@ -1,9 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using IxdeLia.Index.Processor.Models;
-using QualeZo.Extensions;
-using QualeZo.Models;
-using ObreLix.Models.Drawing.Pages.Base;
 using ObreLix.Models.Drawing.Shapes;
 
 namespace ObreLix.Models.Drawing.Pages.PY

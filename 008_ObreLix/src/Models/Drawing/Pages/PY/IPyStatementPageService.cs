@@ -1,13 +1,8 @@
 using System.Collections.Generic;
-using System.Linq;
 using IxdeLia.Index.Processor.Models;
 using ObreLix.Models.Drawing.Pages.Base;
-using ObreLix.Models.Drawing.Shapes;
 using ObreLix.Views.Controls;
-using QualeZo.Extensions;
 using QualeZo.Models;
-using QualeZo.Indexes;
-using ObreLix.Interfaces;
 
 namespace ObreLix.Models.Drawing.Pages.PY
 {

@@ -1,0 +1,111 @@
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using QualeZo.FinancialStatements;
+using QualeZo.FinancialStatements.Context;
+using QualeZo.FinancialStatements.Context.Analyzers;
+using QualeZo.FinancialStatements.Context.Detectors.Notes;
+using QualeZo.FinancialStatements.Context.Detectors.Year;
+using QualeZo.FinancialStatements.MathematicalAccuracy;
+using QualeZo.FinancialStatements.PreviousYear;
+using QualeZo.Indexes;
+using QualeZo.Models;
+using QualeZo.Models.Settings;
+using QualeZo.Services;
+using QualeZo.Services.Columns;
+using Xunit;
+
+namespace Program.Tests.QualeZo
+{
+    public class FinancialStatementTests
+    {
+        /// <summary>
+        /// A balance sheet with a 2023 and a 2022 column; the four lines of each column add up to
+        /// the total.
+        /// </summary>
+        internal static (double, double, string)[] BalanceSheet(string cash2023 = "100.00", string total2023 = "600.00") => new (double, double, string)[]
+        {
+            (100, 80, "Balance sheet"),
+            (300, 110, "2023"), (400, 110, "2022"),
+            (100, 140, "Cash"), (300, 140, cash2023), (400, 140, "90.00"),
+            (100, 160, "Receivables"), (300, 160, "200.00"), (400, 160, "150.00"),
+            (100, 180, "Inventory"), (300, 180, "300.00"), (400, 180, "260.00"),
+            (100, 200, "Total assets"), (300, 200, total2023), (400, 200, "500.00"),
+        };
+
+        internal static Document IndexedDocument(string fileName, params (double, double, string)[][] pages)
+        {
+            var document = new Document { FilePath = QualeZoTestData.WriteTemp(QualeZoTestData.Pdf(pages), fileName), FileName = fileName };
+            var controller = new IndexController(CultureInfo.GetCultureInfo("en-GB"), CultureInfo.GetCultureInfo("en-GB"));
+            controller.IndexDocument(document, CancellationToken.None);
+            document.Indexes = controller.GetIndexCollection(document);
+            return document;
+        }
+
+        internal static AlgorithmSettings Settings() => new AlgorithmSettings
+        {
+            MathematicalAccuracySettings = new MathematicalAccuracySettings(),
+            NoteDetectionSettings = new NoteDetectionSettings(),
+            YearDetectionSettings = new YearDetectionSettings(),
+        };
+
+        internal static IContextGraph Graph(Document document) =>
+            new ContextGraphBuilder(new NoteDetectorContext(), new YearDetector(), new TableAnalysisService(new ColumnAnalysisService()))
+                .BuildGraph(document, document.FileName, Settings());
+
+        [Fact]
+        public void BuildGraph_FindsTheTableYearsAndTheSumsOfABalanceSheet()
+        {
+            IContextGraph graph = Graph(IndexedDocument("balance.pdf", BalanceSheet()));
+
+            Assert.Equal(2023, graph.DetectedYears.CurrentYear);
+            Assert.Equal(2022, graph.DetectedYears.PreviousYear);
+            Sum total = Assert.Single(graph.SumsByTable.SelectMany(kvp => kvp.Value), sum => sum.Total.Value == 600m);
+            Assert.True(total.Correct);
+            Assert.Equal(new[] { 100m, 200m, 300m }, total.Parts.Select(p => p.Value).OrderBy(v => v));
+            Assert.True(graph.GetContext(total.Total.IndexedLocation).IsTotal);
+            Assert.Equal(2023, graph.GetContext(total.Total.IndexedLocation).Year);
+        }
+    
+        [Fact]
+        public void FindAllMatches_PairsTheSharedYearOfTwoStatementsAndFlagsADifferentAmount()
+        {
+            IContextGraph current = Graph(IndexedDocument("cy.pdf", BalanceSheet()));
+            IContextGraph previous = Graph(IndexedDocument("py.pdf", new (double, double, string)[]
+            {
+                (100, 80, "Balance sheet"),
+                (300, 110, "2022"), (400, 110, "2021"),
+                (100, 140, "Cash"), (300, 140, "90.00"), (400, 140, "70.00"),
+                (100, 160, "Receivables"), (300, 160, "150.00"), (400, 160, "120.00"),
+                (100, 180, "Inventory"), (300, 180, "265.00"), (400, 180, "210.00"),
+                (100, 200, "Total assets"), (300, 200, "505.00"), (400, 200, "400.00"),
+            }));
+
+            var matches = new PreviousYearContextAnalyzer(current, previous, new YearDetectionSettings()).FindAllMatches(false, 3);
+
+            Assert.Equal(new[] { 90m, 150m }, matches.Where(m => m.Correct).Select(m => m.Amount).OrderBy(a => a));
+            YearMatch inventory = Assert.Single(matches, m => m.Amount == 260m);
+            Assert.False(inventory.Correct);
+            Assert.Equal(265m, inventory.PyAmount);
+            Assert.All(matches, m => Assert.Equal("py.pdf", ((Document)m.PreviousYearLocation.Document).FileName));
+            Assert.Equal(2, new PreviousYearContextAnalyzer(current, previous, null).FindAllMatches(true, 3).Count);
+        }
+
+        [Fact]
+        public void FindAllMatches_WithDifferentScaleNumbers_MatchesThousands()
+        {
+            IContextGraph current = Graph(IndexedDocument("cy-full.pdf", BalanceSheet()));
+            IContextGraph previous = Graph(IndexedDocument("py-thousands.pdf", new (double, double, string)[]
+            {
+                (300, 110, "2022"), (400, 110, "2021"),
+                (100, 140, "Cash"), (300, 140, "0.09"), (400, 140, "0.07"),
+                (100, 160, "Receivables"), (300, 160, "0.15"), (400, 160, "0.12"),
+                (100, 180, "Inventory"), (300, 180, "0.26"), (400, 180, "0.21"),
+                (100, 200, "Total assets"), (300, 200, "0.50"), (400, 200, "0.40"),
+            }));
+
+            Assert.Empty(new PreviousYearContextAnalyzer(current, previous, new YearDetectionSettings()).FindAllMatches(true, 3));
+            Assert.NotEmpty(new PreviousYearContextAnalyzer(current, previous, new YearDetectionSettings { MatchDifferentScaleNumbers = true }).FindAllMatches(true, 3));
+        }
+    }
+}
