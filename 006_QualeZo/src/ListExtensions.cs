@@ -58,7 +58,7 @@ namespace QualeZo
 
         public static List<T> Without<T>(this List<T> list, T itemToExclude)
         {
-            return list.Without(itemToExclude).ToList();
+            return ((IEnumerable<T>)list).Without(itemToExclude).ToList();
         }
 
         public static IEnumerable<T> Without<T>(this IEnumerable<T> collection, IEnumerable<T> itemsToExclude)
@@ -70,7 +70,7 @@ namespace QualeZo
 
         public static List<T> Without<T>(this List<T> list, IEnumerable<T> itemsToExclude)
         {
-            return list.Without(itemsToExclude).ToList();
+            return ((IEnumerable<T>)list).Without(itemsToExclude).ToList();
         }
 
         public static IEnumerable<T> Without<T, T2>(this IEnumerable<T> collection, System.Func<T, T2> propertyFunc, T2 value)
@@ -80,7 +80,7 @@ namespace QualeZo
 
         public static List<T> Without<T, T2>(this List<T> list, System.Func<T, T2> propertyFunc, T2 value)
         {
-            return list.Without(propertyFunc, value).ToList();
+            return ((IEnumerable<T>)list).Without(propertyFunc, value).ToList();
         }
 
         public static List<List<U>> CastNested<T, U>(this List<List<T>> data)

@@ -89,11 +89,11 @@ namespace ObreLix.Builders
                 // The OCR state reflects whether any text was indexed.
                 if (indexCollection.IsNotEmpty())
                 {
-                    document.OCRState = DocumentOCRState.DOCDIUnidentifiedText;
+                    document.OCRState = DocumentOCRState.ExternalOcr;
                 }
                 else
                 {
-                    document.OCRState = DocumentOCRState.DOCDINoText;
+                    document.OCRState = DocumentOCRState.NoText;
                 }
 
                 multiIndexCollection.Add(document as IDocument, indexCollection);
@@ -163,7 +163,7 @@ namespace ObreLix.Builders
                 multiIndexCollection.Add(document as IDocument, indexCollection);
 
                 // Unlike the PDF path, the state is set whether or not any text was indexed.
-                document.OCRState = DocumentOCRState.AzureComputerVision;
+                document.OCRState = DocumentOCRState.IxdeLiaOcr;
                 document.IsIndexed = true;
                 return multiIndexCollection;
             }

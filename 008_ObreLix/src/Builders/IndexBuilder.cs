@@ -103,13 +103,13 @@ namespace ObreLix.Builders
                 // the document is still flagged as indexed.
                 if (indexes.IsNotEmpty())
                 {
-                    document.OCRState = QualeZo.Models.DocumentOCRState.OCRed;
+                    document.OCRState = QualeZo.Models.DocumentOCRState.ExternalOcr;
                     TryStoreIndexesInCaches(document, indexes);
                 }
                 else
                 {
                     // We didn't get any useful results from the index
-                    document.OCRState = QualeZo.Models.DocumentOCRState.OCRAttempted;
+                    document.OCRState = QualeZo.Models.DocumentOCRState.NoText;
                 }
 
                 indexesByDocument.Add(document, indexes);
@@ -165,7 +165,7 @@ namespace ObreLix.Builders
                 // empty, unlike the PDF path.
                 if (Caches.Count > 0) TryStoreIndexesInCaches(document, result, true);
                 indexesByDocument.Add(document, result);
-                document.OCRState = QualeZo.Models.DocumentOCRState.AzureOCR;
+                document.OCRState = QualeZo.Models.DocumentOCRState.IxdeLiaOcr;
                 document.IsIndexed = true;
                 return indexesByDocument;
             }
@@ -225,7 +225,7 @@ namespace ObreLix.Builders
                         else if (indexInCache != null && indexInCache.IsNotEmpty())
                         {
                             document.HasUnreadableIndexCache = false;
-                            document.OCRState = cacheState == IndexCacheState.FROM_OCR ? QualeZo.Models.DocumentOCRState.AzureOCR : QualeZo.Models.DocumentOCRState.OCRed;
+                            document.OCRState = cacheState == IndexCacheState.FROM_OCR ? QualeZo.Models.DocumentOCRState.IxdeLiaOcr : QualeZo.Models.DocumentOCRState.ExternalOcr;
                             providerForFoundCache = cache;
                             break;
                         }
@@ -283,7 +283,7 @@ namespace ObreLix.Builders
                         {
                             // The OCR flag comes from OCRState, which the retrieval set from the
                             // cache state that was found.
-                            provider.StoreIndex(serializedIndex, document, checksum, document.OCRState == QualeZo.Models.DocumentOCRState.AzureOCR);
+                            provider.StoreIndex(serializedIndex, document, checksum, document.OCRState == QualeZo.Models.DocumentOCRState.IxdeLiaOcr);
                         }
                         catch (Exception e)
                         {

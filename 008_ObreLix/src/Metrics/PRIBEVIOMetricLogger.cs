@@ -157,22 +157,22 @@ namespace ObreLix.Metrics
 
         public void LogExport()
         {
-            Log(MetricType.ExportFinish, 1);
+            Log(MetricType.FINANCIAL_STATEMENT_SUITE_EXPORT, 1);
         }
 
         public void LogPRIBEVIOOpened()
         {
-            Log(MetricType.PRIBEVIOWorkspaceOpened, 1);
+            Log(MetricType.FINANCIAL_STATEMENT_SUITE, 1);
         }
 
         public void LogNewProject()
         {
-            Log(MetricType.ProjectCreated, 1);
+            Log(MetricType.FINANCIAL_STATEMENT_SUITE_NEW_PROJECT, 1);
         }
 
         public void LogNewVersion()
         {
-            Log(MetricType.VersionCreated, 1);
+            Log(MetricType.FINANCIAL_STATEMENT_SUITE_NEW_VERSION, 1);
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace ObreLix.Metrics
         /// <param name="count"></param>
         public void LogReviewItemCreated(int count)
         {
-            Log(MetricType.ReviewItemCreated, count);
+            Log(MetricType.FINANCIAL_STATEMENT_SUITE_REVIEW_ITEM_CREATED, count);
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace ObreLix.Metrics
         {
             // NoTick, Comment, Unknown and Suggestion have no metric entries, so these items are
             // rejected before any lookup.
-            if (item.Status == ReviewStatus.NoTick || item.Status == ReviewStatus.Comment || item.Type == ReviewType.Unknown || item.Type == ReviewType.Suggestion) return false;
+            if (item.Status == ReviewStatus.None || item.Status == ReviewStatus.Comment || item.Type == ReviewType.None || item.Type == ReviewType.Suggestion) return false;
             return true;
         }
     }

@@ -105,7 +105,7 @@ namespace ObreLix.Services
                     return;
                 }
 
-                if (!licenseValidationService.IsEnabled(Feature.CylaNixPRIBEVIO))
+                if (!licenseValidationService.IsEnabled(Feature.FinancialStatementSuite))
                 {
                     System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                     {

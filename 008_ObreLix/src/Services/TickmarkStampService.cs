@@ -259,7 +259,7 @@ namespace ObreLix.Services
                         type = ReviewType.Cell;
                         break;
                     default:
-                        type = ReviewType.Unknown;
+                        type = ReviewType.None;
                         break;
                 }
 

@@ -21,15 +21,19 @@ namespace Program.Tests.DataStorage
     {
         private static readonly CultureInfo Culture = CultureInfo.GetCultureInfo("en-US");
 
-        /// <summary>A one-page statement: a year header over three rows of two amount columns.</summary>
+        /// <summary>A one-page statement: a year header over five rows of two amount columns (table detection keeps 12 cells or more).</summary>
         private static void WriteStatementPdf(string path)
         {
-            var lines = new[] { ("", "2024", "2023"), ("Revenue", "1,234.56", "1,100.00"), ("Costs", "789.00", "700.00"), ("Profit", "445.56", "400.00") };
+            var lines = new[] { ("", "2024", "2023"), ("Revenue", "1,234.56", "1,100.00"), ("Costs", "789.00", "700.00"), ("Gross", "445.56", "400.00"), ("Tax", "111.39", "100.00"), ("Profit", "334.17", "300.00") };
+            // Helvetica at 10 points: digits 5.56 wide, comma and point 2.78; amounts end at x 340 and 420.
+            static double Width(string text) => text.Sum(c => char.IsDigit(c) ? 5.56 : 2.78);
             var content = new StringBuilder();
             for (int i = 0; i < lines.Length; i++)
             {
-                int y = 700 - i * 20;
-                content.Append($"BT /F1 10 Tf 1 0 0 1 72 {y} Tm ({lines[i].Item1}) Tj ET BT /F1 10 Tf 1 0 0 1 300 {y} Tm ({lines[i].Item2}) Tj ET BT /F1 10 Tf 1 0 0 1 400 {y} Tm ({lines[i].Item3}) Tj ET ");
+                int y = 700 - i * 14;
+                content.Append($"BT /F1 10 Tf 1 0 0 1 72 {y} Tm ({lines[i].Item1}) Tj ET ");
+                content.Append(FormattableString.Invariant($"BT /F1 10 Tf 1 0 0 1 {340 - Width(lines[i].Item2):0.##} {y} Tm ({lines[i].Item2}) Tj ET "));
+                content.Append(FormattableString.Invariant($"BT /F1 10 Tf 1 0 0 1 {420 - Width(lines[i].Item3):0.##} {y} Tm ({lines[i].Item3}) Tj ET "));
             }
 
             var pdf = new PdfDocument();
@@ -87,8 +91,7 @@ namespace Program.Tests.DataStorage
             Assert.Equal(document.Indexes.StringIndex.Index.Keys.OrderBy(k => k), loaded.Indexes.StringIndex.Index.Keys.OrderBy(k => k));
             Assert.Equal(loaded.Indexes.AmountIndex.Index.Count, loaded.IndexController.GetAmounts((PRIBEVIODocument)loaded).Count);
             var savedCells = AmountCells(document.DocumentTables.Tables);
-            Console.WriteLine("DBG " + document.DocumentTables.GetType() + " " + document.DocumentTables.Tables.Count + " " + string.Join(";", document.DocumentTables.Tables.SelectMany(p => p.Value).Select(t => t.Cells.Count + ":" + string.Join(",", t.Cells.Select(c => c.GetType().Name)))) + " amounts " + string.Join(",", document.Indexes.AmountIndex.Index.Keys));
-            Assert.Contains(savedCells, c => c.Value == 445.56m);
+            Assert.Contains(savedCells, c => c.Value == 334.17m);
             Assert.Equal(savedCells, AmountCells(loaded.DocumentTables.Tables));
         }
 

@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
 using QualeZo.FinancialStatements;
 using QualeZo.FinancialStatements.Context;
 using QualeZo.FinancialStatements.Context.Analyzers;
+using QualeZo.FinancialStatements.Context.Analyzers.InternalConsistency;
 using QualeZo.FinancialStatements.Context.Detectors.Notes;
 using QualeZo.FinancialStatements.Context.Detectors.Year;
 using QualeZo.FinancialStatements.MathematicalAccuracy;
@@ -13,6 +15,8 @@ using QualeZo.Models;
 using QualeZo.Models.Settings;
 using QualeZo.Services;
 using QualeZo.Services.Columns;
+using QualeZo.TableDetection;
+using QualeZo.Utils;
 using Xunit;
 
 namespace Program.Tests.QualeZo
@@ -106,6 +110,54 @@ namespace Program.Tests.QualeZo
 
             Assert.Empty(new PreviousYearContextAnalyzer(current, previous, new YearDetectionSettings()).FindAllMatches(true, 3));
             Assert.NotEmpty(new PreviousYearContextAnalyzer(current, previous, new YearDetectionSettings { MatchDifferentScaleNumbers = true }).FindAllMatches(true, 3));
+        }
+    
+        [Fact]
+        public void FindSuggestions_ChecksEachStatementAmountAgainstItsNote()
+        {
+            var statement = new (double, double, string)[]
+            {
+                (100, 80, "Balance sheet"),
+                (250, 110, "Note"), (300, 110, "2023"), (400, 110, "2022"),
+                (100, 140, "Cash"), (250, 140, "1"), (300, 140, "100.00"), (400, 140, "90.00"),
+                (100, 160, "Receivables"), (250, 160, "2"), (300, 160, "200.00"), (400, 160, "150.00"),
+                (100, 180, "Inventory"), (250, 180, "3"), (300, 180, "300.00"), (400, 180, "260.00"),
+                (100, 200, "Total assets"), (300, 200, "600.00"), (400, 200, "500.00"),
+            };
+            (double, double, string)[] Note(string heading, string line, string amount) =>
+                new (double, double, string)[] { (100, 110, heading), (100, 130, line), (300, 130, amount) };
+            Document document = IndexedDocument("notes.pdf", statement,
+                Note("1 Cash", "Cash at bank", "100.00"), Note("2 Receivables", "Trade receivables", "210.00"),
+                Note("3 Inventory", "Raw materials", "300.00"), Note("4 Equity", "Share capital", "50.00"));
+            AlgorithmSettings settings = Settings();
+            settings.NoteDetectionSettings = new NoteDetectionSettings { MinPagesConsolidatedNotes = 1 };
+            IContextGraph graph = new ContextGraphBuilder(new NoteDetectorContext(), new YearDetector(), new TableAnalysisService(new ColumnAnalysisService()))
+                .BuildGraph(document, document.FileName, settings);
+
+            List<InternalConsistencySuggestion> suggestions = new InternalConsistencyContextAnalyzer().FindSuggestions(graph);
+
+            Assert.Equal(new[] { 1, 2, 3, 4 }, graph.NoteDetector.DetectedNotes.ConsolidatedNotes.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { 100m, 300m }, suggestions.Where(s => s.Correct).Select(s => s.Context.Amount));
+            InternalConsistencySuggestion wrong = Assert.Single(suggestions, s => !s.Correct);
+            Assert.Equal(200m, wrong.Context.Amount);
+            Assert.Equal(3, Assert.Single(wrong.Indexes).PageNumber);
+        }
+    
+        [Fact]
+        public void FindTables_FindsTheTableOfTheStatementPageOnly()
+        {
+            Document document = IndexedDocument("tables.pdf", BalanceSheet(), new (double, double, string)[] { (100, 100, "Signed by the board on 1 March") });
+            var amounts = document.Indexes.AmountIndex.NoPartialsIndex.SortIndexByPage(document.Indexes.NotInMainOrientation, document, true);
+            var strings = document.Indexes.StringIndex.Index.SortIndexByPage(document.Indexes.NotInMainOrientation, document);
+
+            var tablesByPage = new TableDetectionService(new TableAnalysisService(new ColumnAnalysisService())).FindTables(amounts, strings);
+
+            Table table = Assert.Single(Assert.Single(tablesByPage, kvp => kvp.Key == 1).Value);
+            var amountColumns = table.Columns.Select(c => c.Cells.OfType<AmountCell>().Select(cell => cell.Value).ToList()).Where(values => values.Any()).ToList();
+            Assert.Equal(new[] { 100m, 200m, 300m, 600m }, amountColumns[0]);
+            Assert.Equal(new[] { 90m, 150m, 260m, 500m }, amountColumns[1]);
+            Assert.Equal(4, table.Rows.Count);
+            Assert.Contains(table.Cells.OfType<AmountCell>(), cell => cell.Value == 600m && cell.Row == 3);
         }
     }
 }

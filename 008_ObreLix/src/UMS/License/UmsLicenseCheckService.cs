@@ -22,7 +22,7 @@ namespace ObreLix.UMS.License
         /// below all require this first.
         /// </summary>
         public bool LicenseValid => licenseService.IsLicenseVersionValid("1.0") &&
-                                    licenseValidationService.IsEnabled(Feature.LicensedToUseIxdeLia);
+                                    licenseValidationService.IsEnabled(Feature.FinancialStatementSuite);
 
         /// <summary>
         /// Automation and metrics are on by default and switched off by customization flags,

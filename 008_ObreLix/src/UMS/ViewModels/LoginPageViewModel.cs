@@ -182,7 +182,7 @@ namespace ObreLix.UMS.ViewModels
             }
 
             // Without this licence feature the user is blocked.
-            if (!licenseValidationService.IsEnabled(Feature.AcceptanceTestsSnipperPribevio))
+            if (!licenseValidationService.IsEnabled(Feature.FinancialStatementSuite))
             {
                 InBlockedState = true;
                 return;

@@ -483,7 +483,7 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
             ApplySuggestedIncorrectTickmarksCommand = new RelayCommand(() =>
             {
                 ApplyDeclinedSuggestions();
-            }, () => DocumentHasSuggestions(ReviewStatus.InCorrect));
+            }, () => DocumentHasSuggestions(ReviewStatus.Incorrect));
         }
 
         private void ApplyToPage()
@@ -522,7 +522,7 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
                 if (IsReadOnly)
                     throw new InvalidOperationException("Can't apply tickmark for readonly viewer");
                 // Declined suggestions are those with status InCorrect.
-                OnApplyDeclinedSuggestions?.Invoke(GetSuggestionsCount(ReviewStatus.InCorrect));
+                OnApplyDeclinedSuggestions?.Invoke(GetSuggestionsCount(ReviewStatus.Incorrect));
             }
             catch (Exception ex)
             {

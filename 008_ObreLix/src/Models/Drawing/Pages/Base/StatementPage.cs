@@ -62,7 +62,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
                 StatementTickmark statementTickmark;
                 // Commented items get a comment-style tickmark. UpdateReviewItem returns early for
                 // Commented items, so their tickmark is not rebuilt there.
-                if (reviewItem.Status == ReviewStatus.Commented)
+                if (reviewItem.Status == ReviewStatus.Comment)
                     statementTickmark = this.DrawableItemsFactory.CreateStatementTickmarkComment(reviewItem);
                 else
                     statementTickmark = this.DrawableItemsFactory.CreateStatementTickmark(reviewItem);
@@ -140,7 +140,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
 
         public virtual void UpdateReviewItem(ReviewItem reviewItem)
         {
-            if (reviewItem.Status == ReviewStatus.Commented)
+            if (reviewItem.Status == ReviewStatus.Comment)
             {
                 return;
             }
