@@ -139,6 +139,27 @@ namespace QualeZo.Metrics {
         WEBSNIP_SYNC_OFF_CANCEL,
         CREATED_WORKBOOK,
         OPENED_WORKBOOK,
-        SAVED_WORKBOOK
+        SAVED_WORKBOOK,
+        CreatedSuggestionBS,
+        CreatedSuggestionBSC,
+        CreatedSuggestionIS,
+        CreatedSuggestionISC,
+        CreatedSuggestionCF,
+        CreatedSuggestionCFC,
+        ChangedSuggestionBS,
+        ChangedSuggestionBSC,
+        ChangedSuggestionIS,
+        ChangedSuggestionISC,
+        ChangedSuggestionCF,
+        ChangedSuggestionCFC,
+        DeletedSuggestionBS,
+        DeletedSuggestionBSC,
+        DeletedSuggestionIS,
+        DeletedSuggestionISC,
+        DeletedSuggestionCF,
+        DeletedSuggestionCFC,
+        CreatedManualBS,
+        CreatedManualIS,
+        CreatedManualCF
     }
 }

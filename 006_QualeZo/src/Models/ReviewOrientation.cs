@@ -10,5 +10,12 @@ namespace QualeZo.Models
         Left,
         Down,
         Right,
+        Angle,
+        Angled315Degrees,
+        Horizontal,
+        Neutral,
+        Normal,
+        Upright,
+        Vertical
     }
 }

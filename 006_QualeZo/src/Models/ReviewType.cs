@@ -14,6 +14,23 @@ namespace QualeZo.Models
         [Description("Internal Consistency")]
         InternalConsistency,
         [Description("Prior Year Consistency")]
-        PreviousYearConsistency
+        PreviousYearConsistency,
+        BalanceSheet,
+        CashFlowStatement,
+        Cell,
+        Checkmark,
+        Comment,
+        CrossAdd,
+        FinancialInformation,
+        IncomeStatement,
+        MathCheck,
+        Reference,
+        SKIP,
+        SingleRule,
+        Stamp,
+        Subtotal,
+        Suggestion,
+        Tickmark,
+        VersionCompare
     }
 }

@@ -9,7 +9,7 @@ using UglyToad.PdfPig;
 using Xunit;
 using Wordprocessing = DocumentFormat.OpenXml.Wordprocessing;
 
-namespace Program.Tests.QualeZo
+namespace Program.Tests.QualeZoTests
 {
     public class ConversionTests
     {

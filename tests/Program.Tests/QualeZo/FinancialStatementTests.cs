@@ -19,7 +19,7 @@ using QualeZo.TableDetection;
 using QualeZo.Utils;
 using Xunit;
 
-namespace Program.Tests.QualeZo
+namespace Program.Tests.QualeZoTests
 {
     public class FinancialStatementTests
     {

@@ -6,7 +6,7 @@ using QualeZo.Indexes;
 using QualeZo.Models;
 using Xunit;
 
-namespace Program.Tests.QualeZo
+namespace Program.Tests.QualeZoTests
 {
     public class IndexingTests
     {

@@ -5,7 +5,7 @@ using QualeZo.Services.License;
 using QualeZo.Services.License.Enums;
 using Xunit;
 
-namespace Program.Tests.QualeZo
+namespace Program.Tests.QualeZoTests
 {
     public class LicenseTests
     {

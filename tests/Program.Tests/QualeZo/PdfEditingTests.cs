@@ -6,7 +6,7 @@ using QualeZo.BitMiracle;
 using UglyToad.PdfPig;
 using Xunit;
 
-namespace Program.Tests.QualeZo
+namespace Program.Tests.QualeZoTests
 {
     public class PdfEditingTests
     {

@@ -5,7 +5,7 @@ using System.Text;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 
-namespace Program.Tests.QualeZo
+namespace Program.Tests.QualeZoTests
 {
     /// <summary>
     /// Made-up PDFs: text lines in Helvetica 10 (standard font, not embedded) on A4 pages, each

@@ -10,7 +10,7 @@ using QualeZo.Models.Settings;
 using QualeZo.Services;
 using Xunit;
 
-namespace Program.Tests.QualeZo
+namespace Program.Tests.QualeZoTests
 {
     public class SearchAndComparisonTests
     {

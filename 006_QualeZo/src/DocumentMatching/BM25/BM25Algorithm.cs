@@ -174,8 +174,8 @@ namespace QualeZo.DocumentMatching.BM25
                     var rejected = false;
                     foreach (var param in row.TestParameters)
                     {
-                        var paramRequired = param.GetBooleanSetting(CoreResources.DocumentMatchingSettingRequired);
-                        var partialMatch = param.GetBooleanSetting(CoreResources.DocumentMatchingSettingPartialTextMatch);
+                        var paramRequired = param.GetBooleanSetting(CoreResources.DocumentMatchingSettingRequired, false);
+                        var partialMatch = param.GetBooleanSetting(CoreResources.DocumentMatchingSettingPartialTextMatch, false);
                         // The mapping must hold every test parameter, which
                         // GenerateTestRoundedPermutations guarantees.
                         var resultsByGroup = testPermutationMapping[param] ? param.PossibleRoundedResultsByGroup : param.PossibleExactResultsByGroup;
@@ -323,7 +323,7 @@ namespace QualeZo.DocumentMatching.BM25
                             }
                         }
 
-                        if (param.GetBooleanSetting(CoreResources.DocumentMatchingSettingRequired) && matches.Count == 0)
+                        if (param.GetBooleanSetting(CoreResources.DocumentMatchingSettingRequired, false) && matches.Count == 0)
                         {
                             // A required parameter with no candidate leaves every parameter's
                             // existing result for this group unchanged.

@@ -55,8 +55,8 @@ namespace QualeZo.Services.License
             try
             {
                 string path = GetLicensePath();
-                var fileLicense = new License(fileService.FileExists(path) ? fileService.ReadAllText(path).Trim() : null);
-                var cachedLicense = new License(isolatedStorage.GetValue(CompanyLicenseCacheKey, null));
+                License fileLicense = ReadLicense(fileService.FileExists(path) ? fileService.ReadAllText(path).Trim() : null);
+                License cachedLicense = ReadLicense(isolatedStorage.GetValue(CompanyLicenseCacheKey, null));
                 string company = fileLicense.GetCompany() ?? cachedLicense.GetCompany();
                 OrgTokenIsMissing = string.IsNullOrEmpty(company);
                 Offline = false;
@@ -110,6 +110,22 @@ namespace QualeZo.Services.License
                 Offline = e.StatusCode == null;
             }
             return cachedLicense;
+        }
+
+        /// <summary>
+        /// A token that cannot be read counts as no licence.
+        /// </summary>
+        private static License ReadLicense(string token)
+        {
+            try
+            {
+                return new License(token);
+            }
+            catch (Exception e) when (e is FormatException || e is Newtonsoft.Json.JsonException)
+            {
+                CoreGlobals.Logger?.Error("ReadLicense", e);
+                return License.Invalid();
+            }
         }
 
         private bool IsUsable(License license) => license.IsLicenseVersionValid(expectedLicenseVersion) && !license.IsLicenseExpired();

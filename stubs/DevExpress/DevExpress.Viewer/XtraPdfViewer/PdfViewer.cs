@@ -47,7 +47,11 @@ namespace DevExpress.XtraPdfViewer
         public Point ScrollPosition { get; }
     }
 
-    public class PdfViewer : ScrollableControl
+    /// <summary>
+    /// Scrolls only when told to (ScrollVertical/ScrollHorizontal, its scroll bars, CurrentPageNumber): the wheel
+    /// is left to the MouseWheel handlers of its host, as in the viewer this stands in for.
+    /// </summary>
+    public class PdfViewer : Control
     {
         private const int PageGap = 10;
         private const float PixelsPerPoint = 96f / 72f;
@@ -60,10 +64,18 @@ namespace DevExpress.XtraPdfViewer
         private float zoomFactor = 100;
         private int rotationAngle;
         private PdfZoomMode zoomMode = PdfZoomMode.Custom;
+        private readonly VScrollBar verticalBar = new VScrollBar { Dock = DockStyle.Right, Visible = false };
+        private readonly HScrollBar horizontalBar = new HScrollBar { Dock = DockStyle.Bottom, Visible = false };
+        private Point scrollOffset;
+        private Size contentSize;
 
         public PdfViewer()
         {
             DoubleBuffered = true;
+            Controls.Add(verticalBar);
+            Controls.Add(horizontalBar);
+            verticalBar.Scroll += (s, e) => ScrollTo(scrollOffset.X, e.NewValue);
+            horizontalBar.Scroll += (s, e) => ScrollTo(e.NewValue, scrollOffset.Y);
             services.AddService(typeof(IPdfViewerCommandFactoryService), new PdfViewerCommandFactoryService(this));
             LookAndFeel.StyleChanged += (s, e) => ApplySkin();
             UserLookAndFeel.Default.StyleChanged += (s, e) => ApplySkin();
@@ -72,6 +84,11 @@ namespace DevExpress.XtraPdfViewer
         public event EventHandler<PdfScrollPositionChangedEventArgs> ScrollPositionChanged;
 
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
+
+        /// <summary>
+        /// Shows scroll bars while the pages do not fit the client area.
+        /// </summary>
+        public bool AutoScroll { get; set; }
 
         public PdfNavigationPaneVisibility NavigationPaneInitialVisibility { get; set; }
 
@@ -133,7 +150,7 @@ namespace DevExpress.XtraPdfViewer
             }
         }
 
-        private Point ScrollOffset => new Point(-AutoScrollPosition.X, -AutoScrollPosition.Y);
+        private Point ScrollOffset => scrollOffset;
 
         private float Scale => zoomFactor / 100f * PixelsPerPoint;
 
@@ -266,12 +283,10 @@ namespace DevExpress.XtraPdfViewer
             {
                 UpdateLayout();
             }
-        }
-
-        protected override void OnScroll(ScrollEventArgs se)
-        {
-            base.OnScroll(se);
-            RaiseScrollPositionChanged();
+            else
+            {
+                ScrollTo(scrollOffset.X, scrollOffset.Y);
+            }
         }
 
         protected override void Dispose(bool disposing)
@@ -370,8 +385,8 @@ namespace DevExpress.XtraPdfViewer
             }
 
             ClearBitmaps();
-            AutoScrollMinSize = new Size((int)Math.Ceiling(maxWidth + 2 * PageGap), (int)Math.Ceiling(top));
-            Invalidate();
+            contentSize = new Size((int)Math.Ceiling(maxWidth + 2 * PageGap), (int)Math.Ceiling(top));
+            ScrollTo(scrollOffset.X, scrollOffset.Y);
         }
 
         private SizeF DisplaySize(int pageNumber)
@@ -421,9 +436,19 @@ namespace DevExpress.XtraPdfViewer
 
         private void ScrollTo(int x, int y)
         {
-            AutoScrollPosition = new Point(Math.Max(0, x), Math.Max(0, y));
+            scrollOffset = new Point(Math.Clamp(x, 0, Math.Max(0, contentSize.Width - ClientSize.Width)), Math.Clamp(y, 0, Math.Max(0, contentSize.Height - ClientSize.Height)));
+            UpdateScrollBar(verticalBar, contentSize.Height, ClientSize.Height, scrollOffset.Y);
+            UpdateScrollBar(horizontalBar, contentSize.Width, ClientSize.Width, scrollOffset.X);
             Invalidate();
             RaiseScrollPositionChanged();
+        }
+
+        private void UpdateScrollBar(ScrollBar bar, int content, int client, int value)
+        {
+            bar.Visible = AutoScroll && content > client;
+            bar.Maximum = Math.Max(0, content - 1);
+            bar.LargeChange = Math.Max(1, client);
+            bar.Value = Math.Min(value, bar.Maximum);
         }
 
         private void RaiseScrollPositionChanged()

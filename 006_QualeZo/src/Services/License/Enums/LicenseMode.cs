@@ -6,6 +6,11 @@ namespace QualeZo.Services.License.Enums {
     CompanyLicense,
     SelfServe,
     Ums,
-    CompanyAndUserLicense
+    CompanyAndUserLicense,
+    /// <summary>
+    /// No valid licence is active.
+    /// </summary>
+    Unlicensed,
+    AlwaysOn
   }
 }

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Program.Tests.Servers;
+using QualeZo.Services;
+using QualeZo.Services.Api;
+using QualeZo.Services.IsolatedStorage;
+using QualeZo.Services.License;
+using QualeZo.Services.License.Enums;
+using Xunit;
+
+namespace Program.Tests.QualeZoTests
+{
+    /// <summary>
+    /// The company licence service as the program derives it (licence file beside the program),
+    /// asking the stand-in admin API, which refuses every licence request.
+    /// </summary>
+    public class LicenseServiceTests : IClassFixture<StandInServer>
+    {
+        private readonly StandInServer server;
+
+        public LicenseServiceTests(StandInServer server)
+        {
+            this.server = server;
+        }
+
+        private sealed class FileLicenseService : LicenseService
+        {
+            private readonly string path;
+
+            public FileLicenseService(string path, IApiService api, IIsolatedStorage storage) : base("1.0", api, storage, new FileService())
+            {
+                this.path = path;
+            }
+
+            protected override string GetLicensePath() => path;
+        }
+
+        private sealed class MemoryStorage : IIsolatedStorage
+        {
+            public readonly Dictionary<string, string> Values = new();
+            public bool Contains(string key) => Values.ContainsKey(key);
+            public string GetValue(string key, string defaultValue = null) => Values.GetValueOrDefault(key, defaultValue);
+            public int GetValue(string key, int defaultValue = 0) => defaultValue;
+            public long GetValue(string key, long defaultValue = 0) => defaultValue;
+            public bool GetBooleanValue(string key, bool defaultValue) => defaultValue;
+            public void SetValue(string key, string value) => Values[key] = value;
+            public void SetBooleanValue(string key, bool value) { }
+        }
+
+        private static string LicenseFile(string product) => QualeZoTestData.WriteTemp(System.Text.Encoding.UTF8.GetBytes(QualeZoTestData.Token(
+            "{\"company\":\"Acme\",\"version\":\"1.0\",\"exp\":" + DateTimeOffset.UtcNow.AddDays(10).ToUnixTimeSeconds() + ",\"lic\":[\"" + product + "\"]}")), "license.txt");
+
+        [Fact]
+        public async Task RefreshLicenseAsync_RefusedByTheServer_KeepsTheFileLicenceInForce()
+        {
+            var storage = new MemoryStorage();
+            storage.SetValue(LicenseService.CompanyLicenseCacheKey, "kept.token.value");
+            var service = new FileLicenseService(LicenseFile("PRIBEVIO"), new ApiService(server.BaseUrl), storage);
+            var validation = new LicenseValidationService(service);
+
+            await service.RefreshLicenseAsync();
+
+            Assert.Equal("Acme", service.GetCompany());
+            Assert.False(service.Offline);
+            Assert.Equal(string.Empty, storage.Values[LicenseService.CompanyLicenseCacheKey]);
+            Assert.True(validation.IsEnabled(Feature.FinancialStatementSuite));
+            Assert.True(validation.IsNotFound(Feature.DocuMine));
+        }
+
+        [Fact]
+        public async Task RefreshLicenseAsync_ViewOnlyLicence_IsReadOnly()
+        {
+            var service = new FileLicenseService(LicenseFile("PRIBEVIO\",\"View Only Mode"), new ApiService(server.BaseUrl), new MemoryStorage());
+            var validation = new LicenseValidationService(service);
+
+            await service.RefreshLicenseAsync();
+
+            Assert.False(validation.IsEnabled(Feature.FinancialStatementSuite));
+            Assert.True(validation.IsReadOnlyOrEnabled(Feature.FinancialStatementSuite));
+        }
+
+        [Fact]
+        public async Task RefreshLicenseAsync_NoServer_IsOfflineAndWithoutFileNoLicence()
+        {
+            var service = new FileLicenseService(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), new ApiService("https://127.0.0.1:1"), new MemoryStorage());
+
+            await service.RefreshLicenseAsync();
+
+            Assert.True(service.OrgTokenIsMissing);
+            Assert.Null(service.Token);
+            Assert.Equal(ValidationResponse.NotFound, service.Validate("PRIBEVIO"));
+
+            var offline = new FileLicenseService(LicenseFile("PRIBEVIO"), new ApiService("https://127.0.0.1:1"), new MemoryStorage());
+            await offline.RefreshLicenseAsync();
+            Assert.True(offline.Offline);
+            Assert.Equal(ValidationResponse.Enabled, offline.Validate("PRIBEVIO"));
+        }
+    }
+}
