@@ -157,7 +157,7 @@ namespace QualeZo.Services
                     {
                         exception = ex.InnerException;
                     }
-                    else if (ex.InnerException is TooManyRequestsException)
+                    else if (ex.InnerException is IxdeLia.AzureDocumentIntelligence.Models.Exceptions.TooManyRequestsException)
                     {
                         exception = ex.InnerException;
                     }

@@ -59,7 +59,7 @@ namespace QualeZo.Services.Api
                 logger?.Error("PerformOCRRequest" + e.Message);
                 return new OCRRequestResult { Error = CoreResources.OCR_EndpointOnHttpNotAllowed };
             }
-            catch (TooManyRequestsException e)
+            catch (IxdeLia.AzureDocumentIntelligence.Models.Exceptions.TooManyRequestsException e)
             {
                 // Throttling by the service is reported as the usage limit being reached.
                 logger?.Error("PerformOCRRequest Too Many Request Error ", e);
