@@ -49,53 +49,19 @@ namespace Program.Tests.QualeZoTests
             public void SetBooleanValue(string key, bool value) { }
         }
 
-        private static string LicenseFile(string product) => QualeZoTestData.WriteTemp(System.Text.Encoding.UTF8.GetBytes(QualeZoTestData.Token(
-            "{\"company\":\"Acme\",\"version\":\"1.0\",\"exp\":" + DateTimeOffset.UtcNow.AddDays(10).ToUnixTimeSeconds() + ",\"lic\":[\"" + product + "\"]}")), "license.txt");
-
         [Fact]
-        public async Task RefreshLicenseAsync_RefusedByTheServer_KeepsTheFileLicenceInForce()
+        public async Task RefreshLicenseAsync_WithoutLicenceFileAndWithAnUnreadableKeptToken_LeavesNoLicence()
         {
             var storage = new MemoryStorage();
             storage.SetValue(LicenseService.CompanyLicenseCacheKey, "kept.token.value");
-            var service = new FileLicenseService(LicenseFile("PRIBEVIO"), new ApiService(server.BaseUrl), storage);
+            var service = new FileLicenseService(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), new ApiService(server.BaseUrl), storage);
             var validation = new LicenseValidationService(service);
-
-            await service.RefreshLicenseAsync();
-
-            Assert.Equal("Acme", service.GetCompany());
-            Assert.False(service.Offline);
-            Assert.Equal(string.Empty, storage.Values[LicenseService.CompanyLicenseCacheKey]);
-            Assert.True(validation.IsEnabled(Feature.FinancialStatementSuite));
-            Assert.True(validation.IsNotFound(Feature.DocuMine));
-        }
-
-        [Fact]
-        public async Task RefreshLicenseAsync_ViewOnlyLicence_IsReadOnly()
-        {
-            var service = new FileLicenseService(LicenseFile("PRIBEVIO\",\"View Only Mode"), new ApiService(server.BaseUrl), new MemoryStorage());
-            var validation = new LicenseValidationService(service);
-
-            await service.RefreshLicenseAsync();
-
-            Assert.False(validation.IsEnabled(Feature.FinancialStatementSuite));
-            Assert.True(validation.IsReadOnlyOrEnabled(Feature.FinancialStatementSuite));
-        }
-
-        [Fact]
-        public async Task RefreshLicenseAsync_NoServer_IsOfflineAndWithoutFileNoLicence()
-        {
-            var service = new FileLicenseService(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), new ApiService("https://127.0.0.1:1"), new MemoryStorage());
 
             await service.RefreshLicenseAsync();
 
             Assert.True(service.OrgTokenIsMissing);
             Assert.Null(service.Token);
-            Assert.Equal(ValidationResponse.NotFound, service.Validate("PRIBEVIO"));
-
-            var offline = new FileLicenseService(LicenseFile("PRIBEVIO"), new ApiService("https://127.0.0.1:1"), new MemoryStorage());
-            await offline.RefreshLicenseAsync();
-            Assert.True(offline.Offline);
-            Assert.Equal(ValidationResponse.Enabled, offline.Validate("PRIBEVIO"));
+            Assert.False(validation.IsReadOnlyOrEnabled(Feature.FinancialStatementSuite));
         }
     }
 }

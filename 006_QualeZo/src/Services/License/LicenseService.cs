@@ -15,9 +15,10 @@ using QualeZo.Utils;
 namespace QualeZo.Services.License
 {
     /// <summary>
-    /// Company licence: the token in the licence file (path given by the subclass) is sent to the
-    /// admin API for a fresh one; an accepted token is kept in isolated storage. The newest valid
-    /// of the kept and the file token is the active licence. No token is made here.
+    /// Company licence: the company in the licence file (path given by the subclass) is sent to the
+    /// admin API for a fresh token; an accepted token is kept in isolated storage. A refusal leaves
+    /// no licence; when the API cannot be reached, the kept token, else the file token, stays
+    /// active. No token is made here.
     /// </summary>
     public abstract class LicenseService : ILicenseService
     {
@@ -27,6 +28,7 @@ namespace QualeZo.Services.License
         private readonly IIsolatedStorage isolatedStorage;
         private readonly IFileService fileService;
         private License activeLicense = License.Invalid();
+        private bool refused;
 
         protected LicenseService(string expectedLicenseVersion, IApiService apiService, IIsolatedStorage isolatedStorage, IFileService fileService)
         {
@@ -60,11 +62,12 @@ namespace QualeZo.Services.License
                 string company = fileLicense.GetCompany() ?? cachedLicense.GetCompany();
                 OrgTokenIsMissing = string.IsNullOrEmpty(company);
                 Offline = false;
+                refused = false;
                 if (!OrgTokenIsMissing)
                 {
                     cachedLicense = await RequestCompanyLicenseAsync(company, cachedLicense, cancellationToken).ConfigureAwait(false);
                 }
-                activeLicense = IsUsable(cachedLicense) ? cachedLicense : fileLicense;
+                activeLicense = refused ? License.Invalid() : IsUsable(cachedLicense) ? cachedLicense : fileLicense;
                 LicenseChanged?.Invoke(this, EventArgs.Empty);
             }
             catch (Exception e)
@@ -95,6 +98,7 @@ namespace QualeZo.Services.License
                 string token = (string)reply["token"];
                 if (status == 1 || status == 2)
                 {
+                    refused = true;
                     isolatedStorage.SetValue(CompanyLicenseCacheKey, string.Empty);
                     return License.Invalid();
                 }
