@@ -11,6 +11,7 @@ namespace QualeZo.Services.Api.Models
         /// Gets or sets the Id
         /// </summary>
         [JsonPropertyName("_id")]
+        [Newtonsoft.Json.JsonProperty("_id")]
         public string Id { get; set; }
 
         /// <summary>
