@@ -314,7 +314,8 @@ namespace ObreLix
             services.AddTransient<IDocumentInputValidator, DocumentInputValidator>();
             services.AddSingleton<IAzureDocumentAnalysisService, AzureDocumentAnalysisService>();
             services.AddSingleton<IObservableEventHandler, ObservableEventHandler>();
-            services.AddSingleton<GeneralSettings>();
+            // The bound options value, so App and the view models that take GeneralSettings read appsettings.json.
+            services.AddSingleton<GeneralSettings>(s => s.GetRequiredService<IOptions<GeneralSettings>>().Value);
             services.AddSingleton<IStyleProvider, DefaultStyleProvider>();
             services.AddTransient<IDrawableFontService, DrawableFontService>();
             services.AddSingleton<PageNavigation>();

@@ -17,20 +17,17 @@ namespace QualeZo.Models
         PreviousYearConsistency,
         BalanceSheet,
         CashFlowStatement,
-        Cell,
         Checkmark,
         Comment,
         CrossAdd,
         FinancialInformation,
         IncomeStatement,
-        MathCheck,
         Reference,
         SKIP,
         SingleRule,
         Stamp,
         Subtotal,
         Suggestion,
-        Tickmark,
         VersionCompare
     }
 }

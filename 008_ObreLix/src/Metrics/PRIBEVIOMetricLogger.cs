@@ -19,12 +19,12 @@ namespace ObreLix.Metrics
         /// </summary>
         private readonly Dictionary<(ReviewType type, ReviewStatus status), MetricType> createdMetrics = new Dictionary<(ReviewType type, ReviewStatus status), MetricType>
         {
-            { (ReviewType.BalanceSheet, ReviewStatus.Tick), MetricType.CreatedSuggestionBS },
-            { (ReviewType.BalanceSheet, ReviewStatus.Cross), MetricType.CreatedSuggestionBSC },
-            { (ReviewType.IncomeStatement, ReviewStatus.Tick), MetricType.CreatedSuggestionIS },
-            { (ReviewType.IncomeStatement, ReviewStatus.Cross), MetricType.CreatedSuggestionISC },
-            { (ReviewType.CashFlowStatement, ReviewStatus.Tick), MetricType.CreatedSuggestionCF },
-            { (ReviewType.CashFlowStatement, ReviewStatus.Cross),  MetricType.CreatedSuggestionCFC }
+            { (ReviewType.BalanceSheet, ReviewStatus.Accepted), MetricType.CreatedSuggestionBS },
+            { (ReviewType.BalanceSheet, ReviewStatus.Declined), MetricType.CreatedSuggestionBSC },
+            { (ReviewType.IncomeStatement, ReviewStatus.Accepted), MetricType.CreatedSuggestionIS },
+            { (ReviewType.IncomeStatement, ReviewStatus.Declined), MetricType.CreatedSuggestionISC },
+            { (ReviewType.CashFlowStatement, ReviewStatus.Accepted), MetricType.CreatedSuggestionCF },
+            { (ReviewType.CashFlowStatement, ReviewStatus.Declined),  MetricType.CreatedSuggestionCFC }
         };
 
         /// <summary>
@@ -40,12 +40,12 @@ namespace ObreLix.Metrics
 
         private readonly Dictionary<(ReviewType type, ReviewStatus status), MetricType> deletedMetrics = new Dictionary<(ReviewType type, ReviewStatus status), MetricType>
         {
-            { (ReviewType.BalanceSheet, ReviewStatus.Tick), MetricType.DeletedSuggestionBS },
-            { (ReviewType.BalanceSheet, ReviewStatus.Cross), MetricType.DeletedSuggestionBSC },
-            { (ReviewType.IncomeStatement, ReviewStatus.Tick), MetricType.DeletedSuggestionIS },
-            { (ReviewType.IncomeStatement, ReviewStatus.Cross), MetricType.DeletedSuggestionISC },
-            { (ReviewType.CashFlowStatement, ReviewStatus.Tick), MetricType.DeletedSuggestionCF },
-            { (ReviewType.CashFlowStatement, ReviewStatus.Cross),  MetricType.DeletedSuggestionCFC }
+            { (ReviewType.BalanceSheet, ReviewStatus.Accepted), MetricType.DeletedSuggestionBS },
+            { (ReviewType.BalanceSheet, ReviewStatus.Declined), MetricType.DeletedSuggestionBSC },
+            { (ReviewType.IncomeStatement, ReviewStatus.Accepted), MetricType.DeletedSuggestionIS },
+            { (ReviewType.IncomeStatement, ReviewStatus.Declined), MetricType.DeletedSuggestionISC },
+            { (ReviewType.CashFlowStatement, ReviewStatus.Accepted), MetricType.DeletedSuggestionCF },
+            { (ReviewType.CashFlowStatement, ReviewStatus.Declined),  MetricType.DeletedSuggestionCFC }
         };
 
         /// <summary>
@@ -54,12 +54,12 @@ namespace ObreLix.Metrics
         /// </summary>
         private readonly Dictionary<(ReviewType type, ReviewStatus status, ReviewStatus originalStatus), MetricType> changedMetrics = new Dictionary<(ReviewType type, ReviewStatus status, ReviewStatus originalStatus), MetricType>
         {
-            { (ReviewType.BalanceSheet, ReviewStatus.Tick, ReviewStatus.Cross), MetricType.ChangedSuggestionBSC },
-            { (ReviewType.BalanceSheet, ReviewStatus.Cross, ReviewStatus.Tick), MetricType.ChangedSuggestionBS },
-            { (ReviewType.IncomeStatement, ReviewStatus.Tick, ReviewStatus.Cross), MetricType.ChangedSuggestionISC },
-            { (ReviewType.IncomeStatement, ReviewStatus.Cross, ReviewStatus.Tick), MetricType.ChangedSuggestionIS },
-            { (ReviewType.CashFlowStatement, ReviewStatus.Tick, ReviewStatus.Cross), MetricType.ChangedSuggestionCFC },
-            { (ReviewType.CashFlowStatement, ReviewStatus.Cross, ReviewStatus.Tick), MetricType.ChangedSuggestionCF }
+            { (ReviewType.BalanceSheet, ReviewStatus.Accepted, ReviewStatus.Declined), MetricType.ChangedSuggestionBSC },
+            { (ReviewType.BalanceSheet, ReviewStatus.Declined, ReviewStatus.Accepted), MetricType.ChangedSuggestionBS },
+            { (ReviewType.IncomeStatement, ReviewStatus.Accepted, ReviewStatus.Declined), MetricType.ChangedSuggestionISC },
+            { (ReviewType.IncomeStatement, ReviewStatus.Declined, ReviewStatus.Accepted), MetricType.ChangedSuggestionIS },
+            { (ReviewType.CashFlowStatement, ReviewStatus.Accepted, ReviewStatus.Declined), MetricType.ChangedSuggestionCFC },
+            { (ReviewType.CashFlowStatement, ReviewStatus.Declined, ReviewStatus.Accepted), MetricType.ChangedSuggestionCF }
         };
         private readonly IMetricAggregator metricAggregator;
         private bool disabled;

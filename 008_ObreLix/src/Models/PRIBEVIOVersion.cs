@@ -377,7 +377,7 @@ namespace ObreLix.Models
                 // overridden.
                 if (MAFilterValue == 0 &&
                     suggestion.Type == ReviewType.MathematicalAccuracy &&
-                    suggestion.Status == ReviewStatus.Exception)
+                    suggestion.Status == ReviewStatus.Declined)
                 {
                     var currentMax = Math.Ceiling(Math.Abs(suggestion.Deviation));
                     if (currentMax > maxSuggestionDeviationOnLoad)

@@ -102,6 +102,7 @@ namespace ObreLix.Services
                 if (!File.Exists(customTickmarksCsvPath))
                 {
                     // Create CSV and write header.
+                    Directory.CreateDirectory(Path.GetDirectoryName(customTickmarksCsvPath));
                     using (var fileStream = File.Create(customTickmarksCsvPath))
                     using (var writer = new StreamWriter(fileStream))
                     using (var csv = new CsvWriter(writer, CultureInfo.InvariantCulture, false))

@@ -164,7 +164,7 @@ namespace ObreLix.Services
             {
                 Name = stamp.Name,
                 Text = stamp.Text,
-                Status = stamp.Status == ReviewStatus.Correct ? Properties.Resources.ReviewStatus_Correct : Properties.Resources.ReviewStatus_Incorrect
+                Status = stamp.Status == ReviewStatus.Accepted ? Properties.Resources.ReviewStatus_Correct : Properties.Resources.ReviewStatus_Incorrect
             };
 
             // The CSV is written before the in-memory list, so if saving throws the list stays
@@ -188,7 +188,7 @@ namespace ObreLix.Services
             {
                 Name = stamp.Name,
                 Text = stamp.Text,
-                Status = stamp.Status == ReviewStatus.Correct ? Properties.Resources.ReviewStatus_Correct : Properties.Resources.ReviewStatus_Incorrect
+                Status = stamp.Status == ReviewStatus.Accepted ? Properties.Resources.ReviewStatus_Correct : Properties.Resources.ReviewStatus_Incorrect
             };
 
             this.resourceService.DeleteCustomTickmarkStamp(customStampCsv);
@@ -236,10 +236,10 @@ namespace ObreLix.Services
                 switch (stamp.Status.ToLower())
                 {
                     case "correct":
-                        status = ReviewStatus.Correct;
+                        status = ReviewStatus.Accepted;
                         break;
                     case "incorrect":
-                        status = ReviewStatus.Incorrect;
+                        status = ReviewStatus.Declined;
                         break;
                     default:
                         status = ReviewStatus.None;
@@ -250,13 +250,13 @@ namespace ObreLix.Services
                 switch (optionLower)
                 {
                     case "ma":
-                        type = ReviewType.MathCheck;
+                        type = ReviewType.MathematicalAccuracy;
                         break;
                     case "ic":
-                        type = ReviewType.Tickmark;
+                        type = ReviewType.InternalConsistency;
                         break;
                     case "py":
-                        type = ReviewType.Cell;
+                        type = ReviewType.PreviousYearConsistency;
                         break;
                     default:
                         type = ReviewType.None;
@@ -301,14 +301,14 @@ namespace ObreLix.Services
             // The same three status colours are used for the Math Check, Tickmark and Cell types.
             var defaultIndexCellTickmarks = new List<(ReviewStatus, Color)>
             {
-                (ReviewStatus.Correct, Color.FromArgb(0, 0, 255)), // Blue
-                (ReviewStatus.Incorrect, Color.FromArgb(255, 0, 0)), // Red
+                (ReviewStatus.Accepted, Color.FromArgb(0, 0, 255)), // Blue
+                (ReviewStatus.Declined, Color.FromArgb(255, 0, 0)), // Red
                 (ReviewStatus.Reply, Color.FromArgb(93, 111, 126)), // Gray
             };
 
             foreach (var defaultTickmark in defaultIndexCellTickmarks)
             {
-                if (!this.tickmarkInfo.ContainsKey((ReviewType.MathCheck, defaultTickmark.Item1)))
+                if (!this.tickmarkInfo.ContainsKey((ReviewType.MathematicalAccuracy, defaultTickmark.Item1)))
                 {
                     var info = new TickmarkStampInfo
                     {
@@ -317,10 +317,10 @@ namespace ObreLix.Services
                         Text = string.Empty
                     };
 
-                    this.tickmarkInfo.Add((ReviewType.MathCheck, defaultTickmark.Item1), info);
+                    this.tickmarkInfo.Add((ReviewType.MathematicalAccuracy, defaultTickmark.Item1), info);
                 }
 
-                if (!this.tickmarkInfo.ContainsKey((ReviewType.Tickmark, defaultTickmark.Item1)))
+                if (!this.tickmarkInfo.ContainsKey((ReviewType.InternalConsistency, defaultTickmark.Item1)))
                 {
                     var info = new TickmarkStampInfo
                     {
@@ -329,10 +329,10 @@ namespace ObreLix.Services
                         Text = Properties.Resources.IC_Text.ToUpper()
                     };
 
-                    this.tickmarkInfo.Add((ReviewType.Tickmark, defaultTickmark.Item1), info);
+                    this.tickmarkInfo.Add((ReviewType.InternalConsistency, defaultTickmark.Item1), info);
                 }
 
-                if (!this.tickmarkInfo.ContainsKey((ReviewType.Cell, defaultTickmark.Item1)))
+                if (!this.tickmarkInfo.ContainsKey((ReviewType.PreviousYearConsistency, defaultTickmark.Item1)))
                 {
                     var info = new TickmarkStampInfo
                     {
@@ -341,7 +341,7 @@ namespace ObreLix.Services
                         Text = Properties.Resources.PY_Text.ToUpper()
                     };
 
-                    this.tickmarkInfo.Add((ReviewType.Cell, defaultTickmark.Item1), info);
+                    this.tickmarkInfo.Add((ReviewType.PreviousYearConsistency, defaultTickmark.Item1), info);
                 }
             }
 
@@ -364,13 +364,13 @@ namespace ObreLix.Services
             {
                 // Any status other than the Correct resource text, compared ignoring case, becomes
                 // Incorrect.
-                var status = stamp.Status.ToLower() == Properties.Resources.ReviewStatus_Correct.ToLower() ? ReviewStatus.Correct : ReviewStatus.Incorrect;
+                var status = stamp.Status.ToLower() == Properties.Resources.ReviewStatus_Correct.ToLower() ? ReviewStatus.Accepted : ReviewStatus.Declined;
                 this.customTickmarks.Add(new TickmarkStampInfo
                 {
                     Name = stamp.Name,
                     Text = stamp.Text,
                     Status = status,
-                    Color = this.GetStampColor(ReviewType.MathCheck, status)
+                    Color = this.GetStampColor(ReviewType.MathematicalAccuracy, status)
                 });
             }
         }
@@ -411,7 +411,7 @@ namespace ObreLix.Services
 
             // Reached only when the Math Check entry has no text, which the built-in defaults set
             // up, so the rotated mark is used.
-            if (type == ReviewType.MathCheck && status != ReviewStatus.None && status != ReviewStatus.Reply)
+            if (type == ReviewType.MathematicalAccuracy && status != ReviewStatus.None && status != ReviewStatus.Reply)
             {
                 return this.RotatedText(orientation);
             }
@@ -449,7 +449,7 @@ namespace ObreLix.Services
             if (!string.IsNullOrEmpty(tickmark.CustomText))
             {
                 // Custom text for index cell tool (tickmark)
-                if (tickmark.Type == ReviewType.Tickmark)
+                if (tickmark.Type == ReviewType.InternalConsistency)
                 {
                     // The index is appended only when the text does not already end with it, e.g.
                     // "AB" with index 3 becomes "AB3" but "AB3" stays "AB3".
@@ -464,7 +464,7 @@ namespace ObreLix.Services
             // Default text for each option
             if (this.tickmarkInfo.TryGetValue((tickmark.Type, tickmark.Status), out var info) && !string.IsNullOrEmpty(info.Text))
             {
-                if (tickmark.Type != ReviewType.Tickmark)
+                if (tickmark.Type != ReviewType.InternalConsistency)
                 {
                     return info.Text;
                 }
@@ -478,7 +478,7 @@ namespace ObreLix.Services
 
             // MA has default "✓", "✕" and no text
             // Fill the right orientation for MA default
-            if (tickmark.Type == ReviewType.MathCheck)
+            if (tickmark.Type == ReviewType.MathematicalAccuracy)
             {
                 // This cast assumes the tickmark is a SingleTickmark whenever a Math Check has no
                 // text.

@@ -308,13 +308,13 @@ public class StartPageViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Directory.Delete without the recursive flag throws if the folder is not empty.
+    /// The extracted folder is removed with its content.
     /// </summary>
     protected void OnImportError(string destinationPath)
     {
         if (Directory.Exists(destinationPath))
         {
-            Directory.Delete(destinationPath);
+            Directory.Delete(destinationPath, true);
         }
 
         OnImportError();

@@ -53,7 +53,7 @@ namespace ObreLix.MainWindow.ViewModels
         private readonly IVersionBuilderService versionBuilderService;
         private readonly IOcrProvider ocrSettingsProvider;
         private readonly IReadingOrderService readingOrderService;
-        private readonly IFSSMetricLogger pribevioMetricLogger;
+        protected readonly IFSSMetricLogger pribevioMetricLogger;
         private readonly ITickmarkStampService tickmarkStampService;
         private readonly ISummaryDrawer summaryDrawer;
         private readonly IObservableEventHandler observableEventHandler;
@@ -63,7 +63,7 @@ namespace ObreLix.MainWindow.ViewModels
         private readonly NavigationViewModel navigationViewModel;
         private readonly GeneralSettings generalSettings;
 
-        private bool applyToDocumentAutomationEnabled;
+        protected bool applyToDocumentAutomationEnabled;
 
         protected bool licenseIsValid;
 

@@ -82,7 +82,7 @@ public class ExportService : IExportService
 
         if (ExportFindings)
         {
-            if (reviewItem.Status == ReviewStatus.Exception)
+            if (reviewItem.Status == ReviewStatus.Declined)
             {
                 return true;
             }

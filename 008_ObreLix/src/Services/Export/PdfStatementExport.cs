@@ -169,7 +169,7 @@ public class PdfStatementExport
                 textAnnotation.Author = this.GetDisplayUserName();
                 textAnnotation.Contents = message;
                 textAnnotation.IconName = "Comment";
-                if (item.Status == ReviewStatus.Exception)
+                if (item.Status == ReviewStatus.Declined)
                 {
                     // Exceptions are shown in red and all other statuses in green.
                     textAnnotation.Color = new PdfRGBColor(0.97, 0.73, 0.72);

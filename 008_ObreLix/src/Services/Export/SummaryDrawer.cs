@@ -235,7 +235,7 @@ namespace ObreLix.Services.Export
             // An item is listed if it is unchecked, or if it has a comment that is not an
             // automatic filter comment. && binds tighter than ||, so the comment test applies only
             // to items that are not unchecked.
-            var notSkipedReviewItems = reviewItems.Where(r => r.Status == ReviewStatus.Unchecked
+            var notSkipedReviewItems = reviewItems.Where(r => r.Status == ReviewStatus.Declined
                 || !string.IsNullOrEmpty(r.Comment) && !Regex.IsMatch(r.Comment, filterCommentRegex)).ToList();
 
             if (!notSkipedReviewItems.Any())
@@ -398,48 +398,48 @@ namespace ObreLix.Services.Export
             var icReviewItems = reviewItems.Where(r => r.Type == ReviewType.InternalConsistency && string.IsNullOrEmpty(r.CustomText));
             var pyReviewItems = reviewItems.Where(r => r.Type == ReviewType.PreviousYearConsistency && string.IsNullOrEmpty(r.CustomText));
 
-            if (maReviewItems.Any(r => r.Status == ReviewStatus.Checked))
+            if (maReviewItems.Any(r => r.Status == ReviewStatus.Accepted))
             {
-                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.MathematicalAccuracy, ReviewStatus.Checked, "");
+                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.MathematicalAccuracy, ReviewStatus.Accepted, "");
                 // An empty default stamp text falls back to a fixed symbol, so the legend row is
                 // never blank.
                 var text = string.IsNullOrEmpty(stampInfo.Text) ? "⋀ <" : stampInfo.Text;
-                legends.Add(new TickmarkLegendItem(text, "Mathematically correct", ReviewStatus.Checked, ReviewType.MathematicalAccuracy));
+                legends.Add(new TickmarkLegendItem(text, "Mathematically correct", ReviewStatus.Accepted, ReviewType.MathematicalAccuracy));
             }
 
-            if (maReviewItems.Any(r => r.Status == ReviewStatus.Unchecked))
+            if (maReviewItems.Any(r => r.Status == ReviewStatus.Declined))
             {
-                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.MathematicalAccuracy, ReviewStatus.Unchecked, "");
+                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.MathematicalAccuracy, ReviewStatus.Declined, "");
                 var text = string.IsNullOrEmpty(stampInfo.Text) ? "⋀ <" : stampInfo.Text;
-                legends.Add(new TickmarkLegendItem(text, "Mathematically incorrect", ReviewStatus.Unchecked, ReviewType.MathematicalAccuracy));
+                legends.Add(new TickmarkLegendItem(text, "Mathematically incorrect", ReviewStatus.Declined, ReviewType.MathematicalAccuracy));
             }
 
-            if (icReviewItems.Any(r => r.Status == ReviewStatus.Checked))
+            if (icReviewItems.Any(r => r.Status == ReviewStatus.Accepted))
             {
-                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.InternalConsistency, ReviewStatus.Checked, "");
+                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.InternalConsistency, ReviewStatus.Accepted, "");
                 var text = string.IsNullOrEmpty(stampInfo.Text) ? "IC" : stampInfo.Text;
-                legends.Add(new TickmarkLegendItem(text, "Internally consistent", ReviewStatus.Checked, ReviewType.InternalConsistency));
+                legends.Add(new TickmarkLegendItem(text, "Internally consistent", ReviewStatus.Accepted, ReviewType.InternalConsistency));
             }
 
-            if (icReviewItems.Any(r => r.Status == ReviewStatus.Unchecked))
+            if (icReviewItems.Any(r => r.Status == ReviewStatus.Declined))
             {
-                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.InternalConsistency, ReviewStatus.Unchecked, "");
+                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.InternalConsistency, ReviewStatus.Declined, "");
                 var text = string.IsNullOrEmpty(stampInfo.Text) ? "IC" : stampInfo.Text;
-                legends.Add(new TickmarkLegendItem(text, "Internally inconsistent", ReviewStatus.Unchecked, ReviewType.InternalConsistency));
+                legends.Add(new TickmarkLegendItem(text, "Internally inconsistent", ReviewStatus.Declined, ReviewType.InternalConsistency));
             }
 
-            if (pyReviewItems.Any(r => r.Status == ReviewStatus.Checked))
+            if (pyReviewItems.Any(r => r.Status == ReviewStatus.Accepted))
             {
-                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.PreviousYearConsistency, ReviewStatus.Checked, "");
+                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.PreviousYearConsistency, ReviewStatus.Accepted, "");
                 var text = string.IsNullOrEmpty(stampInfo.Text) ? "PY" : stampInfo.Text;
-                legends.Add(new TickmarkLegendItem(text, "Prior Year consistent", ReviewStatus.Checked, ReviewType.PreviousYearConsistency));
+                legends.Add(new TickmarkLegendItem(text, "Prior Year consistent", ReviewStatus.Accepted, ReviewType.PreviousYearConsistency));
             }
 
-            if (pyReviewItems.Any(r => r.Status == ReviewStatus.Unchecked))
+            if (pyReviewItems.Any(r => r.Status == ReviewStatus.Declined))
             {
-                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.PreviousYearConsistency, ReviewStatus.Unchecked, "");
+                var stampInfo = tickmarkStampService.GetDefaultStamp(ReviewType.PreviousYearConsistency, ReviewStatus.Declined, "");
                 var text = string.IsNullOrEmpty(stampInfo.Text) ? "PY" : stampInfo.Text;
-                legends.Add(new TickmarkLegendItem(text, "Prior Year inconsistent", ReviewStatus.Unchecked, ReviewType.PreviousYearConsistency));
+                legends.Add(new TickmarkLegendItem(text, "Prior Year inconsistent", ReviewStatus.Declined, ReviewType.PreviousYearConsistency));
             }
 
             // For Custom Tickmarks that were used and are not in the legend yet

@@ -148,12 +148,9 @@ namespace ObreLix.Services.Projects
                 Name = currentProject.Name
             };
 
-            // Waits only when the semaphore is free at this moment. If another save holds it, this
-            // save goes ahead without it, yet the finally block still releases it.
-            if (saveSemaphore.CurrentCount > 0)
-            {
-                await saveSemaphore.WaitAsync();
-            }
+            // Waits for any autosave or other save in progress, so the release below always pairs
+            // with this wait.
+            await saveSemaphore.WaitAsync();
 
             var documentsMetadataCollection = new DocumentsMetadataCollection()
             {

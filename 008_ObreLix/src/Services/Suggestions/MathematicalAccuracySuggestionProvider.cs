@@ -108,7 +108,7 @@ namespace ObreLix.Services.Suggestions
             }
 
             ReviewSnip reviewSnip = IndexedLocationToReviewSnip(indexedLocation);
-            return new ReviewItemSuggestion(ReviewType.Subtotal, amount, reviewSnip, reviewStatus, null, document: currentYearDocument, orientation: orientation);
+            return new ReviewItemSuggestion(ReviewType.MathematicalAccuracy, amount, reviewSnip, reviewStatus, null, document: currentYearDocument, orientation: orientation);
         }
 
         private ReviewSnip IndexedLocationToReviewSnip(IxdeLia.Index.Processor.Models.IndexedLocation indexedLocation)

@@ -218,7 +218,9 @@ namespace ObreLix.UMS.ViewModels
             }
 
             await userInformationService.UpdateUserInformationAsync(UserName);
-            mainWindowNavigation.OpenStartPage();
+            // A project asked for on the command line opens now, as after a sign-in without details.
+            (OpenProjectCallBack ?? mainWindowNavigation.OpenStartPage)();
+            OpenProjectCallBack = null;
         }
 
         private bool UserDetailsValid()

@@ -116,7 +116,10 @@ namespace ObreLix.UMS.ViewModels
             else
             {
                 // The flag is only ever set to true here; these branches never reset it to false.
+                // Automation and metrics follow the signed-in licence, not the one read at start-up.
                 licenseIsValid = true;
+                applyToDocumentAutomationEnabled = umsLicenseCheckService.AutomationEnabled;
+                pribevioMetricLogger.Disabled = !umsLicenseCheckService.MetricsEnabled;
                 // Refreshing both pages before opening the start page makes the logout button
                 // reflect the current sign-in state each time the start page is reached.
                 projectListLogoutViewModel.Refresh();

@@ -226,7 +226,7 @@ namespace ObreLix.ViewModels.Controls
             logger = _logger;
             // At this point the stamp texts are not loaded yet, so the commands set StampText to
             // null. They also set IsUpdated, which is why it is reset below.
-            if (_status == ReviewStatus.Resolved)
+            if (_status == ReviewStatus.Accepted)
             {
                 SetCorrectTickmark.Execute(null);
             }
@@ -256,7 +256,7 @@ namespace ObreLix.ViewModels.Controls
         {
             // The Resolved stamp supplies the accepted text and the Declined stamp the declined
             // text; the local variable names in this method do not follow that pairing.
-            var stampInfo = tickmarkStampService.GetStampByReviewParams(reviewType, ReviewStatus.Resolved, orientation);
+            var stampInfo = tickmarkStampService.GetStampByReviewParams(reviewType, ReviewStatus.Accepted, orientation);
             var acceptedStampInfo = tickmarkStampService.GetStampByReviewParams(reviewType, ReviewStatus.Declined, orientation);
 
             this.AcceptedStampText = stampInfo.Text;

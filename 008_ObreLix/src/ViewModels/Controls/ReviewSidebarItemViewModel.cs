@@ -207,14 +207,14 @@ namespace ObreLix.ViewModels.Controls
             // status gives null.
             if (this.ReviewItem.Resolved)
             {
-                if (this.ReviewItem.Status != ReviewStatus.Resolved)
+                if (this.ReviewItem.Status != ReviewStatus.Accepted)
                 {
                     return null;
                 }
 
                 return this.GetResolvedDescription(this.ReviewItem.Type);
             }
-            else if (this.ReviewItem.Status == ReviewStatus.Declined || (this.ReviewItem.Deviation != 0 && this.ReviewItem.Status == ReviewStatus.Resolved))
+            else if (this.ReviewItem.Status == ReviewStatus.Declined || (this.ReviewItem.Deviation != 0 && this.ReviewItem.Status == ReviewStatus.Accepted))
             {
                 if (this.ReviewItem is QualeZo.Models.FinancialStatements.ReviewItems.ReviewItemSuggestion rSug)
                 {

@@ -355,7 +355,7 @@ namespace ObreLix.ViewModels.Controls
             {
                 // Acceptable suggestions are always kept. MA suggestions are kept only while
                 // unprocessed and with a nonzero deviation; everything else is skipped silently.
-                if (suggestion.Status == ReviewStatus.Acceptable ||
+                if (suggestion.Status == ReviewStatus.Accepted ||
                   (suggestion.Type == ReviewType.MathematicalAccuracy && suggestion.Status == ReviewStatus.Unprocessed && suggestion.Deviation != decimal.Zero))
                 {
                     AddSuggestionItem(suggestion);

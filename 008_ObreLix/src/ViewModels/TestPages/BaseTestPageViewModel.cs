@@ -194,9 +194,9 @@ namespace ObreLix.ViewModels.TestPages
                 reviewItem.Status != ReviewStatus.Comment &&
                 reviewSidebarViewModel.ContainsFinding(reviewItem);
 
-            if (reviewItemNeedsToBeAdded && reviewItem.Status == ReviewStatus.Correct)
+            if (reviewItemNeedsToBeAdded && reviewItem.Status == ReviewStatus.Accepted)
                 reviewSidebarViewModel.RemoveFinding(reviewItem);
-            else if (!reviewItemNeedsToBeAdded && reviewItem.Status == ReviewStatus.Incorrect) reviewSidebarViewModel.AddFinding(reviewItem);
+            else if (!reviewItemNeedsToBeAdded && reviewItem.Status == ReviewStatus.Declined) reviewSidebarViewModel.AddFinding(reviewItem);
 
             statementPageService.UpdateReviewItem(reviewItem);
             PrimaryStatementViewerViewModel.Refresh();
@@ -667,9 +667,9 @@ namespace ObreLix.ViewModels.TestPages
             if (statementPageService.TryApplySuggestion(statementPoint, out var oldSuggestion, out var newSuggestion))
             {
                 pribevioMetricLogger.LogReviewItemCreated(1);
-                if (oldSuggestion.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.RemoveSuggestion(oldSuggestion);
+                if (oldSuggestion.Status == ReviewStatus.Declined) ReviewSidebarViewModel.RemoveSuggestion(oldSuggestion);
 
-                if (newSuggestion.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.AddFinding(newSuggestion);
+                if (newSuggestion.Status == ReviewStatus.Declined) ReviewSidebarViewModel.AddFinding(newSuggestion);
                 PrimaryStatementViewerViewModel.UpdateSuggestionCount();
                 PrimaryStatementViewerViewModel.Refresh();
 
@@ -710,8 +710,8 @@ namespace ObreLix.ViewModels.TestPages
                     OnNavigateToReviewItem = ScrollToReviewItem
                 };
 
-                ReviewSidebarViewModel.AddSuggestions(statementPageService.GetSuggestionsByStatus(ReviewStatus.Incorrect).ToList());
-                ReviewSidebarViewModel.AddFindings(statementPageService.GetReviewItemsByStatus(ReviewStatus.Incorrect));
+                ReviewSidebarViewModel.AddSuggestions(statementPageService.GetSuggestionsByStatus(ReviewStatus.Declined).ToList());
+                ReviewSidebarViewModel.AddFindings(statementPageService.GetReviewItemsByStatus(ReviewStatus.Declined));
                 ReviewSidebarViewModel.IsReadonly = isReadonly;
                 ReviewSidebarViewModel.OnFindingsChanged = OnReviewItemsChanged;
             }
@@ -750,8 +750,8 @@ namespace ObreLix.ViewModels.TestPages
 
                 if (ConfirmApplySuggestion(count, ReviewType))
                 {
-                    ApplySuggestionsByType(ReviewStatus.Correct);
-                    ApplySuggestionsByType(ReviewStatus.Incorrect);
+                    ApplySuggestionsByType(ReviewStatus.Accepted);
+                    ApplySuggestionsByType(ReviewStatus.Declined);
                     // The metric counts the number passed in by the viewer, not the items actually
                     // created.
                     pribevioMetricLogger.LogReviewItemCreated(count);
@@ -786,9 +786,9 @@ namespace ObreLix.ViewModels.TestPages
 
                 if (newReviewItems.Any())
                 {
-                    ReviewSidebarViewModel.RemoveSuggestions(oldSuggestions.Where(s => s.Status == ReviewStatus.Incorrect).ToList());
+                    ReviewSidebarViewModel.RemoveSuggestions(oldSuggestions.Where(s => s.Status == ReviewStatus.Declined).ToList());
 
-                    ReviewSidebarViewModel.AddFindings(newReviewItems.Where(ri => ri.Status == ReviewStatus.Incorrect).ToList());
+                    ReviewSidebarViewModel.AddFindings(newReviewItems.Where(ri => ri.Status == ReviewStatus.Declined).ToList());
                     PrimaryStatementViewerViewModel.UpdateSuggestionCount();
                     PrimaryStatementViewerViewModel.Refresh();
                     pribevioMetricLogger.LogReviewItemCreated(newReviewItems.Count);
@@ -812,7 +812,7 @@ namespace ObreLix.ViewModels.TestPages
 
                 if (ConfirmApplySuggestion(count, ReviewType))
                 {
-                    ApplySuggestionsByType(ReviewStatus.Correct);
+                    ApplySuggestionsByType(ReviewStatus.Accepted);
                     pribevioMetricLogger.LogReviewItemCreated(count);
 
                     var viewModel = new MessageBoxWindowViewModel(
@@ -842,7 +842,7 @@ namespace ObreLix.ViewModels.TestPages
                     // Unlike the other bulk actions, the metric is logged before the suggestions
                     // are applied. If the apply throws, the metric has already been counted.
                     pribevioMetricLogger.LogReviewItemCreated(count);
-                    ApplySuggestionsByType(ReviewStatus.Incorrect);
+                    ApplySuggestionsByType(ReviewStatus.Declined);
                     var viewModel = new MessageBoxWindowViewModel(
                         string.Format(Properties.Resources.ApplyTickmarkPopup_BulkApplySuggestionProcessedMessage, Properties.Resources.ReviewStatus_Incorrect.ToLower(), ReviewType.GetDescription()), true);
                     windowService.ShowDialogWindow<MessageBoxWindow>(viewModel);
@@ -931,7 +931,7 @@ namespace ObreLix.ViewModels.TestPages
             var suggestion = statementPageService.GetAppliedSuggestion(reviewItem);
             if (suggestion != null)
             {
-                if (suggestion.Status == ReviewStatus.Incorrect || reviewItem.Status == ReviewStatus.Incorrect)
+                if (suggestion.Status == ReviewStatus.Declined || reviewItem.Status == ReviewStatus.Declined)
                 {
                     ReviewSidebarViewModel.AddSuggestion(suggestion);
                 }
@@ -942,7 +942,7 @@ namespace ObreLix.ViewModels.TestPages
                 pribevioMetricLogger.LogAutoTickmarkDeletedMetric(reviewItem);
             }
 
-            if (reviewItem.Status == ReviewStatus.Incorrect)
+            if (reviewItem.Status == ReviewStatus.Declined)
             {
                 ReviewSidebarViewModel.RemoveFinding(reviewItem);
             }
@@ -999,9 +999,9 @@ namespace ObreLix.ViewModels.TestPages
         private void SetSelectedTickmarkToDefault(TickmarkStampInfo stamp)
         {
             var flyoutViewModel = GetContextFlyoutViewModel();
-            if (stamp.Status == ReviewStatus.Correct)
+            if (stamp.Status == ReviewStatus.Accepted)
                 flyoutViewModel.SelectedTickmark = flyoutViewModel.AcceptedStamp;
-            else if (stamp.Status == ReviewStatus.Incorrect) flyoutViewModel.SelectedTickmark = flyoutViewModel.DeclinedStamp;
+            else if (stamp.Status == ReviewStatus.Declined) flyoutViewModel.SelectedTickmark = flyoutViewModel.DeclinedStamp;
         }
 
         /// <summary>
@@ -1052,7 +1052,7 @@ namespace ObreLix.ViewModels.TestPages
         /// </summary>
         protected virtual void RemoveReviewItems(List<ReviewItem> reviewItems)
         {
-            var incorrect = reviewItems.Where(ri => ri.Status == ReviewStatus.Incorrect).ToList();
+            var incorrect = reviewItems.Where(ri => ri.Status == ReviewStatus.Declined).ToList();
             if (incorrect.Count > 0) ReviewSidebarViewModel.RemoveFindings(incorrect);
 
             var suggestions = reviewItems.Select(ri => statementPageService.GetAppliedSuggestion(ri)).Where(ris => ris != null).ToList();
@@ -1065,7 +1065,7 @@ namespace ObreLix.ViewModels.TestPages
         protected virtual void RemoveSuggestion(ReviewItemSuggestion suggestion)
         {
             statementPageService.RemoveSuggestion(suggestion);
-            if (suggestion.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.RemoveSuggestion(suggestion);
+            if (suggestion.Status == ReviewStatus.Declined) ReviewSidebarViewModel.RemoveSuggestion(suggestion);
 
             PrimaryStatementViewerViewModel.UpdateSuggestionCount();
         }
@@ -1182,9 +1182,9 @@ namespace ObreLix.ViewModels.TestPages
                 reviewItem.Comment = flyoutViewModel.Comment.SafeTrim();
                 reviewItem.Status = status;
 
-                if (reviewItemSuggestion.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.RemoveSuggestion(reviewItemSuggestion);
+                if (reviewItemSuggestion.Status == ReviewStatus.Declined) ReviewSidebarViewModel.RemoveSuggestion(reviewItemSuggestion);
 
-                if (reviewItem.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.AddFinding(reviewItem);
+                if (reviewItem.Status == ReviewStatus.Declined) ReviewSidebarViewModel.AddFinding(reviewItem);
 
                 // Log metric! Only log when a valid tickmark is selected, not when a suggestion with comment is applied.
                 pribevioMetricLogger?.LogReviewItemCreated(1);
@@ -1201,9 +1201,9 @@ namespace ObreLix.ViewModels.TestPages
                 if (reviewItem == null)
                     return;
 
-                if (reviewItemSuggestion.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.RemoveSuggestion(reviewItemSuggestion);
+                if (reviewItemSuggestion.Status == ReviewStatus.Declined) ReviewSidebarViewModel.RemoveSuggestion(reviewItemSuggestion);
 
-                if (reviewItem.Status == ReviewStatus.Incorrect) ReviewSidebarViewModel.AddFinding(reviewItem);
+                if (reviewItem.Status == ReviewStatus.Declined) ReviewSidebarViewModel.AddFinding(reviewItem);
 
                 if (reviewItem.Status == ReviewStatus.Comment)
                     pribevioMetricLogger?.LogCommentPlaced(reviewItem);
@@ -1301,7 +1301,7 @@ namespace ObreLix.ViewModels.TestPages
             if (newOrientationExists)
                 reviewItem.Orientation = newOrientation;
 
-            if (reviewItem.Status == ReviewStatus.Incorrect)
+            if (reviewItem.Status == ReviewStatus.Declined)
                 ReviewSidebarViewModel.UpdateFinding(reviewItem);
 
             statementPageService.UpdateReviewItem(reviewItem);
@@ -1317,18 +1317,18 @@ namespace ObreLix.ViewModels.TestPages
             var statusChanged = newReviewStatus != oldReviewStatus;
 
             // old was incorrect, new status is not incorrect
-            if (statusChanged && oldReviewStatus == ReviewStatus.Incorrect && newReviewStatus != ReviewStatus.Incorrect)
+            if (statusChanged && oldReviewStatus == ReviewStatus.Declined && newReviewStatus != ReviewStatus.Declined)
             {
                 ReviewSidebarViewModel.RemoveFinding(reviewItem);
                 reviewItem.Status = newReviewStatus;
             }
             // old was not incorrect, new status is incorrect
-            else if (statusChanged && oldReviewStatus != ReviewStatus.Incorrect && newReviewStatus == ReviewStatus.Incorrect)
+            else if (statusChanged && oldReviewStatus != ReviewStatus.Declined && newReviewStatus == ReviewStatus.Declined)
             {
                 reviewItem.Status = newReviewStatus;
                 ReviewSidebarViewModel.AddFinding(reviewItem);
             }
-            else if (!statusChanged && newReviewStatus == ReviewStatus.Incorrect && currentEvent == EventType.ExecuteEditCalculation)
+            else if (!statusChanged && newReviewStatus == ReviewStatus.Declined && currentEvent == EventType.ExecuteEditCalculation)
             {
                 this.ReviewSidebarViewModel.UpdateFinding(reviewItem);
             }
@@ -1341,7 +1341,7 @@ namespace ObreLix.ViewModels.TestPages
         protected void UpdateSuggestionSidebar(ReviewItemSuggestion reviewItem, ReviewStatus newReviewStatus, ReviewStatus oldReviewStatus)
         {
             var statusChanged = newReviewStatus != oldReviewStatus;
-            if (statusChanged && (oldReviewStatus == ReviewStatus.Incorrect || oldReviewStatus == ReviewStatus.NoAction) && newReviewStatus != ReviewStatus.Incorrect)
+            if (statusChanged && (oldReviewStatus == ReviewStatus.Declined || oldReviewStatus == ReviewStatus.NoAction) && newReviewStatus != ReviewStatus.Declined)
             {
                 if (oldReviewStatus != ReviewStatus.NoAction)
                 {
@@ -1350,12 +1350,12 @@ namespace ObreLix.ViewModels.TestPages
 
                 reviewItem.Status = newReviewStatus;
             }
-            else if (statusChanged && (oldReviewStatus != ReviewStatus.Incorrect || oldReviewStatus == ReviewStatus.NoAction) && newReviewStatus == ReviewStatus.Incorrect)
+            else if (statusChanged && (oldReviewStatus != ReviewStatus.Declined || oldReviewStatus == ReviewStatus.NoAction) && newReviewStatus == ReviewStatus.Declined)
             {
                 reviewItem.Status = newReviewStatus;
                 ReviewSidebarViewModel.AddSuggestion(reviewItem);
             }
-            else if (!statusChanged && newReviewStatus == ReviewStatus.Incorrect)
+            else if (!statusChanged && newReviewStatus == ReviewStatus.Declined)
             {
                 ReviewSidebarViewModel.UpdateSuggestion(reviewItem);
             }
@@ -1431,15 +1431,15 @@ namespace ObreLix.ViewModels.TestPages
                 return false;
             }
 
-            if (flyoutViewModel.SelectedTickmark.Status == ReviewStatus.Incorrect && reviewItem.Status == ReviewStatus.Correct)
+            if (flyoutViewModel.SelectedTickmark.Status == ReviewStatus.Declined && reviewItem.Status == ReviewStatus.Accepted)
             {
-                newReviewStatus = ReviewStatus.Incorrect;
+                newReviewStatus = ReviewStatus.Declined;
                 return true;
             }
 
-            if (flyoutViewModel.SelectedTickmark.Status == ReviewStatus.Correct && reviewItem.Status == ReviewStatus.Incorrect)
+            if (flyoutViewModel.SelectedTickmark.Status == ReviewStatus.Accepted && reviewItem.Status == ReviewStatus.Declined)
             {
-                newReviewStatus = ReviewStatus.Correct;
+                newReviewStatus = ReviewStatus.Accepted;
                 return true;
             }
 
@@ -1466,15 +1466,15 @@ namespace ObreLix.ViewModels.TestPages
 
         protected virtual bool TryGetNewReviewStatus(ReviewItem reviewItem, GroupFlyoutViewModel groupFlyoutViewModel, out ReviewStatus newReviewStatus)
         {
-            if (groupFlyoutViewModel.IncorrectSelected && reviewItem.Status == ReviewStatus.Correct)
+            if (groupFlyoutViewModel.IncorrectSelected && reviewItem.Status == ReviewStatus.Accepted)
             {
-                newReviewStatus = ReviewStatus.Incorrect;
+                newReviewStatus = ReviewStatus.Declined;
                 return true;
             }
 
-            if (groupFlyoutViewModel.CorrectSelected && reviewItem.Status == ReviewStatus.Incorrect)
+            if (groupFlyoutViewModel.CorrectSelected && reviewItem.Status == ReviewStatus.Declined)
             {
-                newReviewStatus = ReviewStatus.Correct;
+                newReviewStatus = ReviewStatus.Accepted;
                 return true;
             }
 
@@ -1490,7 +1490,7 @@ namespace ObreLix.ViewModels.TestPages
 
         protected virtual void SetCommentForContextFlyout(FlyoutViewModel flyoutViewModel, ReviewItemSuggestion suggestion)
         {
-            if (suggestion.Status == ReviewStatus.Incorrect)
+            if (suggestion.Status == ReviewStatus.Declined)
             {
                 flyoutViewModel.Comment = suggestion.GetDefaultComment(true);
                 return;
@@ -1564,23 +1564,23 @@ namespace ObreLix.ViewModels.TestPages
                 return ReviewStatus.Comment;
             }
 
-            if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Correct))
+            if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Accepted))
             {
-                if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Incorrect))
+                if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Declined))
                 {
                     return ReviewStatus.NoAction;
                 }
             }
 
-            if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Correct))
+            if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Accepted))
             {
-                if (SelectedReviewItems.Any(finding => !(finding.Status == ReviewStatus.Incorrect)))
+                if (SelectedReviewItems.Any(finding => !(finding.Status == ReviewStatus.Declined)))
                 {
-                    return ReviewStatus.Correct;
+                    return ReviewStatus.Accepted;
                 }
             }
 
-            return ReviewStatus.Incorrect;
+            return ReviewStatus.Declined;
         }
 
         /// <summary>
@@ -1628,12 +1628,12 @@ namespace ObreLix.ViewModels.TestPages
                             item.CustomText = null;
                         }
 
-                        if (newReviewStatusExists && item.Status == ReviewStatus.Incorrect && newReviewStatus != ReviewStatus.Incorrect)
+                        if (newReviewStatusExists && item.Status == ReviewStatus.Declined && newReviewStatus != ReviewStatus.Declined)
                         {
                             incorrectFindingsToRemove.Add(item);
                             item.Status = newReviewStatus;
                         }
-                        else if (newReviewStatusExists && item.Status != ReviewStatus.Incorrect && newReviewStatus == ReviewStatus.Incorrect)
+                        else if (newReviewStatusExists && item.Status != ReviewStatus.Declined && newReviewStatus == ReviewStatus.Declined)
                         {
                             item.Status = newReviewStatus;
                             incorrectFindingsToAdd.Add(item);
@@ -1643,7 +1643,7 @@ namespace ObreLix.ViewModels.TestPages
                             item.Orientation = newOrientation;
 
                         //the item is already in the List findingstoAdd and has been added before, changes would have been added to the item object
-                        if ((newStampTextExists || newOrientationExists) && item.Status == ReviewStatus.Incorrect && !incorrectFindingsToAdd.Contains(item))
+                        if ((newStampTextExists || newOrientationExists) && item.Status == ReviewStatus.Declined && !incorrectFindingsToAdd.Contains(item))
                             ReviewSidebarViewModel.UpdateFinding(item);
 
                         allReviewItemsToUpdate.Add(item);
@@ -1721,10 +1721,10 @@ namespace ObreLix.ViewModels.TestPages
 
             var newReviewItems = this.statementPageService.ApplySuggestions(suggestionsToApply);
 
-            var removeFindings = suggestionsToApply.Where(s => s.Status == ReviewStatus.Incorrect).ToList();
+            var removeFindings = suggestionsToApply.Where(s => s.Status == ReviewStatus.Declined).ToList();
             this.ReviewSidebarViewModel.RemoveSuggestions(removeFindings);
 
-            var addFindings = newReviewItems.Where(s => s.Status == ReviewStatus.Incorrect).ToList();
+            var addFindings = newReviewItems.Where(s => s.Status == ReviewStatus.Declined).ToList();
             this.ReviewSidebarViewModel.AddFindings(addFindings);
         }
 
@@ -1751,7 +1751,7 @@ namespace ObreLix.ViewModels.TestPages
         /// </summary>
         private bool TryGetNewComment(ReviewItem reviewItem, FlyoutViewModel flyoutViewModel, ReviewStatus newReviewStatus, out string newComment)
         {
-            if (reviewItem.Status == ReviewStatus.Incorrect && newReviewStatus == ReviewStatus.Correct && reviewItem.StringIsDefaultComment(flyoutViewModel.Comment))
+            if (reviewItem.Status == ReviewStatus.Declined && newReviewStatus == ReviewStatus.Accepted && reviewItem.StringIsDefaultComment(flyoutViewModel.Comment))
             {
                 newComment = string.Empty;
                 return true;

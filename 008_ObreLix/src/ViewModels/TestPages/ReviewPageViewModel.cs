@@ -959,7 +959,7 @@ namespace ObreLix.ViewModels.TestPages
         /// </summary>
         private void TryOpenCalculator(QualeZo.Models.ReviewItem reviewItem)
         {
-            if (reviewItem.Type == ReviewType.MathematicalAccuracy && reviewItem.Status == ReviewStatus.Finding && reviewItem.ContextItems.Count >= 2)
+            if (reviewItem.Type == ReviewType.MathematicalAccuracy && reviewItem.Status == ReviewStatus.Declined && reviewItem.ContextItems.Count >= 2)
             {
                 mathematicalAccuracyPageViewModel.ShowCalculator(reviewItem);
             }

@@ -567,11 +567,11 @@ namespace ObreLix.ViewModels.TestPages
         /// </summary>
         private void SetSelectedTickmarkToDefault(TickmarkStampInfo stamp)
         {
-            if (stamp.Status == ReviewStatus.Correct)
+            if (stamp.Status == ReviewStatus.Accepted)
             {
                 ContextFlyoutViewModel.SelectedTickmark = ContextFlyoutViewModel.AcceptedStamp;
             }
-            else if (stamp.Status == ReviewStatus.Incorrect)
+            else if (stamp.Status == ReviewStatus.Declined)
             {
                 ContextFlyoutViewModel.SelectedTickmark = ContextFlyoutViewModel.DeclinedStamp;
             }
@@ -812,23 +812,23 @@ namespace ObreLix.ViewModels.TestPages
                 return ReviewStatus.Comment;
             }
 
-            if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Correct))
+            if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Accepted))
             {
-                if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Incorrect))
+                if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Declined))
                 {
                     return ReviewStatus.UND;
                 }
             }
 
-            if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Correct))
+            if (SelectedReviewItems.Any(finding => finding.Status == ReviewStatus.Accepted))
             {
-                if (SelectedReviewItems.Any(finding => finding.Status != ReviewStatus.Incorrect))
+                if (SelectedReviewItems.Any(finding => finding.Status != ReviewStatus.Declined))
                 {
-                    return ReviewStatus.Correct;
+                    return ReviewStatus.Accepted;
                 }
             }
 
-            return ReviewStatus.Incorrect;
+            return ReviewStatus.Declined;
         }
 
         /// <summary>
@@ -1045,12 +1045,12 @@ namespace ObreLix.ViewModels.TestPages
 
                         // Status only flips between Correct and Incorrect, matching what
                         // TryGetNewReviewStatus can return.
-                        if (reviewStatusChanged && reviewItem.Status == ReviewStatus.Incorrect && newReviewStatus != ReviewStatus.Incorrect)
+                        if (reviewStatusChanged && reviewItem.Status == ReviewStatus.Declined && newReviewStatus != ReviewStatus.Declined)
                         {
                             correctItems.Add(reviewItem);
                             reviewItem.Status = newReviewStatus;
                         }
-                        else if (reviewStatusChanged && reviewItem.Status != ReviewStatus.Incorrect && newReviewStatus == ReviewStatus.Incorrect)
+                        else if (reviewStatusChanged && reviewItem.Status != ReviewStatus.Declined && newReviewStatus == ReviewStatus.Declined)
                         {
                             reviewItem.Status = newReviewStatus;
                             incorrectItems.Add(reviewItem);
@@ -1073,14 +1073,14 @@ namespace ObreLix.ViewModels.TestPages
 
         private bool TryGetNewReviewStatus(ReviewItem reviewItem, GroupFlyoutViewModel groupFlyoutViewModel, out ReviewStatus newReviewStatus)
         {
-            if (groupFlyoutViewModel.IncorrectSelected && reviewItem.Status == ReviewStatus.Correct)
+            if (groupFlyoutViewModel.IncorrectSelected && reviewItem.Status == ReviewStatus.Accepted)
             {
-                newReviewStatus = ReviewStatus.Incorrect;
+                newReviewStatus = ReviewStatus.Declined;
                 return true;
             }
-            else if (groupFlyoutViewModel.CorrectSelected && reviewItem.Status == ReviewStatus.Incorrect)
+            else if (groupFlyoutViewModel.CorrectSelected && reviewItem.Status == ReviewStatus.Declined)
             {
-                newReviewStatus = ReviewStatus.Correct;
+                newReviewStatus = ReviewStatus.Accepted;
                 return true;
             }
 

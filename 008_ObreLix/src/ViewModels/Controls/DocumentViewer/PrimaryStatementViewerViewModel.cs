@@ -478,12 +478,12 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
             ApplySuggestedCorrectTickmarksCommand = new RelayCommand(() =>
             {
                 ApplyCorrectSuggestions();
-            }, () => DocumentHasSuggestions(ReviewStatus.Correct));
+            }, () => DocumentHasSuggestions(ReviewStatus.Accepted));
 
             ApplySuggestedIncorrectTickmarksCommand = new RelayCommand(() =>
             {
                 ApplyDeclinedSuggestions();
-            }, () => DocumentHasSuggestions(ReviewStatus.Incorrect));
+            }, () => DocumentHasSuggestions(ReviewStatus.Declined));
         }
 
         private void ApplyToPage()
@@ -522,7 +522,7 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
                 if (IsReadOnly)
                     throw new InvalidOperationException("Can't apply tickmark for readonly viewer");
                 // Declined suggestions are those with status InCorrect.
-                OnApplyDeclinedSuggestions?.Invoke(GetSuggestionsCount(ReviewStatus.Incorrect));
+                OnApplyDeclinedSuggestions?.Invoke(GetSuggestionsCount(ReviewStatus.Declined));
             }
             catch (Exception ex)
             {
@@ -536,7 +536,7 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
             {
                 if (IsReadOnly)
                     throw new InvalidOperationException("Can't apply tickmark for readonly viewer");
-                OnApplyCorrectSuggestions?.Invoke(GetSuggestionsCount(ReviewStatus.Correct));
+                OnApplyCorrectSuggestions?.Invoke(GetSuggestionsCount(ReviewStatus.Accepted));
             }
             catch (Exception ex)
             {

@@ -155,11 +155,11 @@ namespace ObreLix.Models.Drawing.Pages.Base
         /// </summary>
         public ReviewItem ApplySuggestion(ReviewItemSuggestion suggestion, ReviewStatus reviewStatus, string comment)
         {
-            if (reviewStatus == ReviewStatus.Info && string.IsNullOrWhiteSpace(comment))
+            if (reviewStatus == ReviewStatus.Comment && string.IsNullOrWhiteSpace(comment))
             {
                 return null;
             }
-            else if (reviewStatus == ReviewStatus.Info && !string.IsNullOrWhiteSpace(comment))
+            else if (reviewStatus == ReviewStatus.Comment && !string.IsNullOrWhiteSpace(comment))
             {
                 // Written to the suggestion rather than the item, so it persists on the suggestion
                 // even if applying fails because the page is unknown.
@@ -520,7 +520,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
         {
             var doc = this.PribevioVersion.CurrentYearDocument;
             var snip = (ReviewSnip)Snip.CreateSnipFromRectangle(typeof(ReviewSnip), new RectangleF(position, new SizeF(10, 10)), doc.Guid, doc.FileName, pageNumber);
-            var commentTickmark = new ReviewItem(ReviewType.Comment, 0, snip, ReviewStatus.Info, null, doc, null)
+            var commentTickmark = new ReviewItem(ReviewType.Comment, 0, snip, ReviewStatus.Comment, null, doc, null)
             {
                 TargetLocation = new RectangleF(snip.X1, snip.Y1, snip.X2 - snip.X1, snip.Y2 - snip.Y1),
                 Comment = comment,
@@ -544,7 +544,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
                 throw new System.NullReferenceException("comment");
             }
 
-            if (comment.Status != ReviewStatus.Info)
+            if (comment.Status != ReviewStatus.Comment)
             {
                 return;
             }
@@ -574,7 +574,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
                 var suggestions = page.GetActiveSuggestions();
                 suggestionList.AddRange(suggestions.Where(s => s.Status == status));
 
-                if (status != ReviewStatus.Approved)
+                if (status != ReviewStatus.Accepted)
                 {
                     continue;
                 }

@@ -186,7 +186,7 @@ namespace ObreLix.Models.Drawing.Pages.IC
 
                 // Info-status items are never picked by a selection box, though a click can still
                 // toggle them.
-                if (SelectionBox.IntersectsWith(tickmark.Position.LocationBox) && (kvp.Value.Status != ReviewStatus.Info))
+                if (SelectionBox.IntersectsWith(tickmark.Position.LocationBox) && (kvp.Value.Status != ReviewStatus.Comment))
                 {
                     kvp.Key.IsSelected = true;
                 }

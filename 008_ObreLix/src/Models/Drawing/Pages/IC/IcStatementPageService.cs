@@ -24,7 +24,7 @@ public class IcStatementPageService : StatementPageService<IIcStatementPage>, II
     /// <summary>
     /// Gets the number of Internal Consistency Tickmarks.
     /// </summary>
-    public int IcCount => this.PribevioVersion.InternalConsistencyReviewItems.Count(item => item.Status == ReviewStatus.Passed || item.Status == ReviewStatus.Failed);
+    public int IcCount => this.PribevioVersion.InternalConsistencyReviewItems.Count(item => item.Status == ReviewStatus.Accepted || item.Status == ReviewStatus.Declined);
 
     /// <summary>
     /// Gets the last added item's Index.
@@ -68,7 +68,7 @@ public class IcStatementPageService : StatementPageService<IIcStatementPage>, II
         // Seeds numbering from the last Passed or Failed item in list order, not the largest
         // index, so later items with lower indexes can still be renumbered from here. Falls back
         // to 0 when none exist.
-        this.lastAddedItemIndex = this.PribevioVersion.InternalConsistencyReviewItems.LastOrDefault(item => item.Status == ReviewStatus.Passed || item.Status == ReviewStatus.Failed)?.Index ?? 0;
+        this.lastAddedItemIndex = this.PribevioVersion.InternalConsistencyReviewItems.LastOrDefault(item => item.Status == ReviewStatus.Accepted || item.Status == ReviewStatus.Declined)?.Index ?? 0;
     }
 
     /// <inheritdoc />
@@ -450,7 +450,7 @@ public class IcStatementPageService : StatementPageService<IIcStatementPage>, II
 
     private void UpdateIndex(ReviewItem reviewItem)
     {
-        if (reviewItem.Status != ReviewStatus.Passed && reviewItem.Status != ReviewStatus.Failed)
+        if (reviewItem.Status != ReviewStatus.Accepted && reviewItem.Status != ReviewStatus.Declined)
         {
             return;
         }

@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using IxdeLia.Index.Processor.Search;
+using Microsoft.Extensions.Configuration;
+using ObreLix.Services;
+using ObreLix.Services.DocumentComparison;
+using QualeZo.Models;
+using QualeZo.Models.Settings;
+using QualeZo.Services;
+using QualeZo.Utils;
+using Xunit;
+using IDocument = IxdeLia.Index.Processor.Interfaces.IDocument;
+using IndexCollection = IxdeLia.Index.Processor.Models.IndexCollection;
+
+namespace Program.Tests.ObreLixReview
+{
+    /// <summary>
+    /// Search in a document, version comparison (VersionComparisonViewModel's DocumentComparisonService)
+    /// and custom tickmarks (NewCustomTickmarkDialogViewModel's TickmarkStampService over ResourceService),
+    /// over statements indexed by the program's DocumentProcessingService.
+    /// </summary>
+    public class SearchCompareAndTickmarkTests
+    {
+        [Fact]
+        public async Task Search_FindsTheTypedTextInTheIndexedStatement()
+        {
+            using var chain = new ReviewChain();
+            var document = (await chain.CreateProjectAsync("Search", ReviewChain.BalanceSheet())).GetActiveVersion().CurrentYearDocument;
+
+            // SearchingService hands this call to WPF's dispatcher; the call itself, with its arguments:
+            var results = new SearchService().SearchForAllMatches("Receivables", document, new List<IDocument> { document },
+                new Dictionary<IDocument, IndexCollection> { [document] = document.Indexes }, new NaturalStringComparer(), CultureInfo.CurrentCulture, CancellationToken.None);
+
+            var found = Assert.Single(results);
+            Assert.Equal((1, "Receivables"), (found.PageNumber, found.Text));
+            Assert.Equal((null, false), await new SearchingService(document, chain.Logger).StartSearch("  "));
+        }
+
+        [Fact]
+        public async Task VersionComparison_FindsTheChangedAmount()
+        {
+            using var chain = new ReviewChain();
+            var previous = (await chain.CreateProjectAsync("Compare", ReviewChain.BalanceSheet(100))).GetActiveVersion().CurrentYearDocument;
+            var current = await chain.AddDocumentAsync(ReviewChain.BalanceSheet(250), "Compare-2.pdf");
+            var comparison = new DocumentComparisonService(new ReadingOrderService(Microsoft.Extensions.Options.Options.Create(chain.Configuration.GetSection("VersionCompareSettings").Get<VersionCompareSettings>())), chain.Logger);
+            var done = new TaskCompletionSource<VersionComparisonResults>();
+
+            comparison.CompareDocumentsAsync(current, previous, CancellationToken.None, done.SetResult);
+
+            var changes = (await done.Task).Changes;
+            Assert.Equal(new[] { "100", "6,900" }, changes.Where(c => c.Type == ChangeType.REMOVED).Select(c => c.Text));
+            Assert.Equal(new[] { "250", "7,050" }, changes.Where(c => c.Type == ChangeType.ADDED).Select(c => c.Text));
+        }
+
+        [Fact]
+        public void CustomTickmark_IsSavedToTheCsvReadBackAndDeleted()
+        {
+            var stamp = new TickmarkStampInfo { Name = "Agreed " + Guid.NewGuid().ToString("N")[..8], Text = "AG", Status = ReviewStatus.Accepted };
+            var service = new TickmarkStampService(new ResourceService(), new ReviewChain.NoLog());
+
+            service.SaveNewCustomStamp(stamp);
+            Assert.True(service.CustomStampExists(ReviewStatus.Accepted, "AG"));
+
+            var restarted = new TickmarkStampService(new ResourceService(), new ReviewChain.NoLog());
+            var read = Assert.Single(restarted.GetCustomStampsByType(ReviewType.MathematicalAccuracy), s => s.Name == stamp.Name);
+            Assert.Equal(("AG", ReviewStatus.Accepted, System.Drawing.Color.FromArgb(0, 0, 255).ToArgb()), (read.Text, read.Status, read.Color.ToArgb()));
+            restarted.DeleteCustomStamp(read);
+            Assert.DoesNotContain(new TickmarkStampService(new ResourceService(), new ReviewChain.NoLog()).GetCustomStampsByType(ReviewType.MathematicalAccuracy), s => s.Name == stamp.Name);
+        }
+    }
+}

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using ObreLix.Builders;
+using ObreLix.Services;
+using ObreLix.Services.DocumentProcessing;
+using ObreLix.Services.Logging;
+using ObreLix.Services.Projects;
+using ObreLix.Services.TransferTickmarks;
+using Program.Tests.DataStorage;
+using QualeZo.FinancialStatements.Context.Analyzers.InternalConsistency;
+using QualeZo.FinancialStatements.Context.Detectors.Notes;
+using QualeZo.FinancialStatements.Context.Detectors.Year;
+using QualeZo.Metrics;
+using QualeZo.Models;
+using QualeZo.Models.Settings;
+using QualeZo.Services;
+using QualeZo.Services.Columns;
+using QualeZo.Services.IsolatedStorage;
+using PRIBEVIOMetricLogger = ObreLix.Metrics.PRIBEVIOMetricLogger;
+using FinancialStatementsContextGraphBuilder = QualeZo.FinancialStatements.Context.ContextGraphBuilder;
+using IContextGraphBuilder = QualeZo.FinancialStatements.Context.IContextGraphBuilder;
+
+namespace Program.Tests.ObreLixStart
+{
+    /// <summary>
+    /// The services below the licence gate, built as AppHostProvider registers them (classic graph,
+    /// the program's own appsettings.json, default storage root; FeatureManagement:EnableNewIndexBuilder
+    /// switches the index and context graph builders together). The window service and the views
+    /// need WPF, so the steps ProjectService and VersionBuilderService take are called in the same
+    /// order by the tests; the password window's answer comes from <see cref="TypedPasswords"/>.
+    /// </summary>
+    internal sealed class StartChain : IDisposable
+    {
+        internal readonly StorageRoot Root = new StorageRoot();
+        internal readonly IConfigurationRoot Configuration = new ConfigurationBuilder().AddJsonFile(AppSettingsPath()).Build();
+        internal readonly TypedPasswords Passwords = new TypedPasswords();
+        internal readonly DocumentStorage Documents;
+        internal readonly DocumentProcessingService Processing;
+        internal readonly VersionServiceFactory Versions;
+
+        internal StartChain(bool newIndexBuilder = false)
+        {
+            // services.AddFeatureManagement() as AppHostProvider calls it; the tests do not compile against the package.
+            var services = new ServiceCollection().AddSingleton<IConfiguration>(Configuration);
+            Type featureManager = typeof(IndexBuilder).GetConstructors()[0].GetParameters()[2].ParameterType;
+            featureManager.Assembly.GetTypes().Select(t => t.GetMethod("AddFeatureManagement", new[] { typeof(IServiceCollection) })).First(m => m != null).Invoke(null, new object[] { services });
+            object features = services.BuildServiceProvider().GetRequiredService(featureManager);
+            var tables = new TableAnalysisService(new ColumnAnalysisService());
+            Documents = new DocumentStorage(Root.Storage, new Md5FileHashProvider(), new PdfCompressor(), Bind<StorageSettings>(), NoLogger.Instance, Passwords);
+            Processing = new DocumentProcessingService(Documents, (IIndexBuilder)Activator.CreateInstance(newIndexBuilder ? typeof(IndexAndTableBuilder) : typeof(IndexBuilder), tables, NoLogger.Instance, features), NoLogger.Instance, null);
+            var years = Bind<YearDetectionSettings>();
+            IContextGraphBuilder graphs = newIndexBuilder
+                ? new ContextGraphBuilder(new NoteDetectorContext(), new YearDetector(), NoLogger.Instance)
+                : new FinancialStatementsContextGraphBuilder(new NoteDetectorContext(), new YearDetector(), tables);
+            // MainWindowViewModel turns metrics off while the licence is refused.
+            var metrics = new PRIBEVIOMetricLogger(new MetricAggregator(null, CancellationToken.None)) { Disabled = true };
+            Versions = new VersionServiceFactory(NoLogger.Instance, Root.Storage, Bind<MathematicalAccuracySettings>(), Bind<NoteDetectionSettings>(), years,
+                graphs, new InternalConsistencyContextAnalyzerProvider(), new TransferTickmarksService(years, NoLogger.Instance), metrics);
+        }
+
+        internal IOptions<T> Bind<T>() where T : class, new() => Options.Create(Configuration.GetSection(typeof(T).Name).Get<T>() ?? new T());
+
+        private static string AppSettingsPath([CallerFilePath] string here = null) => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "../../../008_ObreLix/src/appsettings.json"));
+
+        /// <summary>Saves started by version services (async void) may still be writing; the root is removed once they end.</summary>
+        public void Dispose()
+        {
+            for (int attempt = 0; ; attempt++, Thread.Sleep(100))
+            {
+                try
+                {
+                    Root.Dispose();
+                    return;
+                }
+                catch (IOException) when (attempt < 50)
+                {
+                }
+            }
+        }
+    }
+
+    internal sealed class NoLogger : ILogger
+    {
+        internal static readonly NoLogger Instance = new NoLogger();
+
+        public void Log(LogEntry entry)
+        {
+        }
+    }
+
+    /// <summary>
+    /// What the user typed into the password window, kept per path as PdfPasswordService keeps it per file.
+    /// </summary>
+    internal sealed class TypedPasswords : IPdfPasswordService
+    {
+        private readonly Dictionary<string, string> passwords = new Dictionary<string, string>();
+
+        public void CheckPasswordRequired(IEnumerable<string> documentPaths, CancellationTokenSource cancellationTokenSource)
+        {
+        }
+
+        public string GetPassword(string documentPath) => passwords.GetValueOrDefault(documentPath, string.Empty);
+
+        public void RemoveAllPasswords() => passwords.Clear();
+
+        public void SavePassword(string documentPath, string password) => passwords[documentPath] = password;
+    }
+
+    internal sealed class MemoryStorage : IIsolatedStorage
+    {
+        internal readonly Dictionary<string, string> Values = new Dictionary<string, string>();
+
+        public bool Contains(string key) => Values.ContainsKey(key);
+
+        public string GetValue(string key, string defaultValue = null) => Values.GetValueOrDefault(key, defaultValue);
+
+        public int GetValue(string key, int defaultValue = 0) => defaultValue;
+
+        public long GetValue(string key, long defaultValue = 0) => defaultValue;
+
+        public bool GetBooleanValue(string key, bool defaultValue) => defaultValue;
+
+        public void SetValue(string key, string value) => Values[key] = value;
+
+        public void SetBooleanValue(string key, bool value)
+        {
+        }
+    }
+}

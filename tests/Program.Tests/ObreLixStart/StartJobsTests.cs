@@ -1,0 +1,262 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using ObreLix.Interfaces;
+using ObreLix.Models;
+using ObreLix.Models.DataStorage;
+using ObreLix.Models.Settings;
+using ObreLix.Services;
+using ObreLix.UMS.ApiClient;
+using ObreLix.UMS.ApiClient.Models;
+using ObreLix.UMS.ApiClient.UserInformationClient;
+using ObreLix.UMS.License;
+using ObreLix.UMS.Storage;
+using ObreLix.UMS.User;
+using PdfSharp.Pdf;
+using Program.Tests.QualeZoTests;
+using Program.Tests.Servers;
+using QualeZo.Models;
+using QualeZo.Models.FinancialStatements.ReviewItems;
+using QualeZo.Services;
+using QualeZo.Services.Api;
+using QualeZo.Services.License;
+using QualeZo.Services.License.Enums;
+using Xunit;
+using PdfException = BitMiracle.Docotic.Pdf.PdfException;
+
+namespace Program.Tests.ObreLixStart
+{
+    /// <summary>
+    /// ObreLix jobs 1-5 from the start of the program: the licence check behind which everything
+    /// begins, sign-in, a project made from a PDF, its second version, and the project list.
+    /// </summary>
+    public class StartJobsTests : IClassFixture<StandInServer>
+    {
+        private readonly StandInServer server;
+
+        public StartJobsTests(StandInServer server)
+        {
+            this.server = server;
+        }
+
+        /// <summary>The UMS graph of AppHostProvider, pointed at the stand-in sign-in server.</summary>
+        private (UmsLicenseService Ums, UmsLicenseCheckService Check, AuthStorage Auth, UserInformationService Users) UmsGraph()
+        {
+            var api = new ApiSettings { AdminApiUrl = server.BaseUrl, UmsApiUrl = server.BaseUrl + "/identity/oauth2" };
+            var auth = new AuthStorage(new MemoryStorage(), new TokenValidator(NoLogger.Instance));
+            var ums = new UmsLicenseService(new AuthClient(auth, new IxdeLiaHttpClientFactory(), api, NoLogger.Instance), auth, new LicenseFileProvider(new FileService(), NoLogger.Instance), NoLogger.Instance);
+            var users = new UserInformationService(auth, new UserInfoClient(auth, new IxdeLiaHttpClientFactory(), api, NoLogger.Instance), NoLogger.Instance);
+            return (ums, new UmsLicenseCheckService(ums, new LicenseValidationService(ums)), auth, users);
+        }
+
+        /// <summary>ProjectService.CreateProject and InitProject for the default root.</summary>
+        private static async Task<(string Id, IVersionService Versions)> NewProjectAsync(StartChain chain, string name)
+        {
+            string id = Guid.NewGuid().ToString();
+            IVersionService versions = chain.Versions.CreateVersionService(id);
+            chain.Documents.SelectProject(id);
+            await chain.Root.Storage.CreateProjectAsync(new ProjectMetadata { Id = id, Name = name, Created = DateTime.Now, Updated = DateTime.Now }, new DocumentsMetadataCollection { ProjectId = id });
+            return (id, versions);
+        }
+
+        /// <summary>VersionBuilderService.CreateVersion without OCR: import, OCR check, indexing, suggestions.</summary>
+        private static async Task<PRIBEVIOVersion> NewVersionAsync(StartChain chain, IVersionService versions, string pdf)
+        {
+            IPribevioDocument document = await chain.Processing.GetOrCreateDocument(new VersionDocument { Path = pdf }, false, CancellationToken.None);
+            Assert.False(await chain.Processing.AnyDocumentRequiresOCR(new[] { document, null }, CancellationToken.None));
+            await chain.Processing.ProcessDocuments(new[] { document, null }, false, CancellationToken.None);
+            return await versions.TryCreateVersionAsync(document, CancellationToken.None, false, null);
+        }
+
+        /// <summary>
+        /// AddVersion saves without being awaited (async void), through a temp file per version; this waits until
+        /// the project's versions are on disk and no save is under way, so saves of one version never overlap.
+        /// </summary>
+        private static async Task<ProjectMetadata> SavedAsync(StartChain chain, string id, int versionCount)
+        {
+            for (int i = 0; i < 100; i++, await Task.Delay(100))
+            {
+                // A metadata file being rewritten reads as no project for a moment.
+                ProjectMetadata metadata = (await chain.Root.Storage.GetProjectsMetadataAsync()).FirstOrDefault(p => p.Id == id);
+                if (metadata?.VersionFileNames.Count == versionCount && !Directory.EnumerateFiles(chain.Root.Storage.GetPathToProject(id), "*.temp").Any()
+                    && (await chain.Root.Storage.GetVersionsAsync(id, metadata.VersionFileNames)).Count == versionCount)
+                {
+                    return metadata;
+                }
+            }
+            throw new TimeoutException("The versions were not saved.");
+        }
+
+        /// <summary>ProjectService.LoadProjectAsync: a new version service over the stored versions.</summary>
+        private static async Task<IVersionService> ReopenAsync(StartChain chain, string id, int versionCount)
+        {
+            IVersionService reopened = chain.Versions.CreateVersionService(id);
+            await reopened.AddExistingVersions((await SavedAsync(chain, id, versionCount)).VersionFileNames);
+            await SavedAsync(chain, id, versionCount);
+            return reopened;
+        }
+
+        private static string BalanceSheetPdf(string name, string cash = "100.00", string total = "600.00") =>
+            QualeZoTestData.WriteTemp(QualeZoTestData.Pdf(FinancialStatementTests.BalanceSheet(cash, total)), name);
+
+        [Fact]
+        public async Task Start_LicenceRefusedByTheStandIn_SignInIsRequiredAndNoLicensedFeatureIsOn()
+        {
+            var (ums, check, _, _) = UmsGraph();
+            await check.ValidateLicense(server.BaseUrl);
+
+            Assert.True(check.SignInRequired);
+            // App.SetFileStorageSettings then keeps the default root, and the login page is shown.
+            Assert.False(check.LicenseValid || check.AutomationEnabled || check.MetricsEnabled || check.ConfigureFileLocationEnabled);
+            Assert.False(ums.CanSkipLogin);
+
+            // Classic graph: with no licence file there is no company token to ask the admin API for, so
+            // LicenseCheckService finds no 1.0 licence with PRIBEVIO and the start page disables its buttons.
+            var classic = new PribevioLicenseService("1.0", new ApiService(server.BaseUrl), new MemoryStorage(), new FileService());
+            await classic.RefreshLicenseAsync();
+            Assert.False(classic.IsLicenseVersionValid("1.0"));
+            Assert.False(new LicenseValidationService(classic).IsEnabled(Feature.FinancialStatementSuite));
+        }
+
+        [Fact]
+        public async Task SignIn_TheStandInSignsNobodyIn_NoUserDetailsAndSignOutLeavesSignInRequired()
+        {
+            var (ums, check, auth, users) = UmsGraph();
+            await check.ValidateLicense(server.BaseUrl);
+
+            // LoginWebViewViewModel stores the code from the redirect, then LoginPageViewModel signs in.
+            auth.SetOneTimeCode("code-from-redirect");
+            Assert.Equal(ErrorType.Unauthorized, await ums.SignInUser());
+            Assert.False(auth.HasOneTimeAuthCode());
+            Assert.False(await users.UserInformationProvidedAsync());
+            await users.UpdateUserInformationAsync("Jane Doe");
+
+            await ums.SignOut();
+            Assert.True(check.SignInRequired);
+            Assert.False(check.LicenseValid);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task NewProject_FromABalanceSheet_FindsSuggestionsSavesAndReopens(bool newIndexBuilder)
+        {
+            using var chain = new StartChain(newIndexBuilder);
+            var (id, versions) = await NewProjectAsync(chain, "Audit 2023");
+
+            PRIBEVIOVersion version = await NewVersionAsync(chain, versions, BalanceSheetPdf("Statements 2023.pdf"));
+
+            Assert.True(version.CurrentYearDocument.IsIndexed);
+            Assert.Contains(version.MathematicalAccuracyReviewItemSuggestions, s => s.Amount == 600m);
+            Assert.Contains(version.MathematicalAccuracyReviewItemSuggestions, s => s.Amount == 500m);
+
+            IVersionService reopened = await ReopenAsync(chain, id, 1);
+            PRIBEVIOVersion loaded = Assert.Single(reopened.GetAllVersions());
+            Assert.Equal(version.MathematicalAccuracyReviewItemSuggestions.Count, loaded.MathematicalAccuracyReviewItemSuggestions.Count);
+            Assert.NotNull(loaded.CurrentYearDocument.ContextGraph);
+        }
+
+        [Fact]
+        public async Task NewVersion_CarriesTheAcceptedTickmarkOver_AndVersionsSwitchAndDelete()
+        {
+            using var chain = new StartChain();
+            var (id, versions) = await NewProjectAsync(chain, "Audit 2023");
+            PRIBEVIOVersion first = await NewVersionAsync(chain, versions, BalanceSheetPdf("Draft.pdf"));
+            // Accepting a suggestion on the review page (StatementPageService.ApplySuggestion).
+            ReviewItemSuggestion total = first.MathematicalAccuracyReviewItemSuggestions.First(s => s.Amount == 500m);
+            first.AddReviewItem(new ReviewItem(total, first.CurrentYearDocument, first.CurrentYearDocument, null) { Status = total.Status, Text = total.Text });
+            // Versions are stored under the second they were made.
+            await Task.Delay(1100);
+
+            PRIBEVIOVersion second = await NewVersionAsync(chain, versions, BalanceSheetPdf("Final.pdf", "110.00", "610.00"));
+
+            Assert.Equal(new[] { first, second }, versions.GetAllVersions());
+            Assert.Equal(500m, Assert.Single(second.MathematicalAccuracyReviewItems).Amount);
+            versions.SwitchVersion(first);
+            Assert.Same(first, versions.GetActiveVersion());
+
+            IVersionService reopened = await ReopenAsync(chain, id, 2);
+            Assert.Equal(500m, Assert.Single(reopened.GetLatestVersion().MathematicalAccuracyReviewItems).Amount);
+            reopened.RemoveVersion(reopened.GetLatestVersion());
+            await SavedAsync(chain, id, 1);
+        }
+
+        [Fact]
+        public async Task ProjectList_ExportImportRenameDelete()
+        {
+            using var chain = new StartChain();
+            var (id, versions) = await NewProjectAsync(chain, "Audit 2023");
+            await NewVersionAsync(chain, versions, BalanceSheetPdf("Statements.pdf"));
+            await SavedAsync(chain, id, 1);
+            string package = Path.Combine(chain.Root.Root, "Audit 2023.dsfss");
+
+            // ProjectListViewModel.ExportProject, then StartPageViewModel.ImportProject into another root.
+            Assert.True(chain.Root.Zip.ExportToZip(chain.Root.Storage.GetPathToProject(id), package));
+            using var other = new StartChain();
+            string extracted = other.Root.Zip.ImportFromZip(package, "Audit 2023");
+            ProjectMetadata metadata = other.Root.Storage.CheckMetadataFilesAndGetProjectMetadata(extracted);
+            DocumentsMetadataCollection documents = await other.Root.Storage.GetDocumentMetadataByPathAsync(extracted);
+            string folder = await other.Root.Zip.RenameFolder(extracted, metadata.Id, false, false);
+            metadata.ThumbnailPath = Path.Combine(folder, $"{metadata.Id}.bmp");
+            documents.DocumentsMetadata.ForEach(d => d.DocumentPath = Path.Combine(folder, Path.GetFileName(d.DocumentPath)));
+            await other.Root.Storage.SaveDocumentMetadataAsync(documents);
+            await other.Root.Storage.WriteProjectMetadata(metadata);
+            other.Documents.SelectProject(id);
+            Assert.Single((await ReopenAsync(other, id, 1)).GetAllVersions());
+
+            // RenameProject, then RemoveProject.
+            await other.Root.Storage.RenameProjectAsync(id, "Audit 2023 final");
+            Assert.Equal("Audit 2023 final", Assert.Single(await other.Root.Storage.GetProjectsMetadataAsync()).Name);
+            await other.Root.Storage.RemoveProjectAsync(id);
+            other.Documents.RemoveCurrentProject();
+            Assert.Empty(await other.Root.Storage.GetProjectsMetadataAsync());
+        }
+
+        [Fact]
+        public async Task NewProject_APdfWithoutText_NeedsOcrBeforeIndexing()
+        {
+            using var chain = new StartChain();
+            await NewProjectAsync(chain, "Scan");
+            var scan = new PdfDocument();
+            scan.AddPage();
+            string path = Path.Combine(chain.Root.Root, "scan.pdf");
+            scan.Save(path);
+
+            // VersionBuilderService asks for OCR (or says it is not licensed) when this answers true.
+            IPribevioDocument document = await chain.Processing.GetOrCreateDocument(new VersionDocument { Path = path }, false, CancellationToken.None);
+            Assert.True(await chain.Processing.AnyDocumentRequiresOCR(new[] { document, null }, CancellationToken.None));
+            Assert.True(document.RequireOCR);
+        }
+
+        [Fact]
+        public async Task NewProject_RejectsAnInvalidPdfAWrongPasswordAndALocationThatCannotBeWritten()
+        {
+            using var chain = new StartChain();
+            var (_, versions) = await NewProjectAsync(chain, "Errors");
+
+            string invalid = QualeZoTestData.WriteTemp(System.Text.Encoding.ASCII.GetBytes("not a pdf"), "broken.pdf");
+            // Import copies the file through Docotic first; VersionBuilderService then removes the new project.
+            await Assert.ThrowsAsync<PdfException>(() => NewVersionAsync(chain, versions, invalid));
+            Assert.Empty(versions.GetAllVersions());
+
+            var locked = new PdfDocument();
+            locked.AddPage();
+            locked.SecuritySettings.UserPassword = "s3cret";
+            string lockedPath = Path.Combine(chain.Root.Root, "locked.pdf");
+            locked.Save(lockedPath);
+            chain.Passwords.SavePassword(lockedPath, "wrong");
+            await Assert.ThrowsAsync<PdfException>(() => chain.Processing.GetOrCreateDocument(new VersionDocument { Path = lockedPath }, false, CancellationToken.None));
+            chain.Passwords.SavePassword(lockedPath, "s3cret");
+            Assert.NotNull(await chain.Processing.GetOrCreateDocument(new VersionDocument { Path = lockedPath }, false, CancellationToken.None));
+
+            // A location below a file: NewProjectWindowViewModel.Validate stops there, and the storage root cannot be set to it.
+            string underFile = Path.Combine(lockedPath, "projects");
+            var settings = new FileStorageSettings(null, false);
+            Assert.False(new ValidationService(settings, new FileService()).IsProjectLocationValid(underFile, out string message));
+            Assert.False(string.IsNullOrEmpty(message));
+            Assert.ThrowsAny<IOException>(() => settings.SetRootPath(underFile, false));
+        }
+    }
+}
