@@ -1,3 +1,4 @@
+using Program.Tests.QualeZoTests;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -49,17 +50,6 @@ namespace Program.Tests.ObreLixReview
             public OcrType OcrType => OcrType.DocumentIntelligence;
         }
 
-        private sealed class MemoryStorage : IIsolatedStorage
-        {
-            private readonly Dictionary<string, string> values = new();
-            public bool Contains(string key) => values.ContainsKey(key);
-            public string GetValue(string key, string defaultValue = null) => values.GetValueOrDefault(key, defaultValue);
-            public int GetValue(string key, int defaultValue = 0) => defaultValue;
-            public long GetValue(string key, long defaultValue = 0) => defaultValue;
-            public bool GetBooleanValue(string key, bool defaultValue) => defaultValue;
-            public void SetValue(string key, string value) => values[key] = value;
-            public void SetBooleanValue(string key, bool value) { }
-        }
 
         [Fact]
         public async Task ScannedStatement_IsReadThroughDocumentIntelligenceAndIndexed()

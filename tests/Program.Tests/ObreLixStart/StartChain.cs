@@ -1,3 +1,4 @@
+using Program.Tests.QualeZoTests;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -113,24 +114,4 @@ namespace Program.Tests.ObreLixStart
         public void SavePassword(string documentPath, string password) => passwords[documentPath] = password;
     }
 
-    internal sealed class MemoryStorage : IIsolatedStorage
-    {
-        internal readonly Dictionary<string, string> Values = new Dictionary<string, string>();
-
-        public bool Contains(string key) => Values.ContainsKey(key);
-
-        public string GetValue(string key, string defaultValue = null) => Values.GetValueOrDefault(key, defaultValue);
-
-        public int GetValue(string key, int defaultValue = 0) => defaultValue;
-
-        public long GetValue(string key, long defaultValue = 0) => defaultValue;
-
-        public bool GetBooleanValue(string key, bool defaultValue) => defaultValue;
-
-        public void SetValue(string key, string value) => Values[key] = value;
-
-        public void SetBooleanValue(string key, bool value)
-        {
-        }
-    }
 }

@@ -37,17 +37,6 @@ namespace Program.Tests.QualeZoTests
             protected override string GetLicensePath() => path;
         }
 
-        private sealed class MemoryStorage : IIsolatedStorage
-        {
-            public readonly Dictionary<string, string> Values = new();
-            public bool Contains(string key) => Values.ContainsKey(key);
-            public string GetValue(string key, string defaultValue = null) => Values.GetValueOrDefault(key, defaultValue);
-            public int GetValue(string key, int defaultValue = 0) => defaultValue;
-            public long GetValue(string key, long defaultValue = 0) => defaultValue;
-            public bool GetBooleanValue(string key, bool defaultValue) => defaultValue;
-            public void SetValue(string key, string value) => Values[key] = value;
-            public void SetBooleanValue(string key, bool value) { }
-        }
 
         [Fact]
         public async Task RefreshLicenseAsync_WithoutLicenceFileAndWithAnUnreadableKeptToken_LeavesNoLicence()

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
+using QualeZo.Services.IsolatedStorage;
 
 namespace Program.Tests.QualeZoTests
 {
@@ -58,6 +60,28 @@ namespace Program.Tests.QualeZoTests
         {
             static string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
             return Part("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Part(payloadJson) + ".";
+        }
+    }
+
+    /// <summary>Isolated storage in memory, for the services that keep tokens and settings there.</summary>
+    internal sealed class MemoryStorage : IIsolatedStorage
+    {
+        internal readonly Dictionary<string, string> Values = new Dictionary<string, string>();
+
+        public bool Contains(string key) => Values.ContainsKey(key);
+
+        public string GetValue(string key, string defaultValue = null) => Values.GetValueOrDefault(key, defaultValue);
+
+        public int GetValue(string key, int defaultValue = 0) => defaultValue;
+
+        public long GetValue(string key, long defaultValue = 0) => defaultValue;
+
+        public bool GetBooleanValue(string key, bool defaultValue) => defaultValue;
+
+        public void SetValue(string key, string value) => Values[key] = value;
+
+        public void SetBooleanValue(string key, bool value)
+        {
         }
     }
 }

@@ -1,3 +1,4 @@
+using Program.Tests.QualeZoTests;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,17 +44,6 @@ namespace Program.Tests.QualeZoServices
             protected override string GetLicensePath() => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         }
 
-        private sealed class MemoryStorage : IIsolatedStorage
-        {
-            private readonly Dictionary<string, string> values = new();
-            public bool Contains(string key) => values.ContainsKey(key);
-            public string GetValue(string key, string defaultValue = null) => values.GetValueOrDefault(key, defaultValue);
-            public int GetValue(string key, int defaultValue = 0) => defaultValue;
-            public long GetValue(string key, long defaultValue = 0) => defaultValue;
-            public bool GetBooleanValue(string key, bool defaultValue) => defaultValue;
-            public void SetValue(string key, string value) => values[key] = value;
-            public void SetBooleanValue(string key, bool value) { }
-        }
 
         /// <summary>
         /// IxdeLiaApiService as the program registers it for the company licence.
