@@ -138,12 +138,36 @@ namespace BitMiracle.Docotic.Pdf
 
         internal static PdfColor ColorOf(IColor color)
         {
-            if (color == null)
+            if (color == null || color is PatternColor)
             {
                 return null;
             }
             var (r, g, b) = color.ToRGBValues();
             return new PdfRgbColor((int)Math.Round(r * 255), (int)Math.Round(g * 255), (int)Math.Round(b * 255));
+        }
+
+        /// <summary>
+        /// The page's pattern resource that a pattern colour PdfPig read paints with: the entry of the
+        /// same pattern type whose dictionary holds the same keys. Null for other colours.
+        /// </summary>
+        internal PdfPattern PatternOf(IColor color)
+        {
+            if (!(color is PatternColor pattern))
+            {
+                return null;
+            }
+            var keys = pattern.PatternDictionary.Data.Keys.Where(k => k != "Length").Select(k => "/" + k).OrderBy(k => k, StringComparer.Ordinal);
+            PdfSharp.Pdf.PdfDictionary patterns = Raw.Resources.Elements.GetDictionary("/Pattern");
+            foreach (string name in patterns?.Elements.Keys ?? Array.Empty<string>())
+            {
+                PdfSharp.Pdf.PdfDictionary candidate = patterns.Elements.GetDictionary(name);
+                if (candidate != null && candidate.Elements.GetInteger("/PatternType") == (int)pattern.PatternType
+                    && candidate.Elements.Keys.Where(k => k != "/Length").OrderBy(k => k, StringComparer.Ordinal).SequenceEqual(keys))
+                {
+                    return new PdfPattern(candidate);
+                }
+            }
+            return null;
         }
     }
 
@@ -330,11 +354,15 @@ namespace BitMiracle.Docotic.Pdf
         public IReadOnlyList<PdfPathSegment> Segments { get; }
     }
 
+    /// <summary>
+    /// Colour or pattern of a fill. PdfPig reports no graphics-state opacity, so it is the PDF default (opaque).
+    /// </summary>
     public sealed class PdfBrushInfo
     {
-        internal PdfBrushInfo(PdfColor color)
+        internal PdfBrushInfo(PdfColor color, PdfPattern pattern)
         {
             Color = color;
+            Pattern = pattern;
         }
 
         public PdfColor Color { get; }
@@ -342,11 +370,15 @@ namespace BitMiracle.Docotic.Pdf
         public PdfPattern Pattern { get; }
     }
 
+    /// <summary>
+    /// Colour, pattern and line style of a stroke. PdfPig reports no opacity or miter limit, so those are the PDF defaults.
+    /// </summary>
     public sealed class PdfPenInfo
     {
-        internal PdfPenInfo(PdfColor color, double width, PdfDashPattern dashPattern, PdfLineCap endCap, PdfLineJoin lineJoin)
+        internal PdfPenInfo(PdfColor color, PdfPattern pattern, double width, PdfDashPattern dashPattern, PdfLineCap endCap, PdfLineJoin lineJoin)
         {
             Color = color;
+            Pattern = pattern;
             Width = width;
             DashPattern = dashPattern;
             EndCap = endCap;
@@ -404,9 +436,9 @@ namespace BitMiracle.Docotic.Pdf
             PaintMode = path.IsFilled && path.IsStroked ? PdfDrawMode.FillAndStroke : path.IsFilled ? PdfDrawMode.Fill : PdfDrawMode.Stroke;
             FillMode = path.FillingRule == FillingRule.EvenOdd ? PdfFillMode.Alternate : PdfFillMode.Winding;
             ClipMode = path.IsClipping ? FillMode : null;
-            Brush = new PdfBrushInfo(PdfPage.ColorOf(path.FillColor));
+            Brush = new PdfBrushInfo(PdfPage.ColorOf(path.FillColor), page.PatternOf(path.FillColor));
             var dash = path.LineDashPattern;
-            Pen = new PdfPenInfo(PdfPage.ColorOf(path.StrokeColor), (double)path.LineWidth,
+            Pen = new PdfPenInfo(PdfPage.ColorOf(path.StrokeColor), page.PatternOf(path.StrokeColor), (double)path.LineWidth,
                 dash.HasValue && dash.Value.Array.Count > 0 ? new PdfDashPattern(dash.Value.Array.ToArray(), dash.Value.Phase) : new PdfDashPattern(),
                 (PdfLineCap)(int)path.LineCapStyle, (PdfLineJoin)(int)path.LineJoinStyle);
             Subpaths = subpaths;

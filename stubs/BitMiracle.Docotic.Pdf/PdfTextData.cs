@@ -57,8 +57,8 @@ namespace BitMiracle.Docotic.Pdf
             Position = page.ToTopLeft(first.StartBaseLine);
             TransformationMatrix = new PdfMatrix(direction.X, -direction.Y, direction.Y, direction.X, 0, 0);
             RenderingMode = (PdfTextRenderingMode)(int)first.RenderingMode;
-            Brush = new PdfBrushInfo(PdfPage.ColorOf(first.FillColor ?? first.Color));
-            Pen = new PdfPenInfo(PdfPage.ColorOf(first.StrokeColor ?? first.Color), 1, new PdfDashPattern(), PdfLineCap.ButtCap, PdfLineJoin.Miter);
+            Brush = new PdfBrushInfo(PdfPage.ColorOf(first.FillColor ?? first.Color), page.PatternOf(first.FillColor ?? first.Color));
+            Pen = new PdfPenInfo(PdfPage.ColorOf(first.StrokeColor ?? first.Color), page.PatternOf(first.StrokeColor ?? first.Color), 1, new PdfDashPattern(), PdfLineCap.ButtCap, PdfLineJoin.Miter);
             FontSize = first.PointSize;
         }
 
@@ -106,7 +106,7 @@ namespace BitMiracle.Docotic.Pdf
             double ax = b.BottomRight.X - b.BottomLeft.X, ay = b.BottomRight.Y - b.BottomLeft.Y;
             double cx = b.TopLeft.X - b.BottomLeft.X, cy = b.TopLeft.Y - b.BottomLeft.Y;
             TransformationMatrix = new PdfMatrix(ax, -ay, -cx, cy, 0, 0);
-            Brush = new PdfBrushInfo(null);
+            Brush = new PdfBrushInfo(null, null);
         }
 
         public PdfImage Image { get; }

@@ -1,6 +1,6 @@
 // Stands in for the product's admin API (Urls.ApiBaseUrl): licence tokens are always refused, metrics and
-// learning tracks are accepted and kept in memory (readable with GET for tests), templates and learning
-// items are served from the data folder (<data>/templates/<name>.*, <data>/templates/files/*, <data>/learning/items.json).
+// learning tracks are accepted when they are JSON (metrics are kept in memory, readable with GET for tests),
+// templates and learning items are served from the data folder (<data>/templates/<name>.*, <data>/learning/items.json).
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -16,27 +16,22 @@ namespace Servers
     {
         private static readonly ConcurrentQueue<string> Metrics = new();
 
-        private static readonly ConcurrentQueue<string> LearningTracks = new();
-
         public static void MapAdminApi(this WebApplication app, string dataFolder)
         {
             // 200 with status 1 and a message: the refusal both the licence client (status 1 or 2) and
             // IxdeLiaApiService.TestLicense (a non-empty message) read.
             app.MapPost("/license/api/tokens/new", () =>
                 Results.Json(new { status = 1, message = "Licence requests are refused by the stand-in server." }));
-            app.MapMethods("/license/api/health", new[] { "GET", "POST" }, () => Results.Ok());
-            app.MapMethods("/metrics/api/health", new[] { "GET", "POST" }, () => Results.Ok());
+            app.MapGet("/license/api/health", () => Results.Ok());
             app.MapPost("/metrics/api/metrics", async (HttpRequest request) => await Keep(request, Metrics));
             app.MapGet("/metrics/api/metrics", () => Results.Content("[" + string.Join(",", Metrics) + "]", "application/json"));
-            app.MapPost("/learning/api/track", async (HttpRequest request) => await Keep(request, LearningTracks));
-            app.MapGet("/learning/api/track", () => Results.Content("[" + string.Join(",", LearningTracks) + "]", "application/json"));
+            app.MapPost("/learning/api/track", async (HttpRequest request) => await Keep(request, null));
             app.MapGet("/learning/api/items", () => Serve(Path.Combine(dataFolder, "learning"), "items"));
             app.MapGet("/templates/api/{name}", (string name) => Serve(Path.Combine(dataFolder, "templates"), name));
-            app.MapGet("/templates/files/{name}", (string name) => Serve(Path.Combine(dataFolder, "templates", "files"), Path.GetFileNameWithoutExtension(name)));
         }
 
         /// <summary>
-        /// Keeps a JSON body; anything else is a 400.
+        /// Accepts a JSON body (kept in the store when one is given); anything else is a 400.
         /// </summary>
         private static async Task<IResult> Keep(HttpRequest request, ConcurrentQueue<string> store)
         {
@@ -49,7 +44,7 @@ namespace Servers
             {
                 return Results.BadRequest(new { message = "The body is not JSON." });
             }
-            store.Enqueue(body);
+            store?.Enqueue(body);
             return Results.Ok(new { received = true });
         }
 

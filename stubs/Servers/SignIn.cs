@@ -15,7 +15,7 @@ namespace Servers
                 "<html><body><h1>Sign-in is not available</h1><p>This stand-in server signs nobody in.</p></body></html>", "text/html", statusCode: 403));
             group.MapPost("/token", () => Results.Json(
                 new { error = "invalid_grant", error_description = "This stand-in server issues no tokens." }, statusCode: 400));
-            group.MapMethods("/userinfo", new[] { "GET", "POST" }, (HttpContext context) =>
+            group.MapMethods("/userinfo", new[] { "GET", "PATCH" }, (HttpContext context) =>
             {
                 context.Response.Headers.WWWAuthenticate = "Bearer error=\"invalid_token\"";
                 return Results.Unauthorized();

@@ -59,7 +59,6 @@ namespace Servers
                     {
                         ["boundingBox"] = AzureCommon.Polygon(line.Left, line.Top, line.Right, line.Bottom, decimals),
                         ["text"] = line.Text,
-                        ["appearance"] = new JsonObject { ["style"] = new JsonObject { ["name"] = "other", ["confidence"] = 1.0 } },
                         ["words"] = words,
                     });
                 }
@@ -76,7 +75,6 @@ namespace Servers
             return new JsonObject
             {
                 ["version"] = version.Contains('-') ? version[1..] : version[1..] + ".0",
-                ["modelVersion"] = "2022-04-30",
                 ["readResults"] = readResults,
             };
         }

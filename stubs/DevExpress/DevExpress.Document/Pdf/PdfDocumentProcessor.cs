@@ -374,7 +374,7 @@ namespace DevExpress.Pdf
                     UglyToad.PdfPig.Core.PdfRectangle box = word.BoundingBox;
                     double angle = (box.Rotation * Math.PI / 180 + 2 * Math.PI) % (2 * Math.PI);
                     PdfOrientedRectangle rectangle = new(box.TopLeft.X + crop.Left, box.TopLeft.Y + crop.Bottom, box.Width, box.Height, angle);
-                    yield return new PdfPageWord(page.Number, word.Text, new List<PdfOrientedRectangle> { rectangle });
+                    yield return new PdfPageWord(page.Number, new List<PdfOrientedRectangle> { rectangle });
                 }
             }
         }
@@ -438,25 +438,9 @@ namespace DevExpress.Pdf
         /// <summary>
         /// The crop box, or the media box when the page has none.
         /// </summary>
-        public PdfRectangle CropBox
-        {
-            get => PdfDocumentProcessor.FromSharp(Page.CropBox.IsZero ? Page.MediaBox : Page.CropBox);
-            set
-            {
-                Page.CropBox = PdfDocumentProcessor.ToSharp(value);
-                Owner.Changed();
-            }
-        }
+        public PdfRectangle CropBox => PdfDocumentProcessor.FromSharp(Page.CropBox.IsZero ? Page.MediaBox : Page.CropBox);
 
-        public PdfRectangle MediaBox
-        {
-            get => PdfDocumentProcessor.FromSharp(Page.MediaBox);
-            set
-            {
-                Page.MediaBox = PdfDocumentProcessor.ToSharp(value);
-                Owner.Changed();
-            }
-        }
+        public PdfRectangle MediaBox => PdfDocumentProcessor.FromSharp(Page.MediaBox);
 
         /// <summary>
         /// Clockwise display rotation, kept within 0, 90, 180 or 270.
@@ -591,29 +575,21 @@ namespace DevExpress.Pdf
 
         public string Author
         {
-            get => annotation.Title;
             set => Set(() => annotation.Title = value);
         }
 
         public string Contents
         {
-            get => annotation.Contents;
             set => Set(() => annotation.Contents = value);
         }
 
         public string IconName
         {
-            get => annotation.Elements.GetName("/Name").TrimStart('/');
             set => Set(() => annotation.Elements.SetName("/Name", "/" + value));
         }
 
         public PdfRGBColor Color
         {
-            get
-            {
-                XColor color = annotation.Color;
-                return new PdfRGBColor(color.R / 255.0, color.G / 255.0, color.B / 255.0);
-            }
             set => Set(() => annotation.Color = XColor.FromArgb((int)Math.Round(value.R * 255), (int)Math.Round(value.G * 255), (int)Math.Round(value.B * 255)));
         }
 

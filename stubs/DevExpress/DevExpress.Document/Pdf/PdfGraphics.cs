@@ -96,10 +96,10 @@ namespace DevExpress.Pdf
             using MemoryStream stream = new();
             if (ConvertImagesToJpeg)
             {
-                int quality = new[] { 10, 25, 50, 75, 100 }[(int)JpegImageQuality];
+                long quality = JpegImageQuality == PdfGraphicsJpegImageQuality.Medium ? 50 : 100;
                 ImageCodecInfo jpeg = ImageCodecInfo.GetImageEncoders().First(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                 using EncoderParameters parameters = new(1);
-                parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
                 image.Save(stream, jpeg, parameters);
             }
             else

@@ -79,16 +79,13 @@ namespace DevExpress.Pdf
     /// </summary>
     public class PdfPageWord
     {
-        public PdfPageWord(int pageNumber, string text, IList<PdfOrientedRectangle> rectangles)
+        public PdfPageWord(int pageNumber, IList<PdfOrientedRectangle> rectangles)
         {
             PageNumber = pageNumber;
-            Text = text;
             Rectangles = rectangles;
         }
 
         public int PageNumber { get; }
-
-        public string Text { get; }
 
         public IList<PdfOrientedRectangle> Rectangles { get; }
     }
@@ -151,10 +148,7 @@ namespace DevExpress.Pdf
 
     public enum PdfGraphicsJpegImageQuality
     {
-        Lowest,
-        Low,
         Medium,
-        High,
         Highest
     }
 }

@@ -2,7 +2,6 @@
 // PrintOptions, BeforePrintSheet, ExportToPdf) that 006 calls. Workbooks (xlsx, xlsm) are read through
 // DocumentFormat.OpenXml; each printed sheet's cell texts are laid out as a grid on PDF pages.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Printing;
@@ -19,33 +18,27 @@ namespace DevExpress.Spreadsheet
 {
     public enum PageOrientation
     {
-        Default,
         Portrait,
         Landscape
     }
 
     /// <summary>
-    /// How cells holding an error are printed.
+    /// How cells holding an error are printed: as they show, or as "--".
     /// </summary>
     public enum ErrorsPrintMode
     {
         Displayed,
-        Blank,
-        Dash,
-        NA
+        Dash
     }
 
     public delegate void BeforePrintSheetEventHandler(object sender, BeforePrintSheetEventArgs e);
 
     public class BeforePrintSheetEventArgs : CancelEventArgs
     {
-        public BeforePrintSheetEventArgs(int index, string name)
+        public BeforePrintSheetEventArgs(string name)
         {
-            Index = index;
             Name = name;
         }
-
-        public int Index { get; }
 
         public string Name { get; }
     }
@@ -101,7 +94,7 @@ namespace DevExpress.Spreadsheet
             for (int i = 0; i < Worksheets.Count; i++)
             {
                 Worksheet sheet = Worksheets[i];
-                BeforePrintSheetEventArgs args = new(i, sheet.Name);
+                BeforePrintSheetEventArgs args = new(sheet.Name);
                 BeforePrintSheet?.Invoke(this, args);
                 if (sheet.Visible && !args.Cancel)
                 {
@@ -117,14 +110,18 @@ namespace DevExpress.Spreadsheet
             writer.Save(stream, options?.DocumentOptions.Producer, options?.Compressed ?? true);
         }
 
+        /// <summary>
+        /// Lets go of the loaded sheets and their cells.
+        /// </summary>
         public void Dispose()
         {
+            Worksheets.Items.Clear();
         }
 
         private static void PrintSheet(Worksheet sheet, TextPdfWriter writer)
         {
             List<Cell> cells = sheet.GetExistingCells().Select(c => sheet.PrintOptions.ErrorsPrintMode == ErrorsPrintMode.Displayed || !c.IsError ? c
-                : new Cell(c.RowIndex, c.ColumnIndex, sheet.PrintOptions.ErrorsPrintMode switch { ErrorsPrintMode.Dash => "--", ErrorsPrintMode.NA => "#N/A", _ => string.Empty }, false, true))
+                : new Cell(c.RowIndex, c.ColumnIndex, "--", false, true))
                 .Where(c => c.DisplayText.Length > 0).ToList();
             if (cells.Count == 0)
             {
@@ -220,13 +217,7 @@ namespace DevExpress.Spreadsheet
 
         private static (double Width, double Height) PageSize(PaperKind paper)
         {
-            return paper switch
-            {
-                PaperKind.A4 => (595.28, 841.89),
-                PaperKind.A3 => (841.89, 1190.55),
-                PaperKind.Legal => (612, 1008),
-                _ => (612, 792)
-            };
+            return paper == PaperKind.A4 ? (595.28, 841.89) : (612, 792);
         }
 
         private static string ColumnName(int column)
@@ -312,17 +303,13 @@ namespace DevExpress.Spreadsheet
         }
     }
 
-    public class WorksheetCollection : IEnumerable<Worksheet>
+    public class WorksheetCollection
     {
         internal List<Worksheet> Items { get; } = new();
 
         public int Count => Items.Count;
 
         public Worksheet this[int index] => Items[index];
-
-        public IEnumerator<Worksheet> GetEnumerator() => Items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class Worksheet
@@ -337,7 +324,7 @@ namespace DevExpress.Spreadsheet
 
         public string Name { get; }
 
-        public bool Visible { get; set; }
+        public bool Visible { get; }
 
         public WorksheetView ActiveView { get; } = new WorksheetView();
 
@@ -360,9 +347,9 @@ namespace DevExpress.Spreadsheet
             IsError = isError;
         }
 
-        public int RowIndex { get; }
+        internal int RowIndex { get; }
 
-        public int ColumnIndex { get; }
+        internal int ColumnIndex { get; }
 
         public string DisplayText { get; }
 

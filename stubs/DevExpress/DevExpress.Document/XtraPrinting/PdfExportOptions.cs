@@ -9,6 +9,9 @@ namespace DevExpress.XtraPrinting
         /// </summary>
         public bool Compressed { get; set; } = true;
 
+        /// <summary>
+        /// JPEG quality of exported images; the text-only export of this stand-in writes none.
+        /// </summary>
         public PdfJpegImageQuality ImageQuality { get; set; } = PdfJpegImageQuality.Highest;
 
         public PdfDocumentOptions DocumentOptions { get; } = new PdfDocumentOptions();
@@ -21,10 +24,6 @@ namespace DevExpress.XtraPrinting
 
     public enum PdfJpegImageQuality
     {
-        Lowest,
-        Low,
-        Medium,
-        High,
         Highest
     }
 }

@@ -25,10 +25,7 @@ namespace DevExpress.Office
     public enum DocumentUnit
     {
         Document,
-        Inch,
-        Millimeter,
-        Centimeter,
-        Point
+        Millimeter
     }
 }
 
@@ -36,7 +33,6 @@ namespace DevExpress.XtraRichEdit
 {
     public enum DocumentFormat
     {
-        Undefined,
         PlainText,
         Rtf,
         Html,
@@ -55,7 +51,6 @@ namespace DevExpress.XtraRichEdit
         /// </summary>
         public string HtmlText
         {
-            get => string.Join("<br/>", Document.Paragraphs.Select(WebUtility.HtmlEncode));
             set => Document = new Document(HtmlToText(value ?? string.Empty).Split('\n').ToList());
         }
 
@@ -145,8 +140,12 @@ namespace DevExpress.XtraRichEdit
             writer.Save(stream, options?.DocumentOptions.Producer, options?.Compressed ?? true);
         }
 
+        /// <summary>
+        /// Lets go of the loaded text.
+        /// </summary>
         public void Dispose()
         {
+            Document = new Document(new List<string>());
         }
 
         private void LoadDocx(string path)
@@ -312,20 +311,16 @@ namespace DevExpress.XtraRichEdit.API.Native
         internal List<string> Paragraphs { get; }
 
         /// <summary>
-        /// The unit in which margins are read and set.
+        /// The unit in which margins are set.
         /// </summary>
         public DocumentUnit Unit { get; set; } = DocumentUnit.Document;
 
         public IList<Section> Sections { get; }
 
-        internal double PointsPerUnit => Unit switch
-        {
-            DocumentUnit.Document => 72.0 / 300,
-            DocumentUnit.Inch => 72,
-            DocumentUnit.Millimeter => 72 / 25.4,
-            DocumentUnit.Centimeter => 72 / 2.54,
-            _ => 1
-        };
+        /// <summary>
+        /// A document unit is 1/300 inch.
+        /// </summary>
+        internal double PointsPerUnit => Unit == DocumentUnit.Millimeter ? 72 / 25.4 : 72.0 / 300;
     }
 
     public class Section
@@ -361,25 +356,21 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         public float Left
         {
-            get => (float)(LeftPoints / document.PointsPerUnit);
             set => LeftPoints = value * document.PointsPerUnit;
         }
 
         public float Top
         {
-            get => (float)(TopPoints / document.PointsPerUnit);
             set => TopPoints = value * document.PointsPerUnit;
         }
 
         public float Right
         {
-            get => (float)(RightPoints / document.PointsPerUnit);
             set => RightPoints = value * document.PointsPerUnit;
         }
 
         public float Bottom
         {
-            get => (float)(BottomPoints / document.PointsPerUnit);
             set => BottomPoints = value * document.PointsPerUnit;
         }
 

@@ -19,9 +19,9 @@ namespace DevExpress.LookAndFeel
         /// </summary>
         public bool UseDefaultLookAndFeel { get; set; } = true;
 
-        public UserLookAndFeel ActiveLookAndFeel => UseDefaultLookAndFeel ? Default : this;
+        internal UserLookAndFeel ActiveLookAndFeel => UseDefaultLookAndFeel ? Default : this;
 
-        public event EventHandler StyleChanged;
+        internal event EventHandler StyleChanged;
 
         internal void OnStyleChanged()
         {
@@ -55,13 +55,6 @@ namespace DevExpress.Skins
 
     public class SkinElement
     {
-        public SkinElement(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
-
         public SkinColor Color { get; } = new SkinColor();
     }
 
@@ -75,7 +68,7 @@ namespace DevExpress.Skins
             var elements = lookAndFeel.ActiveLookAndFeel.Elements;
             if (!elements.TryGetValue((productId, elementName), out var element))
             {
-                element = new SkinElement(elementName);
+                element = new SkinElement();
                 elements[(productId, elementName)] = element;
             }
 

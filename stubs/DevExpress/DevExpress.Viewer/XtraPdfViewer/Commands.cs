@@ -1,5 +1,6 @@
 // Stand-in for DevExpress.XtraPdfViewer.IPdfViewerCommandFactoryService and DevExpress.XtraPdfViewer.Commands
-// (PdfViewerCommand, PdfViewerCommandId): the viewer builds its commands through this replaceable service.
+// (PdfViewerCommand, PdfViewerCommandId). The viewer of this stand-in has no toolbar, printing or downloading, so
+// its commands carry nothing; the factory is a service of the viewer that callers can replace, as 008 does.
 using DevExpress.XtraPdfViewer.Commands;
 
 namespace DevExpress.XtraPdfViewer
@@ -11,16 +12,9 @@ namespace DevExpress.XtraPdfViewer
 
     internal class PdfViewerCommandFactoryService : IPdfViewerCommandFactoryService
     {
-        private readonly PdfViewer viewer;
-
-        public PdfViewerCommandFactoryService(PdfViewer viewer)
-        {
-            this.viewer = viewer;
-        }
-
         public PdfViewerCommand CreateCommand(PdfViewerCommandId commandId)
         {
-            return new PdfViewerCommand(viewer, commandId);
+            return new PdfViewerCommand();
         }
     }
 }
@@ -34,14 +28,5 @@ namespace DevExpress.XtraPdfViewer.Commands
 
     public class PdfViewerCommand
     {
-        public PdfViewerCommand(PdfViewer control, PdfViewerCommandId id)
-        {
-            Control = control;
-            Id = id;
-        }
-
-        public PdfViewer Control { get; }
-
-        public PdfViewerCommandId Id { get; }
     }
 }

@@ -14,11 +14,12 @@ using DevExpress.Skins;
 
 namespace DevExpress.XtraPdfViewer
 {
+    /// <summary>
+    /// The viewer of this stand-in has no navigation pane; Hidden is what its callers set.
+    /// </summary>
     public enum PdfNavigationPaneVisibility
     {
-        Default,
-        Hidden,
-        Visible
+        Hidden
     }
 
     public enum PdfZoomMode
@@ -27,24 +28,16 @@ namespace DevExpress.XtraPdfViewer
         FitToWidth
     }
 
+    /// <summary>
+    /// Custom: the viewer sets no cursor and handles no mouse tool of its own; its host does.
+    /// </summary>
     public enum PdfCursorMode
     {
-        SelectTool,
-        HandTool,
         Custom
     }
 
     public class PdfScrollPositionChangedEventArgs : EventArgs
     {
-        public PdfScrollPositionChangedEventArgs(Point scrollPosition)
-        {
-            ScrollPosition = scrollPosition;
-        }
-
-        /// <summary>
-        /// Offset of the client area's top-left corner from the top-left of the page stack, in pixels.
-        /// </summary>
-        public Point ScrollPosition { get; }
     }
 
     /// <summary>
@@ -76,9 +69,8 @@ namespace DevExpress.XtraPdfViewer
             Controls.Add(horizontalBar);
             verticalBar.Scroll += (s, e) => ScrollTo(scrollOffset.X, e.NewValue);
             horizontalBar.Scroll += (s, e) => ScrollTo(e.NewValue, scrollOffset.Y);
-            services.AddService(typeof(IPdfViewerCommandFactoryService), new PdfViewerCommandFactoryService(this));
-            LookAndFeel.StyleChanged += (s, e) => ApplySkin();
-            UserLookAndFeel.Default.StyleChanged += (s, e) => ApplySkin();
+            services.AddService(typeof(IPdfViewerCommandFactoryService), new PdfViewerCommandFactoryService());
+            UserLookAndFeel.Default.StyleChanged += OnDefaultStyleChanged;
         }
 
         public event EventHandler<PdfScrollPositionChangedEventArgs> ScrollPositionChanged;
@@ -137,7 +129,7 @@ namespace DevExpress.XtraPdfViewer
         /// </summary>
         public int CurrentPageNumber
         {
-            get => PageCount == 0 ? 0 : PageAt(ScrollOffset.Y + 1);
+            get => PageCount == 0 ? 0 : PageAt(scrollOffset.Y + 1);
             set
             {
                 if (PageCount == 0)
@@ -146,11 +138,9 @@ namespace DevExpress.XtraPdfViewer
                 }
 
                 int page = Math.Clamp(value, 1, PageCount);
-                ScrollTo(ScrollOffset.X, (int)pageRects[page - 1].Top - PageGap);
+                ScrollTo(scrollOffset.X, (int)pageRects[page - 1].Top - PageGap);
             }
         }
-
-        private Point ScrollOffset => scrollOffset;
 
         private float Scale => zoomFactor / 100f * PixelsPerPoint;
 
@@ -191,12 +181,12 @@ namespace DevExpress.XtraPdfViewer
         /// </summary>
         public void ScrollVertical(int amount)
         {
-            ScrollTo(ScrollOffset.X, ScrollOffset.Y + (int)(amount * zoomFactor / 100f));
+            ScrollTo(scrollOffset.X, scrollOffset.Y + (int)(amount * zoomFactor / 100f));
         }
 
         public void ScrollHorizontal(int amount)
         {
-            ScrollTo(ScrollOffset.X + (int)(amount * zoomFactor / 100f), ScrollOffset.Y);
+            ScrollTo(scrollOffset.X + (int)(amount * zoomFactor / 100f), scrollOffset.Y);
         }
 
         public PointF GetClientPoint(PdfDocumentPosition position)
@@ -205,7 +195,7 @@ namespace DevExpress.XtraPdfViewer
             var box = info.CropBox;
             var (dx, dy) = ToDisplay(position.Point.X - box.Left, position.Point.Y - box.Bottom, box.Width, box.Height, TotalRotation(info));
             var rect = pageRects[position.PageNumber - 1];
-            return new PointF(rect.Left + (float)dx * Scale - ScrollOffset.X, rect.Top + (float)dy * Scale - ScrollOffset.Y);
+            return new PointF(rect.Left + (float)dx * Scale - scrollOffset.X, rect.Top + (float)dy * Scale - scrollOffset.Y);
         }
 
         /// <summary>
@@ -226,7 +216,7 @@ namespace DevExpress.XtraPdfViewer
                 return null;
             }
 
-            float x = point.X + ScrollOffset.X, y = point.Y + ScrollOffset.Y;
+            float x = point.X + scrollOffset.X, y = point.Y + scrollOffset.Y;
             int page = PageAt(y);
             var rect = pageRects[page - 1];
             if (inPageBounds && !rect.Contains(x, y))
@@ -264,7 +254,7 @@ namespace DevExpress.XtraPdfViewer
             for (int i = 0; i < PageCount; i++)
             {
                 var rect = pageRects[i];
-                rect.Offset(-ScrollOffset.X, -ScrollOffset.Y);
+                rect.Offset(-scrollOffset.X, -scrollOffset.Y);
                 if (!rect.IntersectsWith(e.ClipRectangle))
                 {
                     continue;
@@ -293,6 +283,7 @@ namespace DevExpress.XtraPdfViewer
         {
             if (disposing)
             {
+                UserLookAndFeel.Default.StyleChanged -= OnDefaultStyleChanged;
                 ClearBitmaps();
                 processor?.Dispose();
                 services.Dispose();
@@ -346,7 +337,7 @@ namespace DevExpress.XtraPdfViewer
                 return;
             }
 
-            var offset = ScrollOffset;
+            var offset = scrollOffset;
             UpdateLayout();
             ScrollTo((int)(offset.X * zoomFactor / old), (int)(offset.Y * zoomFactor / old));
         }
@@ -440,7 +431,7 @@ namespace DevExpress.XtraPdfViewer
             UpdateScrollBar(verticalBar, contentSize.Height, ClientSize.Height, scrollOffset.Y);
             UpdateScrollBar(horizontalBar, contentSize.Width, ClientSize.Width, scrollOffset.X);
             Invalidate();
-            RaiseScrollPositionChanged();
+            ScrollPositionChanged?.Invoke(this, new PdfScrollPositionChangedEventArgs());
         }
 
         private void UpdateScrollBar(ScrollBar bar, int content, int client, int value)
@@ -451,12 +442,7 @@ namespace DevExpress.XtraPdfViewer
             bar.Value = Math.Min(value, bar.Maximum);
         }
 
-        private void RaiseScrollPositionChanged()
-        {
-            ScrollPositionChanged?.Invoke(this, new PdfScrollPositionChangedEventArgs(ScrollOffset));
-        }
-
-        private void ApplySkin()
+        private void OnDefaultStyleChanged(object sender, EventArgs e)
         {
             var background = SkinManager.GetSkinElement(SkinProductId.PrintingSystem, LookAndFeel, "PreviewBackground");
             if (!background.Color.BackColor.IsEmpty)

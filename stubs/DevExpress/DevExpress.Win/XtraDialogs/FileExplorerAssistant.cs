@@ -14,6 +14,9 @@ namespace DevExpress.XtraDialogs
     {
         public Collection<TreeListExtension> Extensions { get; } = new Collection<TreeListExtension>();
 
+        /// <summary>
+        /// The form that hosts the explorer; the extensions of this stand-in need nothing from it.
+        /// </summary>
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public ContainerControl Form { get; set; }
 
@@ -22,16 +25,22 @@ namespace DevExpress.XtraDialogs
             container?.Add(this);
         }
 
+        /// <summary>
+        /// Initializing the assistant initializes its extensions: they load once EndInit has been called.
+        /// </summary>
         public void BeginInit()
         {
-            // Extensions are only loaded in EndInit, once all their settings are made.
+            foreach (TreeListExtension extension in Extensions)
+            {
+                extension.BeginInit();
+            }
         }
 
         public void EndInit()
         {
             foreach (TreeListExtension extension in Extensions)
             {
-                extension.Load();
+                extension.EndInit();
             }
         }
 

@@ -17,10 +17,11 @@ namespace DevExpress.XtraDialogs.FileExplorerExtensions
     {
         private static readonly StringComparison PathComparison = Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
         private TreeList control;
+        private bool initializing;
 
         public TreeList Control
         {
-            get { return control; }
+            get => control;
             set
             {
                 if (control != null)
@@ -37,6 +38,9 @@ namespace DevExpress.XtraDialogs.FileExplorerExtensions
             }
         }
 
+        /// <summary>
+        /// Size of the node icons; the plain tree of this stand-in draws none.
+        /// </summary>
         public Size IconSize { get; set; }
         public List<EnvironmentSpecialFolderNode> RootNodes { get; } = new List<EnvironmentSpecialFolderNode>();
         public bool AutoExpandToCurrent { get; set; }
@@ -44,22 +48,26 @@ namespace DevExpress.XtraDialogs.FileExplorerExtensions
 
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
 
+        /// <summary>
+        /// Holds off filling the tree until EndInit, once Control and RootNodes are set.
+        /// </summary>
         public void BeginInit()
         {
-            // The tree is filled in EndInit, once Control and RootNodes are set.
+            initializing = true;
         }
 
         public void EndInit()
         {
+            initializing = false;
             Load();
         }
 
         /// <summary>
-        /// Fills the tree with the root nodes' folders; does nothing when it is already filled.
+        /// Fills the tree with the root nodes' folders; does nothing while initializing or when it is already filled.
         /// </summary>
-        public void Load()
+        private void Load()
         {
-            if (control == null || control.Nodes.Count > 0)
+            if (initializing || control == null || control.Nodes.Count > 0)
             {
                 return;
             }
