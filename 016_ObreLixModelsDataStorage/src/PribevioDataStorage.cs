@@ -403,10 +403,13 @@ namespace ObreLix.Models.DataStorage
         /// <param name="projectId">Project where to save it</param>
         public async Task SaveIndexedDocumentToPathAsync(IPribevioDocument document, string path, string projectId)
         {
-            // The document is copied first; its metadata records the new path as the original
-            // path, with a fresh GUID unrelated to document.Id.
+            // The document is copied first; its metadata keeps document.Id, the written path and the
+            // display name, and records the new path as the original path.
             await binaryDataStorage.SaveCachedDocument(document, path);
             var docMetadata = CreateDocumentMetadata(projectId, path, document.Checksum);
+            docMetadata.Id = document.Id;
+            docMetadata.DocumentPath = path;
+            docMetadata.DisplayName = document.DisplayName;
             await SaveDocumentMetadata(projectId, docMetadata);
         }
     }

@@ -73,9 +73,8 @@ namespace ObreLix.Models.DataStorage
                 var lockFiles = Directory.GetFiles(RootPath);
                 foreach (var lockFile in lockFiles)
                 {
-                    // Uses Contains, so a project whose name is part of another's name can be
-                    // reported as locked by that other lock file.
-                    if (lockFile.EndsWith(LockFileExtension) && lockFile.Contains(projectName))
+                    // Only this project's own lock file, the name LockProject writes, matches.
+                    if (Path.GetFileName(lockFile) == projectName + LockFileExtension)
                     {
                         var lastAccessedAt = File.GetLastWriteTimeUtc(lockFile);
                         // The timeout is in minutes; with the default 5, a lock untouched for over

@@ -113,6 +113,22 @@ namespace Program.Tests.DataStorage
         }
 
         [Fact]
+        public async Task ProjectWrittenToANewLocation_ReopensItsDocumentByTheListedId()
+        {
+            using var root = new StorageRoot();
+            ProjectMetadata project = await root.CreateProjectAsync("Documents");
+            ProjectMetadata copy = await root.CreateProjectAsync("Saved as");
+            (PRIBEVIODocument document, _) = await AddIndexedDocumentAsync(root, project.Id);
+            await root.Storage.SaveIndexedDocumentToPathAsync(document, Path.Combine(root.Storage.GetPathToProject(copy.Id), document.FileName), copy.Id);
+
+            // As the program reopens a project: each document by the id its metadata lists.
+            DocumentMetadata listed = Assert.Single((await root.Storage.GetDocumentMetadataAsync(copy.Id)).DocumentsMetadata);
+            IPribevioDocument loaded = await root.Storage.GetDocumentByIdAsync(copy.Id, listed.Id, OcrType.None);
+
+            Assert.Equal((document.Id, "statement.pdf", true), (loaded.Id, loaded.DisplayName, File.Exists(listed.DocumentPath)));
+        }
+
+        [Fact]
         public async Task Document_ReadForAnotherOcrTypeOrAfterRemoval()
         {
             using var root = new StorageRoot();

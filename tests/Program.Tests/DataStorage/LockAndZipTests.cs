@@ -31,6 +31,19 @@ namespace Program.Tests.DataStorage
         }
 
         [Fact]
+        public async Task ProjectsWhoseNamesShareAPrefix_LockAndUnlockIndependently()
+        {
+            using var root = new StorageRoot();
+            ProjectLockService locks = root.Locks();
+            Assert.True(await locks.LockProject("Gamma 2024 final"));
+
+            Assert.False(locks.IsProjectLocked("Gamma 2024"));
+            Assert.True(await locks.LockProject("Gamma 2024"));
+            Assert.True(await locks.UnlockProject("Gamma 2024"));
+            Assert.Equal((false, true), (locks.IsProjectLocked("Gamma 2024"), locks.IsProjectLocked("Gamma 2024 final")));
+        }
+
+        [Fact]
         public async Task ProjectLock_IsNotKeptUnderTheDefaultRoot()
         {
             using var root = new StorageRoot();
