@@ -96,36 +96,22 @@ namespace Program.Tests.DataStorage
         }
 
         [Fact]
-        public async Task IndexedDocument_CopiedIntoAnotherProject_KeepsIndexAndTables()
+        public async Task IndexedDocument_WrittenIntoAnotherProject_ReopensByTheListedIdWithIndexAndTables()
         {
             using var root = new StorageRoot();
             ProjectMetadata project = await root.CreateProjectAsync("Documents");
             ProjectMetadata copy = await root.CreateProjectAsync("Saved as");
             (PRIBEVIODocument document, _) = await AddIndexedDocumentAsync(root, project.Id);
 
-            // As ProjectService.SaveProjectFilesToDiskAsync writes each document of the open project.
+            // As ProjectService.SaveProjectFilesToDiskAsync writes each document of the open project,
+            // and as the program reopens a project: each document by the id its metadata lists.
             await root.Storage.SaveIndexedDocumentToPathAsync(document, Path.Combine(root.Storage.GetPathToProject(copy.Id), document.FileName), copy.Id);
-            IPribevioDocument loaded = await root.Storage.GetDocumentByIdAsync(copy.Id, document.Id, OcrType.None);
-
-            Assert.Equal(document.Indexes.AmountIndex.Index.Keys.OrderBy(k => k), loaded.Indexes.AmountIndex.Index.Keys.OrderBy(k => k));
-            Assert.Equal(AmountCells(document.DocumentTables.Tables), AmountCells(loaded.DocumentTables.Tables));
-            Assert.Single((await root.Storage.GetDocumentMetadataAsync(copy.Id)).DocumentsMetadata);
-        }
-
-        [Fact]
-        public async Task ProjectWrittenToANewLocation_ReopensItsDocumentByTheListedId()
-        {
-            using var root = new StorageRoot();
-            ProjectMetadata project = await root.CreateProjectAsync("Documents");
-            ProjectMetadata copy = await root.CreateProjectAsync("Saved as");
-            (PRIBEVIODocument document, _) = await AddIndexedDocumentAsync(root, project.Id);
-            await root.Storage.SaveIndexedDocumentToPathAsync(document, Path.Combine(root.Storage.GetPathToProject(copy.Id), document.FileName), copy.Id);
-
-            // As the program reopens a project: each document by the id its metadata lists.
             DocumentMetadata listed = Assert.Single((await root.Storage.GetDocumentMetadataAsync(copy.Id)).DocumentsMetadata);
             IPribevioDocument loaded = await root.Storage.GetDocumentByIdAsync(copy.Id, listed.Id, OcrType.None);
 
             Assert.Equal((document.Id, "statement.pdf", true), (loaded.Id, loaded.DisplayName, File.Exists(listed.DocumentPath)));
+            Assert.Equal(document.Indexes.AmountIndex.Index.Keys.OrderBy(k => k), loaded.Indexes.AmountIndex.Index.Keys.OrderBy(k => k));
+            Assert.Equal(AmountCells(document.DocumentTables.Tables), AmountCells(loaded.DocumentTables.Tables));
         }
 
         [Fact]
