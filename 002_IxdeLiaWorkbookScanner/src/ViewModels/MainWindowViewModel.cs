@@ -93,7 +93,16 @@ namespace IxdeLia.WorkbookScanner.ViewModels
                 progressPopup?.ShowDialog();
             }
 
-            WorkbookScanResult scanResult = await scanResultTask;
+            WorkbookScanResult scanResult;
+            try
+            {
+                scanResult = await scanResultTask;
+            }
+            catch (OperationCanceledException)
+            {
+                // Cancel on the popup ends the scan; the grid keeps its previous results.
+                return;
+            }
 
             if (scanResult.MaxDirectoryCountReached)
             {
@@ -120,8 +129,8 @@ namespace IxdeLia.WorkbookScanner.ViewModels
 
             // This is done to ensure that the dialog will not flash too quickly and will dismiss automatically after a second from the search complete
             TimeSpan oneSecond = TimeSpan.FromSeconds(1);
-            // A cancel during this delay throws TaskCanceledException, so the flag and popup are
-            // then never reset here and the await in ScanSelectedFolderAsync rethrows.
+            // A cancel during this delay throws TaskCanceledException, which ScanSelectedFolderAsync
+            // catches; the popup was already closed by its Cancel button.
             await Task.Delay((int)oneSecond.TotalMilliseconds, scanCancellationToken);
             isScanInProgress = false;
             // Closing the popup ends ShowDialog, which lets ScanSelectedFolderAsync continue to

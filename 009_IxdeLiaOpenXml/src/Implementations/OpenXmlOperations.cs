@@ -71,15 +71,15 @@ public class OpenXmlOperations : IOpenXmlOperations
 				// row count.
 				var row = sheetData.Elements<Row>().ElementAt(i);
 
-				for (var j = 0; j < numberOfColumns; j++)
+				var column = 0;
+				foreach (var cell in row.Elements<Cell>())
 				{
-					// Cells are taken in the order they appear, not by their reference, so a row
-					// with skipped empty cells shifts later values left.
-					var cell = row.Elements<Cell>().ElementAtOrDefault(j);
-					if (cell is not null)
+					// Excel writes no empty cells, so each cell goes to the column of its reference;
+					// a cell without one follows the previous cell. Columns past the width are dropped.
+					column = cell.CellReference?.Value is { } reference ? ColumnNumber(reference) : column + 1;
+					if (column <= numberOfColumns)
 					{
-						// Store the value in the array at (i+1, j+1)
-						spreadsheetData[i + 1, j + 1] = GetCellValue(workbookPart, cell);
+						spreadsheetData[i + 1, column] = GetCellValue(workbookPart, cell);
 					}
 				}
 			}
@@ -220,6 +220,12 @@ public class OpenXmlOperations : IOpenXmlOperations
 
 		return value.Text;
 	}
+
+	/// <summary>
+	/// The 1-based column of a cell reference, e.g. "E7" gives 5 and "AA1" gives 27.
+	/// </summary>
+	private static int ColumnNumber(string cellReference) =>
+		cellReference.TakeWhile(char.IsLetter).Aggregate(0, (number, letter) => number * 26 + char.ToUpperInvariant(letter) - 'A' + 1);
 
 	private static Sheet? GetSheetByName(WorkbookPart? workbookPart, string sheetName)
 	{

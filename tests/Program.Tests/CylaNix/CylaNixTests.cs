@@ -151,9 +151,10 @@ namespace Program.Tests.CylaNix
         }
 
         [Fact]
-        public void SpecifyRetention_AtImport_OffersTemporaryOrPermanent_AndNeedsADateForTemporary()
+        public void SpecifyRetention_AtImport_OffersTemporaryOrPermanent_NeedsADateForTemporary_AndConfirms()
         {
-            var dialog = new SpecifyRetentionDialogViewModel(4);
+            bool closed = false;
+            var dialog = new SpecifyRetentionDialogViewModel(4) { CloseCommand = new RelayCommand(() => closed = true) };
 
             Assert.Contains("4 documents", dialog.SubHeaderText);
             Assert.Equal(new[] { RetentionType.Temporary, RetentionType.Permanent }, dialog.RetentionTypes.Select(t => t.Key));
@@ -165,6 +166,11 @@ namespace Program.Tests.CylaNix
             dialog.SelectedRetentionType = RetentionType.Permanent;
             dialog.ArchiveDate = null;
             Assert.True(dialog.IsConfirmButtonEnabled);
+
+            dialog.ConfirmCommand.Execute(null);
+
+            Assert.True(dialog.Confirmed && closed);
+            Assert.Equal(RetentionType.Permanent, dialog.SelectedRetentionType);
         }
 
         [Fact]

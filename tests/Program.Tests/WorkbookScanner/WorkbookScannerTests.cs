@@ -11,6 +11,7 @@ using IxdeLia.Domain.Enums;
 using IxdeLia.Domain.Models.Documents;
 using IxdeLia.OpenXml.Implementations;
 using IxdeLia.Serialization.Json;
+using IxdeLia.Storage.Sheets;
 using IxdeLia.WorkbookScanner.Core;
 using IxdeLia.WorkbookScanner.Core.Helpers.Implementations;
 using IxdeLia.WorkbookScanner.Core.Helpers.Interfaces;
@@ -47,8 +48,9 @@ namespace Program.Tests.WorkbookScanner
             var workbookPart = document.AddWorkbookPart();
             workbookPart.Workbook = new Workbook(new Sheets());
             var sheetPart = workbookPart.AddNewPart<WorksheetPart>();
-            sheetPart.Worksheet = new Worksheet(new SheetData(hiddenSheetRows.Select(cells =>
-                new Row(cells.Select(value => new Cell { DataType = CellValues.String, CellValue = new CellValue(value) })))));
+            // As Excel writes it: cells carry their reference and empty (null) ones are left out.
+            sheetPart.Worksheet = new Worksheet(new SheetData(hiddenSheetRows.Select((cells, row) => new Row(cells.Select((value, column) => value == null ? null
+                : new Cell { CellReference = StorageSheetsHelper.ColumnNumberToColumnName(column) + (row + 1), DataType = CellValues.String, CellValue = new CellValue(value) }).Where(cell => cell != null)))));
             string name = hiddenSheetRows.Length > 0 ? "DS_INTERNAL_DOCUMENT_STORAGE" : "Sheet1";
             workbookPart.Workbook.Sheets.Append(new Sheet { Name = name, SheetId = 1, Id = workbookPart.GetIdOfPart(sheetPart) });
             if (customXml != null)
@@ -70,10 +72,16 @@ namespace Program.Tests.WorkbookScanner
         private sealed class Windows : IWindowService
         {
             public readonly List<string> Shown = new();
+            public bool Cancel;
 
             public WindowHandler CreateModalProgressWindow(string title, string message, Action afterCancelAction)
             {
                 Shown.Add(title);
+                if (Cancel)
+                {
+                    afterCancelAction();
+                }
+
                 return null;
             }
 
@@ -133,6 +141,33 @@ namespace Program.Tests.WorkbookScanner
             var documents = Scanner().Scan(root, CancellationToken.None).IxdeLiaWorkbooks
                 .ToDictionary(w => Path.GetFileName(w.Path), w => string.Join(",", w.DocumentsMetadata.Select(d => d.Name).OrderBy(n => n)));
             Assert.Equal(("a.pdf", "b.pdf,c.pdf", "d.pdf", ""), (documents["custom.xlsx"], documents["hidden.xlsx"], documents["inner.xlsm"], documents["plain.xlsx"]));
+        }
+
+        [Fact]
+        public void Scan_ReadsATwoUserHiddenSheet_WhereTheSecondUserHasMoreRows()
+        {
+            Workbook(Path.Combine(root, "hidden.xlsx"), null,
+                new[] { "100", "u1", "User 1", "1", "200", "u2", "User 2", "2" },
+                Operation(1, Guid.NewGuid(), "a.pdf").Concat(Operation(2, Guid.NewGuid(), "b.pdf")).ToArray(),
+                new string[4].Concat(Operation(3, Guid.NewGuid(), "c.pdf")).ToArray());
+
+            var workbook = Scanner().Scan(root, CancellationToken.None).IxdeLiaWorkbooks.Single();
+
+            Assert.Equal(new[] { "a.pdf", "b.pdf", "c.pdf" }, workbook.DocumentsMetadata.Select(d => d.Name).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void Scan_CancelledOnThePopup_EndsWithoutResults_AndTheNextScanRuns()
+        {
+            Workbook(Path.Combine(root, "custom.xlsx"), CustomXml("a.pdf"));
+            var windows = new Windows { Cancel = true };
+
+            var viewModel = ScanWith(root, windows);
+            Assert.False(viewModel.ShowGrid);
+
+            windows.Cancel = false;
+            viewModel.ScanFolderCommand.ExecuteAsync(null).GetAwaiter().GetResult();
+            Assert.Equal("custom.xlsx", viewModel.Workbooks.Single().Name);
         }
 
         [Fact]

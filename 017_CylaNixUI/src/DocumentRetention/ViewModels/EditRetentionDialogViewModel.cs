@@ -12,8 +12,8 @@ using CommunityToolkit.Mvvm.Input;
 namespace CylaNix.UI.DocumentRetention.ViewModels
 {
     /// <summary>
-    /// Dialog state for setting one retention on a group of documents; Confirmed is set only when
-    /// the documents were actually updated.
+    /// Dialog state for setting one retention on a group of documents; Confirmed is set when the
+    /// dialog is confirmed, and the documents, if any were given, are updated then.
     /// </summary>
     public class EditRetentionDialogViewModel : ObservableObject, IClosableViewModel
     {
@@ -128,22 +128,21 @@ namespace CylaNix.UI.DocumentRetention.ViewModels
         }
         /// <summary>
         /// Overwrites retention on every selected document with new objects that share one type and
-        /// date; returns false only when the dialog was built without documents.
+        /// date; a dialog built without documents (at import) changes nothing, its caller reads the choice.
         /// </summary>
-        private bool SetRetention()
+        private void SetRetention()
         {
-            if (SelectedDocuments == null) return false;
+            if (SelectedDocuments == null) return;
             foreach (Document document in SelectedDocuments)
             {
                 document.Retention = new QualeZo.Models.Documents.Retention(SelectedRetentionType, ArchiveDate);
             }
-
-            return true;
         }
 
         private void ConfirmDialog()
         {
-            if (SetRetention()) Confirmed = true;
+            SetRetention();
+            Confirmed = true;
 
             // Closes whether or not anything was applied.
             CloseCommand?.Execute(null);

@@ -28,8 +28,8 @@ namespace CylaNix.UI.DocumentRetention.ViewModels
             set =>SetProperty(ref subHeaderText, value);
         } 
         /// <summary>
-        /// Uses the parameterless base constructor, so SelectedDocuments stays null and confirming
-        /// never marks the dialog as confirmed.
+        /// Uses the parameterless base constructor, so SelectedDocuments stays null: confirming marks
+        /// the dialog as confirmed and the caller reads SelectedRetentionType and ArchiveDate.
         /// </summary>
         public SpecifyRetentionDialogViewModel(int importingCount)
         {
