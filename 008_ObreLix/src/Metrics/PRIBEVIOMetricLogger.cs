@@ -15,7 +15,7 @@ namespace ObreLix.Metrics
     {
         /// <summary>
         /// Maps a suggestion's review type and tick/cross status to its created metric; pairs not
-        /// listed, such as comments or NoTick, are never counted.
+        /// listed, such as comments or None, are never counted.
         /// </summary>
         private readonly Dictionary<(ReviewType type, ReviewStatus status), MetricType> createdMetrics = new Dictionary<(ReviewType type, ReviewStatus status), MetricType>
         {
@@ -210,8 +210,8 @@ namespace ObreLix.Metrics
 
         private bool ReviewItemIsValid(ReviewItem item)
         {
-            // NoTick, Comment, Unknown and Suggestion have no metric entries, so these items are
-            // rejected before any lookup.
+            // A None or Comment status and a None or Suggestion type have no metric entries, so these
+            // items are rejected before any lookup.
             if (item.Status == ReviewStatus.None || item.Status == ReviewStatus.Comment || item.Type == ReviewType.None || item.Type == ReviewType.Suggestion) return false;
             return true;
         }

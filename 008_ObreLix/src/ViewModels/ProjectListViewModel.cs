@@ -128,9 +128,9 @@ public class ProjectListViewModel : StartPageViewModel
 
     public ICommand KeyDownHandler => keyDownHandler ??= new RelayCommand(() =>
     {
-        // A null SearchText makes IndexOf throw, and an empty one matches every item. Items with a
-        // null name are always filtered out because a null compare is not >= 0.
-        ProjectItemsCollectionView.Filter = obj => ((ProjectItemViewModel)obj).Name?.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0;
+        // An empty or untouched (null) search keeps every item. Otherwise items with a null name are
+        // filtered out because a null compare is not >= 0.
+        ProjectItemsCollectionView.Filter = obj => string.IsNullOrEmpty(SearchText) || ((ProjectItemViewModel)obj).Name?.IndexOf(SearchText, StringComparison.OrdinalIgnoreCase) >= 0;
         ProjectItemsCollectionView.Refresh();
     });
 

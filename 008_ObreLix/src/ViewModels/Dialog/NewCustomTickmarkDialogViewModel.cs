@@ -219,9 +219,9 @@ namespace ObreLix.ViewModels.Dialog
                 CharacterErrorText = Properties.Resources.CustomTickmark_ErrorMessage_DuplicateTickmark;
             }
 
-            // Only Tickmark and Comment are allowed; the default status value fails unless
-            // StatusChanged set one of these.
-            if (Status != ReviewStatus.Tickmark && Status != ReviewStatus.Comment)
+            // Only Accepted and Declined, which the Correct and Incorrect radio buttons set and the
+            // CSV keeps, are allowed; the default status value fails unless StatusChanged set one.
+            if (Status != ReviewStatus.Accepted && Status != ReviewStatus.Declined)
             {
                 StatusError = true;
                 StatusErrorText = Properties.Resources.CustomTickmark_ErrorMessage_NoStatusSelected;
