@@ -10,12 +10,5 @@ namespace QualeZo.Models
         Left,
         Down,
         Right,
-        Angle,
-        Angled315Degrees,
-        Horizontal,
-        Neutral,
-        Normal,
-        Upright,
-        Vertical
     }
 }

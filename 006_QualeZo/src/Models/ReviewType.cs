@@ -20,7 +20,6 @@ namespace QualeZo.Models
         Checkmark,
         Comment,
         CrossAdd,
-        FinancialInformation,
         IncomeStatement,
         Reference,
         SKIP,

@@ -98,7 +98,7 @@ namespace ObreLix.Services.Suggestions
             }
 
             ReviewSnip reviewSnip = IndexedLocationToReviewSnip(indexedLocation);
-            return new ReviewItemSuggestion(ReviewType.InternalConsistency, amount, reviewSnip, reviewStatus, null, document: currentYearDocument, orientation: ReviewOrientation.Horizontal);
+            return new ReviewItemSuggestion(ReviewType.InternalConsistency, amount, reviewSnip, reviewStatus, null, document: currentYearDocument, orientation: ReviewOrientation.None);
         }
 
         private ReviewSnip IndexedLocationToReviewSnip(IxdeLia.Index.Processor.Models.IndexedLocation indexedLocation)

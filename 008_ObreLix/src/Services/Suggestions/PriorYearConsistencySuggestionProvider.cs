@@ -53,7 +53,7 @@ namespace ObreLix.Services.Suggestions
                 curSnip.Angle = correct.PreviousYearLocation.Angle;
 
                 //suggestion for the current-year amount/number
-                var suggestion = CreateSuggestion(currentYearDocument, correct.Amount, correct.CurrentYearLocation, ReviewStatus.Accepted, ReviewOrientation.Vertical);
+                var suggestion = CreateSuggestion(currentYearDocument, correct.Amount, correct.CurrentYearLocation, ReviewStatus.Accepted, ReviewOrientation.None);
 
                 //add context snip/location for the prior-year amount/number
                 suggestion.AddContextItem(new ReviewContextItem(curSnip, correct.PyAmount, curSnip.FileName, priorYearDocument), true);
@@ -65,7 +65,7 @@ namespace ObreLix.Services.Suggestions
                 // Inside this loop Correct is always false, so the status is always Declined and
                 // the branch below never runs.
                 ReviewStatus status = incorrect.Correct ? ReviewStatus.Accepted : ReviewStatus.Declined;
-                var suggestion = CreateSuggestion(currentYearDocument, incorrect.Amount, incorrect.CurrentYearLocation, status, ReviewOrientation.Vertical);
+                var suggestion = CreateSuggestion(currentYearDocument, incorrect.Amount, incorrect.CurrentYearLocation, status, ReviewOrientation.None);
                 if (incorrect.Correct && incorrect.PreviousYearLocation != null)
                 {
                     ReviewSnip curSnip = (ReviewSnip)incorrect.PreviousYearLocation.ConvertToSnip(typeof(ReviewSnip));

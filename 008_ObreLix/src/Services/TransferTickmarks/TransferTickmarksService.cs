@@ -306,7 +306,7 @@ namespace ObreLix.Services.TransferTickmarks
             // All context items must be recreatable. A single failure drops the whole tickmark, so
             // a mark is never carried over with only part of its references.
             if (previousVersionReviewItem.ContextItems
-                .Select(ci => ci.Type == ReviewType.FinancialInformation ? TryRecreateICContextItem(ci) : TryRecreateContextItem(ci))
+                .Select(ci => ci.Type == ReviewType.InternalConsistency ? TryRecreateICContextItem(ci) : TryRecreateContextItem(ci))
                 .Any(ci => ci == null))
             {
                 return null;
@@ -613,7 +613,7 @@ namespace ObreLix.Services.TransferTickmarks
                 {
                     if (FindMatchingReviewContextItem(item, targetFinding.ContextItems) == null)
                     {
-                        var itemCreation = sourceFinding.Type == ReviewType.FinancialInformation ? TryRecreateICContextItem(item) : TryRecreateContextItem(item);
+                        var itemCreation = sourceFinding.Type == ReviewType.InternalConsistency ? TryRecreateICContextItem(item) : TryRecreateContextItem(item);
 
                         if (itemCreation != null)
                         {
@@ -654,7 +654,7 @@ namespace ObreLix.Services.TransferTickmarks
             return outOfDateReviewItem;
         }
 
-        private ReviewItem CreateReviewItem(IDocument document, IndexedLocation indexedLocation, decimal amount, ReviewType reviewType, ReviewStatus status, ReviewOrientation orientation = ReviewOrientation.Angled315Degrees)
+        private ReviewItem CreateReviewItem(IDocument document, IndexedLocation indexedLocation, decimal amount, ReviewType reviewType, ReviewStatus status, ReviewOrientation orientation = ReviewOrientation.None)
         {
             var snip = (ReviewSnip)ConvertToSnip(indexedLocation, typeof(ReviewSnip));
             var reviewItem = new ReviewItem(reviewType, amount, snip, status, null, document, null, orientation);
@@ -662,7 +662,7 @@ namespace ObreLix.Services.TransferTickmarks
             return reviewItem;
         }
 
-        private ReviewItem CreateCommentReviewItem(IDocument document, PointF point, int page, ReviewType reviewType, ReviewOrientation orientation = ReviewOrientation.Angled315Degrees)
+        private ReviewItem CreateCommentReviewItem(IDocument document, PointF point, int page, ReviewType reviewType, ReviewOrientation orientation = ReviewOrientation.None)
         {
             var snip = (ReviewSnip)Snip.CreateSnipFromRectangle(
                     typeof(ReviewSnip),
@@ -677,7 +677,7 @@ namespace ObreLix.Services.TransferTickmarks
             return reviewItem;
         }
 
-        private ReviewItemSuggestion CreateReviewItemSuggestion(IDocument document, IndexedLocation indexedLocation, decimal amount, ReviewType reviewType, ReviewStatus status, ReviewOrientation orientation = ReviewOrientation.Angled315Degrees)
+        private ReviewItemSuggestion CreateReviewItemSuggestion(IDocument document, IndexedLocation indexedLocation, decimal amount, ReviewType reviewType, ReviewStatus status, ReviewOrientation orientation = ReviewOrientation.None)
         {
             var snip = (ReviewSnip)ConvertToSnip(indexedLocation, typeof(ReviewSnip));
             var reviewItem = new ReviewItemSuggestion(reviewType, amount, snip, status, null, document, null, orientation);

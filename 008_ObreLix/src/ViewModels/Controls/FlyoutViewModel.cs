@@ -219,10 +219,10 @@ namespace ObreLix.ViewModels.Controls
             ReviewItem = _reviewItem;
             IsReferenceListVisible = ReviewItem is not null && ReviewItem.Type == ReviewType.Reference && (ReviewItem.Status != ReviewStatus.Origin || ReviewItem.OriginalSuggestion);
 
-            // Suggestions start in normal orientation whatever they held before.
+            // Suggestions start in the direction of their context items, whatever they held before.
             if (_reviewItem is ReviewItemSuggestion)
             {
-                _reviewItem.TrySetOrientation(ReviewOrientation.Normal);
+                _reviewItem.TrySetOrientation(ReviewOrientation.None);
                 Orientation = _reviewItem.Orientation;
             }
             InitializeCommentOrReviewItemTargetProperties();

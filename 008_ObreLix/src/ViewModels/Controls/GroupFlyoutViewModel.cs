@@ -240,14 +240,14 @@ namespace ObreLix.ViewModels.Controls
             IsUpdated = false;
             if (_type == ReviewType.Checkmark)
             {
-                // A checkmark that is already vertical gets no rotate button. Any type other than
+                // Checkmarks without a shared direction get no rotate button. Any type other than
                 // a checkmark also leaves the button hidden.
-                ShowRotateButton = _orientation != ReviewOrientation.Vertical;
+                ShowRotateButton = _orientation != ReviewOrientation.None;
             }
 
-            // Without the rotate button the orientation is forced to Horizontal, whatever was
+            // Without the rotate button the orientation is forced to None, whatever was
             // passed in.
-            Orientation = ShowRotateButton ? _orientation : ReviewOrientation.Horizontal;
+            Orientation = ShowRotateButton ? _orientation : ReviewOrientation.None;
 
             this.SetTickmarkStampText(_type, Orientation);
         }

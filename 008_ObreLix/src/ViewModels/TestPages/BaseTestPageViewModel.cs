@@ -1460,7 +1460,7 @@ namespace ObreLix.ViewModels.TestPages
         /// </summary>
         protected virtual bool TryGetNewOrientation(ReviewItem reviewItem, FlyoutViewModel flyoutViewModel, out ReviewOrientation newOrientation)
         {
-            newOrientation = ReviewOrientation.Upright;
+            newOrientation = ReviewOrientation.None;
             return false;
         }
 
@@ -1484,7 +1484,7 @@ namespace ObreLix.ViewModels.TestPages
 
         protected virtual bool TryGetNewOrientation(ReviewItem reviewItem, GroupFlyoutViewModel groupFlyoutViewModel, out ReviewOrientation newOrientation)
         {
-            newOrientation = ReviewOrientation.Upright;
+            newOrientation = ReviewOrientation.None;
             return false;
         }
 
@@ -1585,7 +1585,7 @@ namespace ObreLix.ViewModels.TestPages
 
         /// <summary>
         /// A direction is returned only when every item shares it. Mixed orientations fall back to
-        /// Upright.
+        /// None.
         /// </summary>
         private ReviewOrientation GetSelectedItemsOrientation()
         {
@@ -1598,7 +1598,7 @@ namespace ObreLix.ViewModels.TestPages
             else if (SelectedReviewItems.Count(finding => finding.Orientation == ReviewOrientation.Up) == SelectedReviewItems.Count())
                 return ReviewOrientation.Up;
             else
-                return ReviewOrientation.Upright;
+                return ReviewOrientation.None;
         }
 
         /// <summary>

@@ -244,11 +244,11 @@ namespace ObreLix.ViewModels.TestPages
 
         protected override bool TryGetNewOrientation(ReviewItem reviewItem, GroupFlyoutViewModel groupFlyoutViewModel, out ReviewOrientation newOrientation)
         {
-            // A Neutral group orientation never counts as a change. An orientation equal to the
+            // A group without a shared direction (None) never counts as a change. An orientation equal to the
             // item's current one is not a change either.
-            if (groupFlyoutViewModel.Orientation == ReviewOrientation.Neutral)
+            if (groupFlyoutViewModel.Orientation == ReviewOrientation.None)
             {
-                newOrientation = ReviewOrientation.Neutral;
+                newOrientation = ReviewOrientation.None;
                 return false;
             }
             else if (groupFlyoutViewModel.Orientation != reviewItem.Orientation)
@@ -258,14 +258,14 @@ namespace ObreLix.ViewModels.TestPages
             }
             else
             {
-                newOrientation = ReviewOrientation.Neutral;
+                newOrientation = ReviewOrientation.None;
                 return false;
             }
         }
 
         protected override bool TryGetNewOrientation(ReviewItem reviewItem, FlyoutViewModel flyoutViewModel, out ReviewOrientation newOrientation)
         {
-            // Unlike the group overload, Neutral here counts as a new orientation whenever it
+            // Unlike the group overload, None here counts as a new orientation whenever it
             // differs from the item's.
             if (flyoutViewModel.Orientation != reviewItem.Orientation)
             {
@@ -274,7 +274,7 @@ namespace ObreLix.ViewModels.TestPages
             }
             else
             {
-                newOrientation = ReviewOrientation.Neutral;
+                newOrientation = ReviewOrientation.None;
                 return false;
             }
         }

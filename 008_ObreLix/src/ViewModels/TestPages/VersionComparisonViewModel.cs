@@ -1008,9 +1008,9 @@ namespace ObreLix.ViewModels.TestPages
                 return ReviewOrientation.Left;
             }
 
-            if (SelectedReviewItems.Count(finding => finding.Orientation == ReviewOrientation.Angle) == SelectedReviewItems.Count())
+            if (SelectedReviewItems.Count(finding => finding.Orientation == ReviewOrientation.None) == SelectedReviewItems.Count())
             {
-                return ReviewOrientation.Angle;
+                return ReviewOrientation.None;
             }
 
             return ReviewOrientation.Down;

@@ -223,7 +223,7 @@ namespace ObreLix.Models.Drawing.Pages.MA
             reviewItem.ContextItemChanged = true;
 
             var status = UpdateStatus(reviewItem, total);
-            var orientation = reviewItem.TrySetOrientation(ReviewOrientation.Normal);
+            var orientation = reviewItem.TrySetOrientation(ReviewOrientation.None);
 
             // The drawable is recreated only when status or orientation actually changed, to avoid
             // needless remove and add.
