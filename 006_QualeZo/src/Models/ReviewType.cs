@@ -17,7 +17,6 @@ namespace QualeZo.Models
         PreviousYearConsistency,
         BalanceSheet,
         CashFlowStatement,
-        Checkmark,
         Comment,
         CrossAdd,
         IncomeStatement,

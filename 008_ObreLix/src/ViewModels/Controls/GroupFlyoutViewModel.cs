@@ -164,7 +164,7 @@ namespace ObreLix.ViewModels.Controls
                         // The orientation changes first so the stamp texts that follow are looked
                         // up for the new orientation.
                         Orientation = Orientation.RotateCounterClockwise();
-                        SetTickmarkStampText(ReviewType.Checkmark, Orientation);
+                        SetTickmarkStampText(ReviewType.MathematicalAccuracy, Orientation);
                         // These branches swap the texts: an incorrect selection gets the accepted
                         // text and a correct one gets the declined text. With neither selected,
                         // StampText keeps its previous value.
@@ -238,10 +238,10 @@ namespace ObreLix.ViewModels.Controls
 
             // Reset so the initial status alone does not count as a user change.
             IsUpdated = false;
-            if (_type == ReviewType.Checkmark)
+            if (_type == ReviewType.MathematicalAccuracy)
             {
-                // Checkmarks without a shared direction get no rotate button. Any type other than
-                // a checkmark also leaves the button hidden.
+                // MA marks without a shared direction get no rotate button. Any type other than
+                // MA also leaves the button hidden.
                 ShowRotateButton = _orientation != ReviewOrientation.None;
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using QualeZo.Models;
 using QualeZo.Utils;
 using ObreLix.Interfaces;
@@ -181,10 +182,10 @@ namespace ObreLix.ViewModels.Controls
             this.ExpectedAmount = 0;
             this.Deviation = this.ReviewItem.Deviation;
 
-            if (this.ReviewItem.Type == ReviewType.Checkmark)
+            if (this.ReviewItem.Type == ReviewType.MathematicalAccuracy)
             {
                 // Expected amount is the shown amount minus its deviation, e.g. Amount 1050 and
-                // Deviation 50 give 1000. Items that are not checkmarks keep 0.
+                // Deviation 50 give 1000. Items that are not MA items keep 0.
                 ExpectedAmount = ReviewItem.Amount - Deviation;
             }
 
@@ -192,12 +193,11 @@ namespace ObreLix.ViewModels.Controls
 
             // The default comment is rebuilt for findings only, when it is longer than 40
             // characters, to shorten the amount inside it.
-            if (!IsSuggestion && Description != null && Description.Length > 40 && ReviewItem.StringIsDefaultComment(Description) && this.ReviewItem.Type == ReviewType.Checkmark) // As a user can skip inserting a comment manually
+            if (!IsSuggestion && Description != null && Description.Length > 40 && ReviewItem.StringIsDefaultComment(Description) && this.ReviewItem.Type == ReviewType.MathematicalAccuracy) // As a user can skip inserting a comment manually
             {
 
-                // The formatted amount is cut to its first 5 characters plus "...". This throws if
-                // the formatted string is shorter than 5 characters.
-                this.Description = string.Format(Properties.Resources.MA_DefaultComment, StringUtils.FormatDecimalForUI(this.ReviewItem.Amount).Substring(0, 5) + "...", StringUtils.FormatDecimalForUI(this.ReviewItem.Deviation));
+                // The formatted amount is cut to at most its first 5 characters plus "...".
+                this.Description = string.Format(Properties.Resources.MA_DefaultComment, string.Concat(StringUtils.FormatDecimalForUI(this.ReviewItem.Amount).Take(5)) + "...", StringUtils.FormatDecimalForUI(this.ReviewItem.Deviation));
             }
         }
 
@@ -235,7 +235,7 @@ namespace ObreLix.ViewModels.Controls
 
         private string GetResolvedDescription(ReviewType type)
         {
-            if (type == ReviewType.Checkmark)
+            if (type == ReviewType.MathematicalAccuracy)
             {
                 return Properties.Resources.MA_ResolvedComment;
             }
