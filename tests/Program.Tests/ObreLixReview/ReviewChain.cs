@@ -1,38 +1,25 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Options;
-using Microsoft.FeatureManagement;
-using ObreLix.Builders;
 using ObreLix.Interfaces;
 using ObreLix.Models;
 using ObreLix.Models.DataStorage;
 using ObreLix.Services;
 using ObreLix.Services.DocumentProcessing;
 using ObreLix.Services.Logging;
-using ObreLix.Services.Projects;
-using ObreLix.Services.TransferTickmarks;
-using QualeZo.FinancialStatements.Context.Analyzers.InternalConsistency;
-using QualeZo.FinancialStatements.Context.Detectors.Notes;
-using QualeZo.FinancialStatements.Context.Detectors.Year;
-using QualeZo.Metrics;
-using QualeZo.Models;
-using QualeZo.Models.Settings;
-using QualeZo.Services;
+using ObreLix.Services.OCR;
 using QualeZo.Services.Api;
-using QualeZo.Services.Columns;
-using ContextGraphBuilder = QualeZo.FinancialStatements.Context.ContextGraphBuilder;
+using Program.Tests.ObreLixStart;
 using Program.Tests.QualeZoTests;
+using PRIBEVIOMetricLogger = ObreLix.Metrics.PRIBEVIOMetricLogger;
 
 namespace Program.Tests.ObreLixReview
 {
     /// <summary>
-    /// 008's project chain below ProjectService wired as AppHostProvider registers it (appsettings.json of
-    /// 008), on a temp storage root. ProjectService, VersionBuilderService, PdfPasswordService and OcrService
+    /// 008's project chain below ProjectService, on the services <see cref="StartChain"/> builds as
+    /// AppHostProvider registers them. ProjectService, VersionBuilderService, PdfPasswordService and OcrService
     /// hold an IWindowService, whose methods are constrained to WPF's Window, so they load only on Windows;
     /// the chain stands here as they call it. Metrics go to the given API service.
     /// </summary>
@@ -45,69 +32,22 @@ namespace Program.Tests.ObreLixReview
             }
         }
 
-        /// <summary>No password is stored for the plain statements here (PdfPasswordService needs WPF).</summary>
-        private sealed class NoPasswords : IPdfPasswordService
+        internal readonly StartChain Start;
+        internal readonly ILogger Logger = NoLogger.Instance;
+        internal readonly ITickmarkStampService Stamps = new TickmarkStampService(new ResourceService(), NoLogger.Instance);
+
+        internal ReviewChain(IMetricApiService metricApi = null, IOcrProvider ocr = null, CancellationToken metricsToken = default)
         {
-            public void CheckPasswordRequired(System.Collections.Generic.IEnumerable<string> documentPaths, CancellationTokenSource cancellationTokenSource)
-            {
-            }
-
-            public string GetPassword(string documentPath) => string.Empty;
-
-            public void RemoveAllPasswords()
-            {
-            }
-
-            public void SavePassword(string documentPath, string password)
-            {
-            }
+            Start = new StartChain(ocr: ocr, metricApi: metricApi, metricsToken: metricsToken);
         }
 
-        internal readonly string Root = Directory.CreateTempSubdirectory("obrelix-review-").FullName;
-        internal readonly ILogger Logger = new NoLog();
-        internal readonly IConfigurationRoot Configuration = new ConfigurationBuilder().AddJsonFile(AppSettings()).Build();
-        internal readonly IFeatureManager Features;
-        internal readonly FileStorageSettings StorageSettings = new FileStorageSettings(null, false);
-        internal readonly PribevioDataStorage DataStorage;
-        internal readonly DocumentStorage Documents;
-        internal readonly DocumentProcessingService Processing;
-        internal readonly VersionServiceFactory Versions;
-        internal readonly ITickmarkStampService Stamps;
-        internal readonly IMetricAggregator Metrics;
-        internal readonly global::ObreLix.Metrics.PRIBEVIOMetricLogger MetricLogger;
+        internal string Root => Start.Root.Root;
 
-        internal ReviewChain(IMetricApiService metricApi = null, global::ObreLix.Services.OCR.IOcrProvider ocr = null, CancellationToken metricsToken = default)
-        {
-            Features = new ServiceCollection().AddSingleton<IConfiguration>(Configuration).AddFeatureManagement().Services.BuildServiceProvider().GetRequiredService<IFeatureManager>();
-            StorageSettings.SetRootPath(Root, true);
-            DataStorage = new PribevioDataStorage(new PribevioXmlFileStorage(StorageSettings), new BinaryDataStorage(StorageSettings));
-            var hashes = new Md5FileHashProvider();
-            Documents = new DocumentStorage(DataStorage, hashes, new PdfCompressor(), Options(new StorageSettings()), Logger, new NoPasswords());
-            var tables = new TableAnalysisService(new ColumnAnalysisService());
-            Processing = new DocumentProcessingService(Documents, new IndexBuilder(tables, Logger, Features), Logger, ocr);
-            Metrics = new MetricAggregator(metricApi, metricsToken);
-            MetricLogger = new global::ObreLix.Metrics.PRIBEVIOMetricLogger(Metrics);
-            Versions = new VersionServiceFactory(Logger, DataStorage, Section<MathematicalAccuracySettings>("MathematicalAccuracySettings"), Section<NoteDetectionSettings>("NoteDetectionSettings"),
-                Section<YearDetectionSettings>("YearDetectionSettings"), new ContextGraphBuilder(new NoteDetectorContext(), new YearDetector(), tables), new InternalConsistencyContextAnalyzerProvider(),
-                new TransferTickmarksService(Section<YearDetectionSettings>("YearDetectionSettings"), Logger), MetricLogger);
-            Stamps = new TickmarkStampService(new ResourceService(), Logger);
-        }
+        internal IConfigurationRoot Configuration => Start.Configuration;
 
-        /// <summary>008's appsettings.json, found from the test output upwards.</summary>
-        private static string AppSettings()
-        {
-            var folder = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(folder.FullName, "008_ObreLix/src/appsettings.json")))
-            {
-                folder = folder.Parent;
-            }
+        internal DocumentProcessingService Processing => Start.Processing;
 
-            return Path.Combine(folder.FullName, "008_ObreLix/src/appsettings.json");
-        }
-
-        private static IOptions<T> Options<T>(T value) where T : class => Microsoft.Extensions.Options.Options.Create(value);
-
-        private IOptions<T> Section<T>(string name) where T : class, new() => Options(Configuration.GetSection(name).Get<T>() ?? new T());
+        internal PRIBEVIOMetricLogger MetricLogger => Start.MetricLogger;
 
         /// <summary>
         /// New project, as ProjectService.CreateProject/InitProject and VersionBuilderService do: the project
@@ -127,25 +67,9 @@ namespace Program.Tests.ObreLixReview
         internal async Task<IVersionService> InitProjectAsync(string name)
         {
             ProjectId = Guid.NewGuid().ToString();
-            Documents.SelectProject(ProjectId);
-            await DataStorage.CreateProjectAsync(new ProjectMetadata { Id = ProjectId, Name = name, Created = DateTime.Now, Updated = DateTime.Now }, new DocumentsMetadataCollection { ProjectId = ProjectId });
-            return Versions.CreateVersionService(ProjectId);
-        }
-
-        /// <summary>ProjectService's save of the active version (autosave and close), then its reopening.</summary>
-        internal async Task<IVersionService> SaveAndReopenAsync(IVersionService versionService)
-        {
-            foreach (var version in versionService.GetAllVersions())
-            {
-                await DataStorage.SaveVersionAsync(ProjectId, version.ToVersion());
-                await DataStorage.UpdateProjectMetadata(ProjectId, version.CreatedAt.ToString("yyyyMMddTHHmmss"), true);
-            }
-
-            var metadata = (await DataStorage.GetProjectsMetadataAsync()).Single(p => p.Id == ProjectId);
-            var reopened = Versions.CreateVersionService(ProjectId);
-            await reopened.AddExistingVersions(metadata.VersionFileNames);
-            await VersionsSavedAsync();
-            return reopened;
+            Start.Documents.SelectProject(ProjectId);
+            await Start.Root.Storage.CreateProjectAsync(new ProjectMetadata { Id = ProjectId, Name = name, Created = DateTime.Now, Updated = DateTime.Now }, new DocumentsMetadataCollection { ProjectId = ProjectId });
+            return Start.Versions.CreateVersionService(ProjectId);
         }
 
         /// <summary>
@@ -154,7 +78,7 @@ namespace Program.Tests.ObreLixReview
         /// </summary>
         private async Task VersionsSavedAsync()
         {
-            string folder = DataStorage.GetPathToProject(ProjectId);
+            string folder = Start.Root.Storage.GetPathToProject(ProjectId);
             for (int i = 0; i < 600 && (Directory.GetFiles(folder, "Version_*.xml").Length == 0 || Directory.GetFiles(folder, "*.temp").Length > 0); i++)
             {
                 await Task.Delay(50);
@@ -185,20 +109,6 @@ namespace Program.Tests.ObreLixReview
             });
         }
 
-        public void Dispose()
-        {
-            // Index files may still be written by the version service's background save.
-            for (int attempt = 0; Directory.Exists(Root); attempt++)
-            {
-                try
-                {
-                    Directory.Delete(Root, true);
-                }
-                catch (IOException) when (attempt < 20)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-        }
+        public void Dispose() => Start.Dispose();
     }
 }

@@ -2,16 +2,17 @@ using Program.Tests.QualeZoTests;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
+using Microsoft.FeatureManagement;
 using ObreLix.Builders;
 using ObreLix.Services;
 using ObreLix.Services.DocumentProcessing;
 using ObreLix.Services.Logging;
+using ObreLix.Services.OCR;
 using ObreLix.Services.Projects;
 using ObreLix.Services.TransferTickmarks;
 using Program.Tests.DataStorage;
@@ -22,6 +23,7 @@ using QualeZo.Metrics;
 using QualeZo.Models;
 using QualeZo.Models.Settings;
 using QualeZo.Services;
+using QualeZo.Services.Api;
 using QualeZo.Services.Columns;
 using QualeZo.Services.IsolatedStorage;
 using PRIBEVIOMetricLogger = ObreLix.Metrics.PRIBEVIOMetricLogger;
@@ -36,6 +38,7 @@ namespace Program.Tests.ObreLixStart
     /// switches the index and context graph builders together). The window service and the views
     /// need WPF, so the steps ProjectService and VersionBuilderService take are called in the same
     /// order by the tests; the password window's answer comes from <see cref="TypedPasswords"/>.
+    /// OcrProvider and the metrics API are handed in where a test reaches the stand-in server.
     /// </summary>
     internal sealed class StartChain : IDisposable
     {
@@ -45,25 +48,22 @@ namespace Program.Tests.ObreLixStart
         internal readonly DocumentStorage Documents;
         internal readonly DocumentProcessingService Processing;
         internal readonly VersionServiceFactory Versions;
+        internal readonly PRIBEVIOMetricLogger MetricLogger;
 
-        internal StartChain(bool newIndexBuilder = false)
+        internal StartChain(bool newIndexBuilder = false, IOcrProvider ocr = null, IMetricApiService metricApi = null, CancellationToken metricsToken = default)
         {
-            // services.AddFeatureManagement() as AppHostProvider calls it; the tests do not compile against the package.
-            var services = new ServiceCollection().AddSingleton<IConfiguration>(Configuration);
-            Type featureManager = typeof(IndexBuilder).GetConstructors()[0].GetParameters()[2].ParameterType;
-            featureManager.Assembly.GetTypes().Select(t => t.GetMethod("AddFeatureManagement", new[] { typeof(IServiceCollection) })).First(m => m != null).Invoke(null, new object[] { services });
-            object features = services.BuildServiceProvider().GetRequiredService(featureManager);
+            var features = new ServiceCollection().AddSingleton<IConfiguration>(Configuration).AddFeatureManagement().Services.BuildServiceProvider().GetRequiredService<IFeatureManager>();
             var tables = new TableAnalysisService(new ColumnAnalysisService());
             Documents = new DocumentStorage(Root.Storage, new Md5FileHashProvider(), new PdfCompressor(), Bind<StorageSettings>(), NoLogger.Instance, Passwords);
-            Processing = new DocumentProcessingService(Documents, (IIndexBuilder)Activator.CreateInstance(newIndexBuilder ? typeof(IndexAndTableBuilder) : typeof(IndexBuilder), tables, NoLogger.Instance, features), NoLogger.Instance, null);
+            Processing = new DocumentProcessingService(Documents, newIndexBuilder ? new IndexAndTableBuilder(tables, NoLogger.Instance, features) : new IndexBuilder(tables, NoLogger.Instance, features), NoLogger.Instance, ocr);
             var years = Bind<YearDetectionSettings>();
             IContextGraphBuilder graphs = newIndexBuilder
                 ? new ContextGraphBuilder(new NoteDetectorContext(), new YearDetector(), NoLogger.Instance)
                 : new FinancialStatementsContextGraphBuilder(new NoteDetectorContext(), new YearDetector(), tables);
-            // MainWindowViewModel turns metrics off while the licence is refused.
-            var metrics = new PRIBEVIOMetricLogger(new MetricAggregator(null, CancellationToken.None)) { Disabled = true };
+            // MainWindowViewModel turns metrics off while the licence is refused, which it is without a metrics API.
+            MetricLogger = new PRIBEVIOMetricLogger(new MetricAggregator(metricApi, metricsToken)) { Disabled = metricApi == null };
             Versions = new VersionServiceFactory(NoLogger.Instance, Root.Storage, Bind<MathematicalAccuracySettings>(), Bind<NoteDetectionSettings>(), years,
-                graphs, new InternalConsistencyContextAnalyzerProvider(), new TransferTickmarksService(years, NoLogger.Instance), metrics);
+                graphs, new InternalConsistencyContextAnalyzerProvider(), new TransferTickmarksService(years, NoLogger.Instance), MetricLogger);
         }
 
         internal IOptions<T> Bind<T>() where T : class, new() => Options.Create(Configuration.GetSection(typeof(T).Name).Get<T>() ?? new T());

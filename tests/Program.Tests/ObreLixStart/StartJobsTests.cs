@@ -29,8 +29,9 @@ using PdfException = BitMiracle.Docotic.Pdf.PdfException;
 namespace Program.Tests.ObreLixStart
 {
     /// <summary>
-    /// ObreLix jobs 1-5 from the start of the program: the licence check behind which everything
-    /// begins, sign-in, a project made from a PDF, its second version, and the project list.
+    /// ObreLix jobs 1-4 from the start of the program: the licence check behind which everything
+    /// begins, sign-in, a project made from a PDF and its second version. The project list's view
+    /// models and ProjectService need WPF; the 016 services below them are tested in DataStorage.
     /// </summary>
     public class StartJobsTests : IClassFixture<StandInServer>
     {
@@ -164,9 +165,11 @@ namespace Program.Tests.ObreLixStart
             using var chain = new StartChain();
             var (id, versions) = await NewProjectAsync(chain, "Audit 2023");
             PRIBEVIOVersion first = await NewVersionAsync(chain, versions, BalanceSheetPdf("Draft.pdf"));
-            // Accepting a suggestion on the review page (StatementPageService.ApplySuggestion).
+            // Accepting a suggestion on the review page, which opens the version (StatementPageService.ApplySuggestion): autosave is due.
+            versions.SwitchVersion(first);
             ReviewItemSuggestion total = first.MathematicalAccuracyReviewItemSuggestions.First(s => s.Amount == 500m);
             first.AddReviewItem(new ReviewItem(total, first.CurrentYearDocument, first.CurrentYearDocument, null) { Status = total.Status, Text = total.Text });
+            Assert.True(versions.ActiveVersionNeedsSaving);
             // Versions are stored under the second they were made.
             await Task.Delay(1100);
 
@@ -174,44 +177,13 @@ namespace Program.Tests.ObreLixStart
 
             Assert.Equal(new[] { first, second }, versions.GetAllVersions());
             Assert.Equal(500m, Assert.Single(second.MathematicalAccuracyReviewItems).Amount);
-            versions.SwitchVersion(first);
-            Assert.Same(first, versions.GetActiveVersion());
+            versions.SwitchVersion(second);
+            Assert.Same(second, versions.GetActiveVersion());
 
             IVersionService reopened = await ReopenAsync(chain, id, 2);
             Assert.Equal(500m, Assert.Single(reopened.GetLatestVersion().MathematicalAccuracyReviewItems).Amount);
             reopened.RemoveVersion(reopened.GetLatestVersion());
             await SavedAsync(chain, id, 1);
-        }
-
-        [Fact]
-        public async Task ProjectList_ExportImportRenameDelete()
-        {
-            using var chain = new StartChain();
-            var (id, versions) = await NewProjectAsync(chain, "Audit 2023");
-            await NewVersionAsync(chain, versions, BalanceSheetPdf("Statements.pdf"));
-            await SavedAsync(chain, id, 1);
-            string package = Path.Combine(chain.Root.Root, "Audit 2023.dsfss");
-
-            // ProjectListViewModel.ExportProject, then StartPageViewModel.ImportProject into another root.
-            Assert.True(chain.Root.Zip.ExportToZip(chain.Root.Storage.GetPathToProject(id), package));
-            using var other = new StartChain();
-            string extracted = other.Root.Zip.ImportFromZip(package, "Audit 2023");
-            ProjectMetadata metadata = other.Root.Storage.CheckMetadataFilesAndGetProjectMetadata(extracted);
-            DocumentsMetadataCollection documents = await other.Root.Storage.GetDocumentMetadataByPathAsync(extracted);
-            string folder = await other.Root.Zip.RenameFolder(extracted, metadata.Id, false, false);
-            metadata.ThumbnailPath = Path.Combine(folder, $"{metadata.Id}.bmp");
-            documents.DocumentsMetadata.ForEach(d => d.DocumentPath = Path.Combine(folder, Path.GetFileName(d.DocumentPath)));
-            await other.Root.Storage.SaveDocumentMetadataAsync(documents);
-            await other.Root.Storage.WriteProjectMetadata(metadata);
-            other.Documents.SelectProject(id);
-            Assert.Single((await ReopenAsync(other, id, 1)).GetAllVersions());
-
-            // RenameProject, then RemoveProject.
-            await other.Root.Storage.RenameProjectAsync(id, "Audit 2023 final");
-            Assert.Equal("Audit 2023 final", Assert.Single(await other.Root.Storage.GetProjectsMetadataAsync()).Name);
-            await other.Root.Storage.RemoveProjectAsync(id);
-            other.Documents.RemoveCurrentProject();
-            Assert.Empty(await other.Root.Storage.GetProjectsMetadataAsync());
         }
 
         [Fact]

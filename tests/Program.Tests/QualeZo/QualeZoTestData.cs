@@ -52,15 +52,6 @@ namespace Program.Tests.QualeZoTests
             File.WriteAllBytes(path, content);
             return path;
         }
-
-        /// <summary>
-        /// An unsigned JWT ("alg": "none") with the given JSON payload.
-        /// </summary>
-        internal static string Token(string payloadJson)
-        {
-            static string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            return Part("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Part(payloadJson) + ".";
-        }
     }
 
     /// <summary>Isolated storage in memory, for the services that keep tokens and settings there.</summary>

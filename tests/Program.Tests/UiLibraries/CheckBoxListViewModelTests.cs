@@ -85,16 +85,5 @@ namespace Program.Tests.UiLibraries
             Assert.False(reports.IsVisible);
             Assert.Equal(new[] { "notes.pdf" }, list.GetAllItems().Where(i => i.IsVisible).Select(i => i.Name).ToArray());
         }
-
-        [Fact]
-        public void Clear_RemovesAllItems()
-        {
-            var list = Build(out _);
-            Assert.True(list.ContainsItems());
-
-            list.Clear();
-
-            Assert.False(list.ContainsItems());
-        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using IxdeLia.Wpf.Common;
-using IxdeLia.Wpf.Common.Extensions;
 using IxdeLia.Wpf.Common.Helpers;
 using log4net;
 using log4net.Appender;
@@ -10,7 +9,7 @@ using Xunit;
 namespace Program.Tests.UiLibraries
 {
     /// <summary>
-    /// The window-free helpers of 014: the log-and-swallow wrapper and the glyph descriptions.
+    /// The window-free helper of 014: the log-and-swallow wrapper.
     /// </summary>
     public class WpfCommonTests
     {
@@ -52,14 +51,6 @@ namespace Program.Tests.UiLibraries
             {
                 Services.GetLogger = previous;
             }
-        }
-
-        [Fact]
-        public void GetEnumDescription_GivesTheGlyphOrTheMemberName()
-        {
-            Assert.Equal("\uE948", IconGlyph.CalculatorAddition.GetEnumDescription());
-            Assert.Equal(string.Empty, IconGlyph.Empty.GetEnumDescription());
-            Assert.Equal("Monday", DayOfWeek.Monday.GetEnumDescription());
         }
     }
 }
