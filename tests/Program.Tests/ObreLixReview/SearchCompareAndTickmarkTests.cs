@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using IxdeLia.Index.Processor.Search;
 using Microsoft.Extensions.Configuration;
 using ObreLix.Services;
 using ObreLix.Services.DocumentComparison;
+using ObreLix.ViewModels.Dialog;
 using QualeZo.Models;
 using QualeZo.Models.Settings;
 using QualeZo.Services;
@@ -57,19 +59,26 @@ namespace Program.Tests.ObreLixReview
         }
 
         [Fact]
-        public void CustomTickmark_IsSavedToTheCsvReadBackAndDeleted()
+        public void CustomTickmark_SavedAsCorrectInTheDialog_ComesBackAsCorrectAfterARestart_AndIsDeleted()
         {
-            var stamp = new TickmarkStampInfo { Name = "Agreed " + Guid.NewGuid().ToString("N")[..8], Text = "AG", Status = ReviewStatus.Accepted };
-            var service = new TickmarkStampService(new ResourceService(), new ReviewChain.NoLog());
+            var name = "Agreed " + Guid.NewGuid().ToString("N")[..8];
+            var item = new ReviewItem(ReviewType.MathematicalAccuracy, 10m, null, ReviewStatus.None, null, null);
+            var dialog = new NewCustomTickmarkDialogViewModel(new TickmarkStampService(new ResourceService(), new ReviewChain.NoLog()), item) { Name = name, Text = "AG" };
 
-            service.SaveNewCustomStamp(stamp);
-            Assert.True(service.CustomStampExists(ReviewStatus.Accepted, "AG"));
+            // RadioButtonCorrect's command, then the two steps of OK before it closes the window (OK is a
+            // RelayCommand<Window>, which loads WPF).
+            dialog.StatusChanged.Execute(ReviewStatus.Accepted);
+            Assert.True((bool)Step(dialog, "IsValid"), dialog.StatusErrorText);
+            Step(dialog, "Save");
 
             var restarted = new TickmarkStampService(new ResourceService(), new ReviewChain.NoLog());
-            var read = Assert.Single(restarted.GetCustomStampsByType(ReviewType.MathematicalAccuracy), s => s.Name == stamp.Name);
+            var read = Assert.Single(restarted.GetCustomStampsByType(ReviewType.MathematicalAccuracy), s => s.Name == name);
             Assert.Equal(("AG", ReviewStatus.Accepted, System.Drawing.Color.FromArgb(0, 0, 255).ToArgb()), (read.Text, read.Status, read.Color.ToArgb()));
             restarted.DeleteCustomStamp(read);
-            Assert.DoesNotContain(new TickmarkStampService(new ResourceService(), new ReviewChain.NoLog()).GetCustomStampsByType(ReviewType.MathematicalAccuracy), s => s.Name == stamp.Name);
+            Assert.DoesNotContain(new TickmarkStampService(new ResourceService(), new ReviewChain.NoLog()).GetCustomStampsByType(ReviewType.MathematicalAccuracy), s => s.Name == name);
         }
+
+        private static object Step(NewCustomTickmarkDialogViewModel dialog, string step) =>
+            typeof(NewCustomTickmarkDialogViewModel).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, null);
     }
 }
