@@ -39,7 +39,12 @@ namespace CylaNix.UI.Example
                 Show(new EditRetentionDialog(viewModel));
                 alertManager.ShowAlert("Retention changed: " + viewModel.Confirmed, AlertType.AlertWithTimer, null);
             });
-            AddButton("Specify retention for an import", () => Show(new SpecifyRetentionDialog(new SpecifyRetentionDialogViewModel(host.Documents.Count))));
+            AddButton("Specify retention for an import", () =>
+            {
+                var viewModel = new SpecifyRetentionDialogViewModel(host.Documents.Count);
+                Show(new SpecifyRetentionDialog(viewModel));
+                alertManager.ShowAlert("Retention chosen: " + (viewModel.Confirmed ? viewModel.SelectedRetentionType.ToString() : "none"), AlertType.AlertWithTimer, null);
+            });
             AddButton("Manage temporary documents", () =>
             {
                 var viewModel = new ManageTemporaryDocumentsDialogViewModel(host, LogManager.GetLogger(typeof(ExampleWindow)));
