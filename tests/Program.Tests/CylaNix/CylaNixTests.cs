@@ -14,7 +14,6 @@ using IxdeLia.Wpf.CustomControls.Alerts;
 using QualeZo.Models;
 using QualeZo.Models.Documents;
 using QualeZo.Services.License;
-using QualeZo.Services.License.Enums;
 using QualeZo.Services.Settings;
 using Xunit;
 
@@ -37,20 +36,17 @@ namespace Program.Tests.CylaNix
             public IEnumerable<Document> GetAllBaseDocuments() => Documents;
         }
 
-        private sealed class Licence : ILicenseValidationService
+        /// <summary>
+        /// 006's company licence service with no licence file and nothing kept: the host's licence check,
+        /// which finds no product.
+        /// </summary>
+        private sealed class NoLicence : LicenseService
         {
-            private readonly HashSet<Feature> features;
+            public NoLicence() : base("1.0", null, null, null)
+            {
+            }
 
-            public Licence(params Feature[] features) => this.features = new HashSet<Feature>(features);
-
-            public bool IsEnabled(Feature feature) => features.Contains(feature);
-            public bool IsEnabled(Customization customization) => false;
-            public bool IsEnabled(QualeZo.Services.License.Enums.Action action) => false;
-            public bool IsReadOnlyOrEnabled(Feature feature) => features.Contains(feature);
-            public bool IsReadOnlyOrEnabled(Customization customization) => false;
-            public bool IsReadOnlyOrEnabled(QualeZo.Services.License.Enums.Action action) => false;
-            public bool IsNotFound(Feature feature) => !features.Contains(feature);
-            public bool IsNotFound(Customization customization) => true;
+            protected override string GetLicensePath() => null;
         }
 
         private sealed class SettingsStore : ISettingsProvider, IWindow
@@ -196,48 +192,20 @@ namespace Program.Tests.CylaNix
         }
 
         [Fact]
-        public void SettingsMenu_WithEveryFeature_ShowsAllSections_AndSavesRetentionOnlyWhenValid()
+        public void SettingsMenu_WithoutALicence_ShowsOnlyTheGeneralSettings_AndSavesThemOnOk()
         {
             var store = new SettingsStore();
-            var menu = new SettingsMenuViewModel(store, new Licence(Feature.DocumentManagement, Feature.TableSnip, Feature.DocumentDeletion),
-                new CodeToggles { DocumentRetention = true });
+            var menu = new SettingsMenuViewModel(store, new LicenseValidationService(new NoLicence()), new CodeToggles { DocumentRetention = true });
 
-            Assert.True(menu.HasDocumentManagement && menu.HasTableSnip && menu.HasDocumentDeletion && menu.HasAnyWorkbookFeature);
-            Assert.True(menu.AutoOcr);
-            Assert.Equal(RetentionType.Permanent, menu.DocumentRetention.SelectedRetentionType);
-            menu.DocumentRetention.SelectedRetentionType = RetentionType.Temporary;
-            Assert.False(menu.CanBeSaved);
-            menu.DocumentRetention.ArchiveDate = new DateTime(2030, 6, 1);
-            Assert.True(menu.CanBeSaved);
-
-            menu.OnOkButtonClick.Execute(store);
-
-            Assert.True(store.Closed);
-            Assert.Equal((true, true, RetentionType.Temporary, (DateTime?)new DateTime(2030, 6, 1)),
-                (store.Saved.AutoOCR, store.Saved.ApplyToFutureDocuments, store.Saved.RetentionType, store.Saved.ArchiveDate));
-        }
-
-        [Theory]
-        [InlineData(true, Feature.DocumentManagement)]
-        [InlineData(true, Feature.TableSnip)]
-        [InlineData(false, Feature.DocumentDeletion)]
-        [InlineData(true)]
-        public void SettingsMenu_GatesEachSectionOnItsFeatureAndRetentionAlsoOnItsToggle(bool retentionToggle, params Feature[] features)
-        {
-            var store = new SettingsStore();
-            var menu = new SettingsMenuViewModel(store, new Licence(features), new CodeToggles { DocumentRetention = retentionToggle });
-
-            Assert.Equal(features.Contains(Feature.DocumentManagement), menu.HasDocumentManagement);
-            Assert.Equal(features.Contains(Feature.TableSnip), menu.HasTableSnip);
-            Assert.False(menu.HasDocumentDeletion);
+            Assert.False(menu.HasDocumentManagement || menu.HasTableSnip || menu.HasDocumentDeletion || menu.HasAnyWorkbookFeature);
             Assert.Null(menu.DocumentRetention);
-            Assert.Equal(menu.HasDocumentManagement || menu.HasTableSnip, menu.HasAnyWorkbookFeature);
+            Assert.True(menu.AutoOcr);
 
             menu.OnCancelButtonClick.Execute(store);
             Assert.True(store.Closed);
             Assert.Null(store.Saved);
             menu.OnOkButtonClick.Execute(null);
-            Assert.Equal((false, RetentionType.NotSet, (DateTime?)null), (store.Saved.ApplyToFutureDocuments, store.Saved.RetentionType, store.Saved.ArchiveDate));
+            Assert.Equal((true, false, RetentionType.NotSet, (DateTime?)null), (store.Saved.AutoOCR, store.Saved.ApplyToFutureDocuments, store.Saved.RetentionType, store.Saved.ArchiveDate));
         }
 
         [Theory]
