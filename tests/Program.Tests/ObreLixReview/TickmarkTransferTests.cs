@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -60,8 +59,7 @@ namespace Program.Tests.ObreLixReview
         /// </summary>
         private static async Task<PRIBEVIOVersion> CreateVersionAsync(ReviewChain chain, IVersionService versions)
         {
-            string path = Path.Combine(Directory.CreateTempSubdirectory("obrelix-in-").FullName, "Statement.pdf");
-            File.WriteAllBytes(path, Statement());
+            string path = QualeZoTests.QualeZoTestData.WriteTemp(Statement(), "Statement.pdf");
             var document = await chain.Processing.GetOrCreateDocument(new VersionDocument { Path = path, Name = "Statement.pdf" }, false, CancellationToken.None);
             if (!document.IsIndexed)
             {
