@@ -1103,7 +1103,7 @@ namespace ObreLix.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} does not add up, difference {1}.
+        ///   Looks up a localized string similar to Manually added calculation.
         /// </summary>
         public static string MA_DefaultComment {
             get {

@@ -58,7 +58,7 @@ namespace Program.Tests.ObreLixReview
             var versionService = await InitProjectAsync(name);
             var document = await AddDocumentAsync(statement, name + ".pdf");
             await versionService.TryCreateVersionAsync(document, CancellationToken.None, true, null);
-            await VersionsSavedAsync();
+            await Start.VersionsSavedAsync(ProjectId, 1);
             return versionService;
         }
 
@@ -70,19 +70,6 @@ namespace Program.Tests.ObreLixReview
             Start.Documents.SelectProject(ProjectId);
             await Start.Root.Storage.CreateProjectAsync(new ProjectMetadata { Id = ProjectId, Name = name, Created = DateTime.Now, Updated = DateTime.Now }, new DocumentsMetadataCollection { ProjectId = ProjectId });
             return Start.Versions.CreateVersionService(ProjectId);
-        }
-
-        /// <summary>
-        /// VersionService.AddVersion (async void, on creating and on opening a version) writes the version
-        /// file in the background, starting with its .temp file before it returns.
-        /// </summary>
-        private async Task VersionsSavedAsync()
-        {
-            string folder = Start.Root.Storage.GetPathToProject(ProjectId);
-            for (int i = 0; i < 600 && (Directory.GetFiles(folder, "Version_*.xml").Length == 0 || Directory.GetFiles(folder, "*.temp").Length > 0); i++)
-            {
-                await Task.Delay(50);
-            }
         }
 
         internal async Task<IPribevioDocument> AddDocumentAsync(byte[] statement, string fileName, bool runOcr = false)

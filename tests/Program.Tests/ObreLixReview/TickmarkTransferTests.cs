@@ -55,7 +55,7 @@ namespace Program.Tests.ObreLixReview
 
         /// <summary>
         /// VersionBuilderService.CreateVersion: the statement imported (its stored copy when the project
-        /// already holds it) and indexed when it has no index yet, then the version made inactive.
+        /// already holds it) and indexed when it has no index yet, then the version made inactive and saved.
         /// </summary>
         private static async Task<PRIBEVIOVersion> CreateVersionAsync(ReviewChain chain, IVersionService versions)
         {
@@ -66,7 +66,16 @@ namespace Program.Tests.ObreLixReview
                 await chain.Processing.ProcessDocuments(new[] { document }, false, CancellationToken.None);
             }
 
-            return await versions.TryCreateVersionAsync(document, CancellationToken.None, false, null);
+            if (versions.GetVersionCount() > 0)
+            {
+                // Versions are stored under the second they were made.
+                await Task.Delay(1100);
+            }
+
+            var version = await versions.TryCreateVersionAsync(document, CancellationToken.None, false, null);
+            // AddVersion saves in the background (async void); the next version saves this one again.
+            await chain.Start.VersionsSavedAsync(chain.ProjectId, versions.GetVersionCount());
+            return version;
         }
 
         [Fact]

@@ -2,14 +2,17 @@ using Program.Tests.QualeZoTests;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Microsoft.FeatureManagement;
 using ObreLix.Builders;
 using ObreLix.Services;
+using ObreLix.Models.DataStorage;
 using ObreLix.Services.DocumentProcessing;
 using ObreLix.Services.Logging;
 using ObreLix.Services.OCR;
@@ -64,6 +67,25 @@ namespace Program.Tests.ObreLixStart
             MetricLogger = new PRIBEVIOMetricLogger(new MetricAggregator(metricApi, metricsToken)) { Disabled = metricApi == null };
             Versions = new VersionServiceFactory(NoLogger.Instance, Root.Storage, Bind<MathematicalAccuracySettings>(), Bind<NoteDetectionSettings>(), years,
                 graphs, new InternalConsistencyContextAnalyzerProvider(), new TransferTickmarksService(years, NoLogger.Instance), MetricLogger);
+        }
+
+        /// <summary>
+        /// AddVersion saves without being awaited (async void), through a temp file per version; this waits until
+        /// the project's versions are on disk and no save is under way, so saves of one version never overlap.
+        /// </summary>
+        internal async Task<ProjectMetadata> VersionsSavedAsync(string id, int versionCount)
+        {
+            for (int i = 0; i < 100; i++, await Task.Delay(100))
+            {
+                // A metadata file being rewritten reads as no project for a moment.
+                ProjectMetadata metadata = (await Root.Storage.GetProjectsMetadataAsync()).FirstOrDefault(p => p.Id == id);
+                if (metadata?.VersionFileNames.Count == versionCount && !Directory.EnumerateFiles(Root.Storage.GetPathToProject(id), "*.temp").Any()
+                    && (await Root.Storage.GetVersionsAsync(id, metadata.VersionFileNames)).Count == versionCount)
+                {
+                    return metadata;
+                }
+            }
+            throw new TimeoutException("The versions were not saved.");
         }
 
         internal IOptions<T> Bind<T>() where T : class, new() => Options.Create(Configuration.GetSection(typeof(T).Name).Get<T>() ?? new T());

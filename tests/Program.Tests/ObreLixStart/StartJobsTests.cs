@@ -71,31 +71,12 @@ namespace Program.Tests.ObreLixStart
             return await versions.TryCreateVersionAsync(document, CancellationToken.None, false, null);
         }
 
-        /// <summary>
-        /// AddVersion saves without being awaited (async void), through a temp file per version; this waits until
-        /// the project's versions are on disk and no save is under way, so saves of one version never overlap.
-        /// </summary>
-        private static async Task<ProjectMetadata> SavedAsync(StartChain chain, string id, int versionCount)
-        {
-            for (int i = 0; i < 100; i++, await Task.Delay(100))
-            {
-                // A metadata file being rewritten reads as no project for a moment.
-                ProjectMetadata metadata = (await chain.Root.Storage.GetProjectsMetadataAsync()).FirstOrDefault(p => p.Id == id);
-                if (metadata?.VersionFileNames.Count == versionCount && !Directory.EnumerateFiles(chain.Root.Storage.GetPathToProject(id), "*.temp").Any()
-                    && (await chain.Root.Storage.GetVersionsAsync(id, metadata.VersionFileNames)).Count == versionCount)
-                {
-                    return metadata;
-                }
-            }
-            throw new TimeoutException("The versions were not saved.");
-        }
-
         /// <summary>ProjectService.LoadProjectAsync: a new version service over the stored versions.</summary>
         private static async Task<IVersionService> ReopenAsync(StartChain chain, string id, int versionCount)
         {
             IVersionService reopened = chain.Versions.CreateVersionService(id);
-            await reopened.AddExistingVersions((await SavedAsync(chain, id, versionCount)).VersionFileNames);
-            await SavedAsync(chain, id, versionCount);
+            await reopened.AddExistingVersions((await chain.VersionsSavedAsync(id, versionCount)).VersionFileNames);
+            await chain.VersionsSavedAsync(id, versionCount);
             return reopened;
         }
 
@@ -170,7 +151,8 @@ namespace Program.Tests.ObreLixStart
             ReviewItemSuggestion total = first.MathematicalAccuracyReviewItemSuggestions.First(s => s.Amount == 500m);
             first.AddReviewItem(new ReviewItem(total, first.CurrentYearDocument, first.CurrentYearDocument, null) { Status = total.Status, Text = total.Text });
             Assert.True(versions.ActiveVersionNeedsSaving);
-            // Versions are stored under the second they were made.
+            // Versions are stored under the second they were made, and the next one saves this one again.
+            await chain.VersionsSavedAsync(id, 1);
             await Task.Delay(1100);
 
             PRIBEVIOVersion second = await NewVersionAsync(chain, versions, BalanceSheetPdf("Final.pdf", "110.00", "610.00"));
@@ -183,7 +165,7 @@ namespace Program.Tests.ObreLixStart
             IVersionService reopened = await ReopenAsync(chain, id, 2);
             Assert.Equal(500m, Assert.Single(reopened.GetLatestVersion().MathematicalAccuracyReviewItems).Amount);
             reopened.RemoveVersion(reopened.GetLatestVersion());
-            await SavedAsync(chain, id, 1);
+            await chain.VersionsSavedAsync(id, 1);
         }
 
         [Fact]
