@@ -55,6 +55,7 @@ namespace IxdeLia.WorkbookScanner.Core.Logging.Implementations
             };
             tracer.ActivateOptions();
             hierarchy.Root.AddAppender(tracer);
+            hierarchy.Configured = true;
         }
     }
 }
