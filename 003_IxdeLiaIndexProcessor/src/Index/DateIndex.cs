@@ -115,7 +115,7 @@ namespace IxdeLia.Index.Processor.Index
             var foundDates = false;
 
             // The match runs on FormKC-normalized text, so full-width digits and markers match,
-            // but the offset below is taken from the unnormalized input, which can differ in
+            // and the offset below is mapped back onto the unnormalized input, which can differ in
             // length.
             if (asian)
             {
@@ -127,11 +127,26 @@ namespace IxdeLia.Index.Processor.Index
             {
                 // Start is counted in non-space characters because the character list holds no
                 // spaces; length is set later from the date text.
-                context.SetStringRange(input.Substring(0, match.Groups[1].Captures[0].Index).Count(c => c != ' '), -1);
+                var matchIndex = match.Groups[1].Captures[0].Index;
+                if (asian)
+                    matchIndex = ToOriginalIndex(input, matchIndex);
+                context.SetStringRange(input.Substring(0, matchIndex).Count(c => c != ' '), -1);
                 foundDates |= HandleRegexMatch(match, context, tryUS, asian, eightNumberStyle);
             }
 
             return foundDates;
+        }
+
+        private static int ToOriginalIndex(string original, int normalizedIndex)
+        {
+            for (var i = 0; i < original.Length; i++)
+            {
+                if (char.IsLowSurrogate(original[i]))
+                    continue;
+                if (original.Substring(0, i).Normalize(NormalizationForm.FormKC).Length >= normalizedIndex)
+                    return i;
+            }
+            return original.Length;
         }
 
         bool ExecuteMonthRegex(WrittenMonthRegex wmRegex, ref string input, BaseIndexContext context)
