@@ -97,7 +97,8 @@ namespace IxdeLia.Index.Processor.Index
                 if (noInterpunctionLength > currentLength)
                     bankAccount = CutIbanToLength(bankAccount, currentLength);
                 // Move the first four characters to the end...
-                var reorderedBankAccount = $"{bankAccount.Substring(4)}{bankAccount.Substring(0, 4)}";
+                var firstFour = CutIbanToLength(bankAccount, 4);
+                var reorderedBankAccount = $"{bankAccount.Substring(firstFour.Length)}{firstFour}";
 
                 // Letters map to 10 to 35 ('A' is 65, minus 55); this assumes upper case, as the
                 // pattern matches only A to Z.
