@@ -83,13 +83,13 @@ namespace IxdeLia.Index.Processor.Readers
 
                     if (rectanglesOverlap == true)
                     {
-                        // The write value uses the invariant "G" format, so the decimal separator
-                        // is always '.', whatever the user culture is.
+                        // The write value uses the "G" format in the write culture, so the decimal
+                        // separator follows the write culture, whatever the user culture is.
                         stringText = string.Join(
                             " ",
                             amountNoPartialsListValue.Select(o =>
                                 o.Value.ToString("G",
-                                CultureInfo.InvariantCulture)));
+                                writeCulture)));
 
                         parsedValue = string.Join(
                             " ",
