@@ -106,6 +106,7 @@ namespace IxdeLia.Index.Processor.Readers
                         expandedStart = Math.Min(expandedStart, columns[j].Item1);
                         expandedEnd = Math.Max(expandedEnd, columns[j].Item2);
                         alreadyMergedIndexes.Add(j);
+                        j = -1;
                     }
                 }
                 mergedColumns.Add((expandedStart, expandedEnd));
