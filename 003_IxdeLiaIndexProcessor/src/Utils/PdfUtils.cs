@@ -255,8 +255,8 @@ namespace IxdeLia.Index.Processor.Utils
                     var lastCharOfBase = wordTilted.Characters[wordTilted.Characters.Count - 1];
                     var firstCharOfNext = nextWordTilted.Characters[0];
                     var (distance, _) = GetCharHorizontalDistance(getTopLeftRect(lastCharOfBase.Rectangle),
-                        wordTilted.Text,
-                        getTopLeftRect(firstCharOfNext.Rectangle), nextWordTilted.Text);
+                        wordTilted.Text.LastOrDefault().ToString(),
+                        getTopLeftRect(firstCharOfNext.Rectangle), nextWordTilted.Text.FirstOrDefault().ToString());
                     
                     charCount += s.Words[wordIndex].Text.Length;
                     // A gap above 0.2 of a character width counts as a break between words.
@@ -285,9 +285,9 @@ namespace IxdeLia.Index.Processor.Utils
 
         internal static int RoundToNearest90Degrees(double angle)
         {
-            // The result lies in -270..270; e.g. -90 degrees stays -90 and is not turned into 270,
-            // and the switch in the rectangle functions would then throw.
-            return (int)(Math.Round(angle / 90.0) * 90.0) % 360;
+            // The result lies in 0..270; e.g. -90 degrees is turned into 270, so the switch in the
+            // rectangle functions always finds a case.
+            return ((int)(Math.Round(angle / 90.0) * 90.0) % 360 + 360) % 360;
         }
     }
 
