@@ -13,13 +13,13 @@ namespace IxdeLia.Domain.Mapping
     public static class LegacyDocumentMetadataMapster
     {
         /// <summary>
-        /// NewConfig replaces any earlier rule for this type pair, so the group name and lists from
-        /// the latest call apply to every later mapping.
+        /// Each call builds its own config, so the group name and lists apply only to mappings
+        /// that use the returned config.
         /// </summary>
         public static TypeAdapterConfig GetMappingConfig(string groupName, List<LegacyCommentSnipDao> commentSnips,
             List<LegacyRangedSnipDao> rangeSnips)
         {
-            return TypeAdapterConfig<DocumentMetadataDao, LegacyDocumentMetadataDao>.NewConfig()
+            return new TypeAdapterConfig().NewConfig<DocumentMetadataDao, LegacyDocumentMetadataDao>()
                 .ConstructUsing(source => new LegacyDocumentMetadataDao(source.Id, source.Name,
                     source.Path, source.RelativePath, groupName, source.ImportedBy, source.ImportedAt,
                     source.Password, source.Compressed))
