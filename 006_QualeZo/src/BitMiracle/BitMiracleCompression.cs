@@ -40,6 +40,7 @@ namespace QualeZo.BitMiracle
             if (password == null)
                 password = string.Empty;           
             PdfStandardDecryptionHandler decryptionHandler = new PdfStandardDecryptionHandler(password);
+            MemoryStream output = new MemoryStream();
             using (PdfDocument pdf = new PdfDocument(stream, decryptionHandler, pdfOptions))
             {
                 CompressPdfDocument(pdf);
@@ -52,9 +53,14 @@ namespace QualeZo.BitMiracle
                     WriteWithoutFormatting = true,
                 };
 
-                // The result is written into the same stream the document was read from.
-                pdf.Save(stream, saveOptions);
+                // The result replaces the content of the stream the document was read from.
+                pdf.Save(output, saveOptions);
             }
+            stream.Position = 0;
+            stream.SetLength(0);
+            output.Position = 0;
+            output.CopyTo(stream);
+            output.Dispose();
         }
 
         /// <summary>
