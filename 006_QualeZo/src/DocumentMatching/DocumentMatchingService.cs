@@ -320,12 +320,12 @@ public static class DocumentMatchingService
 
                 // Union merges the exact and rounded entries, so both kinds of hit count toward a
                 // page. An entry present in both dictionaries is visited only once.
-                foreach (var (_, automationCollection) in testParam.PossibleExactResultsByGroup.Union(testParam.PossibleRoundedResultsByGroup))
+                foreach (var (_, automationCollection) in testParam.PossibleExactResultsByGroup.Union(testParam.PossibleRoundedResultsByGroup).Where(kv => kv.Key == runForGroup))
                 {
                     foreach (List<IndexedLocation> indexedLocations in automationCollection.IndexedLocationsForInputs)
                     {
                         //Determine distinct PageNumbers
-                        foreach (int pageNumber in indexedLocations.Select(i => i.PageNumber).Distinct())
+                        foreach (int pageNumber in indexedLocations.Where(i => i.Document == document).Select(i => i.PageNumber).Distinct())
                         {
                             ForceMatchOptionPageFilter filter = forceMatchOptionFilters.FirstOrDefault(f => f.Document == document && f.PageNumber == pageNumber);
                             if (filter == null)
@@ -334,7 +334,7 @@ public static class DocumentMatchingService
                                 forceMatchOptionFilters.Add(filter);
                             }
 
-                            filter.MatchParameterIndexedLocations.Add(new MatchParameterIndexedLocations(testParam.Parameter, indexedLocations.Where(k => k.PageNumber == pageNumber).ToList()));
+                            filter.MatchParameterIndexedLocations.Add(new MatchParameterIndexedLocations(testParam.Parameter, indexedLocations.Where(k => k.Document == document && k.PageNumber == pageNumber).ToList()));
 
                             // DistinctMatchParameters counts each parameter once per page, however
                             // many locations it has there.
@@ -529,7 +529,8 @@ public static class DocumentMatchingService
             {
                 if (indexController.FullDateIndex.ContainsKey(search))
                 {
-                    conclusions.Add(indexController.FullDateIndex[search].ToList());
+                    conclusions.Add(indexController.FullDateIndex[search]
+                        .Where(location => CheckLocationInDocuments(location, documentsToSearch)).ToList());
                 }
             }
 
@@ -636,7 +637,7 @@ public static class DocumentMatchingService
         if (indexController.FullStringIndex.ContainsKey(filtered))
         {
             //if top level, just use the full string match
-            results.Add(indexController.FullStringIndex[filtered].ToList());
+            results.Add(indexController.FullStringIndex[filtered].Where(location => CheckLocationInDocuments(location, documentsToSearch)).ToList());
             countMatchString = 1;
         }
         else
@@ -833,10 +834,11 @@ public static class DocumentMatchingService
     {
         if (usePercentage)
         {
+            decimal delta = Math.Abs(valueToCompare) * (allowedRange / 100);
             return amountIndex != valueToCompare
             && amountIndex != -valueToCompare
-            && ((amountIndex >= valueToCompare * (1 - (allowedRange / 100)) && amountIndex <= valueToCompare * (1 + (allowedRange / 100)))
-            || (amountIndex >= -valueToCompare * (1 - (allowedRange / 100)) && amountIndex <= -valueToCompare * (1 + (allowedRange / 100))));
+            && ((amountIndex >= valueToCompare - delta && amountIndex <= valueToCompare + delta)
+            || (amountIndex >= -valueToCompare - delta && amountIndex <= -valueToCompare + delta));
         }
 
         return amountIndex != valueToCompare
