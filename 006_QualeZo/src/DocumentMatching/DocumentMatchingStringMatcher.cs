@@ -134,9 +134,9 @@ public static class DocumentMatchingStringMatcher
         {
             for (var i = 0; i < indexes.Count; i++)
             {
-                // Stops once the inputs left after position i cannot make a run longer than the
+                // Stops once the inputs from position i on cannot make a run as long as the
                 // best so far.
-                if (indexes.Count - i - 1 < globalCtx.MinimumRunLength)
+                if (indexes.Count - i < globalCtx.MinimumRunLength)
                 {
                     break;
                 }
@@ -161,6 +161,7 @@ public static class DocumentMatchingStringMatcher
 
                         compCtx.CurrentRunLength++;
                         compCtx.CurrentIndex = bestDistanceCtx.BestIndex;
+                        compCtx.CurrentIndexIsSingleChar = bestDistanceCtx.BestIndex.Text?.Length == 1;
                     }
 
                     // Runs of a single word are never kept here; if nothing longer is found, the
