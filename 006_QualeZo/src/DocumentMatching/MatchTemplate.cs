@@ -122,7 +122,7 @@ namespace QualeZo.DocumentMatching
             // Outputs for this folder are removed before one is added to each parameter, so
             // calling this again does not create duplicates. Groups are matched by Name, not by
             // reference.
-            Parameters.Values.ForEach(mp => mp.OutputColumns.RemoveWhere(o => o.Group.Name == folder.Name));
+            Parameters.Values.ForEach(mp => mp.OutputColumns.RemoveWhere(o => o.Group != null && o.Group.Name == folder.Name));
             Parameters.Values.ForEach(mp => mp.AddOutput().Group = folder);
 
             if (refreshXml)
@@ -138,7 +138,7 @@ namespace QualeZo.DocumentMatching
                 return;
             }
 
-            Parameters.Values.ForEach(mp => mp.OutputColumns.RemoveWhere(o => o.Group.Name == folder.Name));
+            Parameters.Values.ForEach(mp => mp.OutputColumns.RemoveWhere(o => o.Group != null && o.Group.Name == folder.Name));
 
             if (refreshXml)
             {
@@ -423,11 +423,11 @@ namespace QualeZo.DocumentMatching
         public void RemoveOutputsWithNonExistingGroup<TDocument>(Dictionary<DocumentGroup, List<TDocument>> documentsGroupedByDocumentGroup)
         {
             // Only the first parameter's output groups are checked. When the dictionary is null,
-            // Contains is called on a null sequence.
+            // nothing is removed.
             var templateDocumentGroups = Parameters.FirstOrDefault()?.OutputColumns.Select(k => k.Group).ToList();
             
             var documentStorageDocumentGroups = documentsGroupedByDocumentGroup?.Select(k => k.Key);
-            if (templateDocumentGroups != null && templateDocumentGroups.Any())
+            if (templateDocumentGroups != null && templateDocumentGroups.Any() && documentStorageDocumentGroups != null)
             {
                 var documentGroupsForDeletion = templateDocumentGroups
                     .Where(k => !documentStorageDocumentGroups.Contains(k)).ToList();
@@ -486,12 +486,14 @@ namespace QualeZo.DocumentMatching
                 templateElement.SetAttributeValue(XMLAttributeDescription, Description);
             }
 
-            // A nonzero value writes the current time, not the stored ticks, so a save refreshes
-            // the timestamp.
-            if (CreatedOnTicks != 0)
+            // A zero value is replaced by the current time, so a new template gets its creation
+            // time on its first save. Stored ticks are written as they are.
+            if (CreatedOnTicks == 0)
             {
-                templateElement.SetAttributeValue(XMLAttributeCreatedOn, DateTime.UtcNow.Ticks.ToString());
+                CreatedOnTicks = DateTime.UtcNow.Ticks;
             }
+
+            templateElement.SetAttributeValue(XMLAttributeCreatedOn, CreatedOnTicks.ToString());
 
             // Only steps 1 to 3 are written. Any other value is left out and gets recalculated on
             // load.
@@ -576,7 +578,7 @@ namespace QualeZo.DocumentMatching
         private static int CalculateCurrentStep(MatchTemplate template)
         {
             int step = 1;
-            if (!template.Parameters.Any() || !template.Parameters.All(p => p.InputColumn.FirstCell.IsValid()))
+            if (!template.Parameters.Any() || !template.Parameters.All(p => p.InputColumn?.FirstCell?.IsValid() == true))
             {
                 step = 1;
             }
