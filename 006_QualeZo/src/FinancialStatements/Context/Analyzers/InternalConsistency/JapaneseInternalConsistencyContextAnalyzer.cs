@@ -34,9 +34,9 @@ namespace QualeZo.FinancialStatements.Context.Analyzers.InternalConsistency
 
             foreach (int noteNumber in context.Notes)
             {
-                // The indexer runs before the ContainsKey check below, so a table without a label
-                // throws here.
-                string tableLabel = noteDetector.TableLabels[context.Table];
+                // A table without a label gives a null label here; the ContainsKey check below
+                // then sends it to the broad search.
+                string tableLabel = noteDetector.TableLabels.ContainsKey(context.Table) ? noteDetector.TableLabels[context.Table] : null;
                 if (notes.ContainsKey(noteNumber) && noteDetector.TableLabels.ContainsKey(context.Table))
                 {
                     var possibleMatches = notes[noteNumber]
@@ -113,9 +113,8 @@ namespace QualeZo.FinancialStatements.Context.Analyzers.InternalConsistency
                 return null;
             }
 
-            // This throws when the table has no label. The later ContainsKey check does not
-            // prevent it.
-            var tableLabel =noteDetector.TableLabels[context.Table];
+            // When the table has no label, the label is null and no note section is relevant.
+            var tableLabel = noteDetector.TableLabels.ContainsKey(context.Table) ? noteDetector.TableLabels[context.Table] : null;
 
             // Get all notes in relevant note section
             var relevantNoteSection = notes.SelectMany(n => n.Value).Where(n => {
