@@ -53,10 +53,10 @@ namespace QualeZo.FinancialStatements.Context
                 tableFoundUsingAzure = true;
             }
 
-            // Falls back to finding tables from the amount and string indexes when Azure OCR is
-            // off or the document supplies no tables. In that case the tables are always treated
-            // as not found by Azure.
-            if (!document.AzureOcrEnabled || tables == null || !tables.Any())
+            // Falls back to finding tables from the amount and string indexes when neither Azure
+            // OCR nor existing tables are used, or the document supplies no tables. In that case
+            // the tables are always treated as not found by Azure.
+            if (tables == null || !tables.Any())
             {
                 tables = tableAnalysisService.FindTables(amountIndexByPage, stringIndexByPage);
                 tableFoundUsingAzure = false;
@@ -187,7 +187,7 @@ namespace QualeZo.FinancialStatements.Context
                         sum.Parts = partsWithoutNote;
 
                         var sumParts = partsWithoutNote.Sum(part => part.Value);
-                        sum.Wrong = sumParts == sum.Total.Value;
+                        sum.Wrong = sumParts != sum.Total.Value;
                         // Positive when the parts fall short; for example, total 100 with parts 60
                         // + 30 gives a deviation of 10.
                         sum.Deviation = sum.Total.Value - sumParts;
