@@ -972,10 +972,12 @@ namespace QualeZo.FinancialStatements.Context.Detectors.Notes
                     indexValueToString.Add(sentenceIndex.FirstOrDefault(), String.Concat(sentenceIndex.Select(word => word.Text)));
                     sentenceIndex.Clear();
 
-                    // After a flush on the last word nothing is re-added, because no further
-                    // iteration would emit it.
+                    // After a flush on the last word, a separated last word is emitted as its own
+                    // sentence, because no further iteration would emit it.
                     if (i != indexedLocations.Count - 1)
                         sentenceIndex.Add(indexedLocations[i]);
+                    else if (nextI >= 0 && Math.Abs(currentStringIndex.Left - indexedLocations[nextI].Right) > maxSpace)
+                        indexValueToString.Add(currentStringIndex, String.Concat(new[] { currentStringIndex.Text }));
                 }
             }
 
