@@ -406,7 +406,7 @@ namespace QualeZo.FinancialStatements.Context.Detectors.Notes
                 // which every value is a note number, are treated as note-number columns. Numbers
                 // inside them may still start a note section.
                 if (table.Columns.Count == 1 && table.Cells.Count < Settings.MaxAllowedTableColumnSize
-                    && !table.Cells.Any(c => !IsNoteNumber((c as AmountCell).Value)))
+                    && !table.Cells.Any(c => !(c is AmountCell amountCell) || !IsNoteNumber(amountCell.Value)))
                 {
                     singleColumnTables.Add(table);
                 }
