@@ -52,6 +52,7 @@ namespace QualeZo.FinancialStatements.Context.Detectors.Year
         {
             // Years are ranked by how many amount nodes carry them.
             var orderedYearGroupings = contextGraph.GetAllNodes()
+                .Where(c => c.Year != 0)
                 .GroupBy(c => c.Year).OrderByDescending(c => c.Count()).ToList();
 
             if (!orderedYearGroupings.Any())
@@ -431,11 +432,11 @@ namespace QualeZo.FinancialStatements.Context.Detectors.Year
             {
                 var cells = table.Columns.Without(skipColumn).SelectMany(col => col.Cells);
 
-                AssignYearToCells(cells, year.Year);
+                AssignYearToCells(cells, year);
             }
             else
             {
-                AssignYearToCells(table.Cells, year.Year);
+                AssignYearToCells(table.Cells, year);
             }
         }
 
