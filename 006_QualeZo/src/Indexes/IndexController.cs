@@ -184,6 +184,7 @@ namespace QualeZo.Indexes
         /// </summary>
         public void IndexDocument(Document document, CancellationToken cancellationToken, string base64Content = null, IProgress progress = null)
         {
+            var startedIndexing = false;
             try
             {
                 // Incremented before the early return so the decrement in finally always stays
@@ -199,6 +200,7 @@ namespace QualeZo.Indexes
                 else
                 {
                     document.IsIndexing = true;
+                    startedIndexing = true;
                 }
 
                 if (SetIndexFromCache(document))
@@ -255,6 +257,10 @@ namespace QualeZo.Indexes
             }
             finally
             {
+                if (startedIndexing)
+                {
+                    document.IsIndexing = false;
+                }
                 Interlocked.Decrement(ref isIndexingCount);
             }
         }
@@ -448,6 +454,7 @@ namespace QualeZo.Indexes
         /// </summary>
         public bool IndexDocuments(CancellationToken cancellationToken, IProgress progress, params Document[] documents)
         {
+            Interlocked.Increment(ref isIndexingCount);
             try
             {
                 var gcTaskComplete = false;
@@ -506,8 +513,7 @@ namespace QualeZo.Indexes
             {
                 SystemUtils.RunGC(compactLargeObjectHeap: true);
 
-                // Decrements without a matching increment in this method, so each call lowers
-                // IsIndexing by one below the per-document counts.
+                // Balances the increment made at the start of this method.
                 Interlocked.Decrement(ref isIndexingCount);
             }
         }
