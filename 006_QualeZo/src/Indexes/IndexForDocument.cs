@@ -124,23 +124,37 @@ namespace QualeZo.Indexes
             }
         }
 
-        /// <summary>
-        /// Runs after MessagePack has filled the properties, so every location in the five
-        /// dictionaries already has its SerializationId. Next links are rebuilt from NextList by
-        /// id, and an id missing from the loaded locations throws KeyNotFoundException.
-        /// </summary>
-        public void OnAfterDeserialize()
+        private void RelinkNext<T>(Dictionary<T, List<SerializableIndexedLocation>> index)
         {
-            // Re-constructs the Next/Previous field that is set in the Index, since you cannot cyclic-serialize with msgpack 
             Dictionary<int, SerializableIndexedLocation> locationsById = new();
-            foreach (SerializableIndexedLocation location in GetAllLocations())
+            foreach (SerializableIndexedLocation location in index.SelectMany(kvp => kvp.Value))
             {
                 locationsById[location.SerializationId] = location;
             }
             foreach (KeyValuePair<int,int> currIdToNext in NextList)
             {
-                locationsById[currIdToNext.Key].Next = locationsById[currIdToNext.Value];
+                if (locationsById.TryGetValue(currIdToNext.Key, out var current) &&
+                    locationsById.TryGetValue(currIdToNext.Value, out var next))
+                {
+                    current.Next = next;
+                }
             }
+        }
+
+        /// <summary>
+        /// Runs after MessagePack has filled the properties, so every location in the five
+        /// dictionaries already has its SerializationId. Next links are rebuilt from NextList by
+        /// id within each dictionary, and a link whose ids are not both in that dictionary is
+        /// skipped.
+        /// </summary>
+        public void OnAfterDeserialize()
+        {
+            // Re-constructs the Next/Previous field that is set in the Index, since you cannot cyclic-serialize with msgpack 
+            RelinkNext(AmountIndex);
+            RelinkNext(AmountNoPartialsIndex);
+            RelinkNext(DateIndex);
+            RelinkNext(StringIndex);
+            RelinkNext(IbanIndex);
             
             // Clear Next references that point to locations outside this index
             
@@ -192,6 +206,10 @@ namespace QualeZo.Indexes
                 DateIndex[dateTime].Remove(indexedLocation);
                 DateIndex[dateTime].Add(new SerializableIndexedWrittenMonthDateLocation(indexedLocation));
             }
+
+            // The wrappers keep their ids, so relinking the date index again points the Next
+            // links at them instead of the replaced locations.
+            RelinkNext(DateIndex);
         }
 
         /// <summary>
