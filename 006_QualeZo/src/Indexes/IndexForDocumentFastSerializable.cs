@@ -117,7 +117,7 @@ namespace QualeZo.Indexes
 
         /// <summary>
         /// Each location comes back as a separate base IndexedLocation. Rebuild Next links first,
-        /// then swap the date entries for their subtypes.
+        /// then swap the date entries for their subtypes and resolve the Next links again.
         /// </summary>
         public void OnAfterDeserialize()
         {
@@ -148,7 +148,7 @@ namespace QualeZo.Indexes
                 DateIndex[dateKeyPair.Item1].Remove(dateKeyPair.Item2);
                 // The replacement is built from the old location and goes to the end of the list,
                 // so the order inside that date's list changes. Next links that point at the old
-                // instance still point to it.
+                // instance still point to it until they are resolved again below.
                 DateIndex[dateKeyPair.Item1].Add(new IndexedEuropeanDateLocation(dateKeyPair.Item2));
             }
             foreach (var serializationId in AmericanDates)
@@ -163,6 +163,11 @@ namespace QualeZo.Indexes
                 DateIndex[dateKeyPair.Item1].Remove(dateKeyPair.Item2);
                 DateIndex[dateKeyPair.Item1].Add(new IndexedWrittenMonthDateLocation(dateKeyPair.Item2));
             }
+            // Resolve Next links again so they point at the rebuilt date locations.
+            foreach (var loc in GetAllLocations())
+                locDict[loc.SerializationId] = loc;
+            foreach (var kvp in NextList)
+                locDict[kvp.Key].Next = locDict[kvp.Value];
         }
 
         public void OnBeforeSerialize()
