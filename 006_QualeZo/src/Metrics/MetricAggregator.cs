@@ -180,9 +180,15 @@ namespace QualeZo.Metrics
                 });
                 Task<bool> responseTask = SendMetricsJson(completedCounts, cts.Token);
                 // This blocks the main loop until the send finishes or the watchdog fires; a
-                // cancelled wait throws OperationCanceledException, which ends the main loop.
-                responseTask.Wait(cts.Token);
-                if (!responseTask.IsCompleted || responseTask.IsFaulted || !responseTask.Result)
+                // cancelled or failed wait is treated as a failed post and retried later.
+                try
+                {
+                    responseTask.Wait(cts.Token);
+                }
+                catch (Exception)
+                {
+                }
+                if (!responseTask.IsCompleted || responseTask.IsFaulted || responseTask.IsCanceled || !responseTask.Result)
                 {
                     CoreGlobals.Logger?.Error("Could not send metrics to the server, retrying later...");
                 }
