@@ -36,14 +36,16 @@ namespace QualeZo.Models
         /// </summary>
         public AmountCell Copy()
         {
-            return new AmountCell
+            var copy = new AmountCell
             {
-                Data = Data,
                 Table = Table,
                 PageNumber = PageNumber,
                 Row = Row,
                 Column = Column
             };
+            if (Data != null)
+                copy.Data = Data;
+            return copy;
         }
     }
 }
