@@ -162,13 +162,14 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
 
         public ReviewItem ApplySuggestion(ReviewItemSuggestion suggestion, IDocument document, bool shouldRefresh = true)
         {
-            // The new item gets no TickmarkChanged handler here, so its later edits raise no
-            // storage events unless a handler is attached elsewhere.
+            // The new item gets the TickmarkChanged handler here, so its later edits raise
+            // storage events.
             ReviewItem reviewItem = new ReviewItem(suggestion, document, document, reviewItems, ReviewOrientation.None);
             if (reviewItem.Type == ReviewType.InternalConsistency)
             {
                 reviewItem.Index = CalculateNewICNumber();
             }
+            reviewItem.TickmarkChanged += ReviewItem_TickmarkChanged;
             reviewItems.Add(reviewItem);
             if (shouldRefresh)
             {
@@ -699,11 +700,9 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
 
         private void RefreshSuggestionsWithoutTickmarks()
         {
-            // A suggestion counts as unmatched only if no review item of the same type sits
-            // anywhere on its page. Position is ignored here, unlike the overlap checks used
-            // elsewhere, so one item on page 3 hides every same-type suggestion on page 3 after a
-            // rebuild.
-            suggestionsWithoutTickmarks = reviewItemSuggestions.Where((ReviewItemSuggestion suggestion) => !reviewItems.Any((ReviewItem ri) => ri.Type == suggestion.Type && ri.PageNumber == suggestion.PageNumber)).ToList();
+            // A suggestion counts as unmatched only if no review item of the same type overlaps
+            // it on its page, using the same overlap check as elsewhere.
+            suggestionsWithoutTickmarks = reviewItemSuggestions.Where((ReviewItemSuggestion suggestion) => !IsOverlapReviewItem(suggestion)).ToList();
         }
 
         private ReviewItem CreateReviewItemFromSuggestion(ReviewItemSuggestion suggestion, IDocument document)
