@@ -200,13 +200,14 @@ namespace QualeZo.Models
         /// <summary>
         /// Keeps one value per extraction and replaces the list in place, so callers holding the
         /// list see the result. A group can give null if no candidate has a Target, and that null
-        /// is stored in the list.
+        /// is left out of the list.
         /// </summary>
         private void CalculateUniqueExtractionValues(List<FormExtractionPairValueTuple> extractionValues, Document doc)
         {
             List<FormExtractionPairValueTuple> sorted = extractionValues
                 .GroupBy(t => t.Extraction)
                 .Select(group => GetExtractionValueClosestToTarget(group, doc))
+                .Where(t => t != null)
                 .ToList();
             
             extractionValues.Clear();
