@@ -23,7 +23,7 @@ namespace QualeZo.Models
             float y2,
             string content) : base(guid, documentId, fileName, snipName, pageNumber, x1, y1, x2, y2)
         {
-
+            Content = content;
         }
         public MarkupSnipType MarkupType { get; set; }
 
