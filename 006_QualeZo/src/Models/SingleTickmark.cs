@@ -202,12 +202,14 @@ namespace QualeZo.Models
         /// </summary>
         public IndexedLocation FindIndexedLocation(IDictionary<decimal, List<IndexedLocation>> amountNoPartialsIndex)
         {
-            if (Target == null || !amountNoPartialsIndex.ContainsKey(Amount))
+            if (Target == null)
             {
                 return null;
             }
 
-            var shuffledIndexedLocations = amountNoPartialsIndex[Amount];
+            var shuffledIndexedLocations = amountNoPartialsIndex.TryGetValue(Amount, out var sameSignLocations)
+                ? sameSignLocations
+                : new List<IndexedLocation>();
             if (amountNoPartialsIndex.ContainsKey(-Amount))
             {
                 // Concat with ToList builds a new list, so the index's own list is never changed.
