@@ -45,9 +45,9 @@ namespace QualeZo.Models {
         }
 
         private RectangleF CalculateCellRectangle(List<IndexValue<T>> data) {
-            // Aggregate without a seed throws on an empty list, so AddData with an empty list
-            // fails here.
-            return data.Select(iv => iv.ToRectangleF()).Aggregate(RectangleF.Union);
+            // Aggregate without a seed throws on an empty list, so an empty list keeps the
+            // current rectangle.
+            return data.Count == 0 ? Rectangle : data.Select(iv => iv.ToRectangleF()).Aggregate(RectangleF.Union);
         }
     }
 
