@@ -47,7 +47,8 @@ namespace QualeZo.Models {
                 var currentHeaders = headerDetectionService.TryGetTableHeaders(tables[i], tables);
                 var offset = GetHeaderOffset(headers, currentHeaders);
                 
-                foreach (var newColumnRect in tables[i].Columns.Select(col => col.GetDataRectangle())) {
+                foreach (var dataRect in tables[i].Columns.Select(col => col.GetDataRectangle())) {
+                    var newColumnRect = dataRect;
                     // Moves each column of the later table by the x shift found from the shared
                     // header label before comparing it with the known columns.
                     newColumnRect.Offset(offset, 0.0f);
