@@ -266,7 +266,10 @@ namespace QualeZo.Models
 							array[i, j + 1] = cellValues[i, j];
 						}
 					}
-					array[0, 0] = $"Page: {item.PageNumber}";
+					if (array.GetLength(0) > 0)
+					{
+						array[0, 0] = $"Page: {item.PageNumber}";
+					}
 					list2.Add(array);
 				}
 			}
