@@ -90,8 +90,8 @@ namespace QualeZo.Services.Api
         }
 
         /// <summary>
-        /// Returns false on the first exception from any host, without trying the rest, so a
-        /// failing DNS lookup for one host ends the check.
+        /// Returns false only after every host has failed; an exception from one host, such as a
+        /// failing DNS lookup, moves on to the next host.
         /// </summary>
         public bool HasInternetAccess()
         {
@@ -106,7 +106,15 @@ namespace QualeZo.Services.Api
                     var pingOptions = new PingOptions();
                     // Each attempt waits at most one second, so a fully offline machine takes up
                     // to about four seconds to answer.
-                    PingReply reply = pingSender.Send(pingAddress, timeout, buffer, pingOptions);
+                    PingReply reply;
+                    try
+                    {
+                        reply = pingSender.Send(pingAddress, timeout, buffer, pingOptions);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
                     if (reply != null && reply.Status == IPStatus.Success)
                     {
                         return true;
