@@ -51,8 +51,8 @@ namespace QualeZo.Services.Api
 
                 string requestUrl = await SubmitDocument(rawDocument).ConfigureAwait(false);
 
-                // SubmitDocument returns null for many different failures, but all of them are
-                // reported to the user as an http endpoint not being allowed.
+                // SubmitDocument returns null for many different failures, and all of them are
+                // reported to the user as a failed OCR request.
                 if (requestUrl != null)
                 {
                     JToken rawResults = await RequestText(requestUrl).ConfigureAwait(false);
@@ -78,7 +78,7 @@ namespace QualeZo.Services.Api
                 {
                     return new OCRRequestResult()
                     {
-                        Error = CoreResources.OCR_EndpointOnHttpNotAllowed
+                        Error = CoreResources.OCR_Failed
                     };
                 }
             }
