@@ -31,9 +31,9 @@ namespace QualeZo.Services.Api
                     }
                 }
 
-                // Reading Result on a faulted task throws AggregateException, so the caller
-                // receives that exception here rather than an error string.
-                err = typedRequest.Result.Error;
+                // Reading Result on a faulted task throws AggregateException, so the error
+                // string is taken from the task's exception instead.
+                err = typedRequest.Exception.GetBaseException().Message;
             }
             else
             {
