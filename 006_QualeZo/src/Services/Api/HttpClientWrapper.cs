@@ -115,10 +115,9 @@ namespace QualeZo.Services.Api
                 var url = this.GetFullUrl(request.Path);
                 webRequest.RequestUri = new Uri(url);
 
-                if (!string.IsNullOrEmpty(request.ContentType))
+                if (webRequest.Content != null && !string.IsNullOrEmpty(request.ContentType))
                 {
-                    // Setting a content type needs a body; a GET with ContentType set would fail
-                    // here because Content is null.
+                    // Setting a content type needs a body, so it is skipped when Content is null.
                     webRequest.Content.Headers.ContentType = new MediaTypeHeaderValue(request.ContentType);
                 }
 
