@@ -23,8 +23,8 @@ namespace QualeZo.Services
     public static class AzureExtractionService
     {
         /// <summary>
-        /// Results are cached by file name for the process lifetime. A second document with the
-        /// same file name reuses the first analysis.
+        /// Results are cached by document id and file name for the process lifetime. A document
+        /// analysed again reuses its earlier analysis.
         /// </summary>
         private static readonly ConcurrentDictionary<string, AnalyzeResult> processedInvoicesResults = new ConcurrentDictionary<string, AnalyzeResult>();
         private static int MAX_AMOUNT_OF_WORKERS = 15;
@@ -146,7 +146,7 @@ namespace QualeZo.Services
                 {
                     using var documentStream = document.GetCachedStream();
 
-                    var result = await GetExtractionResult(documentStream, document.FileName, extractModel);
+                    var result = await GetExtractionResult(documentStream, $"{document.Guid}|{document.FileName}", extractModel);
                     snips = ConvertResultToSnips(result, document);
                 }
                 catch (Exception ex)
