@@ -43,6 +43,7 @@ namespace QualeZo.Services.AzureTools
             int headerSpan = 0;
             foreach (AzureDocumentTable table in extractionResult.Tables)
             {
+                headerSpan = 0;
                 // Only the first bounding region is used for position and page, so a table
                 // spanning pages is placed on its first page. A table with no region throws here.
                 int pageNumber = table.BoundingRegions[0].PageNumber;
