@@ -196,9 +196,8 @@ namespace QualeZo.Services.Columns
                     overlapRecognitionPool.Add(left);
                     double l = columns[left].Item1;
                     double r = columns[left].Item2;
-                    // A single pass over the others, compared with the range as it grows; a column
-                    // tested before the range grew to reach it is not picked up here and stays
-                    // separate.
+                    // Passes over the others, compared with the range as it grows; the scan restarts
+                    // whenever the range grows, so a column tested earlier is checked again.
                     for (int right = 0; right < columns.Count; right++)
                     {
                         // Skip self, if not overlapping with the item on the left.
@@ -212,6 +211,7 @@ namespace QualeZo.Services.Columns
                         l = Math.Min(l, columns[right].Item1);
                         r = Math.Max(r, columns[right].Item2);
                         overlapRecognitionPool.Add(right);
+                        right = -1;
                     }
                     mergedColumns.Add((l, r));
                 }
