@@ -755,8 +755,8 @@ namespace QualeZo.Services
                     returnValue.BestValue = context.Lcs[index];
                 }
 
-                index = (context.SearchDirection == SearchDirection.DOWN) ? ++index : --index;
-                if ((context.SearchDirection == SearchDirection.DOWN && index >= context.EndIndex) || (index <= context.EndIndex))
+                index = (context.SearchDirection == SearchDirection.DOWN) ? --index : ++index;
+                if ((context.SearchDirection == SearchDirection.DOWN && index < context.EndIndex) || (context.SearchDirection == SearchDirection.UP && index >= context.EndIndex))
                 {
                     break;
                 }
