@@ -12,8 +12,8 @@ namespace QualeZo.Services.IsolatedStorage
     {
         private readonly IsolatedStorageFile isolatedStorageFile;
         /// <summary>
-        /// Set before the read is attempted, so a file that fails to load is not retried; later
-        /// writes then overwrite it with only the keys set since.
+        /// Set only once the file has been read in full, so a failed read is attempted again on
+        /// the next access.
         /// </summary>
         private bool settingsLoadedFromFile;
 
@@ -102,10 +102,6 @@ namespace QualeZo.Services.IsolatedStorage
             {
                 return;
             }
-            // Marked first so a failed or partial read is never repeated, even when called again
-            // from every accessor.
-            settingsLoadedFromFile = true;
-
             try
             {
                 using var isoStream = new IsolatedStorageFileStream
@@ -121,11 +117,12 @@ namespace QualeZo.Services.IsolatedStorage
                     {
                         string key = line.Substring(0, sep);
                         string value = line.Substring(sep + 1);
-                        // Add throws on a duplicate key, which lands in the catch below and stops
-                        // reading, keeping only the keys read before it.
-                        settings.Add(key, value);
+                        // Keys already held in memory, set since or read before, are kept; a
+                        // duplicate key in the file keeps its first value.
+                        settings.TryAdd(key, value);
                     }
                 }
+                settingsLoadedFromFile = true;
             }
             catch (System.Exception e)
             {
