@@ -249,12 +249,17 @@ public class OCRDocumentsMapping : IDisposable
                         // Need to check this or for some weird reason it falls under or
                         // over by a few bytes
                         currentDocumentApproximateSize = GetPreciseCurrentDocumentSize();
+                        using var carriedDocument = new DocumentProcessor();
+                        carriedDocument.CreateEmptyDocument();
+                        var carriedMaps = new List<OCRDocumentMap>();
                         while (currentDocumentApproximateSize > maxSize && currentDocument.Document.Pages.Count > 1)
                         {
                             logger?.Debug("Page " + pageNum + " would push document over size limit. Moving to new document.");
-                            // Decrementing pageNum makes the removed page come back into the next
+                            // The removed page and its map entry are carried into the next
                             // request.
-                            pageNum--;
+                            carriedDocument.Document.Pages.Insert(0, currentDocument.Document.Pages.Last());
+                            carriedMaps.Insert(0, currentRequestContents[GetCurrentPage()]);
+                            currentRequestContents[GetCurrentPage()] = null;
                             RemoveLastPage();
                             currentDocumentApproximateSize = GetPreciseCurrentDocumentSize();
                         }
@@ -262,23 +267,34 @@ public class OCRDocumentsMapping : IDisposable
                         // Well we tried, but any single page will cause us to go over size
                         if (currentDocumentApproximateSize > maxSize)
                         {
+                            var oversizedMap = currentRequestContents[GetCurrentPage()];
                             logger?.Warn("function=OCRDocumentsMappingConstructor;" +
                                          "message=Page Exceeds maximum size on its own;" +
-                                         "pageNumber=" + pageNum);
+                                         "pageNumber=" + oversizedMap.Page);
                             // The current request is left with no pages here, so the oversized
                             // page is dropped and reported.
+                            currentRequestContents[GetCurrentPage()] = null;
                             RemoveLastPage();
 
-                            String message = String.Format("Page {0} in Document {1} is too large for OCR.", pageNum, doc.FileName) + Environment.NewLine +
+                            String message = String.Format("Page {0} in Document {1} is too large for OCR.", oversizedMap.Page, oversizedMap.Doc.FileName) + Environment.NewLine +
                                 "Maximum size is: " + FormatterCore.ConvertFileSizeToHumanReadable(maxSize) + ", file size is: "
                                 + FormatterCore.ConvertFileSizeToHumanReadable(currentDocumentApproximateSize);
                             showInformationMessage(message);
                             currentDocumentApproximateSize = GetPreciseCurrentDocumentSize();
-                            continue;
                         }
                         else
                         {
                             FinishCurrentRequest();
+                        }
+
+                        for (var carriedIndex = 0; carriedIndex < carriedMaps.Count; carriedIndex++)
+                        {
+                            currentDocument.Document.Pages.Add(carriedDocument.Document.Pages[carriedIndex]);
+                            currentRequestContents[GetCurrentPage()] = carriedMaps[carriedIndex];
+                        }
+                        if (carriedMaps.Count > 0)
+                        {
+                            currentDocumentApproximateSize = GetPreciseCurrentDocumentSize();
                         }
                     }
 
