@@ -915,14 +915,14 @@ public class TableAnalysisService : ITableAnalysisService
         row.LabelRectangle = enrichmentCells.Select(i => stringIndexForPage.IndexedLocations[i].ToRectangleF())
             .Union();
 
-        // Words are read top to bottom, then left to right, so a label wrapped onto two lines
-        // keeps its order.
+        // Words are grouped into lines read top to bottom, each line left to right, so a label
+        // wrapped onto two lines keeps its order.
+        var indexValues = stringIndexForPage.ToIndexValues().ToList();
         row.Label = string.Join(
             " ",
-            enrichmentCells
-                .OrderBy(i => stringIndexForPage.IndexedLocations[i].Top)
-                .ThenBy(i => stringIndexForPage.IndexedLocations[i].Left)
-                .Select(i => stringIndexForPage.Values[i]));
+            GroupByLine(enrichmentCells.Select(i => indexValues[i]))
+                .SelectMany(line => line.OrderBy(word => word.Rectangle.Left))
+                .Select(iv => iv.Value));
     }
 
     private bool HeadersAreValid(List<RowOrColumn> columns)
