@@ -134,6 +134,7 @@ namespace QualeZo.Settings
             embedDocumentsInWorkbook = GetFromDictionaryOrCreateAndStore(loadedSettings, "embed-documents", embedDocumentsInWorkbook, embedDocumentsDefault);
             enableTableSnipSuggestions = GetFromDictionaryOrCreateAndStore(loadedSettings, "table-snip-suggestions", enableTableSnipSuggestions, enableTableSuggestionsDefault);
             migratedPribevioProjectId = GetFromDictionaryOrCreateAndStore(loadedSettings, "migratedPribevioProjectId", migratedPribevioProjectId, migratedPribevioProjectIdDefault);
+            migratedPribevioProjectPath = GetFromDictionaryOrCreateAndStore(loadedSettings, "migratedPribevioProjectPath", migratedPribevioProjectPath, migratedPribevioProjectPathDefault);
             
             // The retention settings exist only while the DocumentRetention toggle is on. With it
             // off these fields stay null, and their property getters would throw.
@@ -299,7 +300,7 @@ namespace QualeZo.Settings
         }
 
         /// <summary>
-        /// The migrated project path is not part of this batch. Retention date and type are written
+        /// The migrated project path is part of this batch. Retention date and type are written
         /// only when they hold a value, so a null retention value is never persisted here.
         /// </summary>
         private void StoreSettings()
@@ -310,7 +311,8 @@ namespace QualeZo.Settings
                 isIxdeLiaSheetDeleted.MapToDao(),
                 embedDocumentsInWorkbook.MapToDao(),
                 enableTableSnipSuggestions.MapToDao(),
-                migratedPribevioProjectId.MapToDao()
+                migratedPribevioProjectId.MapToDao(),
+                migratedPribevioProjectPath.MapToDao()
             };
 
             if (codeToggles.DocumentRetention)
