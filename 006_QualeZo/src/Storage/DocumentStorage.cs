@@ -519,7 +519,7 @@ namespace QualeZo.Storage
 
 		public IEnumerable<TDocument> SaveMissingDocuments(IEnumerable<TDocument> documents)
 		{
-			return BatchSaveDocuments(documents, documentsNotFound);
+			return BatchSaveDocuments(documents, this.documents);
 		}
 
 		/// <summary>
