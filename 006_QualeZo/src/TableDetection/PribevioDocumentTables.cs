@@ -36,6 +36,9 @@ public class PribevioDocumentTables : IDocumentTables
     {
         var tables = tableAnalysisService.FindTables(documentAmounts, documentStrings);
 
+        Tables.Clear();
+        this.groups = null;
+
         foreach (var table in tables)
         {
             tableAnalysisService.EnrichTableWithHeadersAndLabels(
@@ -44,8 +47,7 @@ public class PribevioDocumentTables : IDocumentTables
                 false
             );
 
-            // Tables are appended, never cleared, so calling this twice adds each page's tables
-            // again.
+            // Tables are cleared before each run, so each page's tables are listed once.
             if (Tables.ContainsKey(table.PageNumber))
                 Tables[table.PageNumber].Add(table);
             else
