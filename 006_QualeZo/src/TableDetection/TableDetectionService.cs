@@ -237,7 +237,7 @@ namespace QualeZo.TableDetection
 
         private bool LooksLikeDatesColumn(List<AmountCell> column)
         {
-            int datesCount = column.Count(cell => Regex.IsMatch(cell.IndexedLocation.Text, @"[0-3]?[0-9][\./][0-1][0-9]"));
+            int datesCount = column.Count(cell => Regex.IsMatch(cell.IndexedLocation.Text, @"(?<!\d)[0-3]?[0-9][\./][0-1][0-9](?!\d)"));
             // For an empty column the count check makes the result false, so the table is kept.
             return column.Count != 0 && (float)datesCount / (float)column.Count > 0.7f;
         }
