@@ -168,18 +168,24 @@ namespace QualeZo.TableDetection
 
             for (var i = 0; i < maxIterations; i++)
             {
-                linesHeader = GetLineAtOrAboveYPosition(orderedStringsOnPage, yPos).ToList();
-                linesHeader = FindUnique(linesHeader);
+                var lineStrings = GetLineAtOrAboveYPosition(orderedStringsOnPage, yPos).ToList();
+                linesHeader = FindUnique(lineStrings);
 
                 if (referenceHeaders.Select(h => h.Value).Intersect(linesHeader.Select(h => h.Value)).Any())
                 {
                     break;
                 }
 
-                // Moves the next search to the lowest Top on the current line, which may select
-                // the same line again. Min throws if every word on the line was a duplicate and
-                // FindUnique removed them all.
-                yPos = linesHeader.Min(h => h.Rectangle.Top);
+                // Moves the next search to the first string whose Top lies beyond the lowest Top on
+                // the current line, stopping when no such string remains.
+                var lineTop = lineStrings.Min(h => h.Rectangle.Top);
+                var nextTops = orderedStringsOnPage.Where(str => str.Rectangle.Top < lineTop).Select(str => str.Rectangle.Top).ToList();
+                if (!nextTops.Any())
+                {
+                    break;
+                }
+
+                yPos = nextTops.First();
             }
 
             return linesHeader;
