@@ -33,7 +33,7 @@ namespace QualeZo.Utils
                     max = found;
                 }
 
-                if (found < value)
+                if (found <= value)
                 {
                     left = mid + 1;
                 }
