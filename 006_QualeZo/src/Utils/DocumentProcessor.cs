@@ -284,8 +284,8 @@ namespace QualeZo.Utils
 
             //reset crop angle to 0 to make page created as it would appear in reader
             int originalCropAngle = page.Rotate;
-            // The source page's Rotate value is changed and never restored. Only the new page is
-            // given back the original value.
+            // The source page's Rotate value is changed while rendering and restored afterwards.
+            // The new page is also given the original value.
             page.Rotate = 0;
 
             double width = PdfUtils.PageWidth(page);
@@ -309,6 +309,7 @@ namespace QualeZo.Utils
             
             //reset rotation to normal
             tempPage.Rotate = originalCropAngle;
+            page.Rotate = originalCropAngle;
         }
 
         public void MakeImageIntoPdf(string filePath)
