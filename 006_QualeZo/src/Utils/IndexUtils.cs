@@ -430,9 +430,9 @@ namespace QualeZo.Utils
                     distancePage1 += widthHeightByPage[first.IndexedLocation.PageNumber].height;
 
             }
-            // This equals height minus top, the part of the page from second's top down. One more
+            // This equals second's top, the part of the page above second. One more
             // page height is added when second sits in the right column.
-            var distancePage2 = -(second.Rectangle.Top - widthHeightByPage[second.IndexedLocation.PageNumber].height);
+            double distancePage2 = second.Rectangle.Top;
             if (centerLines[second.IndexedLocation.PageNumber] != -1)
             {
                 if (second.Rectangle.Left > centerLines[second.IndexedLocation.PageNumber])
@@ -440,11 +440,11 @@ namespace QualeZo.Utils
             }
             // On the same page the two remainders overlap. The distance is total stacked height
             // minus both. With a single column, height 1000, first bottom 200 and second top 500,
-            // it is 1000 - (800 + 500) = -300, negated to 300.
+            // it is (800 + 500) - 1000 = 300.
             if (first.IndexedLocation.PageNumber == second.IndexedLocation.PageNumber)
             {
                 var totalPagesHeights = (centerLines[first.IndexedLocation.PageNumber] == -1 ? 1 : 2) * widthHeightByPage[first.IndexedLocation.PageNumber].height;
-                distance += -(distancePage1 + distancePage2 - totalPagesHeights);
+                distance += distancePage1 + distancePage2 - totalPagesHeights;
             }
             else
             {
