@@ -59,9 +59,9 @@ namespace QualeZo.Utils
         {
             if (textAngle < 0)
             {
-                // Subtracting a negative angle adds its size, so -30 becomes 390, and the modulo
-                // below then gives 30 plus the page angle.
-                textAngle = 360 - textAngle;
+                // Adding a negative angle to a full turn wraps it, so -30 becomes 330, and the modulo
+                // below then gives 330 plus the page angle.
+                textAngle = 360 + textAngle;
             }
 
             // C# % keeps the sign of the dividend, so a negative page angle can still give a
@@ -85,7 +85,7 @@ namespace QualeZo.Utils
             // the page angle.
             if (textAngle > pageAngle)
             {
-                newTextAngle = MAX_ANGLE - (textAngle + pageAngle);
+                newTextAngle = MAX_ANGLE - (textAngle - pageAngle);
             } else
             {
                 newTextAngle = pageAngle - textAngle;
