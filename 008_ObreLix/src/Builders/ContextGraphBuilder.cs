@@ -179,7 +179,7 @@ namespace ObreLix.Builders
 
                             sum.Parts = partsWithoutNotes;
                             decimal newSumComponentTotal = partsWithoutNotes.Sum((part => part.Value));
-                            sum.Wrong = newSumComponentTotal == sum.Total.Value;
+                            sum.Wrong = newSumComponentTotal != sum.Total.Value;
                             // For a total of 100 with remaining parts 60 and 30, the deviation is
                             // 100 - 90 = 10.
                             sum.Deviation = sum.Total.Value - newSumComponentTotal;
