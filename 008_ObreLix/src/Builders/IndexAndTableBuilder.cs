@@ -60,6 +60,7 @@ namespace ObreLix.Builders
                 {
                     foreach (var parsedPdfPage in pdf.EnumerateWordsByPage())
                     {
+                        cancellationToken.ThrowIfCancellationRequested();
                         List<IxdeLia.Index.Processor.Interfaces.IPdfWord> pdfWords = parsedPdfPage.Words.Select(PdfUtils.ConvertPdfWordToIndexableWord).ToList<IxdeLia.Index.Processor.Interfaces.IPdfWord>();
 
                         pages.Add(new IndexablePage(parsedPdfPage.PageNumber, pdfWords, parsedPdfPage.Rotate, parsedPdfPage.Width, parsedPdfPage.Height));
@@ -84,6 +85,7 @@ namespace ObreLix.Builders
                 IndexCollection indexCollection = new IndexProcessor(writeCulture, userCulture)
                 .WithPostProcessors(postProcessors)
                 .IndexDocument(document as IxdeLia.Index.Processor.Interfaces.IDocument, (IEnumerable<IxdeLia.Index.Processor.Interfaces.IPage>)pages);
+                cancellationToken.ThrowIfCancellationRequested();
                 logger.Log(new LogEntry(LoggingEventType.Information, "Indexing done"));
 
                 // The OCR state reflects whether any text was indexed.
@@ -130,6 +132,7 @@ namespace ObreLix.Builders
 
                 document.IsIndexing = true;
 
+                cancellationToken.ThrowIfCancellationRequested();
                 List<IIndexPostProcessor> postProcessors = new();
                 // With cloud OCR, tables are mapped from the page data and then filtered.
                 // Otherwise, tables are found by table analysis after hyphen handling.
@@ -158,6 +161,7 @@ namespace ObreLix.Builders
                 IndexCollection indexCollection = new IndexProcessor(writeCulture, userCulture)
                 .WithPostProcessors(postProcessors)
                 .IndexDocument(document as IxdeLia.Index.Processor.Interfaces.IDocument, azurePages);
+                cancellationToken.ThrowIfCancellationRequested();
                 logger.Log(new LogEntry(LoggingEventType.Information, "Indexing done"));
 
                 multiIndexCollection.Add(document as IDocument, indexCollection);
