@@ -74,6 +74,7 @@ namespace ObreLix.Builders
                 using (IxdeLia.Pdf.Parser.IPdfParser pdfParser = new PdfParser(documentStream))
                     foreach (var page in pdfParser.EnumerateWordsByPage())
                     {
+                        cancellationToken.ThrowIfCancellationRequested();
                         List<IPdfWord> convertedPdfWordList = page.Words.Select(PdfUtils.ConvertPdfWordToIndexableWord).ToList<IPdfWord>();
                         pages.Add(new IndexablePage(page.PageNumber, convertedPdfWordList, page.Rotate, page.Width, page.Height));
                     }
@@ -95,9 +96,11 @@ namespace ObreLix.Builders
                 }
 
                 // override_defaults: true means only the processors listed here run.
+                cancellationToken.ThrowIfCancellationRequested();
                 IndexCollection indexes = new IndexProcessor(writeCulture, userCulture)
                     .WithPostProcessors(postProcessors, override_defaults: true)
                     .IndexDocument(document, pages);
+                cancellationToken.ThrowIfCancellationRequested();
 
                 // An empty result is neither cached nor marked OCRed, but it is still returned and
                 // the document is still flagged as indexed.
@@ -160,6 +163,7 @@ namespace ObreLix.Builders
                 IndexCollection result = new IndexProcessor(writeCulture, userCulture)
                     .WithPostProcessors(processors, override_defaults: true)
                     .IndexDocument(document, azurePages);
+                cancellationToken.ThrowIfCancellationRequested();
 
                 // The true flag marks the stored index as coming from OCR. It is stored even when
                 // empty, unlike the PDF path.
