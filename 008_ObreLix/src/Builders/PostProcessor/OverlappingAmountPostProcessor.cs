@@ -80,11 +80,20 @@ namespace ObreLix.Builders.PostProcessor
         {
             foreach (var tooLongIndex in indexes)
             {
-                // Removal is by value, so every location of that amount is dropped, not only the
-                // overlapping one.
-                indexCollectionForDocument.AmountIndex.Index.Remove(tooLongIndex.Value);
-                if (indexCollectionForDocument.AmountIndex.NoPartialsIndex.ContainsKey(tooLongIndex.Value))
-                    indexCollectionForDocument.AmountIndex.NoPartialsIndex.Remove(tooLongIndex.Value);
+                // Removal is by location, so other locations of the same amount are kept; the
+                // amount itself is dropped only when no location is left.
+                if (indexCollectionForDocument.AmountIndex.Index.TryGetValue(tooLongIndex.Value, out var locations))
+                {
+                    locations.Remove(tooLongIndex.IndexedLocation);
+                    if (locations.Count == 0)
+                        indexCollectionForDocument.AmountIndex.Index.Remove(tooLongIndex.Value);
+                }
+                if (indexCollectionForDocument.AmountIndex.NoPartialsIndex.TryGetValue(tooLongIndex.Value, out var noPartialsLocations))
+                {
+                    noPartialsLocations.Remove(tooLongIndex.IndexedLocation);
+                    if (noPartialsLocations.Count == 0)
+                        indexCollectionForDocument.AmountIndex.NoPartialsIndex.Remove(tooLongIndex.Value);
+                }
             }
         }
 
