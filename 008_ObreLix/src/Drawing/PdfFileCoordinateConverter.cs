@@ -67,12 +67,12 @@ namespace ObreLix.Drawing
             if (Page == null)
                 throw new InvalidOperationException("Page property is not set");
 
-            // The text angle is relative to the page rotation. A negative result is replaced by
-            // 360 minus the tickmark angle, not wrapped.
+            // The text angle is relative to the page rotation. A negative result is wrapped
+            // by 360.
             int textAngle = Page.Rotate - angle;
 
             if (textAngle < 0)
-                textAngle = MAX_ANGLE - angle;
+                textAngle = MAX_ANGLE + textAngle;
 
             (x1, y1, x2, y2) = CoordinateConverterExtension.ReorganizeTickmarkPoints(x1, y1, x2, y2, textAngle);
 
