@@ -57,7 +57,7 @@ namespace ObreLix.Drawing
 
             //Round min angle
             if (textAngle < 0)
-                textAngle = MAX_ANGLE - angle;
+                textAngle = MAX_ANGLE + textAngle;
 
             (x1, y1, x2, y2) = CoordinateConverterExtension.ReorganizeTickmarkPoints(x1, y1, x2, y2, textAngle);
 
