@@ -52,9 +52,9 @@ namespace ObreLix.Events
 
         public void Notify(EventSequence sequence, EventType type)
         {
-            // Notify iterates the live set, so an observer that unsubscribes inside OnNext or
-            // OnCompleted changes the set during the loop and makes it throw.
-            foreach (IObserver<EventType> observer in observers)
+            // Notify iterates a copy of the set, so an observer may unsubscribe inside OnNext or
+            // OnCompleted without disturbing the loop.
+            foreach (IObserver<EventType> observer in new List<IObserver<EventType>>(observers))
             {
                 if (sequence == EventSequence.OnNext)
                 {
