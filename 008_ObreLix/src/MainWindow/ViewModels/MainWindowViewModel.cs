@@ -348,10 +348,11 @@ namespace ObreLix.MainWindow.ViewModels
                 catch (Exception e)
                 {
                     logger.Log(new LogEntry(LoggingEventType.Error, "Error in SetReviewPage while saving: " + e.Message, null));
+                    windowService.ShowMessageDialog(Properties.Resources.ProgressWindow_SavingFailed);
+                    return;
                 }
 
-                // Any other save error falls through, so the project is cleared and closed even
-                // when saving failed.
+                // Any other save error keeps the project open on the review page.
                 projectService.ClearCurrentProject();
                 documentStorage.Init();
                 try
