@@ -270,8 +270,8 @@ namespace ObreLix.Models.Drawing
                 }
                 target = new ObreLix.Models.Drawing.Shapes.StatementBox(reviewItem.PageNumber, snip.X1, snip.Y1, snip.X2, snip.Y2, BorderStyle.Dotted);
             }
-            // reviewItem.Target is read here even on the branches that did not check it for null.
-            ObreLix.Models.Drawing.Shapes.StatementTickmark statementTickmark = new ObreLix.Models.Drawing.Shapes.StatementTickmark(target, Properties.Resources.Comment_Icon, styleProvider.Grey70.ToDrawingColor(byte.MaxValue), DrawableExtensions.TickmarkFont, reviewItem.Target.Angle);
+            // With no snip, the comment tickmark is drawn unrotated.
+            ObreLix.Models.Drawing.Shapes.StatementTickmark statementTickmark = new ObreLix.Models.Drawing.Shapes.StatementTickmark(target, Properties.Resources.Comment_Icon, styleProvider.Grey70.ToDrawingColor(byte.MaxValue), DrawableExtensions.TickmarkFont, reviewItem.Target?.Angle ?? 0);
             if (reviewItem.TickmarkLocation != default(RectangleF))
             {
                 statementTickmark.Position = new ObreLix.Models.Drawing.Shapes.StatementBox(reviewItem.PageNumber, reviewItem.TickmarkLocation, BorderStyle.Dotted);
@@ -281,7 +281,8 @@ namespace ObreLix.Models.Drawing
 
         /// <summary>
         /// A group needs at least two items, all on pageNumber. The stamp and colour come from the
-        /// first item only, and are read without a null check.
+        /// first item only, falling back to its type, status and orientation; with no stamp at
+        /// all, empty text and no colour are used.
         /// </summary>
         public StatementGroupedTickmark CreateStatementGroupTickmark(List<ReviewItem> reviewItems, List<ReviewItem> selectedReviewItems, int pageNumber)
         {
@@ -302,6 +303,10 @@ namespace ObreLix.Models.Drawing
                 throw new ArgumentException("reviewItems must be on the same page", "reviewItems");
             }
             TickmarkStampInfo tickmarkStampInfo = stampService.GetStampForTickmark(reviewItems.FirstOrDefault());
+            if (tickmarkStampInfo == null)
+            {
+                tickmarkStampInfo = stampService.GetStampByReviewParams(reviewItems[0].Type, reviewItems[0].Status, reviewItems[0].Orientation);
+            }
             ObreLix.Models.Drawing.Shapes.StatementBox position = null;
             // A shared Position is built only when every item has its own tickmark location. If
             // even one lacks it, Position stays null, and Move will then throw.
@@ -314,7 +319,7 @@ namespace ObreLix.Models.Drawing
             // The tallest target's height is used, so the group text is sized for the largest
             // member.
             float textHeight = reviewItems.Max((ReviewItem ri) => ri.TargetLocation.Height);
-            ObreLix.Models.Drawing.Shapes.StatementGroupedTickmark statementGroupedTickmark = new ObreLix.Models.Drawing.Shapes.StatementGroupedTickmark(new ObreLix.Models.Drawing.Shapes.StatementBox(pageNumber, targetRectangle, BorderStyle.Dotted), position, tickmarkStampInfo.Color, DrawableExtensions.TickmarkFont, tickmarkStampInfo.Text, textHeight);
+            ObreLix.Models.Drawing.Shapes.StatementGroupedTickmark statementGroupedTickmark = new ObreLix.Models.Drawing.Shapes.StatementGroupedTickmark(new ObreLix.Models.Drawing.Shapes.StatementBox(pageNumber, targetRectangle, BorderStyle.Dotted), position, tickmarkStampInfo?.Color ?? Color.Empty, DrawableExtensions.TickmarkFont, tickmarkStampInfo?.Text ?? string.Empty, textHeight);
             // The group counts as selected if any member is selected. selectedReviewItems must not
             // be null.
             if (reviewItems.Any((ReviewItem ri) => selectedReviewItems.Contains(ri)))
