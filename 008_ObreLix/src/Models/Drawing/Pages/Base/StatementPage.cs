@@ -407,7 +407,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
             // tickmark under the cursor, if any.
             foreach (var selectedTickmark in SelectedTickmarks)
             {
-                if (CoordinatesHovered(selectedTickmark.Position.LocationBox))
+                if (selectedTickmark.Position != null && CoordinatesHovered(selectedTickmark.Position.LocationBox))
                 {
                     return true;
                 }
@@ -433,12 +433,13 @@ namespace ObreLix.Models.Drawing.Pages.Base
         public override RectangleF GetSelectedTickmarksBoundingBox()
         {
             // With no selection this returns RectangleF.Empty, not a zero-size box at the origin.
-            if (!this.SelectedTickmarks.Any()) { return RectangleF.Empty; }
+            var positionedTickmarks = this.SelectedTickmarks.Where(t => t.Position != null).ToList();
+            if (!positionedTickmarks.Any()) { return RectangleF.Empty; }
 
-            float minX = SelectedTickmarks.Min(t => t.Position.LocationBox.X);
-            float minY = SelectedTickmarks.Min(t => t.Position.LocationBox.Y);
-            float maxX = SelectedTickmarks.Max(t => t.Position.LocationBox.X + t.Position.LocationBox.Width);
-            float maxY = SelectedTickmarks.Max(t => t.Position.LocationBox.Y + t.Position.LocationBox.Height);
+            float minX = positionedTickmarks.Min(t => t.Position.LocationBox.X);
+            float minY = positionedTickmarks.Min(t => t.Position.LocationBox.Y);
+            float maxX = positionedTickmarks.Max(t => t.Position.LocationBox.X + t.Position.LocationBox.Width);
+            float maxY = positionedTickmarks.Max(t => t.Position.LocationBox.Y + t.Position.LocationBox.Height);
 
             return new RectangleF(minX, minY, maxX - minX, maxY - minY);
         }
