@@ -485,9 +485,14 @@ namespace ObreLix.Models.Drawing.Pages.Base
 
             ReviewItemSuggestion foundSuggestion = null;
 
-            for (var i = pageNumber; i < pages.Length; i++)
+            for (var i = 0; i < pages.Length; i++)
             {
-                foundSuggestion = StatementPages[i].GetActiveSuggestions().FirstOrDefault();
+                if (pages[i] < pageNumber)
+                {
+                    continue;
+                }
+
+                foundSuggestion = StatementPages[pages[i]].GetActiveSuggestions().FirstOrDefault();
                 if (foundSuggestion != null)
                 {
                     break;
@@ -499,9 +504,9 @@ namespace ObreLix.Models.Drawing.Pages.Base
                 return foundSuggestion;
             }
 
-            for (var i = 1; i < pageNumber; i++)
+            for (var i = 0; i < pages.Length && pages[i] < pageNumber; i++)
             {
-                foundSuggestion = StatementPages[i].GetActiveSuggestions().FirstOrDefault();
+                foundSuggestion = StatementPages[pages[i]].GetActiveSuggestions().FirstOrDefault();
                 if (foundSuggestion != null)
                 {
                     break;
