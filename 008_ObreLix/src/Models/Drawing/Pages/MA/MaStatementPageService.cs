@@ -160,7 +160,7 @@ namespace ObreLix.Models.Drawing.Pages.MA
             {
                 var orderedRectangles = rectangleGroup.OrderedRectangle.OrderBy(r => r.Y);
                 var mergedRectangle = orderedRectangles.First();
-                RectangleF previousRectangle = default;
+                RectangleF previousRectangle = orderedRectangles.First();
                 // Each run's top is moved down by a third of its first rectangle's height, and its
                 // height is later cut by half the last rectangle's height, so the box is narrower
                 // than the raw union.
