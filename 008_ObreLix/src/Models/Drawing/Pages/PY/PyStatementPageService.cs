@@ -90,15 +90,19 @@ namespace ObreLix.Models.Drawing.Pages.PY
             // Checking the key first avoids a KeyNotFoundException from the indexer below.
             if (
                 contextItem.Target == null ||
-                !amountsToIndexedLocations.ContainsKey(contextItem.Amount)                
+                (!amountsToIndexedLocations.ContainsKey(contextItem.Amount) &&
+                 !amountsToIndexedLocations.ContainsKey(-contextItem.Amount))
             )
             {
                 return null;
             }
 
-            var indexedLocations = amountsToIndexedLocations[contextItem.Amount];
+            var indexedLocations = amountsToIndexedLocations.ContainsKey(contextItem.Amount)
+                ? amountsToIndexedLocations[contextItem.Amount]
+                : amountsToIndexedLocations[-contextItem.Amount];
 
-            if (amountsToIndexedLocations.ContainsKey(-contextItem.Amount))
+            if (amountsToIndexedLocations.ContainsKey(contextItem.Amount) &&
+                amountsToIndexedLocations.ContainsKey(-contextItem.Amount))
             {
                 indexedLocations = indexedLocations.Concat(amountsToIndexedLocations[-contextItem.Amount]).ToList();
             }
