@@ -277,10 +277,12 @@ namespace ObreLix.Models.Drawing.Pages.VC
                             .Where(ri => ri.PageNumber == PageNumber)
                             .ToList();
 
-                    // The reference shapes are replaced only when this page has references, so an
-                    // empty result keeps the previous shapes.
+                    // The reference shapes are rebuilt from this page's references, and an empty
+                    // result clears the previous shapes.
                     if (rev.Count() > 0) {
                         drawableReferences = rev.Select(c => DrawableItemsFactory.CreateStatementTickmark(c)).ToList();
+                    } else {
+                        drawableReferences = new List<StatementTickmark>();
                     }
                 }
 
