@@ -19,7 +19,7 @@ namespace ObreLix.Resources.Behaviors
                 new PropertyMetadata(null));
         public static readonly DependencyProperty EditCalculationBarEnabledProperty =
             DependencyProperty.Register(nameof(EditCalculationBarEnabled), typeof(bool), typeof(EditCalculationOverlayBarBehavior),
-                new PropertyMetadata(null));
+                new PropertyMetadata(false));
         public static readonly DependencyProperty EditCalculationOverlayProperty =
             DependencyProperty.Register(nameof(EditCalculationOverlay), typeof(Border), typeof(EditCalculationOverlayBarBehavior),
                 new PropertyMetadata(null));
