@@ -38,9 +38,12 @@ namespace ObreLix.Resources.Behaviors
 
         private void ScaleWindow()
         {
-            // Assumes the list is already inside a window. There is no null check here, unlike the
-            // grid behavior.
+            // Does nothing when the list is not inside a window, like the grid behavior.
             Window window = Window.GetWindow(AssociatedObject);
+            if (window == null)
+            {
+                return;
+            }
             WindowInteropHelper interopHelper = new WindowInteropHelper(window);
             Screen screen = Screen.FromHandle(interopHelper.Handle);
             var presentationSource = System.Windows.PresentationSource.FromVisual(window);
