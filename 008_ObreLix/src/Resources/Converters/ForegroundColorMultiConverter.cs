@@ -2,6 +2,7 @@ using ObreLix.Models.Enum;
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 
@@ -21,7 +22,7 @@ namespace ObreLix.Resources.Converters
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             // Any count other than two values always gives the different-value brush.
-            if (values.Count() == 2)
+            if (values.Count() == 2 && values.Last() != null && values.Last() != DependencyProperty.UnsetValue)
             {
                 var measuredValue = values.First() as string;
                 // Enum.GetName returns null for a value not defined in the enum, so a null
