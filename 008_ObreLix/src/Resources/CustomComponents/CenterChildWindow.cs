@@ -20,7 +20,7 @@ namespace ObreLix.Resources.CustomComponents
         {
             // Intercept main window events, so that you can center your child window
             System.Windows.Application.Current.MainWindow.LocationChanged += OnLocationChanged;
-            // These handlers stay attached until the Close below runs, so the main window keeps
+            // These handlers stay attached until this window closes, so the main window keeps
             // this window alive until then.
             System.Windows.Application.Current.MainWindow.SizeChanged += OnSizeChanged;
         }
@@ -32,10 +32,21 @@ namespace ObreLix.Resources.CustomComponents
         {
             // Remove events, so no memory leaks
             System.Windows.Application.Current.MainWindow.LocationChanged -= OnLocationChanged;
-            // Closing through the Window base type skips this override, because it is hidden with
-            // new rather than overridden, and the handlers stay attached.
+            // Closing through the Window base type skips this method, because it is hidden with
+            // new rather than overridden; OnClosed below removes the handlers in that case.
             System.Windows.Application.Current.MainWindow.SizeChanged -= OnSizeChanged;
             base.Close();
+        }
+
+        /// <summary>
+        /// Disconnects the main window events however the window was closed.
+        /// </summary>
+        /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
+        protected override void OnClosed(EventArgs e)
+        {
+            System.Windows.Application.Current.MainWindow.LocationChanged -= OnLocationChanged;
+            System.Windows.Application.Current.MainWindow.SizeChanged -= OnSizeChanged;
+            base.OnClosed(e);
         }
 
         /// <summary>
