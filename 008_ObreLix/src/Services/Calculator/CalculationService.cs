@@ -36,9 +36,9 @@ namespace ObreLix.Services.Calculator
 
             if (afterIndex.HasValue)
             {
-                // Insert at afterIndex shifts later items by one, so result positions past it are
+                // Inserting after afterIndex shifts later items by one, so result positions past it are
                 // shifted too; positions at or before it stay.
-                calculations.Insert(afterIndex.Value, buffer);
+                calculations.Insert(afterIndex.Value + 1, buffer);
 
                 var bufferResultIndexes = new List<int>();
                 foreach (var resultIndex in resultIndexes)
