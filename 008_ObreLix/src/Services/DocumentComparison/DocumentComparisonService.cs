@@ -12,8 +12,8 @@ namespace ObreLix.Services.DocumentComparison
     using System.Threading.Tasks;
 
     /// <summary>
-    /// The cache is a plain Dictionary filled from Task.Run, so comparisons running at the same
-    /// time can race on it.
+    /// The cache is a plain Dictionary filled from Task.Run, so comparisons lock it while they
+    /// read and write it.
     /// </summary>
     public class DocumentComparisonService : IDocumentComparisonService
     {
@@ -67,9 +67,12 @@ namespace ObreLix.Services.DocumentComparison
         {
             // The key is the ordered pair (current, previous) and documents are matched by
             // reference, so a reversed pair is a different entry.
-            if(this.VersionComparisonCache.TryGetValue((currentDocument, previousDocument), out var result))
+            lock (this.VersionComparisonCache)
             {
-                return result;
+                if(this.VersionComparisonCache.TryGetValue((currentDocument, previousDocument), out var result))
+                {
+                    return result;
+                }
             }
 
             // The comparison takes the previous document first, so its "old" side is the previous
@@ -81,8 +84,11 @@ namespace ObreLix.Services.DocumentComparison
                 readingOrderService,
                 cancellationToken);
 
-            // Add throws if two concurrent runs of the same pair both miss the cache.
-            this.VersionComparisonCache.Add((currentDocument, previousDocument), comparisonResult);
+            // If two concurrent runs of the same pair both miss the cache, the later one replaces the entry.
+            lock (this.VersionComparisonCache)
+            {
+                this.VersionComparisonCache[(currentDocument, previousDocument)] = comparisonResult;
+            }
 
             return comparisonResult;
         }
