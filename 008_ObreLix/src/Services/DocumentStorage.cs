@@ -69,7 +69,7 @@ namespace ObreLix.Services
         /// NOTE: Using interface IEnumerable to prevent modifications of underlying collection
         /// </summary>
         public IEnumerable<PRIBEVIODocument> Documents => 
-            documentsPerProject.TryGetValue(currentProject, out List<PRIBEVIODocument> documents) ? documents : Enumerable.Empty<PRIBEVIODocument>();
+            currentProject != null && documentsPerProject.TryGetValue(currentProject, out List<PRIBEVIODocument> documents) ? documents : Enumerable.Empty<PRIBEVIODocument>();
 
         /// <summary>
         /// Gets the documents dictionary per project.
@@ -382,9 +382,9 @@ namespace ObreLix.Services
                 }
             }
 
-            // When no page differs, stored rotations are left untouched rather than cleared, so
-            // earlier rotations persist even if pages were turned back.
-            if (pageRotations.Count > 0)
+            // When no page differs, previously stored rotations are cleared so pages turned back
+            // are not restored rotated.
+            if (pageRotations.Count > 0 || (metadata.PageRotations != null && metadata.PageRotations.Any()))
             {
                 metadata.PageRotations = pageRotations;
                 await pribevioDataStorage.SaveDocumentMetadataAsync(collection);
