@@ -48,7 +48,7 @@ namespace ObreLix.Services.OCR
                 var response = new OCRResponse();
                 foreach (var filePath in documents.Select(d => d.FilePath))
                 {
-                    using Stream stream = File.Open(filePath, FileMode.Open);
+                    using Stream stream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
                     // Documents are analysed one at a time, in order. Cancellation is passed to
                     // the service call.
@@ -61,9 +61,10 @@ namespace ObreLix.Services.OCR
                     
                     response.Success = true;
                     response.Cancelled = false;
-                    // AzurePages is replaced on each iteration, so the response holds only the
-                    // last document's pages. With no documents, Success keeps its default value.
-                    response.AzurePages = new Dictionary<QualeZo.Models.Document, List<IAzurePage>> { { document, AzureOCRResultMapperService.MapAzureDIObjectToOCRObject(analyzeResult, document) } };
+                    // AzurePages collects the pages of every document. With no documents, Success
+                    // keeps its default value.
+                    response.AzurePages ??= new Dictionary<QualeZo.Models.Document, List<IAzurePage>>();
+                    response.AzurePages[document] = AzureOCRResultMapperService.MapAzureDIObjectToOCRObject(analyzeResult, document);
                     
                 }
 
