@@ -197,7 +197,7 @@ namespace ObreLix.Services.OCR
 
         /// <summary>
         /// Returns false when there are no request payloads or when any request left a merged
-        /// result; other exceptions are logged and still return true.
+        /// result; other exceptions are logged and also return false.
         /// </summary>
         private async Task<bool> StartOCRForMapping(
             OCRDocumentsMapping mapping,
@@ -267,6 +267,7 @@ namespace ObreLix.Services.OCR
             catch (Exception e)
             {
                 logger?.Log(new LogEntry(LoggingEventType.Error, $"Error occurred during execution of ${nameof(StartOCRForMapping)}", e));
+                return false;
             }
 
             return true;
