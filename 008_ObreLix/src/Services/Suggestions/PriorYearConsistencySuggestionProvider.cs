@@ -107,9 +107,8 @@ namespace ObreLix.Services.Suggestions
             }
 
             ReviewSnip snip = (ReviewSnip)indexedLocation.ConvertToSnip(typeof(ReviewSnip));
-            // Snips built here are tagged Subtotal, whereas the context snips above are tagged
-            // PriorYearConsistency.
-            snip.ReviewType = ReviewType.Subtotal;
+            // Snips built here are tagged PreviousYearConsistency, like the context snips above.
+            snip.ReviewType = ReviewType.PreviousYearConsistency;
             snip.Angle = indexedLocation.Angle;
             return snip;
         }
