@@ -98,9 +98,9 @@ namespace ObreLix.Services
         /// <returns> List of TickmarkStampInfo with matched option </returns>
         public List<TickmarkStampInfo> GetCustomStampsByType(ReviewType type)
         {
-            // The list is a new one, but it holds the same stamp objects, so the colour set here
-            // changes the stored custom stamps too.
-            var customStamps = new List<TickmarkStampInfo>(this.customTickmarks);
+            // The list holds copies of the stamps, so the colour set here does not change the
+            // stored custom stamps.
+            var customStamps = this.customTickmarks.Select(s => new TickmarkStampInfo { Name = s.Name, Text = s.Text, Color = s.Color, Status = s.Status }).ToList();
             foreach (var stamp in customStamps)
             {
                 stamp.Color = this.GetStampColor(type, stamp.Status);
@@ -194,11 +194,12 @@ namespace ObreLix.Services
             this.resourceService.DeleteCustomTickmarkStamp(customStampCsv);
             this.customTickmarks.RemoveAll(ct => ct.Name == stamp.Name && ct.Text == stamp.Text && ct.Status == stamp.Status);
 
-            // Removal from the recent list uses the linked list's default equality, which is
-            // reference equality unless TickmarkStampInfo overrides Equals.
-            if (this.recentlyUsedCustomTickmarks.Contains(stamp))
+            // The recent list holds copies from GetCustomStampsByType, so the stamp is found by
+            // name, text and status.
+            var recentStamp = this.recentlyUsedCustomTickmarks.FirstOrDefault(ct => ct.Name == stamp.Name && ct.Text == stamp.Text && ct.Status == stamp.Status);
+            if (recentStamp != null)
             {
-                this.recentlyUsedCustomTickmarks.Remove(stamp);
+                this.recentlyUsedCustomTickmarks.Remove(recentStamp);
             }
         }
 
@@ -522,10 +523,12 @@ namespace ObreLix.Services
                 return;
             }
 
-            // Moving an existing stamp to the front keeps it from being listed twice.
-            if (recentlyUsedCustomTickmarks.Contains(stamp))
+            // Moving an existing stamp to the front keeps it from being listed twice; stamps are
+            // copies, so it is found by name, text and status.
+            var recentStamp = recentlyUsedCustomTickmarks.FirstOrDefault(ct => ct.Name == stamp.Name && ct.Text == stamp.Text && ct.Status == stamp.Status);
+            if (recentStamp != null)
             {
-                recentlyUsedCustomTickmarks.Remove(stamp);
+                recentlyUsedCustomTickmarks.Remove(recentStamp);
             }
 
             // The oldest stamp is dropped only once the list is full, keeping the count at two.
