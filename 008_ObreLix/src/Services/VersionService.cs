@@ -129,6 +129,20 @@ namespace ObreLix.Services
                         newVersion.PriorYearConsistencyReviewItems = this.activeVersion.PriorYearConsistencyReviewItems;
                         transferPY = false;
                     }
+                    else if (priorYearDocument != null)
+                    {
+                        document.ContextGraph = this.GetContextGraph(document);
+                        priorYearDocument.ContextGraph = this.GetContextGraph(priorYearDocument);
+
+                        // Generate and add prior year consistency suggestions to the version
+                        var newPriorYearConsistencyItemSuggestions = new PriorYearConsistencySuggestionProvider(document, priorYearDocument, priorYearDocument.ContextGraph, algorithmSettings.YearDetectionSettings, logger).GenerateSuggestions(document.ContextGraph);
+                        foreach (var item in newPriorYearConsistencyItemSuggestions)
+                        {
+                            newVersion.PriorYearConsistencyReviewItemSuggestions.Add(item);
+                        }
+
+                        this.pribeVioMetricLogger.LogNewSuggestionsMetric(newVersion.PriorYearConsistencyReviewItemSuggestions);
+                    }
                 }
                 else
                 {
@@ -280,10 +294,24 @@ namespace ObreLix.Services
                 }
 
                 // The previous version is saved again because the transfer may have changed it.
-                await this.dataStorage.SaveVersionAsync(this.projectId, lastVersion.ToVersion());
+                try
+                {
+                    await this.dataStorage.SaveVersionAsync(this.projectId, lastVersion.ToVersion());
+                }
+                catch (Exception ex)
+                {
+                    logger?.Log(new LogEntry(LoggingEventType.Error, "AddVersion failed to save the previous version: " + ex.Message));
+                }
             }
 
-            await this.dataStorage.SaveVersionAsync(this.projectId, version.ToVersion());
+            try
+            {
+                await this.dataStorage.SaveVersionAsync(this.projectId, version.ToVersion());
+            }
+            catch (Exception ex)
+            {
+                logger?.Log(new LogEntry(LoggingEventType.Error, "AddVersion failed to save the version: " + ex.Message));
+            }
 
             if (setActive)
             {
@@ -388,8 +416,15 @@ namespace ObreLix.Services
 
             // The storage key is built from CreatedAt at second precision, so it must match the
             // format used when the version was saved.
-            await this.dataStorage.RemoveVersionAsync(this.projectId, $"Version_{version.CreatedAt:yyyyMMddTHHmmss}");
-            await this.dataStorage.UpdateProjectMetadata(this.projectId, version.CreatedAt.ToString("yyyyMMddTHHmmss"), isVersionCreation: false);
+            try
+            {
+                await this.dataStorage.RemoveVersionAsync(this.projectId, $"Version_{version.CreatedAt:yyyyMMddTHHmmss}");
+                await this.dataStorage.UpdateProjectMetadata(this.projectId, version.CreatedAt.ToString("yyyyMMddTHHmmss"), isVersionCreation: false);
+            }
+            catch (Exception ex)
+            {
+                logger?.Log(new LogEntry(LoggingEventType.Error, "RemoveVersion failed to update storage: " + ex.Message));
+            }
         }
 
         public async Task AddExistingVersions(List<string> versionNames)
