@@ -417,16 +417,16 @@ namespace ObreLix.Services
                 // This scenario happens in BatchOCR where a newly created project is opened behind it.
                 var batchOcrWindow = this.windows.FirstOrDefault(k => k is NewProjectWindow || k is NewVersionWindow);
 
-                var previousOpacity = batchOcrWindow.Opacity;
+                var previousOpacity = batchOcrWindow?.Opacity ?? 0;
 
                 // The window behind is hidden while the modal prompt is open, then its opacity is
                 // put back.
-                batchOcrWindow.Opacity = 0;
+                if (batchOcrWindow != null) batchOcrWindow.Opacity = 0;
 
                 // True only when the user answers Yes.
                 res = this.ShowDialogWindow<MessageBoxWindow>( new MessageBoxWindowViewModel(Resources.OCR_PromptDialog, false));
 
-                batchOcrWindow.Opacity = previousOpacity;
+                if (batchOcrWindow != null) batchOcrWindow.Opacity = previousOpacity;
             });
 
             return res;
@@ -441,13 +441,13 @@ namespace ObreLix.Services
                 // This scenario happens in BatchOCR where a newly created project is opened behind it.
                 var batchOcrWindow = this.windows.FirstOrDefault(k => k is NewProjectWindow || k is NewVersionWindow);
 
-                var previousOpacity = batchOcrWindow.Opacity;
+                var previousOpacity = batchOcrWindow?.Opacity ?? 0;
 
-                batchOcrWindow.Opacity = 0;
+                if (batchOcrWindow != null) batchOcrWindow.Opacity = 0;
 
                 this.ShowDialogWindow<MessageBoxWindow>( new MessageBoxWindowViewModel( Resources.OCR_NotEnabledMessage, true ) );
 
-                batchOcrWindow.Opacity = previousOpacity;
+                if (batchOcrWindow != null) batchOcrWindow.Opacity = previousOpacity;
             });
         }
 
@@ -460,13 +460,13 @@ namespace ObreLix.Services
                 // This scenario happens in BatchOCR where a newly created project is opened behind it.
                 var batchOcrWindow = this.windows.FirstOrDefault(k => k is NewProjectWindow || k is NewVersionWindow);
 
-                var previousOpacity = batchOcrWindow.Opacity;
+                var previousOpacity = batchOcrWindow?.Opacity ?? 0;
 
-                batchOcrWindow.Opacity = 0;
+                if (batchOcrWindow != null) batchOcrWindow.Opacity = 0;
 
                 this.ShowDialogWindow<MessageBoxWindow>( new MessageBoxWindowViewModel( message, true ) );
 
-                batchOcrWindow.Opacity = previousOpacity;
+                if (batchOcrWindow != null) batchOcrWindow.Opacity = previousOpacity;
             });
         }
 
@@ -494,9 +494,9 @@ namespace ObreLix.Services
                 // This scenario happens in BatchOCR where a newly created project is opened behind it.
                 var batchOcrWindow = this.windows.FirstOrDefault(k => k is NewProjectWindow || k is NewVersionWindow);
 
-                var previousOpacity = batchOcrWindow.Opacity;
+                var previousOpacity = batchOcrWindow?.Opacity ?? 0;
 
-                batchOcrWindow.Opacity = 0;
+                if (batchOcrWindow != null) batchOcrWindow.Opacity = 0;
 
                 this.passwordWindow = this.CreateWindow<PasswordWindow>( viewModel );
 
@@ -504,7 +504,7 @@ namespace ObreLix.Services
 
                 // NOTE: There's a scenario when batch ocr dialog is aready closed then opacity value changes back causing the batch ocr dialog to appear back.
                 // But there's one issue - the create new project document is already loaded in the background so this needs to be backtracked.
-                if (this.windows.Any(k => k is NewProjectWindow || k is NewVersionWindow))
+                if (batchOcrWindow != null && this.windows.Any(k => k is NewProjectWindow || k is NewVersionWindow))
                 {
                     batchOcrWindow.Opacity = previousOpacity;
                 }
