@@ -73,7 +73,7 @@ namespace ObreLix.UMS.Views
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
-            if (webView2 != null)
+            if (webView2?.CoreWebView2 != null)
             {
                 // Stops loading and blanks the page so no further requests reach the handler after
                 // closing.
