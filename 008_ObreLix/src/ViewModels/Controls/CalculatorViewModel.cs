@@ -328,7 +328,7 @@ namespace ObreLix.ViewModels.Controls
             {
                 // A percentage takes exactly two operands, so once the active calculation holds
                 // two, the rest of the list is dropped.
-                if (arithmeticOperator == ArithmeticOperator.Percentage && numberOfOperands == 2)
+                if (arithmeticOperator == ArithmeticOperator.Percentage && numberOfOperands >= 2)
                 {
                     return;
                 }
