@@ -309,8 +309,9 @@ namespace ObreLix.ViewModels.Controls.DocumentViewer
                     // committed point. For example, last X = 100 and cursor X = 104 moves them 4
                     // to the right. The point then advances, so the next paint adds only new
                     // movement.
-                    drawablePage.RequestToDragSelectedItems((float)(CursorStatementPoint.X - LastCommittedDragPoint.X), (float)(CursorStatementPoint.Y - LastCommittedDragPoint.Y));
+                    StatementPoint previousDragPoint = LastCommittedDragPoint;
                     LastCommittedDragPoint = CursorStatementPoint;
+                    drawablePage.RequestToDragSelectedItems((float)(LastCommittedDragPoint.X - previousDragPoint.X), (float)(LastCommittedDragPoint.Y - previousDragPoint.Y));
                 }
                 else
                     drawablePage.HoverItems(CursorStatementPoint);
