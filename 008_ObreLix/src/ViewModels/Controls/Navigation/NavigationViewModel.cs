@@ -214,13 +214,19 @@ namespace ObreLix.ViewModels.Controls.Navigation
         public bool IsPyEnabled
         {
             get => isPyEnabled;
-            set => SetProperty(ref isPyEnabled, value);
+            set
+            {
+                if (SetProperty(ref isPyEnabled, value)) (switchToPyCommand as IRelayCommand)?.NotifyCanExecuteChanged();
+            }
         }
 
         public bool IsVcEnabled
         {
             get => isVcEnabled;
-            set => SetProperty(ref isVcEnabled, value);
+            set
+            {
+                if (SetProperty(ref isVcEnabled, value)) OnPropertyChanged(nameof(SwitchToVcCommand));
+            }
         }
 
         public bool OpenCalculator
