@@ -93,7 +93,13 @@ namespace ObreLix.ViewModels.Controls
         public int NavigationSelectedIndex
         {
             get => navigationSelectedIndex;
-            set => SetProperty(ref navigationSelectedIndex, value);
+            set
+            {
+                if (SetProperty(ref navigationSelectedIndex, value))
+                {
+                    OnPropertyChanged(nameof(ShowFilter));
+                }
+            }
         }
 
         /// <summary>
@@ -102,7 +108,13 @@ namespace ObreLix.ViewModels.Controls
         public string Title
         {
             get => title;
-            set => SetProperty(ref title, value);
+            set
+            {
+                if (SetProperty(ref title, value))
+                {
+                    OnPropertyChanged(nameof(ShowFilter));
+                }
+            }
         }
 
         /// <summary>
@@ -185,8 +197,8 @@ namespace ObreLix.ViewModels.Controls
                 {
                     switchToFindings = new RelayCommand(() =>
                     {
-                        SetText();
                         NavigationSelectedIndex = 1;
+                        SetText();
                         logger?.Log(new LogEntry(LoggingEventType.Information, "Executed $SwitchToFindings command."));
                     });
                 }
@@ -206,8 +218,8 @@ namespace ObreLix.ViewModels.Controls
                 {
                     switchToSuggestions = new RelayCommand(() =>
                     {
-                        SetText();
                         NavigationSelectedIndex = 0;
+                        SetText();
                         logger?.Log(new LogEntry(LoggingEventType.Information, "Executed $SwitchToSuggestions command."));
                     });
                 }
@@ -247,6 +259,7 @@ namespace ObreLix.ViewModels.Controls
                 }
 
                 isReadOnly = value;
+                OnPropertyChanged(nameof(ShowFilter));
                 ShowSuggestionsHeader = !isReadOnly;
                 ShowFindingsHeader = !isReadOnly;
                 if (isReadOnly)
