@@ -665,7 +665,7 @@ namespace ObreLix.ViewModels
                 // isCanceling is cleared last so the Cancel button comes back only after the
                 // unsaved documents are gone.
                 isImportingAndIndexing = false;
-                ProgressBarVisible = false;
+                SetInputFieldStatuses(true);
                 isCanceling = false;
                 CancelCommand.NotifyCanExecuteChanged();
             }
