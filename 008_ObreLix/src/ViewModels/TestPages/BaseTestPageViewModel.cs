@@ -1055,7 +1055,9 @@ namespace ObreLix.ViewModels.TestPages
             var incorrect = reviewItems.Where(ri => ri.Status == ReviewStatus.Declined).ToList();
             if (incorrect.Count > 0) ReviewSidebarViewModel.RemoveFindings(incorrect);
 
-            var suggestions = reviewItems.Select(ri => statementPageService.GetAppliedSuggestion(ri)).Where(ris => ris != null).ToList();
+            var suggestions = reviewItems.Select(ri => (ri, s: statementPageService.GetAppliedSuggestion(ri)))
+                .Where(p => p.s != null && (p.s.Status == ReviewStatus.Declined || p.ri.Status == ReviewStatus.Declined))
+                .Select(p => p.s).ToList();
 
             if (suggestions.Count > 0) ReviewSidebarViewModel.AddSuggestions(suggestions);
 
@@ -1250,6 +1252,7 @@ namespace ObreLix.ViewModels.TestPages
             // trimmed comment.
             if (reviewItem.Status != ReviewStatus.Comment && flyoutViewModel.SelectedTickmark == null)
             {
+                if (reviewItem.Status == ReviewStatus.Declined) ReviewSidebarViewModel.RemoveFinding(reviewItem);
                 reviewItem.Status = ReviewStatus.Comment;
                 reviewItem.Text = flyoutViewModel.Comment.SafeTrim();
             }
