@@ -90,7 +90,7 @@ namespace ObreLix.ViewModels.TestPages
             if (suggestion.Status == ReviewStatus.Suggestion && suggestion.ContextItems.Count >= 2)
             {
                 //Edge Case: The Suggestion is for filter
-                if (filterValue != 0 && suggestion.Deviation <= filterValue) return;
+                if (filterValue != 0 && Math.Abs(suggestion.Deviation) <= filterValue) return;
 
                 ShowCalculator(suggestion);
             }
