@@ -28,7 +28,7 @@ namespace ObreLix.Views.Controls
       nameof(CurrentKey),
       typeof(Key),
       typeof(Calculator),
-      new PropertyMetadata(null));
+      new PropertyMetadata(default(Key)));
 
     /// <summary>
     /// The registered name is IsShiftButtonPressed, not IsShift, and that registered name is the
