@@ -12,9 +12,21 @@ namespace ObreLix.Views.Controls
   /// </summary>
   public partial class CustomTickmarksFlyout : ChildWindow
   {
+    private bool _isClosing;
+
     public CustomTickmarksFlyout()
     {
       InitializeComponent();
+    }
+
+    /// <summary>
+    /// Marks the flyout as closing before ChildWindow activates the owner, which deactivates
+    /// the flyout while it closes.
+    /// </summary>
+    protected override void OnClosing( System.ComponentModel.CancelEventArgs e )
+    {
+      _isClosing = true;
+      base.OnClosing( e );
     }
 
     /// <summary>
@@ -25,7 +37,10 @@ namespace ObreLix.Views.Controls
     {
       // The base call runs first so that deactivation handlers still see an open window.
       base.OnDeactivated( eventArgs );
-      Close();
+      if( !_isClosing )
+      {
+        Close();
+      }
     }
   }
 }
