@@ -151,6 +151,7 @@ namespace ObreLix.Views.Controls.DocumentViewer {
             // Setting the page and refreshing raises Paint. This flag makes that repaint draw the
             // new shapes without also running PaintCommand. ViewerPaint clears the flag after one
             // paint.
+            if (viewer.PdfViewer == null) return;
             viewer.skipPaintCommand = true;
             viewer.PdfViewer.CurrentPageNumber = viewer.CurrentPage;
             viewer.PdfViewer.Refresh();
@@ -267,6 +268,7 @@ namespace ObreLix.Views.Controls.DocumentViewer {
 
             if (e.NewValue is int) rotationAngle = (int)e.NewValue;
             else return;
+            if (viewer.PdfViewer == null) return;
             viewer.PdfViewer.RotationAngle = rotationAngle;
         }
         
@@ -588,6 +590,7 @@ namespace ObreLix.Views.Controls.DocumentViewer {
                 var pdfViewer = CreatePdfViewer();
                 viewer.SetPdfViewer(pdfViewer);
                 viewer.CursorPositionBehavior.PdfViewer = new PdfViewerWrapper(pdfViewer);
+                pdfViewer.RotationAngle = viewer.RotationAngle;
             }
 
             viewer.PdfViewer.LoadDocument(stream);
