@@ -280,11 +280,14 @@ namespace IxdeLia.Wpf.CustomControls.ControlBehaviors
                     return;
                 }
 
-                // Releasing on the parent clears both drag values before running the command, so
-                // the command sees null item and target.
+                // Releasing on the parent clears both drag values and, if a drag is still active,
+                // runs the command, so the command sees null item and target.
                 SetDropTarget(frameworkElement, null);
                 SetDragItem(frameworkElement, null);
-                GetRearrangeCommand(frameworkElement)?.Execute(null);
+                if (GetIsDragging(frameworkElement))
+                {
+                    GetRearrangeCommand(frameworkElement)?.Execute(null);
+                }
                 GetGhostPopup(frameworkElement)?.Hide();
                 ClearDraggingState(frameworkElement);
             }, nameof(FrameworkElementOnMouseUp));
