@@ -43,7 +43,7 @@ namespace IxdeLia.Wpf.CustomControls
 
                 // Skips subscribing if a tip is already shown, so one element does not get two
                 // adorners from this path.
-                if (!TeachingTipAdornerPresent(adornedElement))
+                if (GetTeachingTipEnabled(adornedElement) && !TeachingTipAdornerPresent(adornedElement))
                 {
                     adornedElement.Loaded += OnAdornedElementLoaded;
                 }
@@ -98,7 +98,7 @@ namespace IxdeLia.Wpf.CustomControls
             // handler tries again then.
             var layer = AdornerLayer.GetAdornerLayer(adornedElement);
 
-            if (layer == null)
+            if (layer == null || TeachingTipAdornerPresent(adornedElement))
             {
                 return;
             }
