@@ -5,11 +5,11 @@ namespace IxdeLia.Wpf.Common.Extensions
     public static class ColorExtension
     {
         /// <summary>
-        /// Alpha defaults to 0, which makes the result fully transparent unless a value is passed.
+        /// Alpha defaults to the source colour's alpha unless a value is passed.
         /// </summary>
-        public static System.Drawing.Color ToDrawingColor(this Color color, int alpha = 0)
+        public static System.Drawing.Color ToDrawingColor(this Color color, int alpha = -1)
         {
-            return System.Drawing.Color.FromArgb(alpha, color.R, color.G, color.B);
+            return System.Drawing.Color.FromArgb(alpha < 0 ? color.A : alpha, color.R, color.G, color.B);
         }
         /// <summary>
         /// The source alpha is discarded; alpha defaults to 0, fully transparent.
