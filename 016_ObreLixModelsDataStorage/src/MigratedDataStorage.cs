@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using IxdeLia.Index.Processor.Interfaces;
 using IxdeLia.Index.Processor.Models;
@@ -143,9 +144,10 @@ namespace ObreLix.Models.DataStorage
                 ProjectId = projectGuid.ToString(),
                 DocumentsMetadata = documents
             };
-            // The returned task is not awaited, so the metadata may still be being written when
-            // this method returns.
-            dataStorage.SaveDocumentMetadataAsync(documentCollectionMetadata);
+            // The save runs on a pool thread and is waited on, so the metadata is written, or its
+            // failure raised, before this method returns, and a caller on the UI thread does not
+            // deadlock.
+            Task.Run(() => dataStorage.SaveDocumentMetadataAsync(documentCollectionMetadata)).GetAwaiter().GetResult();
             return documentCollectionMetadata;
         }
 
