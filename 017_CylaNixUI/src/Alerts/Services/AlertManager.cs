@@ -19,6 +19,7 @@ namespace CylaNix.UI.Alerts.Services
         private readonly List<AlertItem> displayedAlerts = new();
         private readonly ConcurrentDictionary<AlertItem, Timer> timers = new();
         private readonly ConcurrentDictionary<string, AlertItem> namedItems = new();
+        private readonly HashSet<AlertItem> closedQueuedAlerts = new();
 
         public int DismissIntervalMs { get; set; } = 3000;
         public int MaxAlertListCount { get; set; } = 3;
@@ -63,7 +64,7 @@ namespace CylaNix.UI.Alerts.Services
                 // alert cannot both remove it.
                 if (!namedItems.TryGetValue(alertId, out AlertItem alertItem)) return;
                 namedItems.TryRemove(alertId, out _);
-                displayedAlerts.Remove(alertItem);
+                if (!displayedAlerts.Remove(alertItem)) closedQueuedAlerts.Add(alertItem);
             }
             // Forced so the removal is published even when nothing waits in the queue to fill the
             // slot.
@@ -96,6 +97,7 @@ namespace CylaNix.UI.Alerts.Services
                 // close brings in one more.
                 while (displayedAlerts.Count < MaxAlertListCount && alertsToShow.TryDequeue(out AlertItem alertItem))
                 {
+                    if (closedQueuedAlerts.Remove(alertItem)) continue;
                     displayedAlerts.Add(alertItem);
                     SetTimerIfNeeded(alertItem.Type, alertItem);
                     listUpdated = true;
