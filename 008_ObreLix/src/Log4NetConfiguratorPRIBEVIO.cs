@@ -67,6 +67,7 @@ namespace ObreLix
             };
             traceAppender.ActivateOptions();
             hierarchy.Root.AddAppender(traceAppender);
+            hierarchy.Configured = true;
 
             // Null on first start, since EnableAzureLogging sets it; this only re-activates the
             // forwarder when Configure runs again.
