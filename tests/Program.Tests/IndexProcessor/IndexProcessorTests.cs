@@ -123,6 +123,41 @@ namespace Program.Tests.IndexProcessing
         }
 
         [Fact]
+        public void IbanWithADashAfterTheCountryCode_IsIndexed()
+        {
+            IndexCollection indexes = Index(new Doc("a.pdf"), Page(1, (50, 220, "IBAN NL-91ABNA0417164300")));
+
+            Assert.Single(indexes.IbanIndex.Index["NL91ABNA0417164300"]);
+        }
+
+        [Fact]
+        public void AsianDateAfterACharacterThatNormalizesLonger_IsBoxedAtItsOwnPlace()
+        {
+            // U+3231 normalizes to three characters, yet the date starts one character in.
+            IndexCollection indexes = Index(new Doc("a.pdf"), Page(1, (50, 100, "\u32312020\u5e743\u670831\u65e5")));
+
+            Assert.Equal(50 + CharWidth, Single(indexes.DateIndex.Index[new DateTime(2020, 3, 31)], 1).Left);
+        }
+
+        private sealed record TurnedRect(double X, double Y, double Width, double Height) : IOrientedRectangle
+        {
+            public double Angle => -Math.PI / 2;
+            public RectangleF BoundingRectangle => new RectangleF((float)X, (float)Y, (float)Height, (float)Width);
+        }
+
+        [Fact]
+        public void WordTurnedAQuarterClockwise_IsIndexed()
+        {
+            var characters = "Invoice".Select((c, i) => (IPdfCharacter)new PdfCharacter(
+                new TurnedRect(100, 700 - i * CharWidth, CharWidth, Height), c.ToString())).ToList();
+            IPage page = new PdfPage(1, new List<IPdfWord> { new PdfWord(new TurnedRect(100, 700, 7 * CharWidth, Height), "Invoice", characters) });
+
+            IndexCollection indexes = Index(new Doc("turned.pdf"), page);
+
+            Assert.Single(indexes.StringIndex.Index["invoice"]);
+        }
+
+        [Fact]
         public void FixDateIndexAfterCacheRetrieval_RoundsKeysToWholeDays()
         {
             var indexes = new IndexCollection();
