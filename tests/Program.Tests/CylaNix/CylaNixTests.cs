@@ -90,6 +90,22 @@ namespace Program.Tests.CylaNix
         }
 
         [Fact]
+        public void Alerts_ClosedWhileQueued_AreNeverShown()
+        {
+            var manager = new AlertManager();
+            var list = new AlertListViewModel(manager, new InlineDispatcher());
+            foreach (string id in new[] { "a", "b", "c", "d" })
+            {
+                manager.ShowAlert(id, AlertType.Info, id);
+            }
+
+            manager.CloseAlert("d");
+            manager.CloseAlert("a");
+
+            Assert.Equal(new[] { "b", "c" }, Shown(list));
+        }
+
+        [Fact]
         public void Alerts_TimedAlertClosesItself()
         {
             var manager = new AlertManager { DismissIntervalMs = 100 };
