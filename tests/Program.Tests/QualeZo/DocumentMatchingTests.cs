@@ -46,5 +46,32 @@ namespace Program.Tests.QualeZoTests
             Assert.Equal(new[] { "INV-1002.pdf", "INV-1002.pdf" }, rows[0].TestParameters.Select(p => p.ResultsByGroup[group].FileName));
             Assert.Equal("INV-1001.pdf", rows[1].TestParameters[1].ResultsByGroup[group].FileName);
         }
+
+        [Fact]
+        public void Run_WithPercentageRounding_FindsAnAmountOfTheOppositeSignWithinTheTolerance()
+        {
+            var controller = new IndexController(CultureInfo.GetCultureInfo("en-GB"), CultureInfo.GetCultureInfo("en-GB"));
+            var group = new DocumentGroup(Guid.NewGuid(), "Credit notes");
+            var document = new Document { FileName = "CN-7.pdf", FilePath = QualeZoTestData.WriteTemp(QualeZoTestData.Pdf(new[]
+            {
+                (100.0, 100.0, "Credit note CN-7"), (100.0, 160.0, "Total -195.00"),
+            }), "CN-7.pdf"), Group = group };
+            controller.IndexDocument(document, CancellationToken.None);
+            var template = new MatchTemplate();
+            MatchParameter parameter = template.AddMatchParameter();
+            parameter.DataType = DataType.Amount;
+            parameter.InputColumn = new InputColumn(parameter, new CellLocation("A", 2));
+            OutputColumn output = parameter.AddOutput();
+            output.FirstCell = new CellLocation("B", 2);
+            output.Group = group;
+            output.Rounding = 5m;
+            output.PercentageRounding = true;
+            DocumentMatchingData data = DocumentMatchingPreparer.CreateDocumentMatchingBaseData(template, new Dictionary<DocumentGroup, List<Document>> { [group] = new List<Document> { document } }, controller);
+            DocumentMatchingPreparer.FillWithManualData(data, new List<List<string>> { new() { "200.00" } });
+
+            DocumentMatchingRow[] rows = DocumentMatchingService.Run(data);
+
+            Assert.Equal("CN-7.pdf", rows[0].TestParameters[0].ResultsByGroup[group]?.FileName);
+        }
     }
 }
