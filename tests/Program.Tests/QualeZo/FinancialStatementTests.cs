@@ -72,6 +72,23 @@ namespace Program.Tests.QualeZoTests
         }
     
         [Fact]
+        public void BuildGraph_TablesWithoutYearsOutnumberingTheDatedOne_DetectsTheDatedYear()
+        {
+            IContextGraph graph = Graph(IndexedDocument("undated.pdf", new (double, double, string)[]
+            {
+                (100, 80, "Fixed assets"),
+                (100, 140, "Land"), (300, 140, "400.00"), (400, 140, "380.00"),
+                (100, 160, "Buildings"), (300, 160, "250.00"), (400, 160, "270.00"),
+                (100, 180, "Machinery"), (300, 180, "150.00"), (400, 180, "110.00"),
+                (100, 200, "Vehicles"), (300, 200, "60.00"), (400, 200, "45.00"),
+                (100, 220, "Equipment"), (300, 220, "40.00"), (400, 220, "35.00"),
+                (100, 240, "Total fixed assets"), (300, 240, "900.00"), (400, 240, "840.00"),
+            }, BalanceSheet().Where(line => line.Item3 != "2022").ToArray()));
+
+            Assert.Equal(2023, graph.DetectedYears.CurrentYear);
+        }
+
+        [Fact]
         public void FindAllMatches_PairsTheSharedYearOfTwoStatementsAndFlagsADifferentAmount()
         {
             IContextGraph current = Graph(IndexedDocument("cy.pdf", BalanceSheet()));
