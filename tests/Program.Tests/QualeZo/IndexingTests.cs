@@ -1,4 +1,6 @@
+using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using IxdeLia.Index.Processor.Models;
@@ -30,6 +32,23 @@ namespace Program.Tests.QualeZoTests
             Assert.InRange(amount.Left, 140, 160);
             Assert.InRange(amount.Top, 95, 112);
             Assert.Contains(controller.FullStringIndex.Keys, key => key.Contains("revenue"));
+        }
+
+        [Fact]
+        public void IndexDocument_RetriedAfterTheFileWasMissing_IndexesTheDocument()
+        {
+            string path = QualeZoTestData.WriteTemp(QualeZoTestData.Pdf(new[] { (100.0, 100.0, "Revenue 1,234.56") }), "late.pdf");
+            byte[] content = File.ReadAllBytes(path);
+            File.Delete(path);
+            var document = new Document { FilePath = path, FileName = "late.pdf" };
+            var controller = new IndexController(CultureInfo.GetCultureInfo("en-GB"), CultureInfo.GetCultureInfo("en-GB"), useNewIndexerCodeToggle: true);
+            Assert.ThrowsAny<Exception>(() => controller.IndexDocument(document, CancellationToken.None));
+            File.WriteAllBytes(path, content);
+
+            controller.IndexDocument(document, CancellationToken.None);
+
+            Assert.True(document.IsIndexed);
+            Assert.Single(controller.GetAmounts(document)[1234.56m]);
         }
 
         [Fact]
