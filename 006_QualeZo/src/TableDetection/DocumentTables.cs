@@ -46,6 +46,7 @@ namespace QualeZo.TableDetection
                 }
             }
             Tables = refinedTables;
+            groups = null;
         }
 
         public void GroupTables()
