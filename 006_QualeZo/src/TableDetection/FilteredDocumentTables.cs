@@ -41,12 +41,13 @@ namespace QualeZo.TableDetection
         }
 
         /// <summary>
-        /// Replaces Tables from the document's current tables; existing groups are left as they
-        /// were until GroupTables runs again.
+        /// Replaces Tables from the document's current tables; existing groups are cleared until
+        /// GroupTables runs again.
         /// </summary>
         public void RecalculateTables()
         {
             Tables = GetTables();
+            groups = null;
         }
 
         public List<Table> GetGroupFor(Table table)
