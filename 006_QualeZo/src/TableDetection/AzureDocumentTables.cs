@@ -64,6 +64,7 @@ namespace QualeZo.TableDetection
         public void RecalculateTables()
         {
             this.Tables = this.GetTables();
+            this.groups = null;
         }
 
         public List<Table> GetGroupFor(Table table)
