@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using IxdeLia.Index.Processor.Models;
 using Microsoft.Extensions.Options;
 using QualeZo.Controllers;
 using QualeZo.Indexes;
@@ -63,6 +65,29 @@ namespace Program.Tests.QualeZoTests
             Assert.Contains("550", added);
             Assert.Contains("400", removed);
             Assert.DoesNotContain("Revenue", added + removed);
+        }
+
+        [Fact]
+        public void SearchClosestTupleInLcs_FindsTheMatchedWordNearestThePoint()
+        {
+            (double, double, string)[] lines = { (100, 100, "Revenue 1,000.00"), (100, 130, "Costs 400.00"), (100, 160, "Profit 600.00"), (100, 190, "Tax 150.00"), (100, 220, "Net 450.00") };
+            var (oldController, oldDocument) = Indexed("closest-v1.pdf", lines);
+            var (newController, newDocument) = Indexed("closest-v2.pdf", lines);
+            VersionComparisonResults results = ComparisonService.CompareDocuments(oldDocument, newDocument,
+                oldController.GetStrings(oldDocument).SelectMany(kvp => kvp.Value),
+                newController.GetStrings(newDocument).SelectMany(kvp => kvp.Value),
+                new ReadingOrderService(Options.Create(new VersionCompareSettings { AllowedLineOffset = 3 })));
+            List<LcsTuple> lcs = results.LongestCommonSubsequence;
+
+            // The search starts from a tuple in the middle of the page and must reach both ends.
+            foreach (string text in new[] { "Revenue", "Net" })
+            {
+                LcsTuple expected = lcs.Single(t => t.NewIndexedLocation.Text == text);
+                IndexedLocation word = expected.NewIndexedLocation;
+                var point = new PointF(word.Left + word.Width / 2, word.Top + word.Height / 2);
+
+                Assert.Same(expected, ComparisonService.SearchClosestTupleInLcs(results, point, 1, false).Item1);
+            }
         }
     }
 }

@@ -56,5 +56,18 @@ namespace Program.Tests.QualeZoTests
             Assert.False(second.EnableTableSnipSuggestions);
             Assert.Equal(first.WorkbookId, second.WorkbookId);
         }
+
+        [Fact]
+        public void MigratedProjectPath_SetBeforeStorageIsActive_IsReadByAnotherUser()
+        {
+            var first = new WorkbookSettings(Storage<SettingDao>("settings", "user-1"), new CodeToggles(), true, false, "", Logger);
+            first.MigratedPribevioProjectPath = @"C:\Projects\Audit 2024";
+
+            var secondData = Storage<SettingDao>("settings", "user-2");
+            var second = new WorkbookSettings(secondData, new CodeToggles(), true, false, "", Logger);
+            secondData.TryActivate();
+
+            Assert.Equal(@"C:\Projects\Audit 2024", second.MigratedPribevioProjectPath);
+        }
     }
 }

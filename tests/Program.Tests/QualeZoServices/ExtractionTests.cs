@@ -24,7 +24,7 @@ namespace Program.Tests.QualeZoServices
             this.server = server;
         }
 
-        // Results are kept by file name for the life of the process, so each test uses its own name.
+        // Results are kept by document for the life of the process; each test uses its own name.
         private static List<Document> Documents(string name) => new()
         {
             new Document { FilePath = QualeZoTests.QualeZoTestData.WriteTemp(TestDocuments.TextPdf(), name), FileName = name },
@@ -50,6 +50,19 @@ namespace Program.Tests.QualeZoServices
             // Row 0 is the header: a header line, then one row line between the two body rows.
             Assert.NotNull(table.HeadersSeparatorCoordinate);
             Assert.Equal((1, 2), (table.RowSeparators.Count, table.ColumnSeparators.Count));
+        }
+
+        [Fact]
+        public async Task ExtractValuesFromDocumentAsync_TwoDocumentsWithOneFileName_GiveTheirOwnValues()
+        {
+            List<Document> first = Documents("invoice-same-name.pdf");
+            byte[] secondPdf = QualeZoTests.QualeZoTestData.Pdf(new[] { (72.0, 72.0, "Invoice Number: INV-2002") });
+            var second = new List<Document> { new Document { FilePath = QualeZoTests.QualeZoTestData.WriteTemp(secondPdf, "invoice-same-name.pdf"), FileName = "invoice-same-name.pdf" } };
+
+            await AzureExtractionService.ExtractValuesFromDocumentAsync(first, StandInServer.Key, server.BaseUrl, ExtractModel.Invoice, CancellationToken.None);
+            List<DocumentExtractions> results = await AzureExtractionService.ExtractValuesFromDocumentAsync(second, StandInServer.Key, server.BaseUrl, ExtractModel.Invoice, CancellationToken.None);
+
+            Assert.Equal("INV-2002", Assert.Single(Assert.Single(results).SnipsByField["InvoiceNumber"]).Text);
         }
 
         [Fact]
