@@ -96,7 +96,7 @@ namespace ObreLix.Models.Drawing.Pages.VC
         public override bool TrySelectDraggableItemUnderCursor()
         {
             foreach (var tickmark in selectedSingleTickmarks) {
-                if (CoordinatesHovered(tickmark.Position.LocationBox)) {
+                if (tickmark.Position != null && CoordinatesHovered(tickmark.Position.LocationBox)) {
                     return true;
                 }
             }
@@ -604,7 +604,7 @@ namespace ObreLix.Models.Drawing.Pages.VC
 
             foreach (var tickmark in StatementTickmarksToReviewItems.Keys)
             {
-                if (SelectionBox.IntersectsWith(tickmark.Position.LocationBox))
+                if (tickmark.Position != null && SelectionBox.IntersectsWith(tickmark.Position.LocationBox))
                 {
                     tickmark.IsSelected = true;
                 }
