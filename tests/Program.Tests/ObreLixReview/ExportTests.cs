@@ -10,6 +10,7 @@ using ObreLix.Services.Export;
 using QualeZo.Models;
 using UglyToad.PdfPig;
 using Xunit;
+using PdfDocumentProcessor = DevExpress.Pdf.PdfDocumentProcessor;
 
 namespace Program.Tests.ObreLixReview
 {
@@ -36,6 +37,22 @@ namespace Program.Tests.ObreLixReview
             using var pdf = PdfDocument.Open(path);
             Assert.Contains("Receivables", pdf.GetPage(1).Text);
             Assert.Contains("Agreed to the ledger", pdf.GetPage(1).ExperimentalAccess.GetAnnotations().Select(a => a.Content));
+        }
+
+        [Fact]
+        public void TickmarkOnARotatedPage_IsPlacedByItsTurnRelativeToThePage()
+        {
+            using var processor = new PdfDocumentProcessor();
+            processor.LoadDocument(new MemoryStream(ReviewChain.BalanceSheet()));
+            var page = processor.Document.Pages[0];
+            var converter = new PdfFileCoordinateConverter { Page = page };
+
+            // A tickmark at 180 degrees on a page turned by 90 lies a quarter turn back from the page, as one
+            // at 90 degrees does on an upright page.
+            page.Rotate = 90;
+            var onTurnedPage = converter.ConvertTickmarkCoordinatesWithRotation(100, 100, 110, 110, 1, 180);
+            page.Rotate = 0;
+            Assert.Equal(converter.ConvertTickmarkCoordinatesWithRotation(100, 100, 110, 110, 1, 90), onTurnedPage);
         }
     }
 }

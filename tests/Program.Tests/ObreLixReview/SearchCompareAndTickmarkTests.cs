@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using IxdeLia.Index.Processor.Search;
 using Microsoft.Extensions.Configuration;
+using ObreLix.Builders.PostProcessor;
 using ObreLix.Services;
 using ObreLix.Services.DocumentComparison;
 using ObreLix.ViewModels.Dialog;
@@ -14,6 +15,7 @@ using QualeZo.Models;
 using QualeZo.Models.Settings;
 using QualeZo.Services;
 using QualeZo.Utils;
+using Program.Tests.QualeZoTests;
 using Xunit;
 using IDocument = IxdeLia.Index.Processor.Interfaces.IDocument;
 using IndexCollection = IxdeLia.Index.Processor.Models.IndexCollection;
@@ -56,6 +58,26 @@ namespace Program.Tests.ObreLixReview
             var changes = (await done.Task).Changes;
             Assert.Equal(new[] { "100", "6,900" }, changes.Where(c => c.Type == ChangeType.REMOVED).Select(c => c.Text));
             Assert.Equal(new[] { "250", "7,050" }, changes.Where(c => c.Type == ChangeType.ADDED).Select(c => c.Text));
+        }
+
+        [Fact]
+        public async Task OverlappingAmounts_DropOnlyTheOverlappingLocation_NotTheSameAmountElsewhere()
+        {
+            using var chain = new ReviewChain();
+            await chain.InitProjectAsync("Overlap");
+            // "12 3456" is read both as 123456 and as the shorter 3456 over it; "123456" below stands alone.
+            var document = (Document)await chain.AddDocumentAsync(QualeZoTestData.Pdf(new[]
+            {
+                (60.0, 130.0, "Shares"), (330.0, 130.0, "12 3456"),
+                (60.0, 170.0, "Equity"), (330.0, 170.0, "123456"),
+            }), "Overlap.pdf");
+
+            // As IndexBuilder runs it when the OverlappingAmountPostProcessor feature is on.
+            new OverlappingAmountPostProcessor(document).Process(document.Indexes);
+
+            var kept = Assert.Single(document.Indexes.AmountIndex.Index[123456m]);
+            Assert.InRange(kept.Top, 165, 180);
+            Assert.Contains(3456m, document.Indexes.AmountIndex.NoPartialsIndex.Keys);
         }
 
         [Fact]
