@@ -79,6 +79,30 @@ namespace Program.Tests.ObreLixReview
         }
 
         [Fact]
+        public async Task NextVersion_OfTheSameStatementWithAPriorYearStatement_GetsPriorYearSuggestions()
+        {
+            using var chain = new ReviewChain();
+            var versions = await chain.InitProjectAsync("Statement");
+            var first = await CreateVersionAsync(chain, versions);
+            versions.SwitchVersion(first);
+            var priorYear = await chain.AddDocumentAsync(QualeZoTests.QualeZoTestData.Pdf(new (double, double, string)[]
+            {
+                (60, 60, "Balance sheet as at 31 December 2024"),
+                (330, 100, "2024"), (450, 100, "2023"),
+                (60, 130, "Property, plant and equipment"), (330, 130, "11,900"), (450, 130, "11,000"),
+                (60, 150, "Intangible assets"), (330, 150, "3,500"), (450, 150, "3,600"),
+                (60, 170, "Total assets"), (330, 170, "15,400"), (450, 170, "14,600"),
+            }), "Prior year.pdf");
+            await Task.Delay(1100);
+
+            // NewVersionWindowViewModel with the same current year statement and a prior year one added.
+            var second = await versions.TryCreateVersionAsync(first.CurrentYearDocument, CancellationToken.None, false, priorYear);
+
+            await chain.Start.VersionsSavedAsync(chain.ProjectId, 2);
+            Assert.Contains(second.PriorYearConsistencyReviewItemSuggestions, s => s.Amount == 11900m);
+        }
+
+        [Fact]
         public async Task AcceptedInternalConsistencyTickmark_IsTransferredToTheNextVersion()
         {
             using var chain = new ReviewChain();
