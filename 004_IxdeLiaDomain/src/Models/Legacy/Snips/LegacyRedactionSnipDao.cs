@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 namespace IxdeLia.Domain.Models.Legacy.Snips
 {
     /// <summary>
+    /// Redaction area with position only: it has no name, type or deleted flag.
     /// Written as a "redaction" element; it keeps only the shared position attributes.
     /// </summary>
     [XmlType("redaction")]
@@ -14,6 +15,9 @@ namespace IxdeLia.Domain.Models.Legacy.Snips
         {
         }
 
+        /// <summary>
+        /// Parameterless constructor kept for XML deserialization.
+        /// </summary>
         private LegacyRedactionSnipDao()
         {
             // used for serialization
