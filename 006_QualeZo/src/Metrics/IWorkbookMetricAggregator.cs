@@ -9,6 +9,7 @@ namespace QualeZo.Metrics
     {
         /// <summary>
         /// Logging a single metric, for example financial statement item
+        /// Like IMetricAggregator.Log, but without a workbook id parameter.
         /// </summary>
         /// <param name="metricType">What we can to log for example the export amount</param>
         /// <param name="count">The value to log</param>
