@@ -11,7 +11,7 @@ namespace QualeZo.Metrics
         /// Logging a single metric, for example financial statement item
         /// Like IMetricAggregator.Log, but without a workbook id parameter.
         /// </summary>
-        /// <param name="metricType">What we can to log for example the export amount</param>
+        /// <param name="metric">What we can to log for example the export amount</param>
         /// <param name="count">The value to log</param>
         /// <param name="metadata">Optional extra data sent along with the metric</param>
         void Log(MetricType metric, int count, Dictionary<string, string> metadata = null);
