@@ -68,12 +68,12 @@ namespace IxdeLia.Storage.Sheets
             // lastRow is exclusive, so a user with revision 3 reads rows 2, 3 and 4.
             for (var row = startRow; row < lastRow; row++)
             {
-                var type = worksheetData[row, user.FirstColumnIndex + 1];
-                var id = worksheetData[row, user.FirstColumnIndex + 2];
-                var timeStamp = worksheetData[row, user.FirstColumnIndex + 3];
+                var timeStamp = worksheetData[row, user.FirstColumnIndex + 1];
+                var type = worksheetData[row, user.FirstColumnIndex + 2];
+                var id = worksheetData[row, user.FirstColumnIndex + 3];
                 var data = worksheetData[row, user.FirstColumnIndex + 4];
 
-                var operation = OperationHelper.ParseOperation(type, id, timeStamp, data);
+                var operation = OperationHelper.ParseOperation(timeStamp, type, id, data);
                 if (operation != null)
                 {
                     operations.Add(operation);
