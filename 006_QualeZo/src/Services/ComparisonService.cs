@@ -18,14 +18,14 @@ namespace QualeZo.Services
         public static VersionComparisonResults CompareDocumentsAzure(
             IDocument oldDocument,
             IDocument newDocument,
-            IEnumerable<IAzurePage> azurePagessInOldDocument,
+            IEnumerable<IAzurePage> azurePagesInOldDocument,
             IEnumerable<IAzurePage> azurePagesInNewDocument,
             IReadingOrderService readingOrderService,
             CancellationToken? cancellationToken = null,
             DelegateService.SetStringValueDelegate? setProgressBarText = null)
         {
             setProgressBarText?.Invoke("Parsing text ordering...");
-            var oldWordsInReadingOrder = readingOrderService.ConvertAndSortAzurePagesInReadingOrder(oldDocument, azurePagessInOldDocument);
+            var oldWordsInReadingOrder = readingOrderService.ConvertAndSortAzurePagesInReadingOrder(oldDocument, azurePagesInOldDocument);
             var newWordsInReadingOrder = readingOrderService.ConvertAndSortAzurePagesInReadingOrder(newDocument, azurePagesInNewDocument);
             var results = CompareSortedWords(oldDocument, newDocument, oldWordsInReadingOrder, newWordsInReadingOrder, cancellationToken, setProgressBarText);
 
