@@ -716,8 +716,8 @@ namespace QualeZo.Services
 
             // On a tie the upward result wins. If neither side reached a tuple, both distances
             // stay at double.MaxValue and BestValue is null.
-            var results2 = downwardsResults.BestDistance < upwardsResults.BestDistance ? downwardsResults : upwardsResults;
-            return (results2.BestValue, results2.BestDistanceX, results2.BestDistanceY);
+            var closerResults = downwardsResults.BestDistance < upwardsResults.BestDistance ? downwardsResults : upwardsResults;
+            return (closerResults.BestValue, closerResults.BestDistanceX, closerResults.BestDistanceY);
         }
 
         private static LinearSearchLcsTupleResults LinearSearchBestLcsTuple(LinearSearchLcsTupleContext context)
