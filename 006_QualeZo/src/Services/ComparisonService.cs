@@ -27,9 +27,7 @@ namespace QualeZo.Services
             setProgressBarText?.Invoke("Parsing text ordering...");
             var oldWordsInReadingOrder = readingOrderService.ConvertAndSortAzurePagesInReadingOrder(oldDocument, azurePagesInOldDocument);
             var newWordsInReadingOrder = readingOrderService.ConvertAndSortAzurePagesInReadingOrder(newDocument, azurePagesInNewDocument);
-            var results = CompareSortedWords(oldDocument, newDocument, oldWordsInReadingOrder, newWordsInReadingOrder, cancellationToken, setProgressBarText);
-
-            return results;
+            return CompareSortedWords(oldDocument, newDocument, oldWordsInReadingOrder, newWordsInReadingOrder, cancellationToken, setProgressBarText);
         }
 
         public static VersionComparisonResults CompareDocuments(
@@ -45,8 +43,7 @@ namespace QualeZo.Services
             var oldWordsInReadingOrder = readingOrderService.SortIndexedLocationsInReadingOrder(oldDocument, wordsInOldDocument);
             var newWordsInReadingOrder = readingOrderService.SortIndexedLocationsInReadingOrder(newDocument, wordsInNewDocument);
 
-            var results = CompareSortedWords(oldDocument, newDocument, oldWordsInReadingOrder, newWordsInReadingOrder, cancellationToken, setProgressBarText);
-            return results;
+            return CompareSortedWords(oldDocument, newDocument, oldWordsInReadingOrder, newWordsInReadingOrder, cancellationToken, setProgressBarText);
         }
 
         /// <summary>
