@@ -62,8 +62,8 @@ namespace QualeZo.Services
             // This is a pseudo match on page 1 at zero position in both documents. Changed words
             // that come before any matched word are anchored to it.
             var startOfFile = new LcsTuple(
-                new IndexedLocation((IxdeLia.Index.Processor.Interfaces.IDocument)oldDocument, 1, 0, 0, 1, 1, IndexType.String),
-                new IndexedLocation((IxdeLia.Index.Processor.Interfaces.IDocument)newDocument, 1, 0, 0, 1, 1, IndexType.String));
+                new IndexedLocation(oldDocument, 1, 0, 0, 1, 1, IndexType.String),
+                new IndexedLocation(newDocument, 1, 0, 0, 1, 1, IndexType.String));
 
             var (lcs, nearestLcsLocation) = RunLcsAlgorithm(
                 oldWordsInReadingOrder,
