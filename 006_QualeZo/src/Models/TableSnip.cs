@@ -127,7 +127,7 @@ namespace QualeZo.Models
 			// The position is rejected, and -1 returned, when it lies within 2 units of any
 			// separator that is not removed. Removed separators stay in the list but do not block
 			// a new one.
-			if (ColumnSeparators.Where((TableSeparator sep) => !sep.Removed).Any() && ColumnSeparators.Where((TableSeparator sep) => !sep.Removed).Min((TableSeparator cs) => Math.Abs(orientedPosX - cs.Coord)) < 2.0)
+			if (ColumnSeparators.Where((TableSeparator sep) => !sep.Removed).Any() && ColumnSeparators.Where((TableSeparator sep) => !sep.Removed).Min((TableSeparator cs) => Math.Abs(orientedPosX - cs.Coord)) < COLUMN_SEPARATOR_MIN_DISTANCE)
 			{
 				return num;
 			}
@@ -181,7 +181,7 @@ namespace QualeZo.Models
 			int num = -1;
 			// Same 2-unit proximity rule as for columns, but rows change only this snip and are
 			// not shifted by any offset.
-			if (RowSeparators.Where((TableSeparator sep) => !sep.Removed).Any() && RowSeparators.Where((TableSeparator sep) => !sep.Removed).Min((TableSeparator sep) => Math.Abs(yLocation - sep.Coord)) < 2.0)
+			if (RowSeparators.Where((TableSeparator sep) => !sep.Removed).Any() && RowSeparators.Where((TableSeparator sep) => !sep.Removed).Min((TableSeparator sep) => Math.Abs(yLocation - sep.Coord)) < ROW_SEPARATOR_MIN_DISTANCE)
 			{
 				return num;
 			}
