@@ -78,15 +78,15 @@ namespace QualeZo.Models
 			{
 				return false;
 			}
-			List<string> list = SelectNonEmptyHeadersFromCells(PreviousCellValues);
-			List<string> list2 = SelectNonEmptyHeadersFromCells(CellValues);
-			if (list.Count != list2.Count)
+			List<string> previousHeaders = SelectNonEmptyHeadersFromCells(PreviousCellValues);
+			List<string> currentHeaders = SelectNonEmptyHeadersFromCells(CellValues);
+			if (previousHeaders.Count != currentHeaders.Count)
 			{
 				return true;
 			}
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < previousHeaders.Count; i++)
 			{
-				if (list[i] != list2[i])
+				if (previousHeaders[i] != currentHeaders[i])
 				{
 					return true;
 				}
@@ -96,16 +96,16 @@ namespace QualeZo.Models
 
 		private List<string> SelectNonEmptyHeadersFromCells(string[,] cells)
 		{
-			List<string> list = new List<string>();
+			List<string> headers = new List<string>();
 			for (int i = 0; i < cells.GetLength(1); i++)
 			{
 				string text = cells[0, i];
 				if (!string.IsNullOrWhiteSpace(text))
 				{
-					list.Add(text);
+					headers.Add(text);
 				}
 			}
-			return list;
+			return headers;
 		}
 
 		private bool IsInHeader(ITableSeparator rowSeparator)
@@ -117,33 +117,32 @@ namespace QualeZo.Models
 			// A row separator lying less than 2 units below the header separator counts as part of
 			// the header. With the header at 40, a separator at 41.5 is dropped and one at 42 is
 			// kept. Callers reach this only after HasHeaders has been checked, so Value is set.
-			double num = HeadersSeparatorCoordinate.Value + 2.0;
-			return rowSeparator.Coord < num;
+			return rowSeparator.Coord < HeadersSeparatorCoordinate.Value + 2.0;
 		}
 
 		public int AddColumnSeparator(double orientedPosX, Dictionary<int, Func<RectangleF, RectangleF>> rotationFuncsPerPage)
 		{
-			int num = -1;
+			int insertIndex = -1;
 			// The position is rejected, and -1 returned, when it lies within 2 units of any
 			// separator that is not removed. Removed separators stay in the list but do not block
 			// a new one.
 			if (ColumnSeparators.Where((TableSeparator sep) => !sep.Removed).Any() && ColumnSeparators.Where((TableSeparator sep) => !sep.Removed).Min((TableSeparator cs) => Math.Abs(orientedPosX - cs.Coord)) < COLUMN_SEPARATOR_MIN_DISTANCE)
 			{
-				return num;
+				return insertIndex;
 			}
 			if (ColumnSeparators.Count == 0)
 			{
-				num = 0;
+				insertIndex = 0;
 			}
 			else
 			{
-				num = 0;
+				insertIndex = 0;
 				// The insert index is the first separator whose coordinate is at or beyond the new
 				// position, so the list keeps ascending order. With separators at 10 and 30, a
 				// position of 20 gives index 1.
-				while (num < ColumnSeparators.Count && orientedPosX > ColumnSeparators[num].Coord)
+				while (insertIndex < ColumnSeparators.Count && orientedPosX > ColumnSeparators[insertIndex].Coord)
 				{
-					num++;
+					insertIndex++;
 				}
 			}
 			float left = rotationFuncsPerPage[base.PageNumber](ToRectangleF()).Left;
@@ -154,9 +153,9 @@ namespace QualeZo.Models
 				// left edge relative to this one. With this left at 100 and another at 120, the
 				// other snip gets position + 20.
 				float coord = rotationFuncsPerPage[item.PageNumber](item.ToRectangleF()).Left - left;
-				item.ColumnSeparators.Insert(num, new TableSeparator(orientedPosX + coord, true));
+				item.ColumnSeparators.Insert(insertIndex, new TableSeparator(orientedPosX + coord, true));
 			}
-			return num;
+			return insertIndex;
 		}
 
 		public void RemoveColumnSeparator(int columnIndex)
@@ -178,27 +177,27 @@ namespace QualeZo.Models
 
 		public int AddRowSeparator(double yLocation)
 		{
-			int num = -1;
+			int insertIndex = -1;
 			// Same 2-unit proximity rule as for columns, but rows change only this snip and are
 			// not shifted by any offset.
 			if (RowSeparators.Where((TableSeparator sep) => !sep.Removed).Any() && RowSeparators.Where((TableSeparator sep) => !sep.Removed).Min((TableSeparator sep) => Math.Abs(yLocation - sep.Coord)) < ROW_SEPARATOR_MIN_DISTANCE)
 			{
-				return num;
+				return insertIndex;
 			}
 			if (RowSeparators.Count == 0)
 			{
-				num = 0;
+				insertIndex = 0;
 			}
 			else
 			{
-				num = 0;
-				while (num < RowSeparators.Count && yLocation > RowSeparators[num].Coord)
+				insertIndex = 0;
+				while (insertIndex < RowSeparators.Count && yLocation > RowSeparators[insertIndex].Coord)
 				{
-					num++;
+					insertIndex++;
 				}
 			}
-			RowSeparators.Insert(num, new TableSeparator(yLocation, true));
-			return num;
+			RowSeparators.Insert(insertIndex, new TableSeparator(yLocation, true));
+			return insertIndex;
 		}
 
 		public void RemoveRowSeparator(int rowIndex)
@@ -220,37 +219,36 @@ namespace QualeZo.Models
 
 		public List<int> GetHeadersIndexes()
 		{
-			List<int> list = new List<int>();
-			IEnumerable<TableSnip> enumerable = GetAllSnips().Cast<TableSnip>();
-			int num = 0;
-			foreach (TableSnip item in enumerable)
+			List<int> headerIndexes = new List<int>();
+			int rowOffset = 0;
+			foreach (TableSnip item in GetAllSnips().Cast<TableSnip>())
 			{
 				if (item.HasHeaders)
 				{
-					list.Add(num);
+					headerIndexes.Add(rowOffset);
 				}
 				// Each snip takes its live row separators plus 2 rows in the combined output. For
 				// example, snips with 3 and 1 live separators put their headers at rows 0 and 5.
-				num += item.RowSeparators.Count((TableSeparator r) => !r.Removed) + 2;
+				rowOffset += item.RowSeparators.Count((TableSeparator r) => !r.Removed) + 2;
 			}
-			return list;
+			return headerIndexes;
 		}
 
 		public string[,] GetAllCellValues(bool addPageNumberColumn = false)
 		{
 			if (!addPageNumberColumn)
 			{
-				List<string[,]> list = (from tableSnip in GetAllSnips().Cast<TableSnip>()
+				List<string[,]> cellValuesPerSnip = (from tableSnip in GetAllSnips().Cast<TableSnip>()
 										select tableSnip.CellValues).ToList();
 				// A group with no cell data at all yields an empty 0 by 0 array instead of going
 				// to CombineArrays.
-				if (!list.Any() || list.All((string[,] x) => x == null || x.Length == 0))
+				if (!cellValuesPerSnip.Any() || cellValuesPerSnip.All((string[,] x) => x == null || x.Length == 0))
 				{
 					return new string[0, 0];
 				}
-				return ArrayUtils.CombineArrays(list);
+				return ArrayUtils.CombineArrays(cellValuesPerSnip);
 			}
-			List<string[,]> list2 = new List<string[,]>();
+			List<string[,]> cellValuesWithPage = new List<string[,]>();
 			foreach (TableSnip item in GetAllSnips().Cast<TableSnip>())
 			{
 				if (item.CellValues != null)
@@ -258,40 +256,40 @@ namespace QualeZo.Models
 					string[,] cellValues = item.CellValues;
 					// One extra leading column is added, and only the first row is labelled with
 					// the page number. The rest of that column stays null.
-					string[,] array = new string[cellValues.GetLength(0), cellValues.GetLength(1) + 1];
+					string[,] cellsWithPage = new string[cellValues.GetLength(0), cellValues.GetLength(1) + 1];
 					for (int i = 0; i < cellValues.GetLength(0); i++)
 					{
 						for (int j = 0; j < cellValues.GetLength(1); j++)
 						{
-							array[i, j + 1] = cellValues[i, j];
+							cellsWithPage[i, j + 1] = cellValues[i, j];
 						}
 					}
-					if (array.GetLength(0) > 0)
+					if (cellsWithPage.GetLength(0) > 0)
 					{
-						array[0, 0] = $"Page: {item.PageNumber}";
+						cellsWithPage[0, 0] = $"Page: {item.PageNumber}";
 					}
-					list2.Add(array);
+					cellValuesWithPage.Add(cellsWithPage);
 				}
 			}
-			return ArrayUtils.CombineArrays(list2);
+			return ArrayUtils.CombineArrays(cellValuesWithPage);
 		}
 
 		public string[,] GetAllPreviousCellValues()
 		{
-			return ArrayUtils.CombineArrays(GetAllSnips().Cast<TableSnip>().Select((Func<TableSnip, string[,]>)((TableSnip tableSnip) => tableSnip.PreviousCellValues)));
+			return ArrayUtils.CombineArrays(GetAllSnips().Cast<TableSnip>().Select((TableSnip tableSnip) => tableSnip.PreviousCellValues));
 		}
 
 		public void TryUpdateSnipGroupCoordinates(float x1, float y1, float x2, float y2)
 		{
-			float num = x2 - x1;
-			float num2 = X2 - X1;
+			float newWidth = x2 - x1;
+			float currentWidth = X2 - X1;
 			// Only the width is taken from this snip, and it is applied to every snip in the
 			// group. The passed-in coordinates serve only to detect a change.
-			if (num2 != num)
+			if (currentWidth != newWidth)
 			{
 				foreach (TableSnip item in GetAllSnips().Cast<TableSnip>())
 				{
-					item.X2 = item.X1 + num2;
+					item.X2 = item.X1 + currentWidth;
 				}
 			}
 		}
@@ -338,14 +336,14 @@ namespace QualeZo.Models
 		public List<TableSeparator> GetRowAndHeaderSeparators()
 		{
 			// The result is a copy, so adding the header separator never changes RowSeparators.
-			List<TableSeparator> list = new List<TableSeparator>(RowSeparators ?? new List<TableSeparator>());
+			List<TableSeparator> separators = new List<TableSeparator>(RowSeparators ?? new List<TableSeparator>());
 			if (HasHeaders)
 			{
 				// The header separator is appended last, and the list is not re-sorted.
 				TableSeparator item = new TableSeparator(HeadersSeparatorCoordinate.Value, true);
-				list.Add(item);
+				separators.Add(item);
 			}
-			return list;
+			return separators;
 		}
 
 		public bool HasHeaders => HeadersSeparatorCoordinate.HasValue;
