@@ -122,9 +122,9 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
                 this.reviewItemSuggestions.RemoveFromSerialization();
             }
             this.reviewItemSuggestions = reviewItemSuggestions;
-            foreach (ReviewItemSuggestion item2 in this.reviewItemSuggestions)
+            foreach (ReviewItemSuggestion suggestion in this.reviewItemSuggestions)
             {
-                item2.TickmarkChanged += ReviewItem_TickmarkChanged;
+                suggestion.TickmarkChanged += ReviewItem_TickmarkChanged;
             }
             // Groups are rebuilt only after every collection is swapped in, because grouping reads
             // the live ReviewItems.
@@ -514,23 +514,22 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
         public void UpdateTickmarks(List<ITickmark> tickmarksToUpdate, Func<ITickmark, string[]> updator, bool recalculatePageRequired, IDocument document = null)
         {
             List<ReviewItem> reviewItemsFromTickmarks = GetReviewItemsFromTickmarks(tickmarksToUpdate);
-            HashSet<string> hashSet = new HashSet<string>();
+            HashSet<string> changedProperties = new HashSet<string>();
             foreach (ReviewItem item in reviewItemsFromTickmarks)
             {
                 // Each item applies the updater itself. The returned property names are collected
                 // into one set, so the single Update event lists each changed property once.
-                string[] array = item.Update(updator, fireEventAfterUpdating: false);
-                if (array != null)
+                string[] updatedProperties = item.Update(updator, fireEventAfterUpdating: false);
+                if (updatedProperties != null)
                 {
-                    string[] array2 = array;
-                    foreach (string item2 in array2)
+                    foreach (string property in updatedProperties)
                     {
-                        hashSet.Add(item2);
+                        changedProperties.Add(property);
                     }
                 }
                 // A metric is logged only for items that came from a suggestion and whose status
                 // changed.
-                if (item.OriginalSuggestion && array != null && array.Contains("Status"))
+                if (item.OriginalSuggestion && updatedProperties != null && updatedProperties.Contains("Status"))
                 {
                     metricLogger?.LogAutoTickmarkChangedMetric(item);
                 }
@@ -550,7 +549,7 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
                     GroupedTickmarkStorage.RecalculatePage(pageNumber, ReviewItems.Where((ReviewItem i) => i.PageNumber == pageNumber));
                 }
             }
-            this.TickmarksChanged?.Invoke(this, new TickmarksChangedArgs(reviewItemsFromTickmarks.Cast<ITickmark>().ToList(), ItemChange.Update, hashSet.ToArray()));
+            this.TickmarksChanged?.Invoke(this, new TickmarksChangedArgs(reviewItemsFromTickmarks.Cast<ITickmark>().ToList(), ItemChange.Update, changedProperties.ToArray()));
         }
 
         public IEnumerable<ReviewContextItem> GetAllContextItems(ReviewType reviewType = ReviewType.None)
@@ -600,7 +599,7 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
 
         private List<ReviewItem> GetReviewItemsFromTickmarks(IEnumerable<ITickmark> tickmarks)
         {
-            List<ReviewItem> list = new List<ReviewItem>();
+            List<ReviewItem> reviewItemsFromTickmarks = new List<ReviewItem>();
             foreach (ITickmark tickmark in tickmarks)
             {
                 // The suggestion check must come before the ReviewItem check. The order of the
@@ -608,27 +607,27 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
                 // ReviewItem list.
                 if (tickmark is ReviewItemSuggestion reviewItemSuggestion)
                 {
-                    list.Add(reviewItemSuggestion);
+                    reviewItemsFromTickmarks.Add(reviewItemSuggestion);
                     continue;
                 }
                 if (tickmark is ReviewItem reviewItem)
                 {
-                    list.Add(reviewItem);
+                    reviewItemsFromTickmarks.Add(reviewItem);
                     continue;
                 }
                 // Only context items whose grandparent node is a ReviewItem are resolved. Others
                 // are skipped without an error.
                 if (tickmark is ReviewContextItem reviewContextItem && reviewContextItem.Parent?.Parent is ReviewItem item)
                 {
-                    list.Add(item);
+                    reviewItemsFromTickmarks.Add(item);
                     continue;
                 }
                 if (tickmark is GroupedTickmark groupedTickmark)
                 {
-                    list.AddRange(groupedTickmark.Items);
+                    reviewItemsFromTickmarks.AddRange(groupedTickmark.Items);
                 }
             }
-            return list;
+            return reviewItemsFromTickmarks;
         }
 
         private int CalculateNewICNumber()
@@ -652,12 +651,12 @@ namespace QualeZo.Models.FinancialStatements.ReviewItems
                 this.TickmarksChanged?.Invoke(this, new TickmarksChangedArgs(new List<ITickmark> { args.Tickmark }, args.Change, args.Properties));
                 // Grouped types are regrouped only on create, on remove, or when Status changes.
                 // Other property edits leave the groups as they are.
-                bool flag = GroupedReviewTypes.Contains(args.Tickmark.Type) && (args.Change == ItemChange.Remove || args.Change == ItemChange.Create || args.Properties.Contains("Status"));
+                bool regroupRequired = GroupedReviewTypes.Contains(args.Tickmark.Type) && (args.Change == ItemChange.Remove || args.Change == ItemChange.Create || args.Properties.Contains("Status"));
                 if (!(args.Tickmark is ReviewItem changedReviewItem))
                 {
                     return;
                 }
-                if (flag)
+                if (regroupRequired)
                 {
                     GroupedTickmarkStorage.RecalculatePage(changedReviewItem.PageNumber, ReviewItems.Where((ReviewItem i) => changedReviewItem.PageNumber == i.PageNumber));
                 }
