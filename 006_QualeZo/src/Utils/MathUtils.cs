@@ -61,12 +61,12 @@ namespace QualeZo.Utils
             {
                 // Adding a negative angle to a full turn wraps it, so -30 becomes 330, and the modulo
                 // below then gives 330 plus the page angle.
-                textAngle = 360 + textAngle;
+                textAngle = MAX_ANGLE + textAngle;
             }
 
             // C# % keeps the sign of the dividend, so a negative page angle can still give a
             // negative result.
-            return (pageAngle + textAngle) % 360;
+            return (pageAngle + textAngle) % MAX_ANGLE;
         }
 
         /// <summary>
