@@ -11,7 +11,7 @@ namespace QualeZo.Utils
         /// <summary>
         /// Larger values cannot be cast to long in TextIsDecimal.
         /// </summary>
-        static readonly decimal MAX_LONG_VALUE_AS_DEC = Convert.ToDecimal((long) 9223372036854775807);
+        static readonly decimal MAX_LONG_VALUE_AS_DEC = Convert.ToDecimal(long.MaxValue);
 
         /// <summary>
         /// The same test for a float start (RectangleF edges), called as an extension.
