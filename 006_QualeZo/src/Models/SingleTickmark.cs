@@ -323,7 +323,7 @@ namespace QualeZo.Models
             element.SetAttributeValue(XMLAttributeAmount, Amount.ToString(CultureInfo.InvariantCulture));
             element.SetAttributeValue(XMLAttributeFilename, FileName);
 
-            // Convey offset only when there's a custom tickmark location (issue 07619).
+            // Convey offset only when there's a custom tickmark location.
             if (CustomTickmarkLocation)
             {
                 element.SetAttributeValue(XMLAttributeTickmarkLocationOffsetLeft, TickmarkLocationOffset.X.ToString(CultureInfo.InvariantCulture));
@@ -346,7 +346,7 @@ namespace QualeZo.Models
                 string filename = element.Attribute(XMLAttributeFilename)?.Value;
                 tickmark.FileName = filename;
 
-                // Issue 07619. Re-establishing the transformed offset when coordinates are custom.
+                // Re-establishing the transformed offset when coordinates are custom.
                 string drawLeft = element.Attribute(XMLAttributeTickmarkLocationOffsetLeft)?.Value;
                 string drawTop = element.Attribute(XMLAttributeTickmarkLocationOffsetTop)?.Value;
 
