@@ -523,7 +523,7 @@ public class TableAnalysisService : ITableAnalysisService
             // A value divided by 10 is also tried, for a year read with an extra digit; at least
             // two year values must share the line, within 10 percent overlap.
             if ((DateUtils.WithinValidYearRange(c.Data.Value) ||
-                 DateUtils.WithinValidYearRange(Math.Floor((decimal)c.Data.Value / 10))) &&
+                 DateUtils.WithinValidYearRange(Math.Floor(c.Data.Value / 10))) &&
                 Enumerable.Range(0, amountIndexByPage.Count)
                     .Where(i =>
                         NumberUtils.CoordsOverlap(c.IndexedLocation.Top, c.IndexedLocation.Bottom,

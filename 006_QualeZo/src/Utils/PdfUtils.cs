@@ -37,12 +37,12 @@ namespace QualeZo.Utils
 		public static IndexableWord ConvertPdfWordToIndexableWord(Word word)
 		{
 			var characters = word.Characters.Select(c =>
-				new IndexableCharacter(ConvertPdfOrientedRectangle(c.Rectangle), (string)c.UnicodeData)).ToList<IPdfCharacter>();
+				new IndexableCharacter(ConvertPdfOrientedRectangle(c.Rectangle), c.UnicodeData)).ToList<IPdfCharacter>();
 
 			characters = FilterDoubleCharacters(characters);
 
 			// flip order of the characters for right-to-left languages
-			if (StringUtils.IsRightToLeft((string)word.Text))
+			if (StringUtils.IsRightToLeft(word.Text))
 			{
 				characters.Reverse();
 			}
