@@ -167,20 +167,20 @@ namespace QualeZo.Services.Columns
 
             // Sometimes two borders are on top of each other, sometimes they are completely detatched. 
             // This merges columns that are overlapping.
-            var columnz = MergeOverlappingColumns(columns);
+            var mergedColumns = MergeOverlappingColumns(columns);
 
             // Sort overlapped columns by x coordinates.
-            if (columnz.Count > 0)
+            if (mergedColumns.Count > 0)
             {
                 // The comparison rounds the difference to whole units, so right edges within half
                 // a unit compare as equal and keep no defined order.
-                columnz.Sort((a, b) => (int)Math.Round(a.Item2 - b.Item2));
+                mergedColumns.Sort((a, b) => (int)Math.Round(a.Item2 - b.Item2));
 
                 // Extend outer borders to full width of the table.
-                columnz[0] = (tableMin, columnz[0].Item2);
-                columnz[columnz.Count - 1] = (columnz[columnz.Count - 1].Item1, tableMax);
+                mergedColumns[0] = (tableMin, mergedColumns[0].Item2);
+                mergedColumns[mergedColumns.Count - 1] = (mergedColumns[mergedColumns.Count - 1].Item1, tableMax);
             }
-            return columnz;
+            return mergedColumns;
         }
 
         private static List<(double, double)> MergeOverlappingColumns(List<(double, double)> columns)
