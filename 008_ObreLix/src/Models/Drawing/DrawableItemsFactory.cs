@@ -71,9 +71,9 @@ namespace ObreLix.Models.Drawing
                 case ReviewStatus.Accepted:
                     // Accepted is kept faint at alpha 30, while Declined at alpha 125 stands out
                     // more.
-                    return styleProvider.AcceptedColor.ToDrawingColor(30);
+                    return styleProvider.AcceptedColor.ToDrawingColor(COLOR_ALPHA_30);
                 case ReviewStatus.Declined:
-                    return styleProvider.DeclinedColor.ToDrawingColor(125);
+                    return styleProvider.DeclinedColor.ToDrawingColor(COLOR_ALPHA_125);
                 default:
                     throw new ArgumentException($"{status} must be {ReviewStatus.Accepted} or {ReviewStatus.Declined}", "status");
             }
@@ -91,10 +91,10 @@ namespace ObreLix.Models.Drawing
                 case ReviewStatus.Accepted:
                     // The scrollbar uses a lighter accepted alpha (10) than the page highlight
                     // (30), because many accepted marks stack on a thin bar.
-                    color = styleProvider.AcceptedColor.ToDrawingColor(10);
+                    color = styleProvider.AcceptedColor.ToDrawingColor(COLOR_ALPHA_10);
                     break;
                 case ReviewStatus.Declined:
-                    color = styleProvider.DeclinedColor.ToDrawingColor(125);
+                    color = styleProvider.DeclinedColor.ToDrawingColor(COLOR_ALPHA_125);
                     break;
                 default:
                     throw new ArgumentException($"{status} must be {ReviewStatus.Accepted} or {ReviewStatus.Declined}", "status");
@@ -125,11 +125,11 @@ namespace ObreLix.Models.Drawing
             // Anything other than an addition, including deletions and edits, is shown in red.
             if (change.Type != ChangeType.ADDED)
             {
-                color = Color.FromArgb(100, Color.Red.R, Color.Red.G, Color.Red.B);
+                color = Color.FromArgb(COLOR_ALPHA_100, Color.Red.R, Color.Red.G, Color.Red.B);
             }
             else
             {
-                color = Color.FromArgb(100, Color.Green.R, Color.Green.G, Color.Green.B);
+                color = Color.FromArgb(COLOR_ALPHA_100, Color.Green.R, Color.Green.G, Color.Green.B);
             }
             double y = (double)location.PageNumber / (double)totalPages;
             return new ScrollbarHighlight(color, y);
@@ -150,7 +150,7 @@ namespace ObreLix.Models.Drawing
             {
                 throw new ArgumentException("TargetLocation can not be default", "contextItem");
             }
-            return new StatementHighlight(styleProvider.ContextHighlightColor.ToDrawingColor(63), contextItem.PageNumber, targetLocation.Left, targetLocation.Top, targetLocation.Right, targetLocation.Bottom);
+            return new StatementHighlight(styleProvider.ContextHighlightColor.ToDrawingColor(COLOR_ALPHA_63), contextItem.PageNumber, targetLocation.Left, targetLocation.Top, targetLocation.Right, targetLocation.Bottom);
         }
 
         public StatementHighlight CreateContextItemHighlight(int pageNumber, RectangleF targetCoordinates)
@@ -163,7 +163,7 @@ namespace ObreLix.Models.Drawing
             {
                 throw new ArgumentException("targetCoordinates can not be default", "targetCoordinates");
             }
-            return new StatementHighlight(styleProvider.ContextHighlightColor.ToDrawingColor(63), pageNumber, targetCoordinates.Left, targetCoordinates.Top, targetCoordinates.Right, targetCoordinates.Bottom);
+            return new StatementHighlight(styleProvider.ContextHighlightColor.ToDrawingColor(COLOR_ALPHA_63), pageNumber, targetCoordinates.Left, targetCoordinates.Top, targetCoordinates.Right, targetCoordinates.Bottom);
         }
 
         public StatementTickmark CreateStatementTickmark(SingleTickmark singleTickmark)
@@ -227,7 +227,7 @@ namespace ObreLix.Models.Drawing
             }
             // Underlines use the indexed location's own angle, so rotated text gets a rotated
             // line.
-            return new StatementUnderline(styleProvider.Grey70.ToDrawingColor(byte.MaxValue), indexedLocation.PageNumber, indexedLocation.Left, indexedLocation.Top, indexedLocation.Right, indexedLocation.Bottom, indexedLocation.Angle);
+            return new StatementUnderline(styleProvider.Grey70.ToDrawingColor(COLOR_ALPHA_255), indexedLocation.PageNumber, indexedLocation.Left, indexedLocation.Top, indexedLocation.Right, indexedLocation.Bottom, indexedLocation.Angle);
         }
 
         public StatementTickmark CreateStatementTickmarkComment(ReviewItem reviewItem)
@@ -271,7 +271,7 @@ namespace ObreLix.Models.Drawing
                 target = new ObreLix.Models.Drawing.Shapes.StatementBox(reviewItem.PageNumber, snip.X1, snip.Y1, snip.X2, snip.Y2, BorderStyle.Dotted);
             }
             // With no snip, the comment tickmark is drawn unrotated.
-            ObreLix.Models.Drawing.Shapes.StatementTickmark statementTickmark = new ObreLix.Models.Drawing.Shapes.StatementTickmark(target, Properties.Resources.Comment_Icon, styleProvider.Grey70.ToDrawingColor(byte.MaxValue), DrawableExtensions.TickmarkFont, reviewItem.Target?.Angle ?? 0);
+            ObreLix.Models.Drawing.Shapes.StatementTickmark statementTickmark = new ObreLix.Models.Drawing.Shapes.StatementTickmark(target, Properties.Resources.Comment_Icon, styleProvider.Grey70.ToDrawingColor(COLOR_ALPHA_255), DrawableExtensions.TickmarkFont, reviewItem.Target?.Angle ?? 0);
             if (reviewItem.TickmarkLocation != default(RectangleF))
             {
                 statementTickmark.Position = new ObreLix.Models.Drawing.Shapes.StatementBox(reviewItem.PageNumber, reviewItem.TickmarkLocation, BorderStyle.Dotted);
@@ -344,7 +344,7 @@ namespace ObreLix.Models.Drawing
             {
                 throw new ArgumentException("LocationRectangle can not be default", "searchResult");
             }
-            return new StatementHighlight(Color.FromArgb(100, Color.Yellow.R, Color.Yellow.G, Color.Yellow.B), searchResult.PageNumber, locationRectangle.Left, locationRectangle.Top, locationRectangle.Right, locationRectangle.Bottom);
+            return new StatementHighlight(Color.FromArgb(COLOR_ALPHA_100, Color.Yellow.R, Color.Yellow.G, Color.Yellow.B), searchResult.PageNumber, locationRectangle.Left, locationRectangle.Top, locationRectangle.Right, locationRectangle.Bottom);
         }
 
         public StatementHighlight CreateTextHighlight(QualeZo.Services.Change change)
@@ -371,7 +371,7 @@ namespace ObreLix.Models.Drawing
             {
                 throw new ArgumentException("indexedLocation can not be default", "indexedLocation");
             }
-            Color color = (changeType != ChangeType.ADDED) ? Color.FromArgb(100, Color.Red.R, Color.Red.G, Color.Red.B) : Color.FromArgb(100, Color.Green.R, Color.Green.G, Color.Green.B);
+            Color color = (changeType != ChangeType.ADDED) ? Color.FromArgb(COLOR_ALPHA_100, Color.Red.R, Color.Red.G, Color.Red.B) : Color.FromArgb(COLOR_ALPHA_100, Color.Green.R, Color.Green.G, Color.Green.B);
             return new StatementHighlight(color, indexedLocation.PageNumber, rectangleF.Left, rectangleF.Top, rectangleF.Right, rectangleF.Bottom);
         }
 
@@ -389,7 +389,7 @@ namespace ObreLix.Models.Drawing
             {
                 throw new ArgumentException("target can not be default", "target");
             }
-            return new StatementHighlight(styleProvider.AcceptedColor.ToDrawingColor(100), pageNumber, target.Left, target.Top, target.Right, target.Bottom);
+            return new StatementHighlight(styleProvider.AcceptedColor.ToDrawingColor(COLOR_ALPHA_100), pageNumber, target.Left, target.Top, target.Right, target.Bottom);
         }
 
         public StatementHighlight CreateCalculationHighlight(RectangleF target, int pageNumber)
@@ -402,7 +402,7 @@ namespace ObreLix.Models.Drawing
             {
                 throw new ArgumentException("target can not be default", "target");
             }
-            return new StatementHighlight(styleProvider.ContextHighlightColor.ToDrawingColor(50), pageNumber, target.Left, target.Top, target.Right, target.Bottom);
+            return new StatementHighlight(styleProvider.ContextHighlightColor.ToDrawingColor(COLOR_ALPHA_50), pageNumber, target.Left, target.Top, target.Right, target.Bottom);
         }
 
         /// <summary>
