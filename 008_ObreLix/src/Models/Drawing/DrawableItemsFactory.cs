@@ -189,10 +189,9 @@ namespace ObreLix.Models.Drawing
                 tickmarkStampInfo = stampService.GetStampByReviewParams(singleTickmark.Type, singleTickmark.Status, singleTickmark.Orientation);
             }
             ObreLix.Models.Drawing.Shapes.StatementBox target = new ObreLix.Models.Drawing.Shapes.StatementBox(singleTickmark.PageNumber, targetLocation.Left, targetLocation.Top, targetLocation.Right, targetLocation.Bottom, BorderStyle.Dotted);
-            ObreLix.Models.Drawing.Shapes.StatementTickmark statementTickmark = null;
             // With no stamp at all, the tickmark is still built, but with empty text and no
             // colour, so it draws nothing visible rather than failing.
-            statementTickmark = ((tickmarkStampInfo == null) ? new ObreLix.Models.Drawing.Shapes.StatementTickmark(target, string.Empty, Color.Empty, DrawableExtensions.TickmarkFont, singleTickmark.Target.Angle) : new ObreLix.Models.Drawing.Shapes.StatementTickmark(target, tickmarkStampInfo.Text, tickmarkStampInfo.Color, DrawableExtensions.TickmarkFont, singleTickmark.Target.Angle));
+            ObreLix.Models.Drawing.Shapes.StatementTickmark statementTickmark = ((tickmarkStampInfo == null) ? new ObreLix.Models.Drawing.Shapes.StatementTickmark(target, string.Empty, Color.Empty, DrawableExtensions.TickmarkFont, singleTickmark.Target.Angle) : new ObreLix.Models.Drawing.Shapes.StatementTickmark(target, tickmarkStampInfo.Text, tickmarkStampInfo.Color, DrawableExtensions.TickmarkFont, singleTickmark.Target.Angle));
             // A stored tickmark location overrides where the icon is drawn. Otherwise Position
             // stays as the constructor set it.
             if (singleTickmark.TickmarkLocation != default(RectangleF))
