@@ -207,7 +207,7 @@ namespace ObreLix.Models.Drawing
             {
                 throw new ArgumentNullException("indexedValue");
             }
-            return CreateStatementUnderlineForIndexedLocation(((IndexValue<decimal>)indexedValue).IndexedLocation);
+            return CreateStatementUnderlineForIndexedLocation(indexedValue.IndexedLocation);
         }
 
         public StatementUnderline CreateStatementUnderlineForIndexedLocation(IxdeLia.Index.Processor.Models.IndexedLocation indexedLocation)
