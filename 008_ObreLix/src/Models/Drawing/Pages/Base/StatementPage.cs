@@ -216,7 +216,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
             // 203 and 207 give keys 200 and 210, while 196 and 204 both give 200. Columns are
             // listed left to right, and each column is listed top to bottom.
             foreach (var group in selectedIndexes.Values
-                                                 .GroupBy(rectangle => Math.Round((rectangle.Rectangle.X + rectangle.Rectangle.Width) / 10) * 10)
+                                                 .GroupBy(rectangle => Math.Round((rectangle.Rectangle.X + rectangle.Rectangle.Width) / CALCULATION_SELECTION_TOLERANCE) * CALCULATION_SELECTION_TOLERANCE)
                                                  .Select(group => new { GroupKey = group.Key, Rectangles = group })
                                                  .OrderBy(group => group.GroupKey))
             {
