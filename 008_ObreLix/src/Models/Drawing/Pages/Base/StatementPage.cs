@@ -642,7 +642,7 @@ namespace ObreLix.Models.Drawing.Pages.Base
             return SelectedTickmarks.Any();
         }
 
-        private int IsSelectedTickmark(
+        private int IndexOfSelectedTickmark(
             StatementTickmark statementTickmark)
         {
             return SelectedTickmarks.IndexOf(this.SelectedTickmarks.FirstOrDefault(st => st.LocationBox == statementTickmark.LocationBox));
