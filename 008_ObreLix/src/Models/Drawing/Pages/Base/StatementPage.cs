@@ -350,15 +350,15 @@ namespace ObreLix.Models.Drawing.Pages.Base
 
         public virtual ReviewItem GetReviewItem(StatementPoint statementPoint)
         {
-            foreach (var reviewIemsToStatementTickmark in this.StatementTickmarksToReviewItems)
+            foreach (var statementTickmarkToReviewItem in this.StatementTickmarksToReviewItems)
             {
-                StatementTickmark tickmark = reviewIemsToStatementTickmark.Key;
+                StatementTickmark tickmark = statementTickmarkToReviewItem.Key;
                 if (tickmark.Position != null)
 
                 {
                     if (tickmark.Position.LocationBox.Contains(statementPoint.X, statementPoint.Y))
                     {
-                        return reviewIemsToStatementTickmark.Value;
+                        return statementTickmarkToReviewItem.Value;
                     }
                 }
             }
@@ -366,16 +366,16 @@ namespace ObreLix.Models.Drawing.Pages.Base
         }
         public virtual ReviewItem GetReviewItemByTarget(StatementPoint statementPoint)
         {
-            foreach (var reviewIemsToStatementTickmark in this.StatementTickmarksToReviewItems)
+            foreach (var statementTickmarkToReviewItem in this.StatementTickmarksToReviewItems)
             {
-                StatementTickmark tickmark = reviewIemsToStatementTickmark.Key;
+                StatementTickmark tickmark = statementTickmarkToReviewItem.Key;
                 // Tickmarks without a Position are skipped even though only Target is tested here.
                 if (tickmark.Position != null)
 
                 {
                     if (tickmark.Target.LocationBox.Contains(statementPoint.X, statementPoint.Y))
                     {
-                        return reviewIemsToStatementTickmark.Value;
+                        return statementTickmarkToReviewItem.Value;
                     }
                 }
             }
@@ -610,11 +610,11 @@ namespace ObreLix.Models.Drawing.Pages.Base
             {
                 return null;
             }
-            foreach (var reviewIemsToStatementTickmark in this.StatementTickmarksToReviewItems)
+            foreach (var statementTickmarkToReviewItem in this.StatementTickmarksToReviewItems)
             {
-                if (ReferenceEquals(reviewIemsToStatementTickmark.Value, reviewItem))
+                if (ReferenceEquals(statementTickmarkToReviewItem.Value, reviewItem))
                 {
-                    return reviewIemsToStatementTickmark.Key;
+                    return statementTickmarkToReviewItem.Key;
                 }
             }
             return null;
@@ -622,9 +622,9 @@ namespace ObreLix.Models.Drawing.Pages.Base
 
         protected virtual bool ToggleTickmarkUnderCursorIsSelected()
         {
-            foreach (var reviewIemsToStatementTickmark in this.StatementTickmarksToReviewItems)
+            foreach (var statementTickmarkToReviewItem in this.StatementTickmarksToReviewItems)
             {
-                StatementTickmark tickmark = reviewIemsToStatementTickmark.Key;
+                StatementTickmark tickmark = statementTickmarkToReviewItem.Key;
                 if (tickmark.Position != null)
                 {
                     if (CoordinatesHovered(tickmark.Position.LocationBox) || CoordinatesHovered(tickmark.Target.LocationBox))
