@@ -215,11 +215,9 @@ namespace ObreLix.Drawing
             }
         }
 
-        public void FillRectangle(Color color, int pageNumber, double x1, double x2, double y1, double y2)
+        public void FillRectangle(Color color, int pageNumber, double x1, double y1, double x2, double y2)
         {
-            // The arguments pass straight through in the order x1, x2, y1, y2, into the
-            // converter's x1, y1, x2, y2 parameters.
-            Rectangle rect = coordinateConverter.ConvertRectangleCoordinatesWithRotation(x1, x2, y1, y2, pageNumber, BORDER_WIDTH);
+            Rectangle rect = coordinateConverter.ConvertRectangleCoordinatesWithRotation(x1, y1, x2, y2, pageNumber, BORDER_WIDTH);
 
             using (Brush fillColor = new SolidBrush(color))
             {
