@@ -46,13 +46,13 @@ namespace ObreLix.Interfaces
         /// <summary>
         /// Draws a filled rectangle on a page.
         /// </summary>
-        /// <param name="feelColor">Desired color for the drawed rectangle.</param>
+        /// <param name="fillColor">Desired color for the drawed rectangle.</param>
         /// <param name="pageNumber">The number of the page that shall be drawed.</param>
         /// <param name="x1">The upper left point x coordinate of the rectangle.</param>
         /// <param name="y1">The upper left point y coordinate of the rectangle.</param>
         /// <param name="x2">The lower right point x coordinate of the rectangle.</param>
         /// <param name="y2">The lower right point y coordinate of the rectangle.</param>
-        void FillRectangle(Color feelColor, int pageNumber, double x1, double y1, double x2, double y2);
+        void FillRectangle(Color fillColor, int pageNumber, double x1, double y1, double x2, double y2);
 
         /// <summary>
         /// Draws text on the pdf page.
