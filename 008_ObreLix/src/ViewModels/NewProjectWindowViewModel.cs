@@ -452,10 +452,10 @@ namespace ObreLix.ViewModels
                         () =>
                         {
                             string selectedPath;
-                            // ProjectLocationSetByUser is set when dialogResult is false; an empty
-                            // selection leaves the current location unchanged.
-                            selectedPath = windowService.SelectFolderDialog(out bool dialogResult, false);
-                            if (!dialogResult)
+                            // ProjectLocationSetByUser is set unless the dialog is cancelled; an
+                            // empty selection leaves the current location unchanged.
+                            selectedPath = windowService.SelectFolderDialog(out bool isCancelled, false);
+                            if (!isCancelled)
                             {
                                 ProjectLocationSetByUser = true;
                             }
