@@ -142,11 +142,11 @@ namespace ObreLix.ViewModels.TestPages
             ReferenceStatementViewerViewModel.OnRotateDocumentPage = HandleRotateReferenceDocumentPage;
         }
 
-        public void SetVersion(PRIBEVIOVersion version, PRIBEVIOVersion previousVersion, bool isLatestVersion = false)
+        public void SetVersion(PRIBEVIOVersion version, PRIBEVIOVersion previousVersion, bool readonlyView = false)
         {
-            // The editable state of the primary viewer and the flyouts follows the isLatestVersion
+            // The editable state of the primary viewer and the flyouts follows the readonlyView
             // flag. The reference viewer is always read-only.
-            isReadOnly = isLatestVersion;
+            isReadOnly = readonlyView;
 
             vcStatementPageProvider.SetVersion(version, previousVersion);
 
