@@ -102,7 +102,7 @@ namespace ObreLix.Models.Drawing
             // Y is the page's fraction of the document, e.g. page 3 of 12 gives 0.25. The last
             // page gives 1.0, not the page's start. There is no check on totalPages: zero gives
             // infinity, and a page past the total gives a value above 1.
-            double y = (double)pageNumber / (double)totalPages;
+            double y = (double)pageNumber / totalPages;
             return new ScrollbarHighlight(color, y);
         }
 
@@ -131,7 +131,7 @@ namespace ObreLix.Models.Drawing
             {
                 color = Color.FromArgb(COLOR_ALPHA_100, Color.Green.R, Color.Green.G, Color.Green.B);
             }
-            double y = (double)location.PageNumber / (double)totalPages;
+            double y = (double)location.PageNumber / totalPages;
             return new ScrollbarHighlight(color, y);
         }
 
