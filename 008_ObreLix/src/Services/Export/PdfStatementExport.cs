@@ -124,7 +124,7 @@ public class PdfStatementExport
                 res.Add(item.PageNumber, new List<IDrawableShape>());
             }
 
-            res[item.PageNumber].Add((IDrawableShape)this.drawableItemsFactory.CreateStatementTickmark(item));
+            res[item.PageNumber].Add(this.drawableItemsFactory.CreateStatementTickmark(item));
 
             // Prior-year items also mark their context items, which may sit on other pages and add
             // entries to those pages.
@@ -137,7 +137,7 @@ public class PdfStatementExport
                         res.Add(context.PageNumber, new List<IDrawableShape>());
                     }
 
-                    res[context.PageNumber].Add((IDrawableShape)this.drawableItemsFactory.CreateStatementTickmark(context));
+                    res[context.PageNumber].Add(this.drawableItemsFactory.CreateStatementTickmark(context));
                 }
             }
         }
