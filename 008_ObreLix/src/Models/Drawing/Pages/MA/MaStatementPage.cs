@@ -49,9 +49,9 @@ namespace ObreLix.Models.Drawing.Pages.MA
         {
             var drawableShapes = new List<IDrawableShape>();
             var contextItemHighlights = GetContextItemsHighlights();
-            drawableShapes.AddRange((IEnumerable<IDrawableShape>)contextItemHighlights);
+            drawableShapes.AddRange(contextItemHighlights);
             var tickmarksToDraw = GetTickmarksToDraw();
-            drawableShapes.AddRange((IEnumerable<IDrawableShape>)tickmarksToDraw);
+            drawableShapes.AddRange(tickmarksToDraw);
             // Dragging runs before the running calculation shapes are added, so the drawn
             // calculation reflects the dragged positions.
             DragItems();
@@ -71,9 +71,9 @@ namespace ObreLix.Models.Drawing.Pages.MA
         {
             var drawableShapes = new List<IDrawableShape>();
             var contextItemHighlights = GetTickmarkContextItemsHighlights();
-            drawableShapes.AddRange((IEnumerable<IDrawableShape>)contextItemHighlights);
+            drawableShapes.AddRange(contextItemHighlights);
             var tickmarksToDraw = GetTickmarksToDraw();
-            drawableShapes.AddRange((IEnumerable<IDrawableShape>)tickmarksToDraw);
+            drawableShapes.AddRange(tickmarksToDraw);
             drawableShapes.AddRange(HoverableToDraw());
             if (CenterStatementPoint != null)
                 drawableShapes.Add(CenterStatementPoint);
