@@ -22,7 +22,7 @@ namespace ObreLix.ViewModels
 {
     public class NewProjectWindowViewModel : ObservableObject
     {
-        #region Depenencies
+        #region Dependencies
 
         readonly IWindowService windowService;
         private readonly IDocumentInputValidator documentInputValidator;
@@ -36,7 +36,7 @@ namespace ObreLix.ViewModels
         private readonly IProjectLockService projectLockService;
         private readonly IValidationService validationService;
         private readonly IFSSMetricLogger metricLogger;
-        #endregion Depenencies
+        #endregion Dependencies
 
         private readonly GeneralSettings generalSettings;
 
