@@ -13,7 +13,7 @@ namespace QualeZo.Metrics
         /// Every entry names its workbook explicitly. metadata is optional.
         /// Implementations ignore counts below 1 and group null workbook ids under a default key.
         /// </summary>
-        void Log(MetricType metric, int count, string workbookId, Dictionary<string, string> metadata = null);
+        void Log(MetricType metricType, int count, string workbookId, Dictionary<string, string> metadata = null);
         Task FlushAsync();
         void UnlockSending();
         void StopCollectingMetrics();
