@@ -132,16 +132,7 @@ namespace ObreLix.Services
                     else if (priorYearDocument != null)
                     {
                         document.ContextGraph = this.GetContextGraph(document);
-                        priorYearDocument.ContextGraph = this.GetContextGraph(priorYearDocument);
-
-                        // Generate and add prior year consistency suggestions to the version
-                        var newPriorYearConsistencyItemSuggestions = new PriorYearConsistencySuggestionProvider(document, priorYearDocument, priorYearDocument.ContextGraph, algorithmSettings.YearDetectionSettings, logger).GenerateSuggestions(document.ContextGraph);
-                        foreach (var item in newPriorYearConsistencyItemSuggestions)
-                        {
-                            newVersion.PriorYearConsistencyReviewItemSuggestions.Add(item);
-                        }
-
-                        this.pribeVioMetricLogger.LogNewSuggestionsMetric(newVersion.PriorYearConsistencyReviewItemSuggestions);
+                        this.AddPriorYearConsistencySuggestions(newVersion, document, priorYearDocument);
                     }
                 }
                 else
@@ -173,16 +164,7 @@ namespace ObreLix.Services
                     // new version keeps its initial prior year collections.
                     if (priorYearDocument != null)
                     {
-                        priorYearDocument.ContextGraph = this.GetContextGraph(priorYearDocument);
-
-                        // Generate and add prior year consistency suggestions to the version
-                        var newPriorYearConsistencyItemSuggestions = new PriorYearConsistencySuggestionProvider(document, priorYearDocument, priorYearDocument.ContextGraph, algorithmSettings.YearDetectionSettings, logger).GenerateSuggestions(document.ContextGraph);
-                        foreach (var item in newPriorYearConsistencyItemSuggestions)
-                        {
-                            newVersion.PriorYearConsistencyReviewItemSuggestions.Add(item);
-                        }
-
-                        this.pribeVioMetricLogger.LogNewSuggestionsMetric(newVersion.PriorYearConsistencyReviewItemSuggestions);
+                        this.AddPriorYearConsistencySuggestions(newVersion, document, priorYearDocument);
                     }
                 }
 
@@ -464,6 +446,25 @@ namespace ObreLix.Services
                 item.OcrType = version.DocumentOcrType;
                 item.ContextGraph = this.GetContextGraph(item);
             }
+        }
+
+        /// <summary>
+        /// Builds the prior year document's context graph when it has none and adds the prior
+        /// year consistency suggestions to the version. The current year document must already
+        /// have its graph.
+        /// </summary>
+        private void AddPriorYearConsistencySuggestions(PRIBEVIOVersion newVersion, IPribevioDocument document, IPribevioDocument priorYearDocument)
+        {
+            priorYearDocument.ContextGraph = this.GetContextGraph(priorYearDocument);
+
+            // Generate and add prior year consistency suggestions to the version
+            var newPriorYearConsistencyItemSuggestions = new PriorYearConsistencySuggestionProvider(document, priorYearDocument, priorYearDocument.ContextGraph, algorithmSettings.YearDetectionSettings, logger).GenerateSuggestions(document.ContextGraph);
+            foreach (var item in newPriorYearConsistencyItemSuggestions)
+            {
+                newVersion.PriorYearConsistencyReviewItemSuggestions.Add(item);
+            }
+
+            this.pribeVioMetricLogger.LogNewSuggestionsMetric(newVersion.PriorYearConsistencyReviewItemSuggestions);
         }
 
         private IContextGraph GetContextGraph(IPribevioDocument document)
