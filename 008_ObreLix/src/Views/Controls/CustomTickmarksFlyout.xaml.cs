@@ -12,7 +12,7 @@ namespace ObreLix.Views.Controls
   /// </summary>
   public partial class CustomTickmarksFlyout : ChildWindow
   {
-    private bool _isClosing;
+    private bool isClosing;
 
     public CustomTickmarksFlyout()
     {
@@ -25,7 +25,7 @@ namespace ObreLix.Views.Controls
     /// </summary>
     protected override void OnClosing( System.ComponentModel.CancelEventArgs e )
     {
-      _isClosing = true;
+      isClosing = true;
       base.OnClosing( e );
     }
 
@@ -37,7 +37,7 @@ namespace ObreLix.Views.Controls
     {
       // The base call runs first so that deactivation handlers still see an open window.
       base.OnDeactivated( eventArgs );
-      if( !_isClosing )
+      if( !isClosing )
       {
         Close();
       }
