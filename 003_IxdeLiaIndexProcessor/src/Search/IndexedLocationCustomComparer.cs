@@ -21,9 +21,13 @@ namespace IxdeLia.Index.Processor.Search
                 FloatsEqual(a.Top, b.Top) && FloatsEqual(a.Bottom, b.Bottom);
         }
 
+        /// <summary>
+        /// Only the document and page are hashed: Equals takes coordinates within EPSILON as equal,
+        /// so they must not change the hash.
+        /// </summary>
         public int GetHashCode(IndexedLocation obj)
         {
-            return (obj.Document.FileName, obj.PageNumber, obj.Left, obj.Top, obj.Right, obj.Bottom).GetHashCode();
+            return (obj.Document.FileName, obj.PageNumber).GetHashCode();
         }
     }
 }

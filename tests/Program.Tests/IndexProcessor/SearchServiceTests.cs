@@ -45,9 +45,13 @@ namespace Program.Tests.IndexProcessing
         [Fact]
         public void SearchForAllMatches_TextDrawnTwiceInOnePlace_IsListedOnceWithTheOtherHits()
         {
-            // PDFs often draw bold text twice; the repeat is skipped, the hit further down is not.
+            // PDFs often draw bold text twice, in one place or a hair apart; the repeats are skipped,
+            // the hit further down is not.
             IDocument bold = new Doc("bold.pdf");
-            var indexes = new Dictionary<IDocument, IndexCollection> { [bold] = Index(bold, Page(1, (50, 100, "Total"), (50, 100, "Total"), (50, 300, "Total"))) };
+            var indexes = new Dictionary<IDocument, IndexCollection>
+            {
+                [bold] = Index(bold, Page(1, (50, 100, "Total"), (50, 100, "Total"), (50.00004f, 100, "Total"), (50, 300, "Total")))
+            };
 
             List<SearchResult> results = new SearchService().SearchForAllMatches("total", bold, new List<IDocument> { bold }, indexes,
                 Comparer<string>.Default, CultureInfo.InvariantCulture, null);
