@@ -91,7 +91,6 @@ namespace IxdeLia.Index.Processor.Utils
             .179965168422205F,
             .20990612168525F,
             .213033052523179F,
-            .194153447878799F,
             .282638275032467F,
             .198779306346571F,
             .19084487153144F,
@@ -128,9 +127,10 @@ namespace IxdeLia.Index.Processor.Utils
             .119876275604253F,
             .108635407053703F,
             .172474254834661F,
+            .0855333200875055F, // '{'
             .0535236082262211F,
-            // '}' and '~' (the last printable ASCII characters), as wide as '{' and '+'.
-            .172474254834661F,
+            // '}' and '~' (the last printable ASCII characters): the braces as wide as '(' and ')', '~' as '+'.
+            .0855333200875055F,
             .172474254834661F
         };
     }

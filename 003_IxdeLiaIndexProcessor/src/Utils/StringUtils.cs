@@ -69,8 +69,11 @@ namespace IxdeLia.Index.Processor.Utils
         /// <returns></returns>
         internal static string RemoveDiacritics(string diacriticString)
         {
-            var bytes = Encoding.GetEncoding("ISO-8859-8").GetBytes(diacriticString);
-            return Encoding.UTF8.GetString(bytes);
+            // The Hebrew code page has the letters but not the points, which the empty fallback
+            // drops; the bytes are read back with the same code page.
+            var hebrew = Encoding.GetEncoding("ISO-8859-8", new EncoderReplacementFallback(string.Empty), DecoderFallback.ReplacementFallback);
+            var bytes = hebrew.GetBytes(diacriticString);
+            return hebrew.GetString(bytes);
         }
         /// <summary>
         /// Replaces all variables of dashes with '-'
@@ -255,9 +258,14 @@ namespace IxdeLia.Index.Processor.Utils
             if (distance > textWidth)
                 return text.Length - 1;
 
-            // Outside printable ASCII every character is taken to have the same width.
+            // Outside printable ASCII every character is taken to have the same width. The nearest
+            // character boundary gives, as below, the first character after it for the left edge
+            // (-1 past the last one) and the last one before it for the right edge.
             if (text.Any(c => c > 126 || c < 32))
-                return (int)Math.Round(distance / (textWidth / text.Length));
+            {
+                int boundary = (int)Math.Round(distance / (textWidth / text.Length));
+                return onLeft ? (boundary < text.Length ? boundary : -1) : boundary - 1;
+            }
 
             double sizeRatio = GetSizeRatio(text, textWidth);
 

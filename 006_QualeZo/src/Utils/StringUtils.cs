@@ -348,7 +348,10 @@ namespace QualeZo.Utils
             if (text.Where(c => c > 126 || c < 32).Any())
             {
                 double staticWidth = textWidth / text.Length;
-                return (int)Math.Round(distance / staticWidth);
+                // The nearest character boundary, as below: the left edge is the first character
+                // after it (-1 past the last one) and the right edge the last one before it.
+                int boundary = (int)Math.Round(distance / staticWidth);
+                return isLeftEdge ? (boundary < text.Length ? boundary : -1) : boundary - 1;
             }
 
 

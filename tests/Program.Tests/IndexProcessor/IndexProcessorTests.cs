@@ -6,6 +6,7 @@ using System.Linq;
 using IxdeLia.Index.Processor.Index;
 using IxdeLia.Index.Processor.Interfaces;
 using IxdeLia.Index.Processor.Models;
+using IxdeLia.Index.Processor.Readers;
 using Xunit;
 using static Program.Tests.IndexProcessing.IndexTestData;
 
@@ -69,6 +70,28 @@ namespace Program.Tests.IndexProcessing
             Assert.Equal(new RectangleF(50, 130, 24, 10), Box(Single(indexes.StringIndex.Index["rent"], 1)));
             // The amount starts after the '~', whose width the character table must know.
             Assert.True(Single(indexes.AmountIndex.Index[75m], 1).Left > 300);
+        }
+
+        [Fact]
+        public void AmountInsideAnOcrWord_StartsFurtherInAfterWideLettersThanAfterNarrowOnes()
+        {
+            IndexCollection indexes = Processor().IndexDocument(new Doc("scan.pdf"), new IAzurePage[]
+            {
+                new OcrPage(1, new List<List<IWord>> { OcrLine(50, 100, "mmm~75,00"), OcrLine(50, 130, "iii~75,00") }, new List<IAzureTable>())
+            });
+
+            List<IndexedLocation> amounts = indexes.AmountIndex.Index[75m];
+            Assert.True(Single(amounts.Where(l => l.Top == 100).ToList(), 1).Left > Single(amounts.Where(l => l.Top == 130).ToList(), 1).Left);
+        }
+
+        [Fact]
+        public void ReadText_OfTheLeftHalfOfAWordWithACharacterOutsideAscii_CutsTheWordAtTheRectangle()
+        {
+            var word = new IndexedLocation(new Doc("euro.pdf"), 1, 0, 0, 40, 10, IndexType.String) { Text = "€100" };
+
+            Assert.Equal("€1", RectangleReader.ReadText(new Dictionary<string, List<IndexedLocation>> { ["€100"] = new() { word } }, new RectangleF(0, 0, 20, 10), 1));
+            // QualeZo's copy of the measure: a right edge at the end of the text is on its last character.
+            Assert.Equal(3, QualeZo.Utils.StringUtils.GetCharAtRectangleEdge("€100", 40, 40, false));
         }
 
         [Fact]
