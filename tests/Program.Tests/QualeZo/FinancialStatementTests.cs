@@ -161,6 +161,41 @@ namespace Program.Tests.QualeZoTests
         }
     
         [Fact]
+        public void BuildGraph_FindsTheCashFlowWhoseClosingCashIsADetailLineOfCurrentAssets()
+        {
+            (double, double, string)[] Note(int number, string title) => new (double, double, string)[]
+            {
+                (60, 60, number + " " + title), (330, 100, "2025"), (450, 100, "2024"),
+                (60, 130, "Opening"), (330, 130, "100"), (450, 130, "90"), (60, 150, "Closing"), (330, 150, "100"), (450, 150, "90"),
+            };
+            (double, double, string)[] Line(double top, string line, string note, string cy, string py) =>
+                new (double, double, string)[] { (60, top, line), (250, top, note), (330, top, cy), (450, top, py) };
+
+            // Cash sits in current assets, a sub-total of total assets; the cash flow closes on it.
+            var balance = new[]
+            {
+                new (double, double, string)[] { (60, 60, "Balance sheet as at 31 December 2025"), (250, 100, "Note"), (330, 100, "2025"), (450, 100, "2024") },
+                Line(130, "Property", "3", "5,000", "4,000"), Line(150, "Inventories", "4", "1,000", "900"), Line(170, "Cash", "5", "500", "600"),
+                Line(190, "Total current assets", "", "1,500", "1,500"), Line(210, "Total assets", "", "6,500", "5,500"),
+                Line(250, "Share capital", "6", "3,000", "2,500"), Line(270, "Retained earnings", "7", "1,000", "1,000"),
+                Line(290, "Total equity", "", "4,000", "3,500"), Line(310, "Payables", "", "2,500", "2,000"),
+                Line(330, "Total equity and liabilities", "", "6,500", "5,500"),
+            }.SelectMany(l => l).ToArray();
+            var cashFlow = new[]
+            {
+                new (double, double, string)[] { (60, 60, "Cash flow statement 2025"), (330, 100, "2025"), (450, 100, "2024") },
+                Line(130, "Operating cash flow", "", "300", "100"), Line(150, "Investing cash flow", "", "-400", "-200"),
+                Line(170, "Net change in cash", "", "-100", "-100"), Line(190, "Opening cash", "", "600", "700"),
+                Line(210, "Closing cash", "", "500", "600"),
+            }.SelectMany(l => l).ToArray();
+
+            IContextGraph graph = Graph(IndexedDocument("cash flow.pdf", balance, cashFlow, Note(3, "Property"), Note(4, "Inventories"),
+                Note(5, "Cash"), Note(6, "Share capital"), Note(7, "Retained earnings")));
+
+            Assert.Equal(2, graph.StatementDetector.ConsolidatedStatements.CashFlow.PageNumber);
+        }
+
+        [Fact]
         public void FindTables_FindsTheTableOfTheStatementPageOnly()
         {
             Document document = IndexedDocument("tables.pdf", BalanceSheet(), new (double, double, string)[] { (100, 100, "Signed by the board on 1 March") });

@@ -515,7 +515,7 @@ namespace QualeZo.FinancialStatements.Context.Detectors
         /// <summary>
         /// Walks a sum and its nested sub-totals breadth-first looking for a part equal to amount.
         /// When a part that is itself a total is found, it is queued and the search continues
-        /// inside its own sum, with amount replaced by that sub-total's value. The loop is capped
+        /// inside its own sum for the same amount. The loop is capped
         /// at 1000 passes so a cyclic sum graph cannot spin forever. Returns null when nothing
         /// matches.
         /// </summary>
@@ -567,7 +567,6 @@ namespace QualeZo.FinancialStatements.Context.Detectors
                 if (maySumOfSums.Count > maySumOfSumsIndex)
                 {
                     sum = maySumOfSums[maySumOfSumsIndex].TotalOfSum;
-                    amount = maySumOfSums[maySumOfSumsIndex].Amount;
                 }
             } while (i < 1000 && maySumOfSumsIndex < maySumOfSums.Count);
 
