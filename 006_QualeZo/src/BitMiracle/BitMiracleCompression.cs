@@ -11,6 +11,11 @@ namespace QualeZo.BitMiracle
     /// </summary>
     public static class BitMiracleCompression
     {
+        /// <summary>
+        /// Images painted with more pixels per inch than this are downscaled to it.
+        /// </summary>
+        private const float TargetResolution = 300;
+
         // Reduce target pdf document size
         public static void CompressPDF(string filePath, string outputFilePath)
         {
@@ -153,12 +158,14 @@ namespace QualeZo.BitMiracle
 
             // By default, this method draws an image in a 1x1 square so it can be scaled to bounds.
             // GetPaintedImages() method reports a size of this area as 72x72. For this reason we need
-            // to scale the returned values according to the PDF resolution.
-            int width = Math.Max(1, (int)painted.Bounds.Width);
-            int height = Math.Max(1, (int)painted.Bounds.Height);
+            // to scale the returned values according to the PDF resolution: points at 72 per inch
+            // become pixels at TargetResolution.
+            const float scale = TargetResolution / CoreConstants.StandardDPI;
+            int width = Math.Max(1, (int)(painted.Bounds.Width * scale));
+            int height = Math.Max(1, (int)(painted.Bounds.Height * scale));
             // The smaller axis ratio is used so that neither side drops below its painted size.
-            // Example: 600x300 pixels painted at 200x150 gives 3 and 2, so ratio 2 and a new size
-            // of 300x150.
+            // Example: 600x300 pixels painted at 200x150 pixels of TargetResolution gives 3 and 2,
+            // so ratio 2 and a new size of 300x150.
             double ratio = Math.Min(
                 (double)image.Width / width,
                 (double)image.Height / height);

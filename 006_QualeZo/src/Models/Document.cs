@@ -488,10 +488,10 @@ namespace QualeZo.Models
             IEnumerable<Snip> snipsToMap = snips.Where(snip => (snip.FileName == FileName) &&
                                                     (!onlyException || snip is ExceptionSnip));
 
-            // Pages that have no snip from this file are removed, so the mapping covers only pages
-            // that have snips.
-            int[] pagesNotHavingSnip = Enumerable.Range(1, GetNumPages()).Where(i => !snipsToMap.Any(snip => snip.PageNumber == i)).ToArray();
-            return GetPageMappingWithout(pagesNotHavingSnip, false);
+            // Only the pages that have a snip from this file are kept, counted in the opened file,
+            // so no cached page count is needed.
+            int[] pagesHavingSnip = snipsToMap.Select(snip => snip.PageNumber).Distinct().ToArray();
+            return GetPageMappingWithout(pagesHavingSnip, true);
         }
 
         public string DocumentString(int maxFileChars = 150)
