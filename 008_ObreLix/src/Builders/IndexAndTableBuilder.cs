@@ -110,6 +110,8 @@ namespace ObreLix.Builders
             }
             finally
             {
+                // Success has already cleared it through IsIndexed; a cancelled or failed run must too.
+                document.IsIndexing = false;
                 _ = Interlocked.Decrement(ref this.isIndexingCount);
             }
         }
@@ -177,6 +179,8 @@ namespace ObreLix.Builders
             }
             finally
             {
+                // Success has already cleared it through IsIndexed; a cancelled or failed run must too.
+                document.IsIndexing = false;
                 _ = Interlocked.Decrement(ref this.isIndexingCount);
             }
         }

@@ -120,7 +120,8 @@ namespace ObreLix.Builders
                 return indexesByDocument;
             }
             catch (OperationCanceledException) { return null; }
-            finally { Interlocked.Decrement(ref isIndexingCount); }
+            // Success has already cleared it through IsIndexed; a cancelled or failed run must too.
+            finally { document.IsIndexing = false; Interlocked.Decrement(ref isIndexingCount); }
         }
 
         /// <summary>
@@ -174,7 +175,8 @@ namespace ObreLix.Builders
                 return indexesByDocument;
             }
             catch (OperationCanceledException) { return null; }
-            finally { Interlocked.Decrement(ref isIndexingCount); }
+            // Success has already cleared it through IsIndexed; a cancelled or failed run must too.
+            finally { document.IsIndexing = false; Interlocked.Decrement(ref isIndexingCount); }
         }
 
         /// <summary>

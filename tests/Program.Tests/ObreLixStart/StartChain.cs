@@ -49,6 +49,7 @@ namespace Program.Tests.ObreLixStart
         internal readonly IConfigurationRoot Configuration = new ConfigurationBuilder().AddJsonFile(AppSettingsPath()).Build();
         internal readonly TypedPasswords Passwords = new TypedPasswords();
         internal readonly DocumentStorage Documents;
+        internal readonly IIndexBuilder IndexBuilder;
         internal readonly DocumentProcessingService Processing;
         internal readonly VersionServiceFactory Versions;
         internal readonly PRIBEVIOMetricLogger MetricLogger;
@@ -58,7 +59,8 @@ namespace Program.Tests.ObreLixStart
             var features = new ServiceCollection().AddSingleton<IConfiguration>(Configuration).AddFeatureManagement().Services.BuildServiceProvider().GetRequiredService<IFeatureManager>();
             var tables = new TableAnalysisService(new ColumnAnalysisService());
             Documents = new DocumentStorage(Root.Storage, new Md5FileHashProvider(), new PdfCompressor(), Bind<StorageSettings>(), NoLogger.Instance, Passwords);
-            Processing = new DocumentProcessingService(Documents, newIndexBuilder ? new IndexAndTableBuilder(tables, NoLogger.Instance, features) : new IndexBuilder(tables, NoLogger.Instance, features), NoLogger.Instance, ocr);
+            IndexBuilder = newIndexBuilder ? new IndexAndTableBuilder(tables, NoLogger.Instance, features) : new IndexBuilder(tables, NoLogger.Instance, features);
+            Processing = new DocumentProcessingService(Documents, IndexBuilder, NoLogger.Instance, ocr);
             var years = Bind<YearDetectionSettings>();
             IContextGraphBuilder graphs = newIndexBuilder
                 ? new ContextGraphBuilder(new NoteDetectorContext(), new YearDetector(), NoLogger.Instance)

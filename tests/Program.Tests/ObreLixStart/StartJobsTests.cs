@@ -140,6 +140,18 @@ namespace Program.Tests.ObreLixStart
             Assert.NotNull(loaded.CurrentYearDocument.ContextGraph);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Indexing_CancelledWhileThePagesAreRead_LeavesTheDocumentNoLongerIndexing(bool newIndexBuilder)
+        {
+            using var chain = new StartChain(newIndexBuilder);
+            var document = new PRIBEVIODocument { FilePath = BalanceSheetPdf("Cancelled.pdf"), FileName = "Cancelled.pdf" };
+
+            Assert.Null(chain.IndexBuilder.IndexDocument(document, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.CultureInfo.CurrentCulture, new CancellationToken(true)));
+            Assert.False(document.IsIndexing);
+        }
+
         [Fact]
         public async Task NewVersion_CarriesTheAcceptedTickmarkOver_AndVersionsSwitchAndDelete()
         {
