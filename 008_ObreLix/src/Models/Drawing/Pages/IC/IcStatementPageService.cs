@@ -65,10 +65,9 @@ public class IcStatementPageService : StatementPageService<IIcStatementPage>, II
         this.scrollbarHighlights = this.icStatementPageFactory.CreateScrollbarHighlights(pribevioVersion, this.statementPages.Count);
         this.PribevioVersion = pribevioVersion;
 
-        // Seeds numbering from the last Passed or Failed item in list order, not the largest
-        // index, so later items with lower indexes can still be renumbered from here. Falls back
-        // to 0 when none exist.
-        this.lastAddedItemIndex = this.PribevioVersion.InternalConsistencyReviewItems.LastOrDefault(item => item.Status == ReviewStatus.Accepted || item.Status == ReviewStatus.Declined)?.Index ?? 0;
+        // Seeds numbering from the largest index of the Passed or Failed items, so a new item never
+        // repeats a number in use. Falls back to 0 when none exist.
+        this.lastAddedItemIndex = this.PribevioVersion.InternalConsistencyReviewItems.Where(item => item.Status == ReviewStatus.Accepted || item.Status == ReviewStatus.Declined).Max(item => (int?)item.Index) ?? 0;
     }
 
     /// <inheritdoc />
