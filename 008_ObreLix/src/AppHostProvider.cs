@@ -145,8 +145,9 @@ namespace ObreLix
         {
             try
             {
-                var mathSettings = configuration.GetSection("MathematicalAccuracySettings").Get<PribevioMathematicalAccuracySettings>();
-                var noteSettings = configuration.GetSection("NoteDetectionSettings").Get<PribevioNoteDetectionSettings>();
+                // A missing section is validated as its defaults, which is what the options then bind.
+                var mathSettings = configuration.GetSection("MathematicalAccuracySettings").Get<PribevioMathematicalAccuracySettings>() ?? new PribevioMathematicalAccuracySettings();
+                var noteSettings = configuration.GetSection("NoteDetectionSettings").Get<PribevioNoteDetectionSettings>() ?? new PribevioNoteDetectionSettings();
                 var validationResults = new System.Collections.Generic.List<ValidationResult>();
 
                 // Passing true validates every annotated property, not only the Required ones.

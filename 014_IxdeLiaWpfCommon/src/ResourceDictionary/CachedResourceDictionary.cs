@@ -26,17 +26,21 @@ namespace IxdeLia.Wpf.Common.ResourceDictionary
                 // The key includes the thread id because WPF resources belong to the thread that
                 // created them.
                 var key = new Tuple<Uri, int>(value, Dispatcher.CurrentDispatcher.Thread.ManagedThreadId);
-                if (!cache.ContainsKey(key))
-                    AddToCache(key);
-                else
+                // The cache is shared by every UI thread, so it is read and written under a lock.
+                lock (cache)
                 {
-                    var wr = cache[key];
-                    // The weak reference lets an unused dictionary be collected; a dead entry is
-                    // reloaded.
-                    if (wr != null && wr.IsAlive)
-                        MergedDictionaries.Add((System.Windows.ResourceDictionary)wr.Target);
-                    else
+                    if (!cache.ContainsKey(key))
                         AddToCache(key);
+                    else
+                    {
+                        var wr = cache[key];
+                        // The weak reference lets an unused dictionary be collected; a dead entry is
+                        // reloaded.
+                        if (wr != null && wr.IsAlive)
+                            MergedDictionaries.Add((System.Windows.ResourceDictionary)wr.Target);
+                        else
+                            AddToCache(key);
+                    }
                 }
             }
         }

@@ -31,8 +31,7 @@ namespace ObreLix.Resources.Behaviors
             bool isHandled = true;
             if (sender is TextBox textbox)
             {
-                // Right after a newline the last value is empty, which blocks '.' and allows '-'
-                // only at caret 0.
+                // Right after a newline the last value is empty, which lets both '-' and '.' in.
                 string lastEnteredValue = string.Empty;
                 if (!textbox.Text.EndsWith(Environment.NewLine))
                 {
@@ -60,8 +59,8 @@ namespace ObreLix.Resources.Behaviors
         }
 
         /// <summary>
-        /// Returns true to block the sign. With text present it is allowed anywhere except at caret
-        /// 0 when the line has no '-' yet. With empty text it is blocked unless the caret is at 0.
+        /// Returns true to let the sign in (the caller blocks it on false): on an empty line, or at
+        /// caret 0 when the line has no '-' yet.
         /// </summary>
         private bool IsCorrectNegativeInput(string text, int caretIndex)
         {
@@ -84,8 +83,8 @@ namespace ObreLix.Resources.Behaviors
         }
 
         /// <summary>
-        /// Returns true to block the separator. It is allowed only on a non-empty line that already
-        /// contains a '.'.
+        /// Returns true to let the separator in (the caller blocks it on false): on an empty line or
+        /// one that has no '.' yet.
         /// </summary>
         private bool IsCorrectDecimalInput(string text)
         {

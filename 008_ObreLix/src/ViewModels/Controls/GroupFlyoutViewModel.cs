@@ -165,17 +165,17 @@ namespace ObreLix.ViewModels.Controls
                         // up for the new orientation.
                         Orientation = Orientation.RotateCounterClockwise();
                         SetTickmarkStampText(ReviewType.MathematicalAccuracy, Orientation);
-                        // These branches swap the texts: an incorrect selection gets the accepted
-                        // text and a correct one gets the declined text. With neither selected,
-                        // StampText keeps its previous value.
+                        // Each selection gets its own verdict's text for the new orientation, as
+                        // its command sets it. With neither selected, StampText keeps its previous
+                        // value.
                         if (IncorrectSelected)
                         {
-                            StampText = AcceptedStampText;
+                            StampText = DeclinedStampText;
                         }
 
                         if (CorrectSelected)
                         {
-                            StampText = DeclinedStampText;
+                            StampText = AcceptedStampText;
                         }
 
                         IsUpdated = true;

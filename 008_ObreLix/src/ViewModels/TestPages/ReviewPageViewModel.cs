@@ -307,6 +307,7 @@ namespace ObreLix.ViewModels.TestPages
             IExportService _exportService,
             ITickmarkStampService _tickmarkStampService,
             IObservableEventHandler _observableEventHandler,
+            IReadingOrderService _readingOrderService,
             PageNavigation _pageNavigation,
             NavigationViewModel _navigationViewModel,
             IDrawableItemsFactory _drawableItemsFactory = null)
@@ -330,6 +331,7 @@ namespace ObreLix.ViewModels.TestPages
             VcStatementPageProvider = _vcStatementPageProvider;
             tickmarkStampService = _tickmarkStampService;
             observableEventHandler = _observableEventHandler;
+            readingOrderService = _readingOrderService;
 
             var drawableItemsFactory = _drawableItemsFactory ?? new DrawableItemsFactory(tickmarkStampService, new DefaultStyleProvider());
 
