@@ -127,9 +127,9 @@ namespace IxdeLia.Index.Processor.Utils
             .119876275604253F,
             .108635407053703F,
             .172474254834661F,
-            .0855333200875055F, // '{'
+            // '{' to '~' (the last printable ASCII characters): the braces as wide as '(' and ')', '~' as '+'.
+            .0855333200875055F,
             .0535236082262211F,
-            // '}' and '~' (the last printable ASCII characters): the braces as wide as '(' and ')', '~' as '+'.
             .0855333200875055F,
             .172474254834661F
         };

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -148,7 +149,7 @@ namespace Program.Tests.ObreLixStart
             using var chain = new StartChain(newIndexBuilder);
             var document = new PRIBEVIODocument { FilePath = BalanceSheetPdf("Cancelled.pdf"), FileName = "Cancelled.pdf" };
 
-            Assert.Null(chain.IndexBuilder.IndexDocument(document, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.CultureInfo.CurrentCulture, new CancellationToken(true)));
+            Assert.Null(chain.IndexBuilder.IndexDocument(document, CultureInfo.CurrentCulture, CultureInfo.CurrentCulture, new CancellationToken(true)));
             Assert.False(document.IsIndexing);
         }
 
