@@ -15,7 +15,7 @@ namespace IxdeLia.Index.Processor.Utils
         internal static readonly string[] AllDashes = new string[] { "-", "‐", "‑", "‒", "–", "—", "―", "−", "﹘", "﹣", "－", "­", "△", "-" };
         private const string Hyphens = "-‐‑\u00AD﹣－";
         private static Regex isArabicRegex = new Regex(@"[\u0600-\u06FF]|[\u0750-\u077F]|[\uFB50-ﰿ]|[\uFE70-ﻼ]"); //The Unicode ranges for Arabic characters
-        private static Regex IsCJKRegex = new Regex(@"[\u4E00-\u9FEE]|[\u3400-\u3600]|[\uAA00-\uFAFF]"); // Chinese|Japanese ranges refer https://stackoverflow.com/questions/21109335/regular-expression-detecting-chinese-character-in-java 
+        private static Regex IsCJKRegex = new Regex(@"[\u4E00-\u9FEE]|[\u3400-\u3600]|[\uF900-\uFAFF]"); // Chinese|Japanese ranges refer https://stackoverflow.com/questions/21109335/regular-expression-detecting-chinese-character-in-java 
         private static Regex IsKoreanRegex = new Regex(@"[\uAC00-\uD7AF]|[\u1100-\u11FF]|[\u3130-\u318F]|[\uA960-\uA97F]|[\uD7B0-\uD7FF]"); //The Unicode ranges for Korean characters
         private static Regex IsJapaneseRegex = new Regex(@"[\u3000-\u303F]|[\u3040-\u309F]|[\u30A0-\u30FF]|[\uFF00-\uFFEF]"); //The Unicode ranges for Japanese characters
         /// <summary>

@@ -26,7 +26,7 @@ namespace QualeZo.Utils
         };
 
         private static Regex isArabicRegex = new Regex(@"[\u0600-\u06FF]|[\u0750-\u077F]|[\uFB50-\uFC3F]|[\uFE70-\uFEFC]");
-        private static Regex IsCJKRegex = new Regex(@"[\u4E00-\u9FEE]|[\u3400-\u3600]|[\uAA00-\uFAFF]");
+        private static Regex IsCJKRegex = new Regex(@"[\u4E00-\u9FEE]|[\u3400-\u3600]|[\uF900-\uFAFF]");
         private static Regex IsKoreanRegex = new Regex(@"[\uAC00-\uD7AF]|[\u1100-\u11FF]|[\u3130-\u318F]|[\uA960-\uA97F]|[\uD7B0-\uD7FF]");
         private static Regex IsJapaneseRegex = new Regex(@"[\u3000-\u303F]|[\u3040-\u309F]|[\u30A0-\u30FF]|[\uFF00-\uFFEF]");
         private static Regex IsCyrillicRegex = new Regex(@"[\p{IsCyrillic}]+");
@@ -167,8 +167,11 @@ namespace QualeZo.Utils
 
         public static string RemoveDiacritics(string diacriticString)
         {
-            var bytes = Encoding.GetEncoding("ISO-8859-8").GetBytes(diacriticString);
-            return Encoding.UTF8.GetString(bytes);
+            // The Hebrew code page has the letters but not the points, which the empty fallback
+            // drops; the bytes are read back with the same code page.
+            var hebrew = Encoding.GetEncoding("ISO-8859-8", new EncoderReplacementFallback(string.Empty), DecoderFallback.ReplacementFallback);
+            var bytes = hebrew.GetBytes(diacriticString);
+            return hebrew.GetString(bytes);
         } 
 
         public static string SimplifyDashes(string valueString)

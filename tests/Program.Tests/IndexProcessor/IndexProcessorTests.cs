@@ -95,6 +95,29 @@ namespace Program.Tests.IndexProcessing
         }
 
         [Fact]
+        public void ReadText_OfKoreanSyllables_KeepsTheSpacesThatChineseCharactersGoWithout()
+        {
+            var words = new Dictionary<string, List<IndexedLocation>>
+            {
+                ["한"] = new() { new IndexedLocation(new Doc("ko.pdf"), 1, 0, 0, 10, 10, IndexType.String) { Text = "한" } },
+                ["국"] = new() { new IndexedLocation(new Doc("ko.pdf"), 1, 12, 0, 10, 10, IndexType.String) { Text = "국" } },
+                ["中"] = new() { new IndexedLocation(new Doc("ko.pdf"), 1, 0, 20, 10, 10, IndexType.String) { Text = "中" } },
+                ["文"] = new() { new IndexedLocation(new Doc("ko.pdf"), 1, 12, 20, 10, 10, IndexType.String) { Text = "文" } },
+            };
+
+            Assert.Equal("한 국", RectangleReader.ReadText(words, new RectangleF(0, 0, 30, 10), 1));
+            Assert.Equal("中文", RectangleReader.ReadText(words, new RectangleF(0, 20, 30, 10), 1));
+            // QualeZo's copy tells Korean and emoji from Chinese the same way.
+            Assert.Equal("한 국 😀", QualeZo.Utils.StringUtils.JoinWords(new List<string> { "한", "국", "😀" }));
+        }
+
+        [Fact]
+        public void RemoveDiacritics_DropsHebrewPoints_AndKeepsTheLettersAndSignsOfTheCodePage()
+        {
+            Assert.Equal("שלום £5 10°", QualeZo.Utils.StringUtils.RemoveDiacritics("שָׁלוֹם £5 10°"));
+        }
+
+        [Fact]
         public void AmbiguousDayMonthDates_KeepBothReadingsUnlessOneFormatPrevails()
         {
             IndexCollection alone = Index(new Doc("a.pdf"), PdfPages);
