@@ -192,7 +192,11 @@ public class OpenXmlOperations : IOpenXmlOperations
 		foreach (var sheetName in sheetNames)
 		{
 			var sheetObject = GetSheetByName(workbookPart, sheetName);
-			// Removes only the sheet entry from the workbook; names not found are skipped.
+			// Removes the sheet entry and its worksheet part; names not found are skipped.
+			if (sheetObject?.Id?.Value is string partId)
+			{
+				workbookPart.DeletePart(partId);
+			}
 			sheetObject?.Remove();
 		}
 	}

@@ -63,6 +63,8 @@ namespace Program.Tests.Base
             Assert.Null(operations.GetSpecificCustomXml(path, "http://ixdelia"));
             Assert.Null(operations.GetSpecificSheetData(path, "DS_INTERNAL_DOCUMENT_STORAGE"));
             Assert.NotNull(operations.GetSpecificSheetData(path, "Data"));
+            using var document = SpreadsheetDocument.Open(path, false);
+            Assert.Single(document.WorkbookPart.WorksheetParts);
         }
 
         [Fact]
