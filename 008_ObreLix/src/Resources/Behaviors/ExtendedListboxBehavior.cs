@@ -32,6 +32,11 @@ namespace ObreLix.Resources.Behaviors
         /// Set by the double-click event and consumed by the mouse-down that follows it.
         /// </summary>
         private bool isDoubleClick;
+        /// <summary>
+        /// Row count at the last focus of the last row, so that only a pass after rows were added
+        /// or removed focuses and scrolls to it.
+        /// </summary>
+        private int focusedItemCount;
 
         public bool EnableArrowKeyNavigation { get; set; }
 
@@ -73,13 +78,15 @@ namespace ObreLix.Resources.Behaviors
         }
 
         /// <summary>
-        /// This runs on every layout pass, so any empty last line regains focus and the list keeps
-        /// scrolling to the bottom.
+        /// This runs on every layout pass; only after the row count has changed does an empty last
+        /// line get focus and the list scroll to the bottom.
         /// </summary>
         private void AssociatedObject_LayoutUpdated(object? sender, EventArgs e)
         {
-            if (AssociatedObject.HasItems)
+            // FocusLastItem itself skips an empty list, whose count is recorded too.
+            if (AssociatedObject.Items.Count != focusedItemCount)
             {
+                focusedItemCount = AssociatedObject.Items.Count;
                 FocusLastItem();
             }
         }

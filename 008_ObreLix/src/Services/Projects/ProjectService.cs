@@ -276,16 +276,15 @@ namespace ObreLix.Services.Projects
                 // This call is not awaited, so its failures never reach the catch below and it may
                 // still be running while the rest of the removal goes on.
                 pribevioDataStorage.RemoveProjectAsync(projectId);
-                projectsMetadata.Remove(projectsMetadata.Find(e => e.Id == projectId));
+                var removedProject = projectsMetadata.Find(e => e.Id == projectId);
+                projectsMetadata.Remove(removedProject);
 
                 documentStorage.SelectProject(projectId);
                 documentStorage.RemoveCurrentProject();
-                if (currentProject != null)
+                if (removedProject != null)
                 {
-                    // The package path is built from the current project's name, not from
-                    // projectId, so it only matches when the project being removed is the open
-                    // one.
-                    string projectFilePath = Path.Combine(storageSettings.ProjectPath, currentProject.Name + ".dsfss");
+                    // The package is named after the removed project, which need not be the open one.
+                    string projectFilePath = Path.Combine(storageSettings.ProjectPath, removedProject.Name + ".dsfss");
 
                     if (!storageSettings.UseDefaultRootPath && File.Exists(projectFilePath))
                         File.Delete(projectFilePath);
