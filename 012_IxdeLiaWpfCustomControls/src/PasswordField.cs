@@ -29,9 +29,6 @@ namespace IxdeLia.Wpf.CustomControls
         public static readonly DependencyProperty IconButtonStyleProperty = DependencyProperty.Register(
             nameof(IconButtonStyle), typeof(Style), typeof(PasswordField), new PropertyMetadata(null));
 
-        /// <summary>
-        /// A null default on a bool property; the getter's cast depends on a value being set.
-        /// </summary>
         public static readonly DependencyProperty NoClearButtonProperty = DependencyProperty.Register(
             nameof(NoClearButton), typeof(bool), typeof(PasswordField), new PropertyMetadata(false));
 
@@ -55,7 +52,7 @@ namespace IxdeLia.Wpf.CustomControls
         {
             UnmaskCommand = new RelayCommand(delegate
             {
-                // Shows the real password; later typing still appends a bullet, so masked and
+                // Shows the real password; later typing still inserts a bullet, so masked and
                 // plain characters can end up mixed in Text.
                 SetValue(TextProperty, Password);
                 CaretIndex = Text.Length;
@@ -65,18 +62,34 @@ namespace IxdeLia.Wpf.CustomControls
                 SetValue(TextProperty, new string('•', Password.Length));
                 CaretIndex = Text.Length;
             });
+            // Pasted text goes into both strings at the caret, as typed text does.
+            DataObject.AddPastingHandler(this, (sender, e) =>
+            {
+                e.CancelCommand();
+                if (e.DataObject.GetData(DataFormats.UnicodeText) is string pasted)
+                {
+                    ReplaceSelection(pasted);
+                }
+            });
         }
 
         /// <summary>
-        /// Input is always appended at the end whatever the caret position, so Password and Text
-        /// stay aligned only while editing happens at the end.
+        /// Input replaces the selection, or goes in at the caret, in both Password and Text.
         /// </summary>
         protected override void OnTextInput(TextCompositionEventArgs e)
         {
             e.Handled = true;
-            Password += e.Text;
-            Text += "•";
-            CaretIndex = Text.Length;
+            ReplaceSelection(e.Text);
+        }
+
+        private void ReplaceSelection(string input)
+        {
+            // The start is saved because editing Text resets the selection.
+            int selectionStart = SelectionStart;
+            int selectionLength = SelectionLength;
+            Password = Password.Remove(selectionStart, selectionLength).Insert(selectionStart, input);
+            Text = Text.Remove(selectionStart, selectionLength).Insert(selectionStart, new string('•', input.Length));
+            CaretIndex = selectionStart + input.Length;
         }
 
         protected override void OnPreviewKeyDown(KeyEventArgs e)
@@ -89,9 +102,9 @@ namespace IxdeLia.Wpf.CustomControls
                 return;
             }
 
-            // Backspace is handled by hand so the same range is removed from both strings; other
-            // keys such as Delete go to the base TextBox and change only Text.
-            if (e.Key == Key.Back && Password.Length > 0)
+            // Backspace and Delete are handled by hand so the same range is removed from both
+            // strings.
+            if ((e.Key == Key.Back || e.Key == Key.Delete) && Password.Length > 0)
             {
                 if (SelectionLength > 0)
                 {
@@ -102,7 +115,7 @@ namespace IxdeLia.Wpf.CustomControls
                     CaretIndex = selectionStart;
                     e.Handled = true;
                 }
-                else if (CaretIndex > 0)
+                else if (e.Key == Key.Back && CaretIndex > 0)
                 {
                     int index = CaretIndex;
                     // Removes the character just before the caret: caret 3 in "abcd" gives "abd"
@@ -110,6 +123,15 @@ namespace IxdeLia.Wpf.CustomControls
                     Password = Password.Remove(index - 1, 1);
                     Text = Text.Remove(index - 1, 1);
                     CaretIndex = index - 1;
+                    e.Handled = true;
+                }
+                else if (e.Key == Key.Delete && CaretIndex < Password.Length)
+                {
+                    // Removes the character just after the caret, which stays where it is.
+                    int index = CaretIndex;
+                    Password = Password.Remove(index, 1);
+                    Text = Text.Remove(index, 1);
+                    CaretIndex = index;
                     e.Handled = true;
                 }
             }

@@ -12,11 +12,11 @@ namespace IxdeLia.Wpf.Common.Extensions
             return System.Drawing.Color.FromArgb(alpha < 0 ? color.A : alpha, color.R, color.G, color.B);
         }
         /// <summary>
-        /// The source alpha is discarded; alpha defaults to 0, fully transparent.
+        /// Alpha defaults to the source colour's alpha unless a value is passed.
         /// </summary>
-        public static Color ToDrawingMediaColor(this System.Drawing.Color color, byte alpha = 0)
+        public static Color ToDrawingMediaColor(this System.Drawing.Color color, int alpha = -1)
         {
-            return Color.FromArgb(alpha, color.R, color.G, color.B);
+            return Color.FromArgb((byte)(alpha < 0 ? color.A : alpha), color.R, color.G, color.B);
         }
     }
 }
