@@ -28,7 +28,7 @@ namespace IxdeLia.Domain.Models.Legacy.Snips
         {
             IsManual = isManual;
             Separators = separators?.ToArray();
-            HeadersSeparatorCoordinate = headersSeparatorCoordinate;
+            HeadersSeparatorCoordinate = headersSeparatorCoordinate ?? -1;
         }
 
         private LegacyTableSnipDao()
@@ -46,11 +46,11 @@ namespace IxdeLia.Domain.Models.Legacy.Snips
         public LegacyTableSeparatorDao[] Separators { get; set; }
 
         /// <summary>
-        /// XmlSerializer cannot write a nullable int as an attribute, so this property may fail
-        /// when the serializer for this type is created.
+        /// No coordinate is stored as -1, the default, which is not written: XmlSerializer cannot
+        /// write a nullable int as an attribute.
         /// </summary>
         [XmlAttribute("separatorStart")]
         [DefaultValue(-1)]
-        public int? HeadersSeparatorCoordinate { get; set; }
+        public int HeadersSeparatorCoordinate { get; set; }
     }
 }
