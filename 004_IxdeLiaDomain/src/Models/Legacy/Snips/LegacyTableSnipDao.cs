@@ -15,6 +15,7 @@ namespace IxdeLia.Domain.Models.Legacy.Snips
         /// </summary>
         public LegacyTableSnipDao(
             Guid id,
+            string type,
             bool isManual,
             string name,
             int pageNumber,
@@ -22,9 +23,10 @@ namespace IxdeLia.Domain.Models.Legacy.Snips
             float x2,
             float y1,
             float y2,
+            bool deleted,
             List<LegacyTableSeparatorDao> separators,
             int? headersSeparatorCoordinate)
-            : base(id, name, pageNumber, x1, x2, y1, y2)
+            : base(id, type, name, pageNumber, x1, x2, y1, y2, deleted)
         {
             IsManual = isManual;
             Separators = separators?.ToArray();
